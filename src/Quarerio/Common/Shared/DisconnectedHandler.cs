@@ -1,0 +1,4 @@
+namespace Quarerio.Common.Shared
+{
+    public delegate void DisconnectedHandler();
+}

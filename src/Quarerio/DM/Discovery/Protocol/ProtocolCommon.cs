@@ -1,0 +1,10 @@
+namespace Quarerio.DM.Discovery.Protocol
+{
+    /// <summary>
+    /// Команды общие для разный клиентов и сереверов
+    /// </summary>
+    public class ProtocolCommon
+    {
+
+    }
+}
