@@ -4,7 +4,6 @@ using System.IO;
 using System.Data;
 using System.Windows.Forms;
 using System.Xml;
-using Quarerio.Asound;
 using Quarerio.Energy.Common;
 using RemoteAdmin.Client;
 using RemoteAdmin.Common;
@@ -14,8 +13,6 @@ using System.Collections;
 using Quarerio.Common.Shared;
 using ClientTK16L.Modules.Energy;
 using ProtocolTK16L.DeviceTK16L;
-using FlexCel.Core;
-using FlexCel.XlsAdapter;
 
 namespace ClientTK16L
 {

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using ClientTK16L.Modules.Energy;
 using Quarerio.Common;
 using Quarerio.Common.Shared;
-using Quarerio.Energy.PLC.Common.Manage_Energy_Meter;
 using Quarerio.Energy.PLC.DM;
 
 using MeterCommon = Quarerio.Energy.Common.Manage_Energy_Meter.Common;

@@ -9,7 +9,6 @@ using ClientTK16L.Modules.Modbus;
 using ClientTK16L.Modules.PIKA16;
 using ClientTK16L.Modules.PLC;
 using ClientTK16L.Modules.TMDA;
-using Obrotra.Common;
 using Quarerio.Common.Shared;
 using Quarerio.Energy.IO;
 using RemoteAdmin.Client;

@@ -8,7 +8,6 @@ using RemoteAdmin;
 using RemoteAdmin.Protocol;
 
 using Quarerio.Common.Shared;
-using Quarerio.DM.Modules;
 
 using ClientTK16L.Modules.Energy;
 using ClientTK16L.Modules.Discovery;

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Drawing;
 
 using Quarerio.Common.Shared;
-using Quarerio.DM.Modules;
 
 namespace ClientTK16L
 {

@@ -4,7 +4,6 @@ using System.Windows.Forms.Design;
 using System.IO.Ports;
 using Radiokanal.Client;
 using Quarerio.Common.Shared;
-using Quarerio.TK_16L.RK.RK_Modem_Support;
 using System.Data;
 
 namespace ClientTK16L

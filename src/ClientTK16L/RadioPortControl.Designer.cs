@@ -5,11 +5,9 @@ using System.Windows.Forms;
 using System.Threading;
 using Quarerio.Common.Shared;
 using Quarerio.Public;
-using Quarerio.Public.Common;
 using ConfigTK16L;
 using Quarerio.DM.RadioPort;
 using Quarerio.Public.Exceptions;
-using SltSerializer;
 
 namespace ClientTK16L
 {

@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using Quarerio.Common.Shared;
 using Quarerio.Public;
-using Quarerio.Public.Common;
 using ConfigTK16L;
 using Quarerio.DM.RadioPort;
 using Quarerio.Public.Exceptions;
 using Quarerio.Energy.TkClient;
 using RemoteAdmin.Client;
-using SltSerializer;
 
 namespace ClientTK16L
 {

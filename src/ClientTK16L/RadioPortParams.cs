@@ -5,9 +5,7 @@ using System.Windows.Forms;
 using System.Drawing.Design;
 using Quarerio.DM.RadioPort;
 using Quarerio.Public;
-using Quarerio.Public.Common;
 using Quarerio.Common.Shared;
-using SltSerializer;
 
 namespace ClientTK16L
 {

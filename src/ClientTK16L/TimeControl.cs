@@ -5,7 +5,6 @@ using Quarerio.Common.Shared;
 using Quarerio.Public;
 using Quarerio.Public.Exceptions;
 using ConfigTK16L;
-using Quarerio.Common.Shared.API;
 using Quarerio.TK16L.Kernel;
 
 namespace ClientTK16L

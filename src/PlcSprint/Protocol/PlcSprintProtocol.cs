@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.IO.Ports;
-using Quarerio.AsyncProcess.Plc;
-using PlcSprint.Specific;
-using Quarerio.Kernel.Application;
 using Quarerio.Common.Shared;
 
 namespace PlcSprint.Protocol

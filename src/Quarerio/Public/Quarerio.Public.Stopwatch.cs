@@ -139,6 +139,10 @@ namespace Quarerio.Public
             {
                 return GetTickCountCE();
             }
+            if (Environment.OSVersion.Platform == PlatformID.Unix || Environment.OSVersion.Platform == PlatformID.MacOSX)
+            {
+                return unchecked((uint)Environment.TickCount);
+            }
             return GetTickCountWin();
         }
     }

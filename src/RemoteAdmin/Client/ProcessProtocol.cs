@@ -5,12 +5,10 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using System.Collections.Generic;
-using Quarerio.Common.Data;
 using Quarerio.Common.Server;
 using Quarerio.Public;
 using Quarerio.Common.Shared;
 using Quarerio.TK16L.Common;
-using Quarerio.UO2.Common;
 using RemoteAdmin.Protocol;
 
 namespace RemoteAdmin.Client

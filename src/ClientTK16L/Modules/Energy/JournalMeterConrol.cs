@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using System.Threading;
 using System.Xml.Serialization;
 using Quarerio.Common.Shared;
-using Quarerio.Common.Client;
 using Quarerio.Public;
 using Quarerio.Public.Exceptions;
 using Quarerio.Energy.TkClient;

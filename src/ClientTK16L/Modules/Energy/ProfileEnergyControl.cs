@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Threading;
 using System.Data;
 using Quarerio.Common.Shared;
-using Quarerio.Common.Shared.GUI;
 using Quarerio.Energy;
 using Quarerio.Energy.Common;
 using Quarerio.Energy.TkClient;

@@ -3,7 +3,6 @@ using System.Xml.Serialization;
 using System.Windows.Forms;
 using System.Data;
 using Quarerio.Common.Shared;
-using Quarerio.Common.Shared.GUI;
 
 
 namespace ClientTK16L.Modules.Energy

@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO.Ports;
 using System.Windows.Forms;
-using Quarerio.AsyncProcessing;
 using Quarerio.Common;
 using Quarerio.Common.SerialPort_IP485;
 using Quarerio.Common.Shared;
 using ClientTK16L.PropertyGrid;
-using Quarerio.Common.Forms;
 using Quarerio.DM.TMDA.Protocol;
 
 namespace ClientTK16L.Modules.PIKA16

@@ -9,7 +9,6 @@ using Quarerio.Common.Shared;
 using Quarerio.DM.PIKA16;
 using Quarerio.DM.PIKA16.Protocol;
 using Quarerio.Protocols.TK16LEnergy;
-using Quarerio.Protocols.TK16LGSMSettings;
 
 namespace ClientTK16L.Modules.PIKA16
 {

@@ -1,13 +1,5 @@
 using System.Drawing.Design;
-using ClientTK16L.Modules.EP2M;
 using ClientTK16L.PropertyGrid;
-using ClientTK16L.Quontroller;
-using ClientTK16L.TK16L;
-using Quarerio.AsduTK.Client.Quasar.TK16L.Communication;
-using Quarerio.AsduTK.Client.Quasar.TK16L.Modules;
-using Quarerio.AsduTK.Client.Quasar.TK16L.Quasar;
-using Quarerio.AsduTK.Server.Data.Config;
-using Quarerio.AsduTK.Server.Modules.IEC;
 using Quarerio.Common.Shared;
 using System.ComponentModel;
 using Quarerio.Energy.PLC;

@@ -11,7 +11,6 @@ namespace ClientTK16L.Modules.PLC
 	using Quarerio.Energy.PLC.M225;
 	using Quarerio.Energy.PLC.IO.PLC_DESC.M225;
 	using Quarerio.Energy.PLC.ConsumerData;
-	using Quarerio.Energy.Common.Energy_Meter_Quality;
 	using Quarerio.Common.Shared;
 	using Quarerio.Common;
 	using Quarerio.AsuTP.Utils;

@@ -7,9 +7,7 @@ using Quarerio.Common.Shared;
 using Quarerio.Energy.PLC.DM.Protocol;
 using Quarerio.Energy.PLC.ConsumerData;
 using Quarerio.Energy.PLC.DM;
-using Quarerio.Energy.PLC.DM.ClientPLC;
 using ClientTK16L;
-using ClientTK16L.Modules.IEC103;
 using System.Xml.Serialization;
 
 namespace ClientTK16L.Modules.PLC

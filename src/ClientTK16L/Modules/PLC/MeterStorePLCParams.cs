@@ -3,7 +3,6 @@ using System.Data;
 using System.Windows.Forms;
 using Quarerio.Common.Shared;
 using System.Xml.Serialization;
-using ClientTK16L.Modules.IEC103;
 
 namespace ClientTK16L.Modules.PLC
 {

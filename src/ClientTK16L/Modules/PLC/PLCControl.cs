@@ -9,7 +9,6 @@ using Quarerio.Public;
 using Quarerio.Public.Exceptions;
 using RemoteAdmin.Client;
 using Quarerio.Energy.PLC.DM;
-using Quarerio.Energy.PLC.DM.Data;
 using Quarerio.Energy.PLC.ConsumerData;
 using Quarerio.Energy.PLC.DM.Protocol;
 using Quarerio.Energy.TkClient;

@@ -1,16 +1,12 @@
 using System;
 using System.Data;
 using System.Windows.Forms;
-using Quarerio.AskueARM2.Agent.LibMet.Lib;
-using Quarerio.AskueARM2.Agent.LibMet.Controllers;
-using Quarerio.AskueARM2.Agent.LibMet.Params;
 using Quarerio.Public;
 using Quarerio.Public.Exceptions;
 using System.Xml.Serialization;
 using Quarerio.Common.Shared;
 using Quarerio.Energy.PLC.ConsumerData;
 using Quarerio.Energy.PLC.DM;
-using Quarerio.Energy.PLC.DM.Client;
 using Quarerio.Energy.PLC.DM.Protocol;
 
 namespace ClientTK16L.Modules.PLC

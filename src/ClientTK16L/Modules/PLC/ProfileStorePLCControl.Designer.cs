@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using ClientTK16L.Common;
-using ClientTK16L.Modules.PSTN;
 using Quarerio.Common.Shared;
 using Quarerio.Public;
 using Quarerio.Public.Exceptions;

@@ -1,9 +1,6 @@
 using System;
 using System.Data;
 using System.Windows.Forms;
-using Quarerio.AskueARM2.Client.Shared;
-using Quarerio.AskueARM2.Energy.ClientPLC.Controller;
-using Quarerio.AskueARM2.Energy.PLC.Devices.TK16x;
 using Quarerio.Common.Shared;
 using Quarerio.Energy.PLC.ConsumerData;
 using Quarerio.Energy.PLC.DM;

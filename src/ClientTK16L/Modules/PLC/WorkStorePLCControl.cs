@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Windows.Forms;
-using Quarerio.AskueARM2.Agent;
 using Quarerio.Energy.PLC;
 using Quarerio.Energy.PLC.DM;
 using Quarerio.Energy.PLC.M225;

@@ -4,8 +4,6 @@ using Microsoft.Win32;
 using System.Globalization;
 using System.Windows.Forms;
 
-using FlexCel.Report;
-using FlexCel.Render;
 
 namespace Quarerio.Common.Shared
 {

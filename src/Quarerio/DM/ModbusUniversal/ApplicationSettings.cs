@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO.Ports;
 using Quarerio.Common.Shared;
-using Quarerio.DM.Communication;
-using Quarerio.Communication.Modbus;
 using Quarerio.Public;
 using System.Xml.Serialization;
 

@@ -5,8 +5,6 @@ using System.Globalization;
 using System.IO.Ports;
 using Quarerio.Common.Shared;
 using Quarerio.Public.TK_16L;
-using Quarerio.DM.Communication;
-using Quarerio.Communication.Modbus;
 
 namespace Quarerio.DM.ModbusUniversal
 {

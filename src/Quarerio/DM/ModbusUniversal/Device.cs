@@ -1,4 +1,3 @@
-using FlexCel.Core;
 using Quarerio.Common.Shared;
 using Quarerio.Public;
 using Quarerio.Public.SerialPorts;

@@ -1,10 +1,7 @@
 namespace Quarerio.DM.ModbusUniversal {
-	using FlexCel.Core;
 	using Quarerio.Common.Shared;
 	using Quarerio.DM.Channel;
-	using Quarerio.Energy.Clicon;
 	using Quarerio.Public;
-	using Quarerio.Public.Diagnose;
 	using Quarerio.Public.Exceptions;
 	using Settings = Quarerio.DM.ModbusUniversal.Settings;
 	using ChannelLogHelper = Quarerio.DM.Channel.LogHelper;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using Quarerio.Public;
 using Quarerio.Public.TK_16L;
-using Quarerio.Common.Client;
 using Quarerio.Common.Shared;
 using Quarerio.Protocol.Common;
 using Quarerio.Protocol.Common.Client;

@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
-using Quarerio.AsuTp;
-using Quarerio.AsuTp.ClientServer;
-using Quarerio.AsuTp.Server;
 using Quarerio.Common.Shared;
 using Quarerio.DM.PIKA16.Protocol;
 

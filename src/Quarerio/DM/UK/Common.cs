@@ -4,7 +4,6 @@ using System.IO;
 using System.Threading;
 using System.Reflection;
 using Quarerio.Public.TK_16L;
-using Quarerio.DM.UK.Interface;
 using Quarerio.Common.Shared;
 using System.Globalization;
 

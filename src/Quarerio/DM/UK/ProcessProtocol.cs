@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Quarerio.AsyncProcessor;
 using Quarerio.Common.Shared;
 using Quarerio.Public;
 using Quarerio.Public.TK_16L;

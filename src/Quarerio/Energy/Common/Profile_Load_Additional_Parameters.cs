@@ -6,7 +6,6 @@ using System.Windows.Forms;
 
 using Quarerio.Common.Shared;
 using Quarerio.Energy.Common;
-using Quarerio.Energy.Common.Profiles;
 
 namespace Quarerio.Energy.Common
     {

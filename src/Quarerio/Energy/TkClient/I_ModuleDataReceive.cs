@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Quarerio.AsteriX;
-using Quarerio.AsteriX.TK_16L;
 using Quarerio.Energy.IO;
 using Quarerio.Protocols.TK16LEnergy;
 using Quarerio.Protocols.TK16L;

@@ -1,8 +1,6 @@
 using System;
-using Quarerio.AsteriX;
 using Quarerio.Energy.IO;
 using Quarerio.Energy.TkClient;
-using Quarerio.AsteriX.TK_16L;
 using Quarerio.Protocols.TK16L;
 using Quarerio.Protocols.TK16LEnergy;
 

@@ -1,8 +1,6 @@
 using System;
 using Quarerio.Protocols.TK16LEnergy;
 using Quarerio.Public;
-using Quarerio.Utils;
-using Quarerio.Server_Classes.Meter_Classes.Energy_Meters.EnLib;
 using Quarerio.Common.Shared;
 using Quarerio.Energy.Common;
 

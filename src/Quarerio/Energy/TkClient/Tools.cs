@@ -1,12 +1,7 @@
 using System.Security.Cryptography;
-using FlexCel.Core;
-using FlexCel.Render;
-using FlexCel.XlsAdapter;
-using Quarerio.Energy.Common.UspdMessages;
 using Quarerio.Common.Shared;
 using System.Windows.Forms;
 using Quarerio.Energy.PLC.M225;
-using Quarerio.Common.Shared.user_strings;
 using Quarerio.Energy.PLC.PlcMeter;
 
 namespace Quarerio.Energy.TkClient

@@ -1,5 +1,3 @@
-using Quarerio.Common.Ipx;
-using Quarerio.Common.Dlms;
 using Quarerio.Common.Shared;
 
 namespace Quarerio.Protocols.TK16LEnergy

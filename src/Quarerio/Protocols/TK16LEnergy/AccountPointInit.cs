@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Quarerio.Common.Ipx;
-using Quarerio.Common.Dlms;
 using Quarerio.Common.Shared;
 
 namespace Quarerio.Protocols.TK16LEnergy

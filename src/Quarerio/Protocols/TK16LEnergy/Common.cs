@@ -4,8 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 
-using Quarerio.Common.Ipx;
-using Quarerio.Common.Dlms;
 using Quarerio.Common.Zlib;
 using Quarerio.Common.Shared;
 

@@ -1,10 +1,5 @@
 using System;
 using System.Windows.Forms;
-using FlexCel.Report;
-using FlexCel.Render;
-using FlexCel.Core;
-using FlexCel.Pdf;
-using Quarerio.DataAccess;
 using Quarerio.Common;
 using Quarerio.Common.Shared;
 

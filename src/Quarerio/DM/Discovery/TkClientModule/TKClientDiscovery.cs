@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
-using Quarerio.Energy.Helper;
 using Quarerio.Energy.TkClient;
 using Quarerio.Common.Shared;
 using Quarerio.Public;

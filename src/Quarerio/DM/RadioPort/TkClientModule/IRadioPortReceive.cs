@@ -1,6 +1,5 @@
 using System;
 using Quarerio.Public;
-using Quarerio.Global;
 using Quarerio.Public.Exceptions;
 using Quarerio.Public.TK_16L;
 

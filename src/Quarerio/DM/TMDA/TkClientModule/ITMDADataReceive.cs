@@ -1,5 +1,4 @@
 using System;
-using Quarerio.Global;
 using Quarerio.Public;
 using Quarerio.Public.Exceptions;
 using Quarerio.Public.TK_16L;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using FlexCel.Core;
-using FlexCel.Report;
 
 using Quarerio.Energy.Common;
 using Quarerio.Common.Shared;

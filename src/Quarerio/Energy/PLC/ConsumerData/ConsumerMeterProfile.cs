@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using FlexCel.Core;
 using Quarerio.Energy.Common;
 using Quarerio.Common.Shared;
 

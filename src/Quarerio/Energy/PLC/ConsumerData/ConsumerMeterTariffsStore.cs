@@ -2,8 +2,6 @@ using System;
 using System.Text;
 using System.Collections.Generic;
 using Quarerio.Energy.Common;
-using FlexCel.Core;
-using FlexCel.Report;
 using Quarerio.Common.Shared;
 
 namespace Quarerio.Energy.PLC.ConsumerData

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Quarerio.Energy.Common;
-using FlexCel.Core;
-using FlexCel.Report;
 using Quarerio.Common.Shared;
 
 namespace Quarerio.Energy.PLC.ConsumerData

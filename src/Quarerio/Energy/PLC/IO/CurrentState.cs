@@ -8,7 +8,6 @@ using Quarerio.Public;
 using Quarerio.Energy.PLC.ConsumerData;
 using Quarerio.Energy.PLC.PlcMeter.Commands;
 using Quarerio.Energy.Common;
-using Quarerio.Energy.Common.Energy_Meter_Quality;
 
 namespace Quarerio.Energy.PLC.IO
 {

@@ -1,8 +1,5 @@
-using Quarerio.Common.Comm;
 using Quarerio.Energy.Common;
-using Quarerio.Common.Utils;
 using Quarerio.Energy.PLC.Common;
-using Quarerio.Energy.PLC.CommandClasses;
 
 namespace Quarerio.Energy.PLC.PlcMeter {
     /// <summary>

@@ -1,13 +1,9 @@
 using System.Runtime.Serialization.Formatters.Binary;
 using Quarerio.Common.Shared;
 using Quarerio.Energy.Common;
-using Quarerio.Energy.Common.UspdMessages;
 using Quarerio.Energy.PLC.M225;
 using Quarerio.Energy.PLC.DM;
 using Quarerio.Energy.PLC.DM.Drums;
-using Quarerio.Energy.PLC.DM.Tariff;
-using Quarerio.Energy.PLC.ClientDescription;
-using Quarerio.Energy.Previous.PLC;
 using Quarerio.Energy.PLC.IO; 
 using Quarerio.Energy.PLC.PlcMeter;
 

@@ -1,11 +1,6 @@
 using Quarerio.Energy.PLC.M225;
 using Quarerio.Common.Shared;
 using Quarerio.Energy.Common;
-using Quarerio.Energy.Common.UspdMessages;  
-using Quarerio.Energy.Previous.PLC;
-using Quarerio.Common.Shared.user_strings;
-using Quarerio.Energy.PLC.DM.Tariff;
-using Quarerio.Energy.PLC.ClientDescription;
 
 namespace Quarerio.Energy.PLC.PlcMeter.Commands
 {
