@@ -1,0 +1,40 @@
+// Stand-in for a TK-16L controller: no controller can be had on the machines that build and test
+// ClientTK16L, so this console program answers in its place, on the loopback address only.
+// It serves the TK16L kernel protocol (TK16LService) and the RemoteAdmin service (RemoteAdminService)
+// from the state kept in a folder, with the project's own server-side code.
+//
+// usage: mono StandInController.exe [address] [tk16lPort] [remoteAdminPort] [stateFolder]
+//        defaults: 127.0.0.1 4660 3100 ./standin-state
+using System;
+using System.IO;
+using System.Net;
+using System.Threading;
+
+namespace StandInController
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            IPAddress address = IPAddress.Parse(args.Length > 0 ? args[0] : "127.0.0.1");
+            int portTK16L = args.Length > 1 ? int.Parse(args[1]) : 4660;
+            int portRemoteAdmin = args.Length > 2 ? int.Parse(args[2]) : 3100;
+            string stateFolder = Path.GetFullPath(args.Length > 3 ? args[3] : "standin-state");
+            if (address.GetAddressBytes()[0] != 127)
+            {
+                Console.Error.WriteLine("The stand-in listens on the loopback range 127.0.0.0/8 only.");
+                return 2;
+            }
+            Directory.CreateDirectory(stateFolder);
+            var state = new State(stateFolder);
+            var tk16l = new TK16LService(address, portTK16L, state);
+            var remoteAdmin = new RemoteAdminService(address, portRemoteAdmin, state);
+            tk16l.Start();
+            remoteAdmin.Start();
+            Console.WriteLine("Stand-in controller on {0}: TK16L {1}, RemoteAdmin {2}, state {3}",
+                address, portTK16L, portRemoteAdmin, stateFolder);
+            Thread.Sleep(Timeout.Infinite);
+            return 0;
+        }
+    }
+}
