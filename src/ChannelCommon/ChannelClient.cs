@@ -380,7 +380,7 @@ namespace ChannelCommon
         /// </summary>
         private void SendCommand(Byte[] cmnd, Boolean waitAnswer, UInt32 timeout, Byte countTry, ProtocolChannel.CommandServer waitCommand, out Byte[] answer)
         {
-            if (cmnd.Length() > 0)
+            if (DataUtils.Length(cmnd) > 0)
                 BelrilixDiagnose.WriteLine(
                   "ChannelClient.SendCommand, LineInfo=({0}), Cmnd=({1}), WaitAnswer={2}, Timeout={3}, CountTry={4}, WaitCommand={5}",
                   LineInfo, DataUtils.DataToStr(cmnd), waitAnswer, timeout, countTry, DataUtils.EnumToStr(waitCommand));
@@ -396,10 +396,10 @@ namespace ChannelCommon
                     // After the first send, each timeout resends, and the timeout after the last
                     // try throws. Example: 10000 ms and 3 tries wait at least 30 s before failing.
                     if (countSend > 0)
-                        if (countSend >= countTry || cmnd.Length() == 0)
+                        if (countSend >= countTry || DataUtils.Length(cmnd) == 0)
                             throw new Exception("ChannelClient.SendCommand, Answer timeout");
                     countSend++;
-                    if (cmnd.Length() > 0)
+                    if (DataUtils.Length(cmnd) > 0)
                     {
                         // Stale bytes from an earlier exchange are cleared before sending, and the
                         // progress counter restarts with them.
@@ -414,9 +414,9 @@ namespace ChannelCommon
                 answer = _transfer.Read(10);
                 // When the normal read yields nothing, a second read is made with the filter flag
                 // set for CompleteReceive.
-                if (answer.Length() == 0)
+                if (DataUtils.Length(answer) == 0)
                     answer = GetFilterAnswer();
-                if (answer.Length() > 0)
+                if (DataUtils.Length(answer) > 0)
                 {
                     ProtocolChannel.CommandServer command;
                     Byte[] data;
@@ -441,12 +441,12 @@ namespace ChannelCommon
                 {
                     // With nothing sent there is nothing to resend, so a timeout just ends the
                     // wait.
-                    if (cmnd.Length() <= 0)
+                    if (DataUtils.Length(cmnd) <= 0)
                         break;
                     sendCmnd = true;
                 }
             }
-            if (cmnd.Length() > 0 || answer.Length() > 0)
+            if (DataUtils.Length(cmnd) > 0 || DataUtils.Length(answer) > 0)
                 BelrilixDiagnose.WriteLine("ChannelClient.SendCommand - OK, Answer=({0})", DataUtils.DataToStr(answer));
         }
 

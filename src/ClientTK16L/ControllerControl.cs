@@ -253,7 +253,7 @@ namespace ClientTK16L
             string sn = string.Empty;
             // A failed read or a missing or empty answer entry becomes an empty string, so a
             // failed read clears the header and comment and can enable saving.
-            if (isOk && xPathDatas.Length() >= 1 && xPathDatas[0].Length() > 0)
+            if (isOk && DataUtils.Length(xPathDatas) >= 1 && DataUtils.Length(xPathDatas[0]) > 0)
             {
                 sn = xPathDatas[0];
             }
@@ -262,7 +262,7 @@ namespace ClientTK16L
             _controller.SetSerialNumber(sn);
 
             string head = string.Empty;
-            if (isOk && xPathDatas.Length() >= 2 && xPathDatas[1].Length() > 0)
+            if (isOk && DataUtils.Length(xPathDatas) >= 2 && DataUtils.Length(xPathDatas[1]) > 0)
             {
                 head = xPathDatas[1];
             }
@@ -273,7 +273,7 @@ namespace ClientTK16L
             tbxHeader_Validated(null, null);
 
             string comment = string.Empty;
-            if (isOk && xPathDatas.Length() >= 3 && xPathDatas[2].Length() > 0)
+            if (isOk && DataUtils.Length(xPathDatas) >= 3 && DataUtils.Length(xPathDatas[2]) > 0)
             {
                 comment = xPathDatas[2];
             }

@@ -127,7 +127,7 @@ namespace ChannelCommon.ProtocolChannel
       DataUtils.UInt16ToData(tcpPort, ref _buffer, ref writePosition, _firstHigh);
       // The count is cast to ushort, so data must stay below 65536 bytes and the whole frame
       // within 65535.
-      ushort countWriteByte = (ushort) data.Length();
+      ushort countWriteByte = (ushort) DataUtils.Length(data);
       DataUtils.UInt16ToData(countWriteByte, ref _buffer, ref writePosition, _firstHigh);
       DataUtils.ArrayToData(data, 0, ref _buffer, ref writePosition, countWriteByte);
 

@@ -32,7 +32,7 @@ namespace ChannelCommon.ProtocolChannel
     //
     public static bool DecodeCommand<T>(byte[] cmnd, out T command, out byte[] data) where T : IConvertible
     {
-      return DecodeCommand(cmnd, 0, cmnd.Length(), out command, out data);
+      return DecodeCommand(cmnd, 0, DataUtils.Length(cmnd), out command, out data);
     }
     public static bool DecodeCommand<T>(byte[] cmnd, int offset, int count, out T command, out byte[] data)
       where T : IConvertible

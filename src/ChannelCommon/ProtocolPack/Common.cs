@@ -19,7 +19,7 @@ namespace ChannelCommon.ProtocolPack
     {
       // Empty input gives an empty array with no CRC, which DeblockData rejects as shorter than 2
       // bytes.
-      if (data.Length() == 0)
+      if (DataUtils.Length(data) == 0)
         return new byte[0];
       // Example: 10 bytes in, 12 out.
       byte[] result = new byte[data.Length + 2];
@@ -34,7 +34,7 @@ namespace ChannelCommon.ProtocolPack
       // On any failure data is an empty array, not null.
       data = new byte[0];
       // Проверяем минимальный размер
-      if (blockData.Length() < 2)
+      if (DataUtils.Length(blockData) < 2)
         return false;
       int readPosition = blockData.Length - 2;
       ushort packetCRC = DataUtils.CRC16(blockData, 0, readPosition);

@@ -206,7 +206,7 @@ namespace ClientTK16L.Modules.PLC
                     ConsumerMeterDirectCommandsStore commandStore = null;
 
                     // Only the first entry is used, because the request names a single meter.
-                    if (meterCommandList.Length() > 0)
+                    if (DataUtils.Length(meterCommandList) > 0)
                     {
                         commandStore = meterCommandList[0];
                     }

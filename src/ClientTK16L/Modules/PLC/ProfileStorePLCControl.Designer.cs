@@ -185,7 +185,7 @@ namespace ClientTK16L.Modules.PLC
                 }
 
                 ConsumerMeterProfile profileData = null;
-                if (meterProfileList.Length() > 0)
+                if (DataUtils.Length(meterProfileList) > 0)
                     profileData = meterProfileList[0];
 
                 ShowProfileStorePLC(profileData);
@@ -288,7 +288,7 @@ namespace ClientTK16L.Modules.PLC
                 if (profileData.ArrayDayValues[i].ChannelsValues == null || profileData.ArrayDayValues[i].ChannelsValues.Count == 0)
                     continue;
 
-                for (int j = 0; j < profileData.ArrayDayValues[i].ChannelsValues[0].DayFlags.Length(); j++)
+                for (int j = 0; j < DataUtils.Length(profileData.ArrayDayValues[i].ChannelsValues[0].DayFlags); j++)
                 {
                     System.Data.DataRow Row = table.NewRow();
                     Row["colNumber"] = table.Rows.Count + 1;

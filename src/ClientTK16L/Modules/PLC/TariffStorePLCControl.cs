@@ -182,7 +182,7 @@ namespace ClientTK16L.Modules.PLC
 
                 ConsumerMeterTariffStore tariffStoreData = null;
                 // Only one meter was requested, so only the first entry is used.
-                if (meterTariffList.Length() > 0)
+                if (DataUtils.Length(meterTariffList) > 0)
                 {
                     tariffStoreData = meterTariffList[0];
                 }

@@ -569,12 +569,12 @@ namespace Quarerio.DM.ModbusUniversal
         private void ProcessCommandAddCheckValue(CommandAddCheckValue command, ITK16_L_WatchDog watchdog)
         {
             Common.Log($"Device.ProcessCommandAddCheckValue, CheckParamsList=({Common.CheckValueParams2ListToStr(command.CheckParamsList)})", watchdog);
-            for (int i = 0; i < command.CheckParamsList.Length(); i++)
+            for (int i = 0; i < DataUtils.Length(command.CheckParamsList); i++)
                 for (int j = 0; j < _deviceParams.Commands.Count; j++)
                     if (command.CheckParamsList[i].CmndID == _deviceParams.Commands[j].CmndID)
                     {
                         var checkParamsList = new List<CheckValueParams2>();
-                        if (_deviceParams.Commands[j].CheckValueList.Length() > 0)
+                        if (DataUtils.Length(_deviceParams.Commands[j].CheckValueList) > 0)
                             checkParamsList.AddRange(_deviceParams.Commands[j].CheckValueList);
                         checkParamsList.Add(command.CheckParamsList[i]);
                         _deviceParams.Commands[j].CheckValueList = checkParamsList.ToArray();
@@ -989,7 +989,7 @@ namespace Quarerio.DM.ModbusUniversal
         private CommandParams GetResultCommandParams(CommandParams commandParams)
         {
             var commandParamsResult = CopyCommand(commandParams);
-            if (commandParams.CmndModbusResult.Length() > 0)
+            if (DataUtils.Length(commandParams.CmndModbusResult) > 0)
             {
                 commandParamsResult.CmndModbus = commandParams.CmndModbusResult;
                 commandParamsResult.Init(_deviceParams);
@@ -1280,8 +1280,8 @@ namespace Quarerio.DM.ModbusUniversal
             if (commandParams1.MaskOffset != commandParams2.MaskOffset) return false;
             if (!DataUtils.EqualStruct(commandParams1.CheckValue, commandParams2.CheckValue)) return false;
 
-            if (commandParams1.CheckValueList.Length() != commandParams2.CheckValueList.Length()) return false;
-            for (int i = 0; i < commandParams1.CheckValueList.Length(); i++)
+            if (DataUtils.Length(commandParams1.CheckValueList) != DataUtils.Length(commandParams2.CheckValueList)) return false;
+            for (int i = 0; i < DataUtils.Length(commandParams1.CheckValueList); i++)
                 if (!DataUtils.EqualStruct(commandParams1.CheckValueList[i], commandParams2.CheckValueList[i])) return false;
 
             return true;
@@ -1300,7 +1300,7 @@ namespace Quarerio.DM.ModbusUniversal
             if (commandParams.PermanentPoll)
                 if (sate.ResultCode != AnswerResultCode.None)
                 {
-                    if (sate.СmndModbus.Length() > 0)
+                    if (DataUtils.Length(sate.СmndModbus) > 0)
                     {
                         if (commandParams.PermanentPoll)
                             SendAnswerCommand(commandParams, AnswerResultCode.OK, sate.СmndModbus, watchdog);

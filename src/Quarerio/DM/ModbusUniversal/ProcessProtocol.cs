@@ -124,7 +124,7 @@ namespace Quarerio.DM.ModbusUniversal
 				// Entries with null or empty init data go into neither list. A decode failure is
 				// reported as an Initialization result with EncorrectFormatCommand, and that entry
 				// is skipped.
-				for (int i = 0; i < descript.Length(); i++)
+				for (int i = 0; i < DataUtils.Length(descript); i++)
 				{
 					DeviceParams deviceParam = new DeviceParams { DeviceID = descript[i].DeviceID.DataToString() };
 
@@ -264,7 +264,7 @@ namespace Quarerio.DM.ModbusUniversal
 
 				// This method has no answer parameter, so a non-empty answer is pushed to the
 				// server as a separate time-critical, saved message.
-				if (answer.Length() > 0)
+				if (DataUtils.Length(answer) > 0)
 				{
 					SendCommandFromDevice(deviceID, answer, Priority.TimeCritical, BufferMode.Save, watchdog);
 				}

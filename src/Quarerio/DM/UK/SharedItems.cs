@@ -55,7 +55,7 @@ namespace Quarerio.DM.UK
 			_processCommand.PollStateUK(watchdog, out dateTime, out state);
 
 			uint mask = 0;
-			for (int i = 0; i < state.ValuesTS.Length(); i++)
+			for (int i = 0; i < DataUtils.Length(state.ValuesTS); i++)
 			{
 				if (ExistTS(state.ValuesTS[i].Number))
 				{
@@ -85,7 +85,7 @@ namespace Quarerio.DM.UK
 			_lastTsMask = mask;
 
 			// Analog, control and counter values are sent on every poll without change filtering.
-			for (int i = 0; i < state.ValuesTIT.Length(); i++)
+			for (int i = 0; i < DataUtils.Length(state.ValuesTIT); i++)
 			{
 				if (ExistTIT(state.ValuesTIT[i].Number))
 				{
@@ -101,7 +101,7 @@ namespace Quarerio.DM.UK
 				}
 			}
 
-			for (int i = 0; i < state.ValuesTU.Length(); i++)
+			for (int i = 0; i < DataUtils.Length(state.ValuesTU); i++)
 			{
 				if (ExistTU(state.ValuesTU[i].Number))
 				{
@@ -117,7 +117,7 @@ namespace Quarerio.DM.UK
 				}
 			}
 
-			for (int i = 0; i < state.ValuesTIR.Length(); i++)
+			for (int i = 0; i < DataUtils.Length(state.ValuesTIR); i++)
 			{
 				if (ExistTIR(state.ValuesTIR[i].Number))
 				{
@@ -147,7 +147,7 @@ namespace Quarerio.DM.UK
 		{
 			Common.Log("SharedItems.SetItemsTS", watchdog);
 
-			if (_scriptKernel == null || eventTSData.Length() == 0)
+			if (_scriptKernel == null || DataUtils.Length(eventTSData) == 0)
 			{
 				Common.Log("SharedItems.SetItemsTS - False", watchdog);
 				return;
@@ -202,7 +202,7 @@ namespace Quarerio.DM.UK
 		{
 			Common.Log("SharedItems.SetItemsTU", watchdog);
 
-			if (_scriptKernel == null || eventTUData.Length() == 0)
+			if (_scriptKernel == null || DataUtils.Length(eventTUData) == 0)
 			{
 				Common.Log("SharedItems.SetItemsTU - False", watchdog);
 				return;
@@ -251,7 +251,7 @@ namespace Quarerio.DM.UK
 		{
 			Common.Log("SharedItems.SetItemsTIT", watchdog);
 
-			if (_scriptKernel == null || eventTITData.Length() == 0)
+			if (_scriptKernel == null || DataUtils.Length(eventTITData) == 0)
 			{
 				Common.Log("SharedItems.SetItemsTIT - False", watchdog);
 				return;
@@ -352,7 +352,7 @@ namespace Quarerio.DM.UK
 
 		private bool ExistTS(byte numberTS)
 		{
-			for (int i = 0; i < _processCommand.ParamsTS.Length(); ++i)
+			for (int i = 0; i < DataUtils.Length(_processCommand.ParamsTS); ++i)
 			{
 				if (_processCommand.ParamsTS[i].Number == numberTS)
 				{
@@ -364,7 +364,7 @@ namespace Quarerio.DM.UK
 
 		private bool ExistTIT(byte numberTIT)
 		{
-			for (int i = 0; i < _processCommand.ParamsTIT.Length(); ++i)
+			for (int i = 0; i < DataUtils.Length(_processCommand.ParamsTIT); ++i)
 			{
 				if (_processCommand.ParamsTIT[i].Number == numberTIT)
 				{
@@ -376,7 +376,7 @@ namespace Quarerio.DM.UK
 
 		private bool ExistTU(byte numberTU)
 		{
-			for (int i = 0; i < _processCommand.ParamsTU.Length(); ++i)
+			for (int i = 0; i < DataUtils.Length(_processCommand.ParamsTU); ++i)
 			{
 				if (_processCommand.ParamsTU[i].Number == numberTU)
 				{
@@ -388,7 +388,7 @@ namespace Quarerio.DM.UK
 
 		private bool ExistTIR(byte numberTIR)
 		{
-			for (int i = 0; i < _processCommand.ParamsTIR.Length(); ++i)
+			for (int i = 0; i < DataUtils.Length(_processCommand.ParamsTIR); ++i)
 			{
 				if (_processCommand.ParamsTIR[i].Number == numberTIR)
 				{
