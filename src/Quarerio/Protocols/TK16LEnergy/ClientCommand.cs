@@ -110,11 +110,11 @@ namespace Quarerio.Protocols.TK16LEnergy
           int offsetBuf = 0;
           DataUtils.UInt16ToData((ushort)AccountCommand.ReadLinkStateHistory, ref _buffer, ref offsetBuf, false);
           Common.WideStringToData(serialNumber, ref _buffer, ref offsetBuf);
-          DataUtils.DateTime1900ToData(startDT, ref _buffer, ref offsetBuf);
-          DataUtils.DateTime1900ToData(endDT, ref _buffer, ref offsetBuf);
+          DataUtils.DateTime1900ToData(startDT, ref _buffer, ref offsetBuf, false);
+          DataUtils.DateTime1900ToData(endDT, ref _buffer, ref offsetBuf, false);
           // maxBlocks is the last field; the frame is command code, serial, start, end, then this
           // count.
-          DataUtils.UInt16ToData(maxBlocks, ref _buffer, ref offsetBuf);          
+          DataUtils.UInt16ToData(maxBlocks, ref _buffer, ref offsetBuf, false);          
           byte[] buf = DataUtils.GetData(_buffer, 0, offsetBuf);
           return buf;
         }
@@ -200,10 +200,10 @@ namespace Quarerio.Protocols.TK16LEnergy
           int offsetBuf=0;
           DataUtils.UInt16ToData((ushort)AccountCommand.ReadProfile30Minute,ref _buffer, ref offsetBuf, false);
           Common.WideStringToData(serialNumber, ref _buffer, ref offsetBuf);
-          DataUtils.DateTime1900ToData(startDT, ref _buffer, ref offsetBuf);
-          DataUtils.DateTime1900ToData(endDT, ref _buffer, ref offsetBuf);
+          DataUtils.DateTime1900ToData(startDT, ref _buffer, ref offsetBuf, false);
+          DataUtils.DateTime1900ToData(endDT, ref _buffer, ref offsetBuf, false);
           // The channel mask is the last field; start and end are 1900-based and may be null.
-          DataUtils.UInt16ToData(channelMask, ref _buffer, ref offsetBuf);
+          DataUtils.UInt16ToData(channelMask, ref _buffer, ref offsetBuf, false);
           // выделяем для отправки только действительные данные
           byte[] buf = DataUtils.GetData(_buffer, 0, offsetBuf);
           return buf;
@@ -315,10 +315,10 @@ namespace Quarerio.Protocols.TK16LEnergy
           Common.WideStringToData(serialNumber, ref _buffer, ref offsetBuf);
           // Here the period goes before the dates, unlike chr 9 where no period is sent. Moving it
           // would shift every later field the receiver reads.
-          DataUtils.UInt16ToData(period, ref _buffer, ref offsetBuf);
-          DataUtils.DateTime1900ToData(startDT, ref _buffer, ref offsetBuf);
-          DataUtils.DateTime1900ToData(endDT, ref _buffer, ref offsetBuf);
-          DataUtils.UInt16ToData(channelMask, ref _buffer, ref offsetBuf);
+          DataUtils.UInt16ToData(period, ref _buffer, ref offsetBuf, false);
+          DataUtils.DateTime1900ToData(startDT, ref _buffer, ref offsetBuf, false);
+          DataUtils.DateTime1900ToData(endDT, ref _buffer, ref offsetBuf, false);
+          DataUtils.UInt16ToData(channelMask, ref _buffer, ref offsetBuf, false);
           // выделяем для отправки только действительные данные
           byte[] buf = DataUtils.GetData(_buffer, 0, offsetBuf);
           return buf;
@@ -429,8 +429,8 @@ namespace Quarerio.Protocols.TK16LEnergy
           // Each boolean goes as one byte, 1 for true and 0 for false. The field order is profile
           // flag, start, end, UseKT, UseBypass.
           DataUtils.ByteToData(NminProfile ? (byte)1 : (byte) 0, ref _buffer, ref offsetBuf);
-          DataUtils.DateTime1900ToData(startDT, ref _buffer, ref offsetBuf);
-          DataUtils.DateTime1900ToData(endDT, ref _buffer, ref offsetBuf);
+          DataUtils.DateTime1900ToData(startDT, ref _buffer, ref offsetBuf, false);
+          DataUtils.DateTime1900ToData(endDT, ref _buffer, ref offsetBuf, false);
           DataUtils.ByteToData(UseKT ? (byte)1 : (byte)0, ref _buffer, ref offsetBuf);
           DataUtils.ByteToData(UseBypass ? (byte)1 : (byte)0, ref _buffer, ref offsetBuf);
           // выделяем для отправки только действительные данные
@@ -516,9 +516,9 @@ namespace Quarerio.Protocols.TK16LEnergy
         public byte[] CommandReadTiEvents(DateTime? startDT, DateTime? endDT, ushort maxEvents) {
           int offsetBuf = 0;
           DataUtils.UInt16ToData((ushort)AccountCommand.ReadTiEvents, ref _buffer, ref offsetBuf, false);
-          DataUtils.DateTime1900ToData(startDT, ref _buffer, ref offsetBuf);
-          DataUtils.DateTime1900ToData(endDT, ref _buffer, ref offsetBuf);
-          DataUtils.UInt16ToData(maxEvents, ref _buffer, ref offsetBuf);
+          DataUtils.DateTime1900ToData(startDT, ref _buffer, ref offsetBuf, false);
+          DataUtils.DateTime1900ToData(endDT, ref _buffer, ref offsetBuf, false);
+          DataUtils.UInt16ToData(maxEvents, ref _buffer, ref offsetBuf, false);
           byte[] buf = DataUtils.GetData(_buffer, 0, offsetBuf);
           return buf;
         }
@@ -599,8 +599,8 @@ namespace Quarerio.Protocols.TK16LEnergy
         public byte[] CommandReadTiDrums(DateTime? startDT, DateTime? endDT, bool UseKT) {
           int offsetBuf = 0;
           DataUtils.UInt16ToData((ushort)AccountCommand.ReadTiDrums, ref _buffer, ref offsetBuf, false);
-          DataUtils.DateTime1900ToData(startDT, ref _buffer, ref offsetBuf);
-          DataUtils.DateTime1900ToData(endDT, ref _buffer, ref offsetBuf);
+          DataUtils.DateTime1900ToData(startDT, ref _buffer, ref offsetBuf, false);
+          DataUtils.DateTime1900ToData(endDT, ref _buffer, ref offsetBuf, false);
           DataUtils.ByteToData(UseKT ? (byte)1 : (byte)0, ref _buffer, ref offsetBuf);
           byte[] buf = DataUtils.GetData(_buffer, 0, offsetBuf);
           return buf;
@@ -688,11 +688,11 @@ namespace Quarerio.Protocols.TK16LEnergy
           int offsetBuf = 0;
           DataUtils.UInt16ToData((ushort)AccountCommand.ReadDrums, ref _buffer, ref offsetBuf, false);
           Common.WideStringToData(serialNumber, ref _buffer, ref offsetBuf);
-          DataUtils.DateTime1900ToData(startDT, ref _buffer, ref offsetBuf);
-          DataUtils.DateTime1900ToData(endDT, ref _buffer, ref offsetBuf);
+          DataUtils.DateTime1900ToData(startDT, ref _buffer, ref offsetBuf, false);
+          DataUtils.DateTime1900ToData(endDT, ref _buffer, ref offsetBuf, false);
           // The drum type goes as one byte between the dates and the channel mask.
           DataUtils.ByteToData((byte)drumType,ref _buffer, ref offsetBuf);
-          DataUtils.UInt16ToData(channelMask, ref _buffer, ref offsetBuf);
+          DataUtils.UInt16ToData(channelMask, ref _buffer, ref offsetBuf, false);
           // выделяем для отправки только действительные данные
           byte[] buf = DataUtils.GetData(_buffer, 0, offsetBuf);
           return buf;
@@ -811,7 +811,7 @@ namespace Quarerio.Protocols.TK16LEnergy
           int offsetBuf = 0;
           DataUtils.UInt16ToData((ushort)AccountCommand.StartReadQuality, ref _buffer, ref offsetBuf, false);
           Common.WideStringToData(serialNumber, ref _buffer, ref offsetBuf);
-          DataUtils.UInt16ToData(Period_sec, ref _buffer, ref offsetBuf);
+          DataUtils.UInt16ToData(Period_sec, ref _buffer, ref offsetBuf, false);
           byte[] buf = DataUtils.GetData(_buffer, 0, offsetBuf);
           return buf;
         }
@@ -1006,10 +1006,10 @@ namespace Quarerio.Protocols.TK16LEnergy
           int offsetBuf = 0;
           DataUtils.UInt16ToData((ushort)AccountCommand.ReadJournal, ref _buffer, ref offsetBuf, false);
           Common.WideStringToData(serialNumber, ref _buffer, ref offsetBuf);
-          DataUtils.DateTime1900ToData(startDT, ref _buffer, ref offsetBuf);
-          DataUtils.DateTime1900ToData(endDT, ref _buffer, ref offsetBuf);
+          DataUtils.DateTime1900ToData(startDT, ref _buffer, ref offsetBuf, false);
+          DataUtils.DateTime1900ToData(endDT, ref _buffer, ref offsetBuf, false);
           // maxEvents is the last field, after the serial and the two 1900-based dates.
-          DataUtils.UInt16ToData(maxEvents, ref _buffer, ref offsetBuf);
+          DataUtils.UInt16ToData(maxEvents, ref _buffer, ref offsetBuf, false);
           // выделяем для отправки только действительные данные
           byte[] buf = DataUtils.GetData(_buffer, 0, offsetBuf);
           return buf;
@@ -1094,9 +1094,9 @@ namespace Quarerio.Protocols.TK16LEnergy
           int offsetBuf = 0;
           DataUtils.UInt16ToData((ushort)AccountCommand.RefreshData, ref _buffer, ref offsetBuf, false);
           Common.WideStringToData(serialNumber, ref _buffer, ref offsetBuf);
-          DataUtils.DateTime1900ToData(startDT, ref _buffer, ref offsetBuf);
+          DataUtils.DateTime1900ToData(startDT, ref _buffer, ref offsetBuf, false);
           // Only serial and dates; the reply carries no data beyond the result codes.
-          DataUtils.DateTime1900ToData(endDT, ref _buffer, ref offsetBuf);
+          DataUtils.DateTime1900ToData(endDT, ref _buffer, ref offsetBuf, false);
           // выделяем для отправки только действительные данные
           byte[] buf = DataUtils.GetData(_buffer, 0, offsetBuf);
           return buf;
