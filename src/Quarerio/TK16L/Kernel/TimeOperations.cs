@@ -7,6 +7,7 @@ using Microsoft.Win32;
 using Quarerio.Common.Shared;
 using Quarerio.Public;
 using Quarerio.Public.SerialPorts;
+using GPS = Quarerio.Common.Shared.GPS;
 
 namespace Quarerio.TK16L.Kernel
 {

@@ -282,7 +282,7 @@ namespace Quarerio.TK_16L.Kernel
                 com = (byte)Settings.Radiokanal.PortName;
                 portList.Add(com); settingsList.Add(Settings.Radiokanal);
             }
-            if (Settings.Modem.DialUpType != DialUpType.None)
+            if (Settings.Modem.DialUpType != tsetup.DialUpType.None)
             {
                 if (Settings.Modem.ModemType == EModemType.Internal)
                 {

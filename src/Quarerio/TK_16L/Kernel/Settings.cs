@@ -4,6 +4,7 @@ using System.Reflection;
 using System.IO;
 using System.Windows.Forms;
 using Quarerio.TK16L.Common;
+using Quarerio.DM.Discovery.Protocol;
 
 namespace Quarerio.TK_16L.Kernel
 {
