@@ -243,4 +243,27 @@ namespace ClientTK16L.Tests
             }
         }
     }
+
+    public class TraceTests
+    {
+        [Fact]
+        public void TraceLinesGoToTheFileListener()
+        {
+            string fileName = Path.Combine(Path.GetTempPath(), "CoreTests_trace_" + Guid.NewGuid().ToString("N") + ".txt");
+            BelrilixTrace.AddFileListener(fileName);
+            try
+            {
+                BelrilixDiagnose.WriteWarning("Проверка трассировки {0}", 42);
+                BelrilixTrace.Flush();
+            }
+            finally
+            {
+                BelrilixTrace.RemoveFileListener();
+            }
+
+            using (var stream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (var reader = new StreamReader(stream, Encoding.UTF8))
+                Assert.Contains("Проверка трассировки 42", reader.ReadToEnd());
+        }
+    }
 }

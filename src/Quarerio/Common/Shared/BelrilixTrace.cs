@@ -50,7 +50,7 @@ namespace Quarerio.Common.Shared
         /// <summary>
         /// Длительность сообщения в мсек
         /// </summary>
-        private static Public.Stopwatch _duration = new Public.Stopwatch();
+        private static Quarerio.Public.Stopwatch _duration = new Quarerio.Public.Stopwatch();
 
         /// <summary>
         /// Добавление файлового слушатели трейса с именем по умолчанию
