@@ -12,21 +12,15 @@ namespace Quarerio.Common.Shared
         private bool _owned;
 
         /// <summary>
-        /// Создаёт мьютекс. Возвращает false, если мьютекс с таким именем уже существует: тогда
-        /// его нужно открыть через OpenMutex.
+        /// Создаёт мьютекс. Возвращает false, если мьютекс с таким именем уже существует; как и
+        /// в Win32, объект тогда всё равно ссылается на этот мьютекс, а OpenMutex его подтверждает.
         /// </summary>
         public bool CreateMutex(string name, bool initiallyOwned)
         {
             bool createdNew;
-            Mutex mutex = new Mutex(initiallyOwned, GetName(name), out createdNew);
-            if (!createdNew)
-            {
-                mutex.Close();
-                return false;
-            }
-            _mutex = mutex;
-            _owned = initiallyOwned;
-            return true;
+            _mutex = new Mutex(initiallyOwned, GetName(name), out createdNew);
+            _owned = initiallyOwned && createdNew;
+            return createdNew;
         }
 
         /// <summary>
@@ -34,7 +28,8 @@ namespace Quarerio.Common.Shared
         /// </summary>
         public void OpenMutex(string name, bool initiallyOwned)
         {
-            _mutex = Mutex.OpenExisting(GetName(name));
+            if (_mutex == null)
+                _mutex = Mutex.OpenExisting(GetName(name));
             if (initiallyOwned)
                 WaitOne(Timeout.Infinite);
         }
