@@ -5,6 +5,7 @@ using Quarerio.Common.Shared;
 using Quarerio.Public;
 using Quarerio.Public.Exceptions;
 using ConfigTK16L;
+using static Quarerio.Common.Shared.API;
 using Quarerio.TK16L.Kernel;
 
 namespace ClientTK16L
