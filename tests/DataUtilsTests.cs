@@ -84,6 +84,14 @@ namespace ClientTK16L.Tests
             Assert.Equal(8, offset);
         }
 
+        // Period lists show enum values by their Settings text ("Период 00:00-00:30")
+        [Fact]
+        public void EnumToStrUsesSettingsText()
+        {
+            Assert.Equal("00:30", ClientTK16L.Modules.PLC.HalfHour.HalfHour2.EnumToStr());
+            Assert.Equal("None", StringSplitOptions.None.EnumToStr());
+        }
+
         [Fact]
         public void DateTime2000NullReadsBackAsNull()
         {

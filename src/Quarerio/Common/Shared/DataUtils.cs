@@ -489,7 +489,7 @@ namespace Quarerio.Common.Shared
         /// <summary>
         /// Перечисление из size байт (1, 2, 4 или 8), порядок байт по умолчанию
         /// </summary>
-        public static bool DataToEnum<T>(this byte[] data, ref int offset, int size, out T value) where T : struct
+        public static bool DataToEnum<T>(this byte[] data, ref int offset, int size, out T value)
         {
             ulong v;
             bool result = DataToUInt(data, ref offset, size, DefaultFirstHigh, out v);
@@ -1092,11 +1092,14 @@ namespace Quarerio.Common.Shared
         }
 
         /// <summary>
-        /// Имя значения перечисления
+        /// Текст атрибута Settings значения перечисления, без него - имя значения
         /// </summary>
         public static string EnumToStr(this Enum value)
         {
-            return value == null ? "null" : value.ToString();
+            if (value == null)
+                return "null";
+            string text = SettingsAttribute.EnumToStr(value);
+            return text.Length > 0 ? text : value.ToString();
         }
 
         /// <summary>
