@@ -1045,7 +1045,7 @@ namespace Quarerio.Energy.TkClient
             return TkManager.SendCommand(task, ModuleType);
         }
 
-        public Boolean ReadTariffStore(String pointID, Boolean compress, UInt16 maxCount, MeterParams[] meterList)
+        public Boolean ReadTariffStore(String pointID, Boolean compress, UInt16 maxCount, Quarerio.Energy.PLC.DM.Protocol.MeterParams[] meterList)
         {
             var task = new TkClientTask
             {

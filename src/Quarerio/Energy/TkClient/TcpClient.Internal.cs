@@ -12,7 +12,7 @@ namespace Quarerio.Energy.TkClient
     /// <summary>
     /// Класс исключений для компонента TcpClient16L
     /// </summary>
-    [Common.Shared.ExcludeObfuscation]
+    [Quarerio.Common.Shared.ExcludeObfuscation]
     public class TK16lClientException : TMy_Exception
     {
         /// <summary>
@@ -21,6 +21,16 @@ namespace Quarerio.Energy.TkClient
         /// <param name="msg">Текст исключения</param>
         public TK16lClientException(string msg)
             : base(msg, ExceptionClass.TK16lClient, 0)
+        {
+        }
+
+        /// <summary>
+        /// Создать исключение - конструктор
+        /// </summary>
+        /// <param name="msg">Текст исключения</param>
+        /// <param name="ExcCode">Код исключения</param>
+        public TK16lClientException(string msg, enum_ClientExceptionCodes ExcCode)
+            : this(msg, ExcCode, null)
         {
         }
 
