@@ -2132,7 +2132,7 @@ namespace Quarerio.Energy.TkClient
         {
             unit.DataID = enum_InternalTaskType.GetModuleDesc;
             unit.ProcessErrCode = task.ErrCode;
-            if (unit.ProcessErrCode != ErrorCode.OK) return true;
+            if (unit.ProcessErrCode != ErrorCode.OK && unit.ProcessErrCode != ErrorCode.ModuleDescriptionFileNotExist) return true;
             if (task.TaskExc != null)
             {
                 unit.ProccessExc = task.TaskExc;

@@ -273,9 +273,10 @@ namespace Quarerio.Energy.TkClient
         {
             _terminate = true;
             _wake.Set();
+            // закрытое соединение прерывает ожидание ответа в потоке менеджера
+            DropConnection();
             if (Thread.CurrentThread != _thread)
                 _thread.Join((int)Math.Min(_timeout + 1000, int.MaxValue));
-            DropConnection();
             lock (_modules)
             {
                 _modules.Clear();
