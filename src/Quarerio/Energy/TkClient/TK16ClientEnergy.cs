@@ -1045,7 +1045,7 @@ namespace Quarerio.Energy.TkClient
             return TkManager.SendCommand(task, ModuleType);
         }
 
-        public Boolean ReadTariffStore(String pointID, Boolean compress, UInt16 maxCount, MeterParams[] meterList)
+        public Boolean ReadTariffStore(String pointID, Boolean compress, UInt16 maxCount, Quarerio.Energy.PLC.DM.Protocol.MeterParams[] meterList)
         {
             var task = new TkClientTask
             {
@@ -2132,7 +2132,7 @@ namespace Quarerio.Energy.TkClient
         {
             unit.DataID = enum_InternalTaskType.GetModuleDesc;
             unit.ProcessErrCode = task.ErrCode;
-            if (unit.ProcessErrCode != ErrorCode.OK) return true;
+            if (unit.ProcessErrCode != ErrorCode.OK && unit.ProcessErrCode != ErrorCode.ModuleDescriptionFileNotExist) return true;
             if (task.TaskExc != null)
             {
                 unit.ProccessExc = task.TaskExc;
