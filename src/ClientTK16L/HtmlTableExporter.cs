@@ -8,7 +8,7 @@ using Quarerio.Common;
 using Quarerio.Common.Shared;
 using Quarerio.Energy.PLC.DM;
 
-using MeterCommon = Quarerio.Energy.Common.Manage_Energy_Meter.Common;
+using MeterCommon = Quarerio.Energy.Common.Manage_Energy_Meter;
 
 namespace ClientTK16L
 {

@@ -895,7 +895,7 @@ namespace DataCollect.Public
                 // are read at the same index as DayFlags.
                 for (int j = 0; j < channelsValueList[i].DayFlags.Length; j++)
                 {
-                    if (channelsValueList[i].DayFlags[j] != ValueFlag.NoMeasure && channelsValueList[i].DayFlags[j] != ValueFlag.NotRecordedValue)
+                    if (channelsValueList[i].DayFlags[j] != ValueFlag.None && channelsValueList[i].DayFlags[j] != ValueFlag.NotRecordedValue)
                         sb.AppendFormat(
                             "{0:00}:{1:00}={2}({3});", ts.Hours, ts.Minutes,
                             channelsValueList[i].DayValuesDouble[j], channelsValueList[i].DayFlags[j]);

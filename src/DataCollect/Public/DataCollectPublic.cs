@@ -55,7 +55,7 @@ namespace DataCollect.Public
         /// As a struct, a default entry has null Info and Params, so readers must allow for null.
         /// </summary>
         public DateTime DateTime;
-        public EventJournalType EventType;
+        public Quarerio.TK_16L.Kernel.EventJournalType EventType;
         public string Info;
         public string[] Params;
     }

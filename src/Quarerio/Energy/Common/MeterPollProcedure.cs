@@ -36,7 +36,7 @@ namespace Quarerio.Energy.Common
 
         private Energy_Meter_Parameter_MeterDateTimeNow MeterDateTime = null;
 
-        private Energy_Meter_Capabilities MeterCapabilities = null;
+        private Energy_Meter_Capabilities MeterCapabilities;
 
         private static Boolean _fskDstMeter = false;
 

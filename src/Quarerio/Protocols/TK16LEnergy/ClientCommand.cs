@@ -108,7 +108,7 @@ namespace Quarerio.Protocols.TK16LEnergy
         /// <returns></returns>
         public byte[] CommandReadLinkStateHistory(string serialNumber, DateTime? startDT, DateTime? endDT, ushort maxBlocks) {
           int offsetBuf = 0;
-          DataUtils.UInt16ToData((ushort)AccountCommand.ReadLinkStateHistory, ref _buffer, ref offsetBuf, false);
+          DataUtils.UInt16ToData((ushort)AccountCommand.ReadJournal, ref _buffer, ref offsetBuf, false);
           Common.WideStringToData(serialNumber, ref _buffer, ref offsetBuf);
           DataUtils.DateTime1900ToData(startDT, ref _buffer, ref offsetBuf);
           DataUtils.DateTime1900ToData(endDT, ref _buffer, ref offsetBuf);
@@ -311,7 +311,7 @@ namespace Quarerio.Protocols.TK16LEnergy
         public byte[] CommandReadProfileNMinute(string serialNumber, DateTime? startDT, DateTime? endDT,  
           ushort period, ushort channelMask){
           int offsetBuf = 0;
-          DataUtils.UInt16ToData((ushort)AccountCommand.ReadProfileNMinute, ref _buffer, ref offsetBuf, false);
+          DataUtils.UInt16ToData((ushort)AccountCommand.ReadProfile, ref _buffer, ref offsetBuf, false);
           Common.WideStringToData(serialNumber, ref _buffer, ref offsetBuf);
           // Here the period goes before the dates, unlike chr 9 where no period is sent. Moving it
           // would shift every later field the receiver reads.
@@ -809,7 +809,7 @@ namespace Quarerio.Protocols.TK16LEnergy
         public byte[] CommandStartReadQuaility(string serialNumber, ushort Period_sec) {
           // chr 17 overload: the period in seconds replaces the stop flag.
           int offsetBuf = 0;
-          DataUtils.UInt16ToData((ushort)AccountCommand.StartReadQuality, ref _buffer, ref offsetBuf, false);
+          DataUtils.UInt16ToData((ushort)AccountCommand.ReadQuality2, ref _buffer, ref offsetBuf, false);
           Common.WideStringToData(serialNumber, ref _buffer, ref offsetBuf);
           DataUtils.UInt16ToData(Period_sec, ref _buffer, ref offsetBuf);
           byte[] buf = DataUtils.GetData(_buffer, 0, offsetBuf);
@@ -1281,7 +1281,7 @@ namespace Quarerio.Protocols.TK16LEnergy
         }
 
         /// <summary>
-        /// Декодирует AccountCommandAnswer.SendConsumerPower (Чтение состояния управления потребителей)
+        /// Декодирует AccountCommandAnswer.ReadConsumerPower (Чтение состояния управления потребителей)
         /// </summary>
         /// <param name="cmnd"></param>
         /// <param name="overflow"></param>
@@ -1299,7 +1299,7 @@ namespace Quarerio.Protocols.TK16LEnergy
           ushort codeComand = 0;
           // проверка команды
           if (!DataUtils.DataToUInt16(cmnd, ref offsetBuf, false, out codeComand) ||
-              codeComand != (ushort)AccountCommandAnswer.SendConsumerPower)
+              codeComand != (ushort)AccountCommandAnswer.ReadConsumerPower)
             return false;
           // The flag is read before unpacking. When it is set, DecompressCommand gets cmnd and
           // offsetBuf by ref, and every later read works on what it leaves there.
@@ -1308,7 +1308,7 @@ namespace Quarerio.Protocols.TK16LEnergy
           if(!DataUtils.DataToBool(cmnd, ref offsetBuf, out compress))
             return false;
           // Распаковать массив
-          if (compress && !Common.DecompressCommand(ref cmnd, ref offsetBuf))
+          if (compress && !Common.DecompressCommand(ref cmnd, ref offsetBuf, false))
             return false;
           // Получить переполнение
           if (!DataUtils.DataToBool(cmnd, ref offsetBuf, out overflow))
@@ -1338,14 +1338,14 @@ namespace Quarerio.Protocols.TK16LEnergy
           // Unlike the read requests, this one has no compress flag: the store is written straight
           // after the code.
           int offsetBuf = 0;
-          DataUtils.UInt16ToData((ushort)AccountCommand.SendMeterDirectCommands, ref _buffer, ref offsetBuf, false);
-          Quarerio.Energy.PLC.IO.CommandStore.CommandsStoreToData(commands, ref _buffer, ref offsetBuf);
+          DataUtils.UInt16ToData((ushort)AccountCommand.AddMeterDirectCommands, ref _buffer, ref offsetBuf, false);
+          Quarerio.Energy.PLC.IO.CommandStore.CommandsStoreToData(commands, ref _buffer, ref offsetBuf, false);
           // выделяем для отправки только действительные данные
           return DataUtils.GetData(_buffer, 0, offsetBuf);
         }
 
         /// <summary>
-        /// Декодирует AccountCommandAnswer.ExecutedMeterDirectCommands (Echo команды)
+        /// Декодирует AccountCommandAnswer.AddMeterDirectCommands (Echo команды)
         /// </summary>
         /// <param name="cmnd"></param>
         /// <param name="commandResult"></param>
@@ -1359,7 +1359,7 @@ namespace Quarerio.Protocols.TK16LEnergy
           ushort codeComand = 0;
           // проверка команды
           if (!DataUtils.DataToUInt16(cmnd, ref offsetBuf, false, out codeComand) ||
-              codeComand != (ushort) AccountCommandAnswer.ExecutedMeterDirectCommands)
+              codeComand != (ushort) AccountCommandAnswer.AddMeterDirectCommands)
             return false;
           byte result = 0;
           // код выолнения
@@ -1379,7 +1379,7 @@ namespace Quarerio.Protocols.TK16LEnergy
         public byte[] CommandReadTariffStore(bool compress, ushort maxCount, Quarerio.Energy.PLC.DM.Protocol.MeterParams[] meterList){
           int offsetBuf = 0;
           // код комады
-          DataUtils.UInt16ToData((ushort)AccountCommand.GetTariffStore, ref _buffer, ref offsetBuf, false);
+          DataUtils.UInt16ToData((ushort)AccountCommand.ReadTariffStore, ref _buffer, ref offsetBuf, false);
           // compress flag
           DataUtils.BoolToData(compress, ref _buffer, ref offsetBuf);
           // Same layout as chr 20, minus the per-meter command ID list: ID, start and end only.
@@ -1406,7 +1406,7 @@ namespace Quarerio.Protocols.TK16LEnergy
         }
 
         /// <summary>
-        /// Декодирует AccountCommandAnswer.SendTariffStore (Чтение тарифных сеток)
+        /// Декодирует AccountCommandAnswer.ReadTariffStore (Чтение тарифных сеток)
         /// </summary>
         /// <param name="cmnd"></param>
         /// <param name="overflow"></param>
@@ -1422,14 +1422,14 @@ namespace Quarerio.Protocols.TK16LEnergy
           ushort codeComand = 0;
           // проверка команды
           if (!DataUtils.DataToUInt16(cmnd, ref offsetBuf, false, out codeComand) ||
-              codeComand != (ushort)AccountCommandAnswer.SendTariffStore)
+              codeComand != (ushort)AccountCommandAnswer.ReadTariffStore)
             return false;
           bool compress = false;
           // Получить компрессор
           if (!DataUtils.DataToBool(cmnd, ref offsetBuf, out compress))
             return false;
           // Распаковать массив
-          if (compress  && !Common.DecompressCommand(ref cmnd, ref offsetBuf))
+          if (compress  && !Common.DecompressCommand(ref cmnd, ref offsetBuf, false))
             return false;
           // Получить переполнение
           if (!DataUtils.DataToBool(cmnd, ref offsetBuf, out overflow))
@@ -1461,7 +1461,7 @@ namespace Quarerio.Protocols.TK16LEnergy
         {
           int offsetBuf = 0;
           // код комады
-          DataUtils.UInt16ToData((ushort)AccountCommand.GetMeterDirectCommands, ref _buffer, ref offsetBuf, false);
+          DataUtils.UInt16ToData((ushort)AccountCommand.ReadDirectCommandStore, ref _buffer, ref offsetBuf, false);
           // compress flag
           DataUtils.BoolToData(compress, ref _buffer, ref offsetBuf);
           // Same frame as chr 20: plain code and flag, then a compressible block of maxCount,
@@ -1496,7 +1496,7 @@ namespace Quarerio.Protocols.TK16LEnergy
         }
 
         /// <summary>
-        /// Декодирует AccountCommandAnswer.SendMeterDirectCommands (Декодирование ответа)
+        /// Декодирует AccountCommandAnswer.ReadCommandStore (Декодирование ответа)
         /// </summary>
         /// <param name="cmnd"></param>
         /// <param name="overflow"></param>
@@ -1512,14 +1512,14 @@ namespace Quarerio.Protocols.TK16LEnergy
           ushort codeComand = 0;
           // проверка команды
           if (!DataUtils.DataToUInt16(cmnd, ref offsetBuf, false, out codeComand) ||
-              codeComand != (ushort)AccountCommandAnswer.SendMeterDirectCommands)
+              codeComand != (ushort)AccountCommandAnswer.ReadCommandStore)
             return false;
           bool compress = false;
           // Получить компрессор
           if (!DataUtils.DataToBool(cmnd, ref offsetBuf, out compress))
             return false;
           // Распаковать массив
-          if (compress && !Common.DecompressCommand(ref cmnd, ref offsetBuf))
+          if (compress && !Common.DecompressCommand(ref cmnd, ref offsetBuf, false))
             return false;
           // Получить переполнение
           if (!DataUtils.DataToBool(cmnd, ref offsetBuf, out overflow))
@@ -1548,7 +1548,7 @@ namespace Quarerio.Protocols.TK16LEnergy
           // No compress flag here; the store follows the code directly.
           int offsetBuf = 0;
           DataUtils.UInt16ToData((ushort)AccountCommand.AddPowerCommands, ref _buffer, ref offsetBuf, false);
-          Quarerio.Energy.PLC.IO.ConsumerPower.ConsumerPowerToData(commands, ref _buffer, ref offsetBuf);
+          Quarerio.Energy.PLC.IO.ConsumerPower.ConsumerPowerToData(commands, ref _buffer, ref offsetBuf, false);
           // выделяем для отправки только действительные данные
           return DataUtils.GetData(_buffer, 0, offsetBuf);
         }
@@ -1618,7 +1618,7 @@ namespace Quarerio.Protocols.TK16LEnergy
           ushort codeComand = 0;
           // проверка команды
           if (!DataUtils.DataToUInt16(cmnd, ref offsetBuf, false, out codeComand) ||
-              codeComand != (ushort)AccountCommandAnswer.PollMeterNow)
+              codeComand != (ushort)AccountCommandAnswer.PollMeterNowCommand)
             return false;
           byte result = 0;
           // код выолнения

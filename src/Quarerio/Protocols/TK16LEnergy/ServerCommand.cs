@@ -100,7 +100,7 @@ namespace Quarerio.Protocols.TK16LEnergy
             // error answers are a single byte.
             DataUtils.ByteToData((byte)resultCode, ref _buffer, ref offset);
 
-            if (resultCode == ResultCode.Ok)
+            if (resultCode == ResultCode.OK)
             {
                 byte count = 0;
 
@@ -177,7 +177,7 @@ namespace Quarerio.Protocols.TK16LEnergy
             Common.WideStringToData(serialNumber, ref _buffer, ref offset, 1);
             DataUtils.ByteToData((byte)resultCode, ref _buffer, ref offset);
 
-            if (resultCode == ResultCode.Ok)
+            if (resultCode == ResultCode.OK)
             {
                 // Remember where the "more data" flag goes, so it can be set to true later if the
                 // journal does not fit in one answer.
@@ -350,7 +350,7 @@ namespace Quarerio.Protocols.TK16LEnergy
 
             DataUtils.ByteToData((byte)resultCode, ref _buffer, ref offset);
 
-            if (resultCode == ResultCode.Ok)
+            if (resultCode == ResultCode.OK)
             {
                 // The time is sent only with an Ok result. Error answers end after the result
                 // byte.
@@ -391,7 +391,7 @@ namespace Quarerio.Protocols.TK16LEnergy
 
             DataUtils.ByteToData((byte)resultCode, ref _buffer, ref offset);
 
-            if (resultCode == ResultCode.Ok)
+            if (resultCode == ResultCode.OK)
             {
                 // The controller time comes before the meter time. Clients read them in this
                 // order.
@@ -516,7 +516,7 @@ namespace Quarerio.Protocols.TK16LEnergy
 
             DataUtils.ByteToData((byte)resultCode, ref _buffer, ref offset);
 
-            if (resultCode == ResultCode.Ok)
+            if (resultCode == ResultCode.OK)
             {
                 DataUtils.DateTime1900ToData(refreshDT, ref _buffer, ref offset, false);
                 DataUtils.DateTime1900ToData(startDT, ref _buffer, ref offset, false);
@@ -673,7 +673,7 @@ namespace Quarerio.Protocols.TK16LEnergy
 
             DataUtils.ByteToData((byte)resultCode, ref _buffer, ref offset);
 
-            if (resultCode == ResultCode.Ok)
+            if (resultCode == ResultCode.OK)
             {
                 DataUtils.DateTime1900ToData(refreshDT, ref _buffer, ref offset, false);
 
@@ -788,7 +788,7 @@ namespace Quarerio.Protocols.TK16LEnergy
 
             DataUtils.ByteToData((byte)resultCode, ref _buffer, ref offset);
 
-            if (resultCode == ResultCode.Ok)
+            if (resultCode == ResultCode.OK)
             {
                 DataUtils.DateTime1900ToData(refreshDT, ref _buffer, ref offset, false);
 
@@ -965,7 +965,7 @@ namespace Quarerio.Protocols.TK16LEnergy
 
             DataUtils.ByteToData((byte)resultCode, ref _buffer, ref offset);
 
-            if (resultCode == ResultCode.Ok)
+            if (resultCode == ResultCode.OK)
             {
                 DataUtils.DateTime1900ToData(refreshDT, ref _buffer, ref offset, false);
                 DataUtils.DateTime1900ToData(startDT, ref _buffer, ref offset, false);
@@ -1127,7 +1127,7 @@ namespace Quarerio.Protocols.TK16LEnergy
 
             DataUtils.ByteToData((byte)resultCode, ref _buffer, ref offset);
 
-            if (resultCode == ResultCode.Ok)
+            if (resultCode == ResultCode.OK)
             {
                 DataUtils.DateTime1900ToData(startDT, ref _buffer, ref offset, false);
                 DataUtils.DateTime1900ToData(endDT, ref _buffer, ref offset, false);
@@ -1236,7 +1236,7 @@ namespace Quarerio.Protocols.TK16LEnergy
 
             DataUtils.ByteToData((byte)resultCode, ref _buffer, ref offset);
 
-            if (resultCode == ResultCode.Ok)
+            if (resultCode == ResultCode.OK)
             {
                 byte count = 0;
 
@@ -1333,7 +1333,7 @@ namespace Quarerio.Protocols.TK16LEnergy
 
             DataUtils.ByteToData((byte)resultCode, ref _buffer, ref offset);
 
-            if (resultCode == ResultCode.Ok)
+            if (resultCode == ResultCode.OK)
             {
                 // The TI event answer has no serial number or refresh time, so the flag sits right
                 // after the result byte.
@@ -1540,7 +1540,7 @@ namespace Quarerio.Protocols.TK16LEnergy
                 return false;
             }
             // должна быть команда ClientReadPower
-            if (cmndCode != (UInt16)AccountCommand.ClientReadPower)
+            if (cmndCode != (UInt16)AccountCommand.ReadConsumerPower)
             {
                 return false;
             }
@@ -1623,7 +1623,7 @@ namespace Quarerio.Protocols.TK16LEnergy
             int offset = 0;
 
             // код ответа команды ClientReadPower
-            DataUtils.UInt16ToData((UInt16)AccountCommandAnswer.ClientReadPower, ref _buffer, ref offset, false);
+            DataUtils.UInt16ToData((UInt16)AccountCommandAnswer.ReadConsumerPower, ref _buffer, ref offset, false);
 
             // признак упаковки пакета
             DataUtils.BoolToData(compress, ref _buffer, ref offset);
@@ -1680,7 +1680,7 @@ namespace Quarerio.Protocols.TK16LEnergy
                 return false;
             }
             // должна быть команда ClientAddPower
-            if (cmndCode != (UInt16)AccountCommand.ClientAddPower)
+            if (cmndCode != (UInt16)AccountCommand.AddPowerCommands)
             {
                 return false;
             }
@@ -1703,7 +1703,7 @@ namespace Quarerio.Protocols.TK16LEnergy
             int offset = 0;
 
             // код ответа команды AddConsumerPower 
-            DataUtils.UInt16ToData((UInt16)AccountCommandAnswer.ClientAddPower, ref _buffer, ref offset, false);
+            DataUtils.UInt16ToData((UInt16)AccountCommandAnswer.AddPowerCommands, ref _buffer, ref offset, false);
 
             // результат запроса
             DataUtils.ByteToData((byte)commandResult, ref _buffer, ref offset);
@@ -1734,7 +1734,7 @@ namespace Quarerio.Protocols.TK16LEnergy
             {
                 return false;
             }
-            if (cmndCode != (UInt16)AccountCommand.ClientReadTariff)
+            if (cmndCode != (UInt16)AccountCommand.ReadTariffStore)
             {
                 return false;
             }
@@ -1795,7 +1795,7 @@ namespace Quarerio.Protocols.TK16LEnergy
             int offset = 0;
 
             // код ответа команды ReadConsumerTariff 
-            DataUtils.UInt16ToData((UInt16)AccountCommandAnswer.ClientReadTariff, ref _buffer, ref offset, false);
+            DataUtils.UInt16ToData((UInt16)AccountCommandAnswer.ReadTariffStore, ref _buffer, ref offset, false);
 
             // признак упаковки пакета
             DataUtils.BoolToData(compress, ref _buffer, ref offset);
@@ -1844,7 +1844,7 @@ namespace Quarerio.Protocols.TK16LEnergy
                 return false;
             }
             // должна быть команда ClientReadDirectCommands
-            if (cmndCode != (UInt16)AccountCommand.ClientReadDirectCommands)
+            if (cmndCode != (UInt16)AccountCommand.ReadDirectCommandStore)
             {
                 return false;
             }
@@ -1925,7 +1925,7 @@ namespace Quarerio.Protocols.TK16LEnergy
             int offset = 0;
 
             // код ответа команды ClientReadDirectCommands
-            DataUtils.UInt16ToData((UInt16)AccountCommandAnswer.ClientReadDirectCommands, ref _buffer, ref offset, false);
+            DataUtils.UInt16ToData((UInt16)AccountCommandAnswer.ReadCommandStore, ref _buffer, ref offset, false);
 
             // признак упаковки пакета
             DataUtils.BoolToData(compress, ref _buffer, ref offset);
@@ -1977,7 +1977,7 @@ namespace Quarerio.Protocols.TK16LEnergy
                 return false;
             }
             // должна быть команда ClientAddDirectCommands
-            if (cmndCode != (UInt16)AccountCommand.ClientAddDirectCommands)
+            if (cmndCode != (UInt16)AccountCommand.AddMeterDirectCommands)
             {
                 return false;
             }
@@ -2001,7 +2001,7 @@ namespace Quarerio.Protocols.TK16LEnergy
             int offset = 0;
 
             // код ответа команды ClientAddDirectCommands
-            DataUtils.UInt16ToData((UInt16)AccountCommandAnswer.ClientAddDirectCommands, ref _buffer, ref offset, false);
+            DataUtils.UInt16ToData((UInt16)AccountCommandAnswer.AddMeterDirectCommands, ref _buffer, ref offset, false);
 
             // результат запроса
             DataUtils.ByteToData((byte)commandResult, ref _buffer, ref offset);
@@ -2024,7 +2024,7 @@ namespace Quarerio.Protocols.TK16LEnergy
             int offset = 0;
 
             // код ответа команды PollMeterNow
-            DataUtils.UInt16ToData((UInt16)AccountCommandAnswer.PollMeterNow, ref _buffer, ref offset, false);
+            DataUtils.UInt16ToData((UInt16)AccountCommandAnswer.PollMeterNowCommand, ref _buffer, ref offset, false);
 
             // результат опроса
             DataUtils.ByteToData((byte)commandResult, ref _buffer, ref offset);
@@ -2975,7 +2975,7 @@ namespace Quarerio.Protocols.TK16LEnergy
 
             // On success the result section is a single zero byte. On failure it holds a length,
             // the result code and the parameter string.
-            if (accountPointInitResult.OperationResult == ResultCode.Ok)
+            if (accountPointInitResult.OperationResult == InitResult.OK)
             {
                 DataUtils.ByteToData(0, ref data, ref offset);
             }
@@ -2997,7 +2997,7 @@ namespace Quarerio.Protocols.TK16LEnergy
             }
 
             // The status fields and dates follow only for a successful result.
-            if (accountPointInitResult.OperationResult == ResultCode.Ok)
+            if (accountPointInitResult.OperationResult == InitResult.OK)
             {
                 DataUtils.UInt32ToData((UInt32)accountPointInitResult.ParamsUpdatedSet, ref data, ref offset, false);
                 DataUtils.ByteToData((byte)accountPointInitResult.ActiveStatus, ref data, ref offset);

@@ -125,6 +125,10 @@ namespace Quarerio.Energy.PLC.ConsumerData {
     [ExcludeObfuscation()]
     public enum ETariffMonths {
         /// <summary>
+        /// Ни одного месяца
+        /// </summary>
+        None = 0,
+        /// <summary>
         /// Январь
         /// </summary>
         [Settings("Январь")]

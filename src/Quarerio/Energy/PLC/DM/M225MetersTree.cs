@@ -24,11 +24,11 @@ namespace Quarerio.Energy.PLC.DM  {
         /// Методы прицепления информации о счетчике к топологии.
         /// Применяются при считывании топологии М225
         /// </summary>
-        public static void SetMeterInfoBuffer( int m225Id, int mSerial, uint? decSerial, EPLCIIMeterType mType, int mParent, uint? decParent, EPlcMeterStatus mstatus, int readTimeout_ms, DateTime? lastReadDt, params Common.enum_Energy_Meter_ChannelType[] mChannels ) {
+        public static void SetMeterInfoBuffer( int m225Id, int mSerial, uint? decSerial, EPLCIIMeterType mType, int mParent, uint? decParent, EPlcMeterStatus mstatus, int readTimeout_ms, DateTime? lastReadDt, params Energy.Common.enum_Energy_Meter_ChannelType[] mChannels ) {
             // A params array can still be passed as an explicit null. It becomes an empty array so
             // that the List copy below gets a non-null source.
             if ( mChannels == null ) {
-                mChannels = new Common.enum_Energy_Meter_ChannelType[ 0 ];
+                mChannels = new Energy.Common.enum_Energy_Meter_ChannelType[ 0 ];
             }
 
             // Lock order is _m225ListBuffer before _m225List. PurgeBuffer nests them this way, so
@@ -45,7 +45,7 @@ namespace Quarerio.Energy.PLC.DM  {
                 int MetInfoKey = decSerial.HasValue ? ( int )decSerial : mSerial;
 
                 PlcTreeM225Meter meterInfo = new PlcTreeM225Meter() {
-                    Channels = new List<Common.enum_Energy_Meter_ChannelType>( mChannels ),
+                    Channels = new List<Energy.Common.enum_Energy_Meter_ChannelType>( mChannels ),
                     ParentId = mParent,
                     DecParentId = decParent,
                     mType = mType,
@@ -108,7 +108,7 @@ namespace Quarerio.Energy.PLC.DM  {
                         }
 
                         string channels = string.Empty;
-                        foreach ( Common.enum_Energy_Meter_ChannelType g in meter.Value.Channels ) {
+                        foreach ( Energy.Common.enum_Energy_Meter_ChannelType g in meter.Value.Channels ) {
                             channels += ( ( int )g ).ToString() + ";";
                         }
                         // This drops the trailing separator, so channels 1 and 4 give "1;4". An
@@ -225,12 +225,12 @@ namespace Quarerio.Energy.PLC.DM  {
                         string channels = meter.Attributes[ "ch" ].Value;
                         string [] chArr = channels.Split( new char[] { ';' } );
 
-                        List< Common.enum_Energy_Meter_ChannelType > chlist = new List<Common.enum_Energy_Meter_ChannelType>();
+                        List< Energy.Common.enum_Energy_Meter_ChannelType > chlist = new List<Energy.Common.enum_Energy_Meter_ChannelType>();
                         // "".Split gives one empty entry, and int.Parse would reject it. So an
                         // empty "ch" means no channels.
                         if ( !string.IsNullOrEmpty( channels ) ) {
                             foreach ( string ch in chArr ) {
-                                chlist.Add( ( Common.enum_Energy_Meter_ChannelType )int.Parse( ch ) );
+                                chlist.Add( ( Energy.Common.enum_Energy_Meter_ChannelType )int.Parse( ch ) );
                             }
                         }
 

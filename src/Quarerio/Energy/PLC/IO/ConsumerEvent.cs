@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Quarerio.Public;
 
 using Quarerio.Common.Shared;
-using Quarerio.Common.Public;
 
 using Quarerio.Energy.Common;
 using Quarerio.Energy.PLC.ConsumerData;

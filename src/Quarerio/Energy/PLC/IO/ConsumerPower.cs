@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Quarerio.Public;
 
 using Quarerio.Common.Shared;
-using Quarerio.Common.Public;
 
 using Quarerio.Energy.PLC.ConsumerData;
 
@@ -440,11 +439,11 @@ namespace Quarerio.Energy.PLC.IO
             int code = 0;
             if (!DataUtils.DataToInt32(data, ref offset, firstHigh, out code))
                 return false;
-            if (code == (int)EConsumerPowerManagementCmdType.SetPowerLimit)
+            if (code == (int)EConsumerPowerManagementCommandType.SetPowerLimit)
                 value = new ConsumerPowerManagementCommandSetPowerLimit();
-            else if (code == (int)EConsumerPowerManagementCmdType.SetEnergyMonthLimit)
+            else if (code == (int)EConsumerPowerManagementCommandType.SetEnergyMonthLimit)
                 value = new ConsumerPowerManagementCommandSetEnergyMonthLimit();
-            else if (code == (int)EConsumerPowerManagementCmdType.SetReleMode)
+            else if (code == (int)EConsumerPowerManagementCommandType.SetReleMode)
                 value = new ConsumerPowerManagementCommandSetReleMode();
             ConsumerMeterCommand command = value;
             if (!Common.DataToCommand(data, ref offset, firstHigh, ref command))

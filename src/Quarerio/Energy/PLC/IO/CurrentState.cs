@@ -175,7 +175,7 @@ namespace Quarerio.Energy.PLC.IO
         /// <summary>
         /// The layout is a 2-byte length, then the serial, read time and error code. The power
         /// state, clock offset, tariffs, quality values and remaining fields follow only when the
-        /// error code is NoError. A null value writes just a zero length.
+        /// error code is OK. A null value writes just a zero length.
         /// </summary>
         public static void MeterCurrentStateToData(ConsumerMeterCurrentState value, ref byte[] data, ref int offset, bool firstHigh)
         {
@@ -190,7 +190,7 @@ namespace Quarerio.Energy.PLC.IO
             DataUtils.DateTime2000ToData(value.LastReadDt, ref data, ref offset, firstHigh);
             DataUtils.Int32ToData((int)value.LastErrCode, ref data, ref offset, firstHigh);
 
-            if (value.LastErrCode == EPLCIIErrorCode.NoError)
+            if (value.LastErrCode == EPLCIIErrorCode.OK)
             {
                 PowerCurrentStateToData(value.PowerCurrState, ref data, ref offset, firstHigh);
 
@@ -238,7 +238,7 @@ namespace Quarerio.Energy.PLC.IO
                 return false;
             value.LastErrCode = (EPLCIIErrorCode)tempInt;
 
-            if (value.LastErrCode == EPLCIIErrorCode.NoError)
+            if (value.LastErrCode == EPLCIIErrorCode.OK)
             {
                 if (!DataToPowerCurrentState(data, ref offset, firstHigh, out value.PowerCurrState))
                     return false;
@@ -549,7 +549,7 @@ namespace Quarerio.Energy.PLC.IO
                 int tempInt = 0;
                 if (!DataUtils.DataToInt32(data, ref offset, firstHigh, out tempInt))
                     return false;
-                value[i].ParameterType = (ParamType)tempInt;
+                value[i].ParameterType = (Energy_Meter_Quality.ParamType)tempInt;
                 if (!DataUtils.DataToSingle(data, ref offset, firstHigh, out value[i].ParameterValue))
                     return false;
             }

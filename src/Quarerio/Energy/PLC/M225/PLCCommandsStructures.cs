@@ -5,7 +5,6 @@ using Quarerio.Common.Shared;
 using Quarerio.Energy.Common;
 using Quarerio.Energy.PLC.M225;
 using Quarerio.Energy.PLC.DM;
-using Quarerio.Energy.PLC.DM.Drums;
 using Quarerio.Energy.PLC.IO; 
 using Quarerio.Energy.PLC.PlcMeter;
 using Quarerio.Energy.PLC.PlcMeter.Commands;
@@ -95,6 +94,7 @@ namespace Quarerio.Energy.PLC.ConsumerData
     [ExcludeObfuscation]
     public enum ETariffDaysOfWeek
     {
+        None = 0,
         [Settings("Понедельник")]
         Monday = 0x1,
         [Settings("Вторник")]

@@ -609,9 +609,9 @@ namespace Quarerio.Energy.PLC.PlcMeter
                     {
                         PlcMeterCommandSetReleMode tcmd = cmd as PlcMeterCommandSetReleMode;
 
-                        if (tcmd.Mode == EReleMode.Auto || tcmd.Mode == EReleMode.PressButtonsEmulation)
+                        if (tcmd.Mode == EReleMode.ByLimits || tcmd.Mode == EReleMode.PressButtonsEmulation)
                         {
-                            // Auto and button emulation are sent as two relay-mode frames: 0
+                            // ByLimits and button emulation are sent as two relay-mode frames: 0
                             // first, then 0x5a.
                             outdata = new byte[] { (byte)EM203ParameterType.SetReleMode, 0 };
                             cmdpart2 = new byte[] { (byte)EM203ParameterType.SetReleMode, 0x5a };

@@ -3,7 +3,6 @@ using Quarerio.Common.Shared;
 using Quarerio.Energy.Common;
 using Quarerio.Energy.PLC.M225;
 using Quarerio.Energy.PLC.DM;
-using Quarerio.Energy.PLC.DM.Drums;
 using Quarerio.Energy.PLC.IO; 
 using Quarerio.Energy.PLC.PlcMeter;
 

@@ -8,7 +8,7 @@ namespace Quarerio.Energy.PLC.DM.Protocol
 {
     /// <summary>
     /// Builds request frames for the concentrator and parses its replies. Each request starts with
-    /// a CommandType byte, and each reply must start with the matching MRCommandType byte or the
+    /// a CommandClient byte, and each reply must start with the matching CommandServer byte or the
     /// decoder rejects it. Every method writes into the shared _buffer from offset zero, so one
     /// instance must not build two commands at the same time.
     /// </summary>
@@ -28,7 +28,7 @@ namespace Quarerio.Energy.PLC.DM.Protocol
         {
             int k = 0;
             var compressData = Common.CompressData(data, offset, count);
-            int compressLength = compressData.Length();
+            int compressLength = compressData.Length;
             // The length prefix counts compressed bytes, not the original count, so the receiver
             // knows how much to read before it checks the CRC.
             DataUtils.UInt16ToData((UInt16)compressLength, ref _buffer, ref k, _firstHigh);
@@ -73,7 +73,7 @@ namespace Quarerio.Energy.PLC.DM.Protocol
         public byte[] CommandReadMeterState(bool compress, MeterParams[] meterList)
         {
             int k = 0;
-            DataUtils.ByteToData((byte)CommandType.ReadMeterState, ref _buffer, ref k);
+            DataUtils.ByteToData((byte)CommandClient.ReadMeterState, ref _buffer, ref k);
             DataUtils.BoolToData(compress, ref _buffer, ref k);
             // Marks where the body starts. The type byte and compress flag stay uncompressed, so
             // the receiver can read the flag before it decompresses anything.
@@ -106,7 +106,7 @@ namespace Quarerio.Energy.PLC.DM.Protocol
             if (cmnd == null) { return false; }
             int k = 0;
             byte b; if (!DataUtils.DataToByte(cmnd, ref k, out b)) { return false; }
-            if (b != (byte)MRCommandType.ReadMeterState) { return false; }
+            if (b != (byte)CommandServer.ReadMeterState) { return false; }
             bool compress;
             if (!DataUtils.DataToBool(cmnd, ref k, out compress)) { return false; }
             // Compression applies only to what follows the flag. DecompressCommand replaces cmnd
@@ -130,7 +130,7 @@ namespace Quarerio.Energy.PLC.DM.Protocol
         public byte[] CommandReadConsumerPower(bool compress, UInt16 maxCount, MeterCommandParams[] meterList)
         {
             int k = 0;
-            DataUtils.ByteToData((byte)CommandType.ReadConsumerPower, ref _buffer, ref k);
+            DataUtils.ByteToData((byte)CommandClient.ReadConsumerPower, ref _buffer, ref k);
             DataUtils.BoolToData(compress, ref _buffer, ref k);
             int startIndex = k;
             // maxCount sits inside the compressed region, after startIndex.
@@ -144,7 +144,7 @@ namespace Quarerio.Energy.PLC.DM.Protocol
                 DataUtils.DateTime2000ToData(meterList[i].EndDT, ref _buffer, ref k, _firstHigh);
                 // The nested count and its loop use the same UInt16 value, so the per-meter count
                 // always matches the IDs written.
-                UInt16 commandCount = (UInt16)(meterList[i].CommandIDList.Length());
+                UInt16 commandCount = (UInt16)(meterList[i].CommandIDList.Length);
                 DataUtils.UInt16ToData(commandCount, ref _buffer, ref k, _firstHigh);
                 for (int j = 0; j < commandCount; j++)
                 {
@@ -167,7 +167,7 @@ namespace Quarerio.Energy.PLC.DM.Protocol
             if (cmnd == null) { return false; }
             int k = 0;
             byte b; if (!DataUtils.DataToByte(cmnd, ref k, out b)) { return false; }
-            if (b != (byte)MRCommandType.ReadConsumerPower) { return false; }
+            if (b != (byte)CommandServer.ReadConsumerPower) { return false; }
             bool compress;
             if (!DataUtils.DataToBool(cmnd, ref k, out compress)) { return false; }
             if (compress && !Common.DecompressCommand(ref cmnd, ref k, _firstHigh)) { return false; }
@@ -190,7 +190,7 @@ namespace Quarerio.Energy.PLC.DM.Protocol
         public byte[] CommandAddCommands(ConsumerPowerManagementStore commands)
         {
             int k = 0;
-            DataUtils.ByteToData((byte)CommandType.AddCommand, ref _buffer, ref k);
+            DataUtils.ByteToData((byte)CommandClient.AddCommands, ref _buffer, ref k);
             ConsumerPower.ConsumerPowerToData(commands, ref _buffer, ref k, _firstHigh);
 
             return DataUtils.GetData(_buffer, 0, k);
@@ -206,7 +206,7 @@ namespace Quarerio.Energy.PLC.DM.Protocol
             if (cmnd == null) { return false; }
             int k = 0;
             byte b; if (!DataUtils.DataToByte(cmnd, ref k, out b)) { return false; }
-            if (b != (byte)MRCommandType.AddCommand) { return false; }
+            if (b != (byte)CommandServer.AddCommands) { return false; }
             byte res; if (!DataUtils.DataToByte(cmnd, ref k, out res)) { return false; }
             commandResult = (CommandResult)res;
             return true;
@@ -219,7 +219,7 @@ namespace Quarerio.Energy.PLC.DM.Protocol
         public byte[] CommandReadDrums(bool compress, UInt16 maxCount, MeterParams[] meterList)
         {
             int k = 0;
-            DataUtils.ByteToData((byte)CommandType.ReadDrums, ref _buffer, ref k);
+            DataUtils.ByteToData((byte)CommandClient.ReadDrums, ref _buffer, ref k);
             DataUtils.BoolToData(compress, ref _buffer, ref k);
             int startIndex = k;
             DataUtils.UInt16ToData(maxCount, ref _buffer, ref k, _firstHigh);
@@ -243,7 +243,7 @@ namespace Quarerio.Energy.PLC.DM.Protocol
             if (cmnd == null) { return false; }
             int k = 0;
             byte b; if (!DataUtils.DataToByte(cmnd, ref k, out b)) { return false; }
-            if (b != (byte)MRCommandType.ReadDrums) { return false; }
+            if (b != (byte)CommandServer.ReadDrums) { return false; }
             bool compress;
             if (!DataUtils.DataToBool(cmnd, ref k, out compress)) { return false; }
             if (compress && !Common.DecompressCommand(ref cmnd, ref k, _firstHigh)) { return false; }
@@ -265,7 +265,7 @@ namespace Quarerio.Energy.PLC.DM.Protocol
         public byte[] CommandReadAllDrums(bool compress, UInt16 maxCount, MeterParams[] meterList)
         {
             int k = 0;
-            DataUtils.ByteToData((byte)CommandType.ReadAllDrums, ref _buffer, ref k);
+            DataUtils.ByteToData((byte)CommandClient.ReadAllDrums, ref _buffer, ref k);
             DataUtils.BoolToData(compress, ref _buffer, ref k);
             int startIndex = k;
             DataUtils.UInt16ToData(maxCount, ref _buffer, ref k, _firstHigh);
@@ -289,7 +289,7 @@ namespace Quarerio.Energy.PLC.DM.Protocol
             if (cmnd == null) { return false; }
             int k = 0;
             byte b; if (!DataUtils.DataToByte(cmnd, ref k, out b)) { return false; }
-            if (b != (byte)MRCommandType.ReadAllDrums) { return false; }
+            if (b != (byte)CommandServer.ReadAllDrums) { return false; }
             bool compress;
             if (!DataUtils.DataToBool(cmnd, ref k, out compress)) { return false; }
             if (compress && !Common.DecompressCommand(ref cmnd, ref k, _firstHigh)) { return false; }
@@ -310,7 +310,7 @@ namespace Quarerio.Energy.PLC.DM.Protocol
         public byte[] CommandCheckConfigHash(byte[] hash)
         {
             int k = 0;
-            DataUtils.ByteToData((byte)CommandType.CheckConfigHash, ref _buffer, ref k);
+            DataUtils.ByteToData((byte)CommandClient.CheckConfigHash, ref _buffer, ref k);
             // The length goes on the wire as UInt16, and exactly that many bytes are copied, so
             // the prefix and the payload agree.
             UInt16 size = (UInt16)hash.Length;
@@ -329,7 +329,7 @@ namespace Quarerio.Energy.PLC.DM.Protocol
             if (cmnd == null) { return false; }
             int k = 0;
             byte b; if (!DataUtils.DataToByte(cmnd, ref k, out b)) { return false; }
-            if (b != (byte)MRCommandType.CheckConfigHash) { return false; }
+            if (b != (byte)CommandServer.CheckConfigHash) { return false; }
             if (!DataUtils.DataToBool(cmnd, ref k, out hashEqual)) { return false; }
             return true;
         }
@@ -337,7 +337,7 @@ namespace Quarerio.Energy.PLC.DM.Protocol
         public byte[] CommandReadTariffStore(bool compress, UInt16 maxCount, MeterParams[] meterList)
         {
             int k = 0;
-            DataUtils.ByteToData((byte)CommandType.ReadTariffStore, ref _buffer, ref k);
+            DataUtils.ByteToData((byte)CommandClient.ReadTariffStore, ref _buffer, ref k);
             DataUtils.BoolToData(compress, ref _buffer, ref k);
             int startIndex = k;
             DataUtils.UInt16ToData(maxCount, ref _buffer, ref k, _firstHigh);
@@ -361,7 +361,7 @@ namespace Quarerio.Energy.PLC.DM.Protocol
             if (cmnd == null) { return false; }
             int k = 0;
             byte b; if (!DataUtils.DataToByte(cmnd, ref k, out b)) { return false; }
-            if (b != (byte)MRCommandType.ReadTariffStore) { return false; }
+            if (b != (byte)CommandServer.ReadTariffStore) { return false; }
             bool compress;
             if (!DataUtils.DataToBool(cmnd, ref k, out compress)) { return false; }
             if (compress && !Common.DecompressCommand(ref cmnd, ref k, _firstHigh)) { return false; }
@@ -383,7 +383,7 @@ namespace Quarerio.Energy.PLC.DM.Protocol
         public byte[] CommandReadWorkStore(bool compress, UInt16 maxCount, DateTime startDT, DateTime endDT)
         {
             int k = 0;
-            DataUtils.ByteToData((byte)CommandType.ReadWorkStore, ref _buffer, ref k);
+            DataUtils.ByteToData((byte)CommandClient.ReadWorkStore, ref _buffer, ref k);
             DataUtils.BoolToData(compress, ref _buffer, ref k);
             DataUtils.UInt16ToData(maxCount, ref _buffer, ref k, _firstHigh);
             DataUtils.DateTime2000ToData(startDT, ref _buffer, ref k, _firstHigh);
@@ -402,7 +402,7 @@ namespace Quarerio.Energy.PLC.DM.Protocol
             if (cmnd == null) { return false; }
             int k = 0;
             byte b; if (!DataUtils.DataToByte(cmnd, ref k, out b)) { return false; }
-            if (b != (byte)MRCommandType.ReadWorkStore) { return false; }
+            if (b != (byte)CommandServer.ReadWorkStore) { return false; }
             bool compress;
             if (!DataUtils.DataToBool(cmnd, ref k, out compress)) { return false; }
             if (compress && !Common.DecompressCommand(ref cmnd, ref k, _firstHigh)) { return false; }
@@ -422,7 +422,7 @@ namespace Quarerio.Energy.PLC.DM.Protocol
         public byte[] CommandReadTopology()
         {
             int k = 0;
-            DataUtils.ByteToData((byte)CommandType.ReadTopology, ref _buffer, ref k);
+            DataUtils.ByteToData((byte)CommandClient.ReadTopology, ref _buffer, ref k);
             return DataUtils.GetData(_buffer, 0, k);
         }
 
@@ -436,7 +436,7 @@ namespace Quarerio.Energy.PLC.DM.Protocol
             if (cmnd == null) { return false; }
             int k = 0;
             byte b; if (!DataUtils.DataToByte(cmnd, ref k, out b)) { return false; }
-            if (b != (byte)MRCommandType.ReadTopology) { return false; }
+            if (b != (byte)CommandServer.ReadTopology) { return false; }
             if (!Common.DecompressCommand(ref cmnd, ref k, _firstHigh)) { return false; }
             int size;
             // The size is a signed Int32, unlike the UInt16 counts used elsewhere.
@@ -452,7 +452,7 @@ namespace Quarerio.Energy.PLC.DM.Protocol
         public byte[] CommandReadProfileStore(bool compress, MeterProfileStoreParams[] meterList)
         {
             int k = 0;
-            DataUtils.ByteToData((byte)CommandType.ReadProfileStore, ref _buffer, ref k);
+            DataUtils.ByteToData((byte)CommandClient.ReadProfileStore, ref _buffer, ref k);
             DataUtils.BoolToData(compress, ref _buffer, ref k);
             int startIndex = k;
             UInt16 meterCount = (UInt16)(meterList.Length);
@@ -480,7 +480,7 @@ namespace Quarerio.Energy.PLC.DM.Protocol
             if (cmnd == null) { return false; }
             int k = 0;
             byte b; if (!DataUtils.DataToByte(cmnd, ref k, out b)) { return false; }
-            if (b != (byte)MRCommandType.ReadProfileStore) { return false; }
+            if (b != (byte)CommandServer.ReadProfileStore) { return false; }
             bool compress;
             if (!DataUtils.DataToBool(cmnd, ref k, out compress)) { return false; }
             if (compress && !Common.DecompressCommand(ref cmnd, ref k, _firstHigh)) { return false; }
@@ -497,7 +497,7 @@ namespace Quarerio.Energy.PLC.DM.Protocol
         public byte[] CommandReadConsumerEvent(bool compress, UInt16 maxCount, MeterParams[] meterList)
         {
             int k = 0;
-            DataUtils.ByteToData((byte)CommandType.ReadConsumerEvent, ref _buffer, ref k);
+            DataUtils.ByteToData((byte)CommandClient.ReadConsumerEvent, ref _buffer, ref k);
             DataUtils.BoolToData(compress, ref _buffer, ref k);
             int startIndex = k;
             DataUtils.UInt16ToData(maxCount, ref _buffer, ref k, _firstHigh);
@@ -521,7 +521,7 @@ namespace Quarerio.Energy.PLC.DM.Protocol
             if (cmnd == null) { return false; }
             int k = 0;
             byte b; if (!DataUtils.DataToByte(cmnd, ref k, out b)) { return false; }
-            if (b != (byte)MRCommandType.ReadConsumerEvent) { return false; }
+            if (b != (byte)CommandServer.ReadConsumerEvent) { return false; }
             bool compress;
             if (!DataUtils.DataToBool(cmnd, ref k, out compress)) { return false; }
             if (compress && !Common.DecompressCommand(ref cmnd, ref k, _firstHigh)) { return false; }
@@ -542,7 +542,7 @@ namespace Quarerio.Energy.PLC.DM.Protocol
         public byte[] CommandReadCommandStore(bool compress, UInt16 maxCount, MeterCommandParams[] meterList)
         {
             int k = 0;
-            DataUtils.ByteToData((byte)CommandType.ReadCommandStore, ref _buffer, ref k);
+            DataUtils.ByteToData((byte)CommandClient.ReadCommandStore, ref _buffer, ref k);
             DataUtils.BoolToData(compress, ref _buffer, ref k);
             int startIndex = k;
             DataUtils.UInt16ToData(maxCount, ref _buffer, ref k, _firstHigh);
@@ -553,7 +553,7 @@ namespace Quarerio.Energy.PLC.DM.Protocol
                 DataUtils.Int32ToData(meterList[i].MeterID, ref _buffer, ref k, _firstHigh);
                 DataUtils.DateTime2000ToData(meterList[i].StartDT, ref _buffer, ref k, _firstHigh);
                 DataUtils.DateTime2000ToData(meterList[i].EndDT, ref _buffer, ref k, _firstHigh);
-                UInt16 commandCount = (UInt16)(meterList[i].CommandIDList.Length());
+                UInt16 commandCount = (UInt16)(meterList[i].CommandIDList.Length);
                 DataUtils.UInt16ToData(commandCount, ref _buffer, ref k, _firstHigh);
                 for (int j = 0; j < commandCount; j++)
                 {
@@ -571,7 +571,7 @@ namespace Quarerio.Energy.PLC.DM.Protocol
             if (cmnd == null) { return false; }
             int k = 0;
             byte b; if (!DataUtils.DataToByte(cmnd, ref k, out b)) { return false; }
-            if (b != (byte)MRCommandType.ReadCommandStore) { return false; }
+            if (b != (byte)CommandServer.ReadCommandStore) { return false; }
             bool compress;
             if (!DataUtils.DataToBool(cmnd, ref k, out compress)) { return false; }
             if (compress && !Common.DecompressCommand(ref cmnd, ref k, _firstHigh)) { return false; }
@@ -593,7 +593,7 @@ namespace Quarerio.Energy.PLC.DM.Protocol
         public byte[] CommandAddMeterCommands(ConsumerMeterDirectCommandsStore commands)
         {
             int k = 0;
-            DataUtils.ByteToData((byte)CommandType.AddMeterCommand, ref _buffer, ref k);
+            DataUtils.ByteToData((byte)CommandClient.AddMeterCommands, ref _buffer, ref k);
             CommandStore.CommandsStoreToData(commands, ref _buffer, ref k, _firstHigh);
 
             return DataUtils.GetData(_buffer, 0, k);
@@ -608,7 +608,7 @@ namespace Quarerio.Energy.PLC.DM.Protocol
             if (cmnd == null) { return false; }
             int k = 0;
             byte b; if (!DataUtils.DataToByte(cmnd, ref k, out b)) { return false; }
-            if (b != (byte)MRCommandType.AddMeterCommand) { return false; }
+            if (b != (byte)CommandServer.AddMeterCommands) { return false; }
             byte res; if (!DataUtils.DataToByte(cmnd, ref k, out res)) { return false; }
             commandResult = (CommandResult)res;
             return true;

@@ -29,7 +29,7 @@ namespace Quarerio.Energy.PLC.PlcMeter.Commands
             // No separate flag exists; the mode is read back from the command type chosen in the
             // setter.
             get { return _cmdType == EPlcMeterDirectCommandType.SetTariffTable16; }
-            set { _cmdType = value ? EPlcMeterDirectCommandType.SetTariffTable16 : EPlcMeterDirectCommandType.SetTariffTable6; }
+            set { _cmdType = value ? EPlcMeterDirectCommandType.SetTariffTable16 : EPlcMeterDirectCommandType.SetTariffTable; }
         }
 
         public override EPlcMeterDirectCommandType cmdType
