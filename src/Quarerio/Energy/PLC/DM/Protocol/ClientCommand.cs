@@ -28,7 +28,7 @@ namespace Quarerio.Energy.PLC.DM.Protocol
         {
             int k = 0;
             var compressData = Common.CompressData(data, offset, count);
-            int compressLength = compressData.Length;
+            int compressLength = DataUtils.Length(compressData);
             // The length prefix counts compressed bytes, not the original count, so the receiver
             // knows how much to read before it checks the CRC.
             DataUtils.UInt16ToData((UInt16)compressLength, ref _buffer, ref k, _firstHigh);
@@ -144,7 +144,7 @@ namespace Quarerio.Energy.PLC.DM.Protocol
                 DataUtils.DateTime2000ToData(meterList[i].EndDT, ref _buffer, ref k, _firstHigh);
                 // The nested count and its loop use the same UInt16 value, so the per-meter count
                 // always matches the IDs written.
-                UInt16 commandCount = (UInt16)(meterList[i].CommandIDList.Length);
+                UInt16 commandCount = (UInt16)(DataUtils.Length(meterList[i].CommandIDList));
                 DataUtils.UInt16ToData(commandCount, ref _buffer, ref k, _firstHigh);
                 for (int j = 0; j < commandCount; j++)
                 {
@@ -553,7 +553,7 @@ namespace Quarerio.Energy.PLC.DM.Protocol
                 DataUtils.Int32ToData(meterList[i].MeterID, ref _buffer, ref k, _firstHigh);
                 DataUtils.DateTime2000ToData(meterList[i].StartDT, ref _buffer, ref k, _firstHigh);
                 DataUtils.DateTime2000ToData(meterList[i].EndDT, ref _buffer, ref k, _firstHigh);
-                UInt16 commandCount = (UInt16)(meterList[i].CommandIDList.Length);
+                UInt16 commandCount = (UInt16)(DataUtils.Length(meterList[i].CommandIDList));
                 DataUtils.UInt16ToData(commandCount, ref _buffer, ref k, _firstHigh);
                 for (int j = 0; j < commandCount; j++)
                 {
