@@ -133,6 +133,14 @@ namespace ClientTK16L.Tests
 
         #region PLC protocol
 
+        static T Dated<T>(T command) where T : ConsumerMeterCommand
+        {
+            command.CmdDt = Start;
+            command.LifeTimeDt = End;
+            command.DoneDt = End;
+            return command;
+        }
+
         static MeterParams[] Meters()
         {
             return new[] { new MeterParams { MeterID = 77, StartDT = Start, EndDT = End } };
@@ -292,10 +300,10 @@ namespace ClientTK16L.Tests
             AssertMeters(meters);
 
             ConsumerMeterTariffStore tariffStore = new ConsumerMeterTariffStore { MeterSerial = 77 };
-            ConsumerMeterTariffCommandSetIntervals intervals = new ConsumerMeterTariffCommandSetIntervals { TariffsMonths = ETariffMonths.May, TariffsDays = ETariffDaysOfWeek.Monday };
+            ConsumerMeterTariffCommandSetIntervals intervals = Dated(new ConsumerMeterTariffCommandSetIntervals { TariffsMonths = ETariffMonths.May, TariffsDays = ETariffDaysOfWeek.Monday });
             intervals.TariffIntervalsList.Add(new TariffInterval { StartTime = new TimeSpan(7, 0, 0), EndTime = new TimeSpan(23, 0, 0), TariffNum = ETariffNum.T2 });
             tariffStore.CommandsStore.Add(intervals);
-            ConsumerMeterTariffCommandSetHoliDays holidays = new ConsumerMeterTariffCommandSetHoliDays();
+            ConsumerMeterTariffCommandSetHoliDays holidays = Dated(new ConsumerMeterTariffCommandSetHoliDays());
             holidays.HoliDaysList.Add(new TariffSpecialDay { Day = 9, Month = 5, Year = 2024 });
             tariffStore.CommandsStore.Add(holidays);
 
@@ -317,7 +325,7 @@ namespace ClientTK16L.Tests
             Assert.Equal(new[] { 4, 5 }, Assert.Single(commandParams).CommandIDList);
 
             ConsumerMeterDirectCommandsStore commandStore = new ConsumerMeterDirectCommandsStore { MeterSerial = 77 };
-            commandStore.CommandsStore.Add(new ConsumerMeterDirectCommand { outData = new byte[] { 1, 2 }, inData = new byte[] { 3 }, ServerId = 4, Status = EConsumerMeterCommandStatus.DoneSucceed });
+            commandStore.CommandsStore.Add(Dated(new ConsumerMeterDirectCommand { outData = new byte[] { 1, 2 }, inData = new byte[] { 3 }, ServerId = 4, Status = EConsumerMeterCommandStatus.DoneSucceed }));
             ConsumerMeterDirectCommandsStore[] commandsRead;
             Assert.True(new PlcClient().DecodeReadCommandStore(new PlcServer().CommandReadCommandStore(true, false, new[] { commandStore }), out overflow, out commandsRead));
             ConsumerMeterDirectCommand command = Assert.Single(Assert.Single(commandsRead).CommandsStore);
@@ -472,20 +480,20 @@ namespace ClientTK16L.Tests
             AssertMeters(meters);
 
             ConsumerMeterTariffStore store = new ConsumerMeterTariffStore { MeterSerial = 77 };
-            store.CommandsStore.Add(new ConsumerMeterTariffCommandSetTariffsCount { TariffsCount = 3 });
+            store.CommandsStore.Add(Dated(new ConsumerMeterTariffCommandSetTariffsCount { TariffsCount = 3 }));
             bool overflow;
             ConsumerMeterTariffStore[] read;
             Assert.True(new EnergyClient().DecodeReadTariffStore(new EnergyServer().CommandReadTariffStore(true, false, new[] { store }), out overflow, out read));
             Assert.Equal(3, Assert.IsType<ConsumerMeterTariffCommandSetTariffsCount>(Assert.Single(Assert.Single(read).CommandsStore)).TariffsCount);
 
             ConsumerPowerManagementStore power = new ConsumerPowerManagementStore { MeterSerial = 77 };
-            power.CommandsStore.Add(new ConsumerPowerManagementCommandSetPowerLimit { PowerLimit = 1500 });
+            power.CommandsStore.Add(Dated(new ConsumerPowerManagementCommandSetPowerLimit { PowerLimit = 1500 }));
             ConsumerPowerManagementStore powerRead;
             Assert.True(new EnergyServer().DecodeAddPowerCommands(new EnergyClient().CommandAddPowerCommands(power), out powerRead));
             Assert.Equal(1500, Assert.IsType<ConsumerPowerManagementCommandSetPowerLimit>(Assert.Single(powerRead.CommandsStore)).PowerLimit);
 
             ConsumerMeterDirectCommandsStore direct = new ConsumerMeterDirectCommandsStore { MeterSerial = 77 };
-            direct.CommandsStore.Add(new ConsumerMeterDirectCommand { outData = new byte[] { 0x27 } });
+            direct.CommandsStore.Add(Dated(new ConsumerMeterDirectCommand { outData = new byte[] { 0x27 } }));
             ConsumerMeterDirectCommandsStore directRead;
             Assert.True(new EnergyServer().DecodeAddMeterDirectCommands(new EnergyClient().CommandAddMeterDirectCommands(direct), out directRead));
             Assert.Equal(new byte[] { 0x27 }, Assert.Single(directRead.CommandsStore).outData);

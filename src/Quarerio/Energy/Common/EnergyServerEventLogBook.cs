@@ -15,8 +15,11 @@ namespace Quarerio.Energy.Common
         public enum_StandartError evt_subcode;
         public float Parameter;
         public string strParameter = string.Empty;
-        public DateTime time1 = DateTime.MinValue;
-        public DateTime time2 = DateTime.MinValue;
+        /// <summary>
+        /// Unset times hold 1900-01-01, the date an empty DateTime1900 field reads back as.
+        /// </summary>
+        public DateTime time1 = new DateTime(1900, 1, 1);
+        public DateTime time2 = new DateTime(1900, 1, 1);
     }
 
     /// <summary>

@@ -1004,7 +1004,7 @@ namespace Quarerio.Protocols.TK16LEnergy
         /// <returns></returns>
         public byte[] CommandReadEvents(string serialNumber, DateTime? startDT, DateTime? endDT,  ushort maxEvents) {
           int offsetBuf = 0;
-          DataUtils.UInt16ToData((ushort)AccountCommand.ReadJournal, ref _buffer, ref offsetBuf, false);
+          DataUtils.UInt16ToData((ushort)AccountCommand.ReadEvents, ref _buffer, ref offsetBuf, false);
           Common.WideStringToData(serialNumber, ref _buffer, ref offsetBuf);
           DataUtils.DateTime1900ToData(startDT, ref _buffer, ref offsetBuf);
           DataUtils.DateTime1900ToData(endDT, ref _buffer, ref offsetBuf);

@@ -144,7 +144,7 @@ namespace Quarerio.Protocols.TK16LEnergy
             string value,
             ref byte[] data,
             ref Int32 offset,
-            byte size = 2)
+            byte size = 1)
         {
             if (null == value)
             {

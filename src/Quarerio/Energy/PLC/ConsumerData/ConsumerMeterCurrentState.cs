@@ -21,9 +21,12 @@ namespace Quarerio.Energy.PLC.ConsumerData
         public PlcMeterValue CurrAggValues;
         public InstantaneousParameter[] QualityParams;
         public EPLCIIErrorCode TariffErrCode;
-        public DateTime MeterErrDt = DateTime.MinValue;
+        /// <summary>
+        /// Unset times hold 2000-01-01, the first date a DateTime2000 field holds.
+        /// </summary>
+        public DateTime MeterErrDt = new DateTime(2000, 1, 1);
         public EPLCIIErrorCode MeterErrCode;
-        public DateTime QualityDt = DateTime.MinValue;
+        public DateTime QualityDt = new DateTime(2000, 1, 1);
     }
 
     /// <summary>

@@ -25,8 +25,11 @@ namespace Quarerio.Energy.PLC.M225
         public EPLCIIErrorCode EvtErrCode;
         public float Parameter;
         public string StrParameter;
-        public DateTime Time1 = DateTime.MinValue;
-        public DateTime Time2 = DateTime.MinValue;
+        /// <summary>
+        /// Unset times hold 2000-01-01, the first date a DateTime2000 field holds.
+        /// </summary>
+        public DateTime Time1 = new DateTime(2000, 1, 1);
+        public DateTime Time2 = new DateTime(2000, 1, 1);
 
         /// <summary>
         /// Текст записи для показа: результат, затем параметры, которые заданы.
