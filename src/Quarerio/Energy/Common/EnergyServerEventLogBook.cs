@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Quarerio.Common.Shared;
+using Quarerio.Public.Exceptions;
 
 namespace Quarerio.Energy.Common
 {
@@ -35,7 +36,15 @@ namespace Quarerio.Energy.Common
             EnergyMeterSessionEvent item = new EnergyMeterSessionEvent();
             item.evt_dt = DateTime.Now;
             item.evt_code = code;
-            item.evt_subcode = ex == null ? enum_StandartError.Success : enum_StandartError.ProtocolInternalError;
+            // A TMy_Exception carries its enum_StandartError code (port 1001.., meter 2001..,
+            // protocol 3001..); any other exception counts as an internal error.
+            TMy_Exception tmyException = ex as TMy_Exception;
+            if (ex == null)
+                item.evt_subcode = enum_StandartError.Success;
+            else if (tmyException != null)
+                item.evt_subcode = (enum_StandartError)tmyException.ErrorCode;
+            else
+                item.evt_subcode = enum_StandartError.ProtocolInternalError;
             if (ex != null)
                 item.strParameter = ex.Message;
             Add(item);

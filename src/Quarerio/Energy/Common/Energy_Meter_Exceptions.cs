@@ -46,8 +46,12 @@ namespace Quarerio.Energy.Common
     [ExcludeObfuscation]
     public enum enum_Energy_Meter_WarningCode
     {
+        /// <summary>
+        /// Same code as enum_StandartError.ProtocolInternalError, so the session journal shows it
+        /// as such.
+        /// </summary>
         [Settings("Внутренняя ошибка библиотеки")]
-        INTERNAL_METER_ERROR = 1,
+        INTERNAL_METER_ERROR = 3007,
         [Settings("Счетчик выключен")]
         METER_TURNED_OFF = 2,
     }
