@@ -1632,8 +1632,8 @@ namespace Quarerio.Energy.TkClient
                     // The comparison runs only if the decoder succeeded, no exception is attached,
                     // and all three status codes are Success or OK. A single failing value skips
                     // it.
-                    if (ret && tkCpktns.ProccessExc == null && tkCpktns.CmdErrCode == ResultCode.Success &&
-                        tkCpktns.ProcessErrCode == ErrorCode.OK && tkCpktns.ResultCode == Protocols.TK16LEnergy.ResultCode.Success)
+                    if (ret && tkCpktns.ProccessExc == null && tkCpktns.CmdErrCode == ResultCode.OK &&
+                        tkCpktns.ProcessErrCode == ErrorCode.OK && tkCpktns.ResultCode == Protocols.TK16LEnergy.ResultCode.OK)
                     {
                         TkEnergySyncDescTask tk;
                         tk = task as TkEnergySyncDescTask;
@@ -1798,7 +1798,7 @@ namespace Quarerio.Energy.TkClient
             // Besides Success, only NotExistActiveMeter and DataBaseError count as valid answers,
             // and they pass through with their payload so the caller can read the code. Any other
             // code is treated as a malformed reply and marks the unit DataDecodeFail.
-            if (unit.CmdErrCode != ResultCode.Success && unit.CmdErrCode != ResultCode.NotExistActiveMeter && unit.CmdErrCode != ResultCode.DataBaseError)
+            if (unit.CmdErrCode != ResultCode.OK && unit.CmdErrCode != ResultCode.NotExistActiveMeter && unit.CmdErrCode != ResultCode.DataBaseError)
             {
                 unit.ProccessExc = new TK16lClientException("Ошибка разбора команды модуля. Соединение разорвано.", enum_ClientExceptionCodes.BadDecodeModule);
                 unit.Data = null;
@@ -1844,7 +1844,7 @@ namespace Quarerio.Energy.TkClient
                 unit.DataDecodeFail = true;
                 return false;
             }
-            if (unit.CmdErrCode != ResultCode.Success && unit.CmdErrCode != ResultCode.NotExistActiveMeter && unit.CmdErrCode != ResultCode.DataBaseError)
+            if (unit.CmdErrCode != ResultCode.OK && unit.CmdErrCode != ResultCode.NotExistActiveMeter && unit.CmdErrCode != ResultCode.DataBaseError)
             {
                 unit.ProccessExc = new TK16lClientException("Ошибка разбора команды модуля. Соединение разорвано.", enum_ClientExceptionCodes.BadDecodeModule);
                 unit.Data = null;
@@ -1949,7 +1949,7 @@ namespace Quarerio.Energy.TkClient
                 unit.DataDecodeFail = true;
                 return false;
             }
-            if (unit.CmdErrCode != ResultCode.Success && unit.CmdErrCode != ResultCode.NotExistActiveMeter && unit.CmdErrCode != ResultCode.DataBaseError)
+            if (unit.CmdErrCode != ResultCode.OK && unit.CmdErrCode != ResultCode.NotExistActiveMeter && unit.CmdErrCode != ResultCode.DataBaseError)
             {
                 unit.ProccessExc = new TK16lClientException("Ошибка разбора команды модуля. Соединение разорвано.", enum_ClientExceptionCodes.BadDecodeModule);
                 unit.Data = null;
@@ -1991,7 +1991,7 @@ namespace Quarerio.Energy.TkClient
                 unit.DataDecodeFail = true;
                 return false;
             }
-            if (unit.CmdErrCode != ResultCode.Success && unit.CmdErrCode != ResultCode.NotExistActiveMeter && unit.CmdErrCode != ResultCode.DataBaseError)
+            if (unit.CmdErrCode != ResultCode.OK && unit.CmdErrCode != ResultCode.NotExistActiveMeter && unit.CmdErrCode != ResultCode.DataBaseError)
             {
                 unit.ProccessExc = new TK16lClientException("Ошибка разбора команды модуля. Соединение разорвано.", enum_ClientExceptionCodes.BadDecodeModule);
                 unit.Data = null;
@@ -2030,7 +2030,7 @@ namespace Quarerio.Energy.TkClient
                 unit.DataDecodeFail = true;
                 return false;
             }
-            if (unit.CmdErrCode != ResultCode.Success && unit.CmdErrCode != ResultCode.NotExistActiveMeter && unit.CmdErrCode != ResultCode.DataBaseError)
+            if (unit.CmdErrCode != ResultCode.OK && unit.CmdErrCode != ResultCode.NotExistActiveMeter && unit.CmdErrCode != ResultCode.DataBaseError)
             {
                 unit.ProccessExc = new TK16lClientException("Ошибка разбора команды модуля. Соединение разорвано.", enum_ClientExceptionCodes.BadDecodeModule);
                 unit.Data = null;
@@ -2073,7 +2073,7 @@ namespace Quarerio.Energy.TkClient
                 unit.DataDecodeFail = true;
                 return false;
             }
-            if (unit.CmdErrCode != ResultCode.Success && unit.CmdErrCode != ResultCode.NotExistActiveMeter && unit.CmdErrCode != ResultCode.DataBaseError)
+            if (unit.CmdErrCode != ResultCode.OK && unit.CmdErrCode != ResultCode.NotExistActiveMeter && unit.CmdErrCode != ResultCode.DataBaseError)
             {
                 unit.ProccessExc = new TK16lClientException("Ошибка разбора команды модуля. Соединение разорвано.", enum_ClientExceptionCodes.BadDecodeModule);
                 unit.Data = null;
@@ -2112,7 +2112,7 @@ namespace Quarerio.Energy.TkClient
                 unit.DataDecodeFail = true;
                 return false;
             }
-            if (unit.CmdErrCode != ResultCode.Success && unit.CmdErrCode != ResultCode.NotExistActiveMeter && unit.CmdErrCode != ResultCode.DataBaseError)
+            if (unit.CmdErrCode != ResultCode.OK && unit.CmdErrCode != ResultCode.NotExistActiveMeter && unit.CmdErrCode != ResultCode.DataBaseError)
             {
                 unit.ProccessExc = new TK16lClientException("Ошибка разбора команды модуля. Соединение разорвано.", enum_ClientExceptionCodes.BadDecodeModule);
                 unit.Data = null;
