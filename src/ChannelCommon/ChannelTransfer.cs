@@ -214,7 +214,7 @@ namespace ChannelCommon
       
     }
 
-    public CompleteReceiveHandler OnCompleteReceive { get; set; }
+    public Quarerio.Common.Shared.CompleteReceiveHandler OnCompleteReceive { get; set; }
     public DisconnectedHandler OnDisconnected { get; set; }
 
     public string LineInfo

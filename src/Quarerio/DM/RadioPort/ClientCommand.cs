@@ -6,12 +6,17 @@ namespace Quarerio.DM.RadioPort
     #region Команды
     /// <summary>Команды информационного сообщения</summary>
     /// <remarks>Соответствие кодов запросов командам</remarks>
-    internal enum Cmnd : byte
+    internal enum Commands : byte
     {
+        /// <summary>Запрос состояния 2-х позиционных сигналов (TS); ответ StateTS</summary>
+        PollTS = 1,
+        StateTS = 1,
         /// <summary>Запрос измерения интервала времени (TIR)</summary>
         PollTIR = 2,
         /// <summary>Запрос текущего значения параметра измерения температуры (TIT)</summary>
         PollTIT = 3,
+        /// <summary>Список каналов ТУ (ответ StateTU)</summary>
+        StateTU = 4,
         /// <summary>Выполнение команды телеуправления (ТУ)</summary>
         SwitchTU = 5,
         /// <summary>Считать состояние ТК86 для обмена с РУ</summary>
@@ -172,7 +177,7 @@ namespace Quarerio.DM.RadioPort
                 uint mask;
                 index = 0;
                 // The message is 5 bytes: the command code and the 32-bit channel mask.
-                DataUtils.ByteToData((byte)Cmnd.MaskTS, ref _buffer, ref index);
+                DataUtils.ByteToData((byte)Commands.MaskTS, ref _buffer, ref index);
                 // ...Переменная часть
                 mask = ProtocolCommon.GetMaskTS(enabledTS);
                 DataUtils.UInt32ToData(mask, ref _buffer, ref index);
@@ -206,7 +211,7 @@ namespace Quarerio.DM.RadioPort
                     return false;
                 // Each decoder accepts only its own reply code and returns false for any other.
                 // This lets a received message be offered to the decoders in turn.
-                if (code != (byte)ServerCommand.StateTS)
+                if (code != (byte)CommandServer.StateTS)
                     return false;
                 // Every reply carries a timestamp right after the code. It is read with the same
                 // _firstHigh flag as all multi-byte fields.
@@ -235,7 +240,7 @@ namespace Quarerio.DM.RadioPort
                 int index;
                 index = 0;
                 // The request is 2 bytes: command code and channel number.
-                DataUtils.ByteToData((byte)Cmnd.PollTIR, ref _buffer, ref index);
+                DataUtils.ByteToData((byte)Commands.PollTIR, ref _buffer, ref index);
                 DataUtils.ByteToData(number, ref _buffer, ref index);
                 return DataUtils.GetData(_buffer, 0, index);
             }
@@ -276,7 +281,7 @@ namespace Quarerio.DM.RadioPort
                     return false;
                 // After the code the reply holds: timestamp, channel number, 16-bit measure time,
                 // 32-bit result, quality byte.
-                if (code != (byte)ServerCommand.ValueTIR)
+                if (code != (byte)CommandServer.PollTIR)
                     return false;
                 if (!DataUtils.DataToDateTime2000(cmnd, ref index, _firstHigh, out dateTime))
                     return false;
@@ -309,7 +314,7 @@ namespace Quarerio.DM.RadioPort
                 int index;
                 index = 0;
                 // Same 2-byte layout as the interval request; only the command code differs.
-                DataUtils.ByteToData((byte)Cmnd.PollTIT, ref _buffer, ref index);
+                DataUtils.ByteToData((byte)Commands.PollTIT, ref _buffer, ref index);
                 DataUtils.ByteToData(number, ref _buffer, ref index);
                 return DataUtils.GetData(_buffer, 0, index);
             }
@@ -343,7 +348,7 @@ namespace Quarerio.DM.RadioPort
                 index = 0;
                 if (!DataUtils.DataToByte(cmnd, ref index, out code))
                     return false;
-                if (code != (byte)ServerCommand.ValueTIT)
+                if (code != (byte)CommandServer.PollTIT)
                     return false;
                 if (!DataUtils.DataToDateTime2000(cmnd, ref index, _firstHigh, out dateTime))
                     return false;
@@ -387,7 +392,7 @@ namespace Quarerio.DM.RadioPort
                 index = 0;
                 if (!DataUtils.DataToByte(cmnd, ref index, out code))
                     return false;
-                if (code != (byte)ServerCommand.StateTU)
+                if (code != (byte)CommandServer.StateTU)
                     return false;
                 if (!DataUtils.DataToDateTime2000(cmnd, ref index, _firstHigh, out dateTime))
                     return false;
@@ -419,7 +424,7 @@ namespace Quarerio.DM.RadioPort
                 index = 0;
                 // The request is 7 bytes: code, channel, control flag, then the on and off hold
                 // times.
-                DataUtils.ByteToData((byte)Cmnd.SwitchTU, ref _buffer, ref index);
+                DataUtils.ByteToData((byte)Commands.SwitchTU, ref _buffer, ref index);
                 DataUtils.ByteToData(number, ref _buffer, ref index);
                 DataUtils.ByteToData((byte)flagControlTU, ref _buffer, ref index);
                 DataUtils.UInt16ToData(holdTimeOn, ref _buffer, ref index);
@@ -452,7 +457,7 @@ namespace Quarerio.DM.RadioPort
                 if (!DataUtils.DataToByte(cmnd, ref index, out code))
                     return false;
                 // The reply to a switch request is accepted only with the StateTK code.
-                if (code != (byte)ServerCommand.StateTK)
+                if (code != (byte)CommandServer.SwitchTU)
                     return false;
                 if (!DataUtils.DataToDateTime2000(cmnd, ref index, _firstHigh, out dateTime))
                     return false;
@@ -477,7 +482,7 @@ namespace Quarerio.DM.RadioPort
                 int index;
                 index = 0;
                 // The request is the command code alone, 1 byte.
-                DataUtils.ByteToData((byte)Cmnd.StateRP, ref _buffer, ref index);
+                DataUtils.ByteToData((byte)Commands.StateRP, ref _buffer, ref index);
                 return DataUtils.GetData(_buffer, 0, index);
             }
         }
@@ -507,7 +512,7 @@ namespace Quarerio.DM.RadioPort
                 index = 0;
                 if (!DataUtils.DataToByte(cmnd, ref index, out code))
                     return false;
-                if (code != (byte)ServerCommand.StateRP)
+                if (code != (byte)CommandServer.StateRP)
                     return false;
                 if (!DataUtils.DataToDateTime2000(cmnd, ref index, _firstHigh, out dateTime))
                     return false;
@@ -531,7 +536,7 @@ namespace Quarerio.DM.RadioPort
                 int index;
                 index = 0;
                 // The request is the command code alone, 1 byte.
-                DataUtils.ByteToData((byte)Cmnd.PollStateRP, ref _buffer, ref index);
+                DataUtils.ByteToData((byte)Commands.PollStateRP, ref _buffer, ref index);
                 return DataUtils.GetData(_buffer, 0, index);
             }
         }
@@ -565,7 +570,7 @@ namespace Quarerio.DM.RadioPort
                 index = 0;
                 if (!DataUtils.DataToByte(cmnd, ref index, out code))
                     return false;
-                if (code != (byte)ServerCommand.StateRPValues)
+                if (code != (byte)CommandServer.PollStateRP)
                     return false;
                 if (!DataUtils.DataToDateTime2000(cmnd, ref index, _firstHigh, out dateTime))
                     return false;

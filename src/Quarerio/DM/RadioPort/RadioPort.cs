@@ -53,7 +53,7 @@ namespace Quarerio.DM.RadioPort
     private ListThreadRP _listThread;               // Список потоков
     private List<CommandRP> _commands = new List<CommandRP>();    // Команды для отправки
     private ClientSocket _socket;                   // Сокет
-    private ClientCommand _clientCommand = new ClientCommand();   // Команды протокола ТК-16-Р
+    private ProtocolRP.ClientCommand _clientCommand = new ProtocolRP.ClientCommand();   // Команды протокола ТК-16-Р
 
     private StateTS[] _stateTS = new StateTS[0];    // Состояния ТС
     private StateTIT[] _stateTIT = new StateTIT[0]; // Состояния ТИТ
@@ -282,13 +282,13 @@ namespace Quarerio.DM.RadioPort
       byte[] cmnd = _clientCommand.CommandState();
 
       // Отправляем и получаем ответ
-      byte[] data = SendCommand(cmnd, CommandServer.State, false, watchdog);
+      byte[] data = SendCommand(cmnd, ProtocolRP.CommandServer.State, false, watchdog);
 
       // Если ответ не верный, выходим
       if (data == null)
         return;
 
-      StateRP stateRP = StateRP.None;
+      ProtocolRP.StateRP stateRP = ProtocolRP.StateRP.None;
       bool[] stateTS = null;
       UInt16[] tit = null;
       UInt32[] tir = null;
@@ -312,10 +312,10 @@ namespace Quarerio.DM.RadioPort
     /// <summary>Обработать состояние RadioPort</summary>
     /// <param name="stateRP">Состояние RadioPort, полученное по протоколу</param>
     /// <param name="watchdog">Сторожевой таймер</param>
-    private void ProcessState(StateRP stateRP, ITK16_L_WatchDog watchdog)
+    private void ProcessState(ProtocolRP.StateRP stateRP, ITK16_L_WatchDog watchdog)
     {
       // Если необходима переинициализация
-      if ((stateRP & StateRP.PowerOff) != 0)
+      if ((stateRP & ProtocolRP.StateRP.PowerOff) != 0)
       {
         Common.Log("RadioPort.ProcessState, Power Off", watchdog);
 
@@ -338,7 +338,7 @@ namespace Quarerio.DM.RadioPort
         byte[] cmnd = _clientCommand.CommandInit(_defaultMinDelayImpulseTS, paramsTIT);
 
         // Отпарвляем эту команду
-        byte[] data = SendCommand(cmnd, CommandServer.Init, true, watchdog);
+        byte[] data = SendCommand(cmnd, ProtocolRP.CommandServer.Init, true, watchdog);
 
         // Если ответ не верный, выходим
         if (data == null)
@@ -347,7 +347,7 @@ namespace Quarerio.DM.RadioPort
         // Once the answer decodes, the state becomes PowerReset, the counters are flagged and
         // permanent TU states are replayed, whatever InitResult says. PowerReset lasts only until
         // the next accepted reply sets Connected, which the first replayed switch already does.
-        InitResult result = InitResult.OK;
+        ProtocolRP.InitResult result = ProtocolRP.InitResult.OK;
 
         // Декодируем ответ
         if (!_clientCommand.DecodeInit(data, out result))
@@ -375,7 +375,7 @@ namespace Quarerio.DM.RadioPort
     /// <param name="stateRP">Состояние RadioPort, полученное по протоколу</param>
     /// <param name="tirValue">Значение ТИР</param>
     /// <param name="watchdog">Сторожевой таймер</param>
-    private void ProcessTIR(StateRP stateRP, UInt32[] tirValue, ITK16_L_WatchDog watchdog)
+    private void ProcessTIR(ProtocolRP.StateRP stateRP, UInt32[] tirValue, ITK16_L_WatchDog watchdog)
     {
       // Если нет значений ТИР
       if (tirValue == null)
@@ -707,7 +707,7 @@ namespace Quarerio.DM.RadioPort
       // Формируем команду
       byte[] cmnd = _clientCommand.CommandSwitchTU(command.Number, FlagSwitchTUToFlagControlTU(command.FlagSwitchTU), command.HoldTimeOn, command.HoldTimeOff);
       // Отпарвляем эту команду
-      byte[] data = SendCommand(cmnd, CommandServer.SwitchTU, true, watchdog);
+      byte[] data = SendCommand(cmnd, ProtocolRP.CommandServer.SwitchTU, true, watchdog);
 
       // Если ответ не верный, выходим
       ControlTUResult result = ControlTUResult.OK;
@@ -905,13 +905,13 @@ namespace Quarerio.DM.RadioPort
     /// <param name="showTrace">Выдавать трассировку</param>
     /// <param name="command">Команда для ответа</param>
     /// <param name="watchdog">Сторожевой таймер</param>
-    private byte[] Read(bool showTrace, out CommandServer command, ITK16_L_WatchDog watchdog)
+    private byte[] Read(bool showTrace, out ProtocolRP.CommandServer command, ITK16_L_WatchDog watchdog)
     {
       if (showTrace)
         Common.Log(String.Format("RadioPort.Read, LineInfo={0}, LineInfo={1}", _socket.LineInfo, _socket.LineInfo), watchdog);
 
       byte[] data = null;
-      command = CommandServer.None;
+      command = ProtocolRP.CommandServer.None;
       // Measures how long the read took; the result is logged as Timeout.
       _answerTimeout.Restart();
 
@@ -925,7 +925,7 @@ namespace Quarerio.DM.RadioPort
         // In test mode the answer kind is taken from the first byte of the canned answer; an empty
         // answer leaves None.
         if (_debugAnswer != null && _debugAnswer.Length > 0)
-          command = (CommandServer)_debugAnswer[0];
+          command = (ProtocolRP.CommandServer)_debugAnswer[0];
       }
 
       if (showTrace)
@@ -1287,7 +1287,7 @@ namespace Quarerio.DM.RadioPort
     /// <param name="showTrace">Выдавать трассировку</param>
     /// <param name="watchdog">Сторожевой таймер</param>
     /// <returns>Ответ</returns>
-    private byte[] SendCommand(byte[] cmnd, CommandServer waitCommand, bool showTrace, ITK16_L_WatchDog watchdog)
+    private byte[] SendCommand(byte[] cmnd, ProtocolRP.CommandServer waitCommand, bool showTrace, ITK16_L_WatchDog watchdog)
     {
       // Retries happen only while the state is Connected. In any other state (None at start, or
       // NotConnected right after a reconnect) a failed exchange gets one attempt. A reply of the
@@ -1301,7 +1301,7 @@ namespace Quarerio.DM.RadioPort
         Write(cmnd, showTrace, watchdog);
 
         // Получаем ответ
-        CommandServer command = CommandServer.None;
+        ProtocolRP.CommandServer command = ProtocolRP.CommandServer.None;
         byte[] data = Read(showTrace, out command, watchdog);
 
         // Если получили ответ

@@ -126,7 +126,7 @@ namespace Quarerio.DM.UK
                 // be encoded.
                 ProtocolCommon.SetArrayMaxSize(ref enabledTS, 32);
                 // команда состояния ТС
-                DataUtils.ByteToData((byte)CommandCodes.StateTS, ref _buffer, ref index);
+                DataUtils.ByteToData((byte)CommandServer.StateTS, ref _buffer, ref index);
                 DataUtils.DateTime1900ToData(dateTime, ref _buffer, ref index, _firstHigh);
                 uint maskTS = ProtocolCommon.GetMaskTS(enabledTS);
                 DataUtils.UInt32ToData(maskTS, ref _buffer, ref index, _firstHigh);
@@ -151,7 +151,7 @@ namespace Quarerio.DM.UK
                 if (!DataUtils.DataToByte(cmnd, ref index, out codeCmnd)) goto Exit;
                 // A different leading code returns false with number left at 0. Bytes after the
                 // number are ignored.
-                if (codeCmnd != (byte)CommandCodes.PollTir) goto Exit;
+                if (codeCmnd != (byte)CommandClient.PollTIR) goto Exit;
                 if (!DataUtils.DataToByte(cmnd, ref index, out number)) goto Exit;
                 result = true;
             }
@@ -174,7 +174,7 @@ namespace Quarerio.DM.UK
             {
                 int index = 0;
                 // команда опроса ТИР
-                DataUtils.ByteToData((byte)CommandCodes.AnswPollTir, ref _buffer, ref index);
+                DataUtils.ByteToData((byte)CommandServer.PollTIR, ref _buffer, ref index);
                 // Field order is code, timestamp, signal number, 2-byte measure time, 4-byte pulse
                 // count, then 1-byte quality.
                 DataUtils.DateTime1900ToData(dateTime, ref _buffer, ref index, _firstHigh);
@@ -210,7 +210,7 @@ namespace Quarerio.DM.UK
                 if (!DataUtils.DataToByte(cmnd, ref index, out codeCmnd)) goto Exit;
                 // An unrelated code returns false with all outputs at their defaults and
                 // flagControlTU at Prepare.
-                if (codeCmnd != (byte)CommandCodes.ControlTu) goto Exit;
+                if (codeCmnd != (byte)CommandClient.ControlTU) goto Exit;
                 if (!DataUtils.DataToByte(cmnd, ref index, out number)) goto Exit;
                 byte controlTU;
                 if (!DataUtils.DataToByte(cmnd, ref index, out controlTU)) goto Exit;
@@ -240,7 +240,7 @@ namespace Quarerio.DM.UK
                 // The TU mask is one byte, so only eight signals fit.
                 ProtocolCommon.SetArrayMaxSize(ref enabledTU, 8);
                 // команда состояния ТУ
-                DataUtils.ByteToData((byte)CommandCodes.StateTu, ref _buffer, ref index);
+                DataUtils.ByteToData((byte)CommandServer.ControlTU, ref _buffer, ref index);
                 DataUtils.DateTime1900ToData(dateTime, ref _buffer, ref index, _firstHigh);
                 byte maskTU = ProtocolCommon.GetMaskTU(enabledTU);
                 DataUtils.ByteToData(maskTU, ref _buffer, ref index);
@@ -263,7 +263,7 @@ namespace Quarerio.DM.UK
                 int index = 0;
                 byte codeCmnd;
                 if (!DataUtils.DataToByte(cmnd, ref index, out codeCmnd)) goto Exit;
-                if (codeCmnd != (byte)CommandCodes.PollTit) goto Exit;
+                if (codeCmnd != (byte)CommandClient.PollTIT) goto Exit;
                 if (!DataUtils.DataToByte(cmnd, ref index, out number)) goto Exit;
                 result = true;
             }
@@ -284,7 +284,7 @@ namespace Quarerio.DM.UK
             {
                 int index = 0;
                 // команда опроса ТИТ
-                DataUtils.ByteToData((byte)CommandCodes.AnswPollTit, ref _buffer, ref index);
+                DataUtils.ByteToData((byte)CommandServer.PollTIT, ref _buffer, ref index);
                 // Field order is code, timestamp, number, 2-byte ADC value, then 1-byte quality.
                 DataUtils.DateTime1900ToData(dateTime, ref _buffer, ref index, _firstHigh);
                 DataUtils.ByteToData(number, ref _buffer, ref index);
@@ -311,7 +311,7 @@ namespace Quarerio.DM.UK
                 // values.
                 int index = 0;
                 // код команды
-                DataUtils.ByteToData((byte)CommandCodes.DeviceResource, ref _buffer, ref index);
+                DataUtils.ByteToData((byte)CommandServer.ResourceTK, ref _buffer, ref index);
                 // версия контроллера
                 DataUtils.ByteToData(version, ref _buffer, ref index);
                 // модификация контроллера
@@ -338,7 +338,7 @@ namespace Quarerio.DM.UK
             {
                 int index = 0;
                 // код команды
-                DataUtils.ByteToData((byte)CommandCodes.CompleteControlMTU, ref _buffer, ref index);
+                DataUtils.ByteToData((byte)CommandServer.CompleteControlTU, ref _buffer, ref index);
                 DataUtils.DateTime1900ToData(dateTime, ref _buffer, ref index, _firstHigh);
                 // код управления ТУ
                 DataUtils.ByteToData((byte)completeCodeControlTU, ref _buffer, ref index);
@@ -359,7 +359,7 @@ namespace Quarerio.DM.UK
                 byte codeCmnd;
                 if (!DataUtils.DataToByte(cmnd, ref index, out codeCmnd)) goto Exit;
                 // The request is the code byte alone, and anything after it is ignored.
-                if (codeCmnd != (byte)CommandCodes.PollTs) goto Exit;
+                if (codeCmnd != (byte)CommandClient.PollTS) goto Exit;
                 result = true;
             }
         Exit:
@@ -377,7 +377,7 @@ namespace Quarerio.DM.UK
                 int index = 0;
                 byte codeCmnd;
                 if (!DataUtils.DataToByte(cmnd, ref index, out codeCmnd)) goto Exit;
-                if (codeCmnd != (byte)CommandCodes.PollDeviceResource) goto Exit;
+                if (codeCmnd != (byte)CommandClient.PollResourceTK) goto Exit;
                 result = true;
             }
         Exit:
@@ -395,7 +395,7 @@ namespace Quarerio.DM.UK
                 int index = 0;
                 byte codeCmnd;
                 if (!DataUtils.DataToByte(cmnd, ref index, out codeCmnd)) goto Exit;
-                if (codeCmnd != (byte)CommandCodes.PollStateUK) goto Exit;
+                if (codeCmnd != (byte)CommandClient.PollStateUK) goto Exit;
                 result = true;
             }
         Exit:
@@ -413,7 +413,7 @@ namespace Quarerio.DM.UK
             {
                 int index = 0;
                 // код команды
-                DataUtils.ByteToData((byte)CommandCodes.AnswPollStateUK, ref _buffer, ref index);
+                DataUtils.ByteToData((byte)CommandServer.PollStateUK, ref _buffer, ref index);
                 DataUtils.DateTime1900ToData(dateTime, ref _buffer, ref index, _firstHigh);
                 // состояние УК
                 DataUtils.ByteToData((byte)stateUK.StateDeviceUK, ref _buffer, ref index);
@@ -486,7 +486,7 @@ namespace Quarerio.DM.UK
                 int index = 0;
                 byte codeCmnd;
                 if (!DataUtils.DataToByte(cmnd, ref index, out codeCmnd)) goto Exit;
-                if (codeCmnd != (byte)CommandCodes.SetTUMask) goto Exit;
+                if (codeCmnd != (byte)CommandClient.SetTuMask) goto Exit;
                 // The mask is a 32-bit big-endian value that follows the code directly.
                 if (!DataUtils.DataToUInt32(cmnd, ref index, _firstHigh, out mask)) goto Exit;
                 result = true;
@@ -506,7 +506,7 @@ namespace Quarerio.DM.UK
                 int index = 0;
                 byte codeCmnd;
                 if (!DataUtils.DataToByte(cmnd, ref index, out codeCmnd)) goto Exit;
-                if (codeCmnd != (byte)CommandCodes.ReadCpuId) goto Exit;
+                if (codeCmnd != (byte)CommandClient.ReadCpuId) goto Exit;
                 result = true;
             }
         Exit:
@@ -522,7 +522,7 @@ namespace Quarerio.DM.UK
             {
                 int index = 0;
                 // код команды
-                DataUtils.ByteToData((byte)CommandCodes.AnswReadCpuId, ref _buffer, ref index);
+                DataUtils.ByteToData((byte)CommandServer.ReadCpuId, ref _buffer, ref index);
                 // код результата
                 DataUtils.ByteToData((byte)errorCode, ref _buffer, ref index);
                 // On any other result code the reply ends after two bytes, the code and the
@@ -553,7 +553,7 @@ namespace Quarerio.DM.UK
                 int index = 0;
                 byte codeCmnd;
                 if (!DataUtils.DataToByte(cmnd, ref index, out codeCmnd)) goto Exit;
-                if (codeCmnd != (byte)CommandCodes.SetTITValue) goto Exit;
+                if (codeCmnd != (byte)CommandClient.SetTITValueMask) goto Exit;
                 // The value comes before the mask on the wire.
                 if (!DataUtils.DataToUInt16(cmnd, ref index, _firstHigh, out adcValue)) goto Exit;
                 if (!DataUtils.DataToUInt16(cmnd, ref index, _firstHigh, out adcMask)) goto Exit;
@@ -572,7 +572,7 @@ namespace Quarerio.DM.UK
             {
                 int index = 0;
                 // код команды
-                DataUtils.ByteToData((byte)CommandCodes.AnswSetTITValue, ref _buffer, ref index);
+                DataUtils.ByteToData((byte)CommandServer.SetTITValueMask, ref _buffer, ref index);
                 DataUtils.DateTime1900ToData(dateTime, ref _buffer, ref index, _firstHigh);
                 // код результата
                 DataUtils.ByteToData((byte)errorCode, ref _buffer, ref index);

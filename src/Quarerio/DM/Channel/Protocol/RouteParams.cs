@@ -1,6 +1,7 @@
 namespace Quarerio.DM.Channel.Protocol
 {
     using ChannelCommon;
+    using ProtocolChannel = ChannelCommon.ProtocolChannel;
     using Common.Shared;
     using Quarerio.DM.Channel;
     using System;

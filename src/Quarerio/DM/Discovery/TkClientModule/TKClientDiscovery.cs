@@ -21,7 +21,7 @@ namespace Quarerio.DM.Discovery.TkClientModule
     {
         readonly I_TK16Manager _manager;
         readonly IDiscoveryReceive _dataReceive;
-        readonly ClientCommand _clientCommand = new ClientCommand();
+        readonly Protocol.ClientCommand _clientCommand = new Protocol.ClientCommand();
 
         /// <summary>
         /// Конструктор

@@ -213,14 +213,14 @@ namespace Quarerio.DM.ModbusUniversal.TkClientModule
             // array is null, or when the first result is not a success at kernel or module level.
             // Only element 0 is checked here. An empty result array passes and reports an empty
             // code list.
-            if (errorCode != ErrorCode.Success || except != null || 
+            if (errorCode != ErrorCode.OK || except != null || 
                 task.DescSyncResult == null || (task.DescSyncResult.Length > 0 && 
                 (task.DescSyncResult[0].KernelResult != Quarerio.Protocols.TK16L.KernelResultCode.Success ||
-                task.DescSyncResult[0].ModuleResult != (byte)Quarerio.Protocols.InitResultCode.InitResultCode_Success)))
+                task.DescSyncResult[0].ModuleResult != ErrorCode.OK)))
             {
                 // A rejected result that comes with Success and no exception is reported as Fail.
                 // This keeps callers from seeing Success with null codes.
-                if (except == null && errorCode == ErrorCode.Success)
+                if (except == null && errorCode == ErrorCode.OK)
                 {
                     errorCode = ErrorCode.Fail;
                 }
@@ -232,7 +232,7 @@ namespace Quarerio.DM.ModbusUniversal.TkClientModule
             {
                 // Only InitDevice operations give result codes, so the array can be shorter than
                 // the number of devices sent.
-                if (task.DescSyncResult[i].Operation == SynchronizeDescriptionOperation.SynchronizeDescriptionOperation_InitDevice)
+                if (task.DescSyncResult[i].Operation == SychronizeDescriptionOperation2.Initialization)
                 {
                     InitResultCode resultCode;
                     if (!_clientCommand.DecodeInit(task.DescSyncResult[i].AdditionalData, out resultCode))
@@ -252,7 +252,7 @@ namespace Quarerio.DM.ModbusUniversal.TkClientModule
         {
             // Starts empty so that the error callback gets an empty array rather than null.
             StateModbus[] state = new StateModbus[] { };
-            if (errorCode != ErrorCode.Success || except != null)
+            if (errorCode != ErrorCode.OK || except != null)
             {
                 _dataReceive.OnPollStateModbus(except, errorCode, null, state);
                 return true;
@@ -271,7 +271,7 @@ namespace Quarerio.DM.ModbusUniversal.TkClientModule
 
         private bool ReadConfigComplete(TMy_Exception except, ErrorCode errorCode, byte[] data)
         {
-            if (errorCode != ErrorCode.Success || except != null)
+            if (errorCode != ErrorCode.OK || except != null)
             {
                 _dataReceive.OnReadConfigModbus(except, errorCode, null);
                 return true;

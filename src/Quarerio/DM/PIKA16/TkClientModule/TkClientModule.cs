@@ -17,7 +17,7 @@ namespace Quarerio.DM.PIKA16.TkClientModule
     {
         I_TK16Manager _manager;
         private IPIKA16DataReceive _dataReceive;
-        private ClientCommand _clientCommand = new ClientCommand();
+        private Protocol.ClientCommand _clientCommand = new Protocol.ClientCommand();
 
         /// <summary>
         /// Stored in TkClientTask.ClientTag when a request is issued. OnModuleTaskComplete casts
@@ -271,7 +271,7 @@ namespace Quarerio.DM.PIKA16.TkClientModule
             int nCount = 0;
             for (int i = 0; i < task.DescSyncResult.Length; i++)
             {
-                if (task.DescSyncResult[i].Operation == OperationCode.AddDevice)
+                if (task.DescSyncResult[i].Operation == SychronizeDescriptionOperation2.Initialization)
 	            {
 		            nCount++;
 	            }

@@ -58,7 +58,7 @@ namespace Quarerio.DM.TMDA.TkClientModule
         private I_TK16Manager _manager;
         private ITMDADataReceive _dataReceive;
 
-        private ClientCommand _clientCommand = new ClientCommand();
+        private Protocol.ClientCommand _clientCommand = new Protocol.ClientCommand();
 
         #region Public members
 
@@ -300,7 +300,7 @@ namespace Quarerio.DM.TMDA.TkClientModule
         /// </summary>
         private bool UpdateSessionIDComplete(TMy_Exception except, ErrorCode errorCode)
         {
-            if (errorCode != ErrorCode.Success || except != null)
+            if (errorCode != ErrorCode.OK || except != null)
             {
                 _dataReceive.OnUpdateSessionIDTMDA(except, errorCode);
                 return true;
@@ -315,15 +315,15 @@ namespace Quarerio.DM.TMDA.TkClientModule
             // The write counts as failed if the call failed, the result array is missing, or the
             // first result's kernel or module code is not Success. Only the first entry is
             // checked. An empty result array is treated as success with zero updates.
-            if (errorCode != ErrorCode.Success || except != null ||
+            if (errorCode != ErrorCode.OK || except != null ||
                 task.DescSyncResult == null ||
                 (task.DescSyncResult.Length > 0 &&
-                (task.DescSyncResult[0].KernelResult != SynchronizeErrorCode.Success ||
-                task.DescSyncResult[0].ModuleResult != SendErrorCode.Success)))
+                (task.DescSyncResult[0].KernelResult != ErrorCode.OK ||
+                task.DescSyncResult[0].ModuleResult != ErrorCode.OK)))
             {
                 // A rejected result without an exception would otherwise reach the listener with
                 // Success, so it is reported as Fail.
-                if (except == null && errorCode == ErrorCode.Success)
+                if (except == null && errorCode == ErrorCode.OK)
                 {
                     errorCode = ErrorCode.Fail;
                 }
@@ -336,7 +336,7 @@ namespace Quarerio.DM.TMDA.TkClientModule
             int countUpdate = 0;
             for (int i = 0; i < task.DescSyncResult.Length; i++)
             {
-                if (task.DescSyncResult[i].Operation == SynchronizeOperation.Update)
+                if (task.DescSyncResult[i].Operation == SychronizeDescriptionOperation2.Initialization)
                 {
                     countUpdate++;
                 }
@@ -350,7 +350,7 @@ namespace Quarerio.DM.TMDA.TkClientModule
             // On failure the listener gets this fresh, undecoded state and a null time.
             StateTMDA stateTMDA = new StateTMDA();
 
-            if (errorCode != ErrorCode.Success || except != null)
+            if (errorCode != ErrorCode.OK || except != null)
             {
                 _dataReceive.OnPollStateTMDA(except, errorCode, null, stateTMDA);
                 return true;
@@ -371,7 +371,7 @@ namespace Quarerio.DM.TMDA.TkClientModule
 
         private bool ReadConfigComplete(TMy_Exception except, ErrorCode errorCode, byte[] data)
         {
-            if (errorCode != ErrorCode.Success || except != null)
+            if (errorCode != ErrorCode.OK || except != null)
             {
                 _dataReceive.OnReadConfigTMDA(except, errorCode, null);
                 return true;

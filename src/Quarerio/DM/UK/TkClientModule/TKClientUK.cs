@@ -39,7 +39,7 @@ namespace Quarerio.DM.UK.TkClientModule
         /// <summary>
         /// Contain all command for decoding.
         /// </summary>
-        private ClientCommand _clientCommand = new ClientCommand();
+        private Quarerio.DM.UK.ClientCommand _clientCommand = new Quarerio.DM.UK.ClientCommand();
         /// <summary>
         ///  Class constructor.
         /// </summary>
