@@ -30,7 +30,7 @@ namespace Quarerio.DM.ModbusUniversal
         private byte[] _answer = new byte[300];
         private readonly Stopwatch _waitTimeout = new Stopwatch();
         private readonly Stopwatch _workTimeout = new Stopwatch();
-        private readonly ClientCommand _modbusClient = new ClientCommand();
+        private readonly Modbus.ClientCommand _modbusClient = new Modbus.ClientCommand();
         private readonly Modbus.ServerCommand _modbusServer = new Modbus.ServerCommand();
         private readonly List<CommandDevice> _commands = new List<CommandDevice>();
         #endregion

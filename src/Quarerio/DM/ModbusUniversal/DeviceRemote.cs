@@ -167,7 +167,7 @@ namespace Quarerio.DM.ModbusUniversal
 		{
 			switch (addressType)
 			{
-				case AddressType.Host:
+				case AddressType.Ip:
 					return _tcpTimeout;
 				default:
 					return _plcTimeout;

@@ -159,10 +159,10 @@ namespace Quarerio.DM.ModbusUniversal
 				{
 					descriptResult[i].DeviceID = deviceResult[i].DeviceID.StringToData();
 					descriptResult[i].Operation = deviceResult[i].Operation;
-					// Every InitResult other than Ok collapses to InternalError. The detailed code
+					// Every InitResult other than OK collapses to InnerError. The detailed code
 					// reaches the server only in AdditionalData, and only for Initialization
 					// entries.
-					descriptResult[i].Result = deviceResult[i].InitResult == InitResultCode.Ok ? ErrorCode.OK : ErrorCode.InternalError;
+					descriptResult[i].Result = deviceResult[i].InitResult == InitResultCode.OK ? ErrorCode.OK : ErrorCode.InnerError;
 					descriptResult[i].AdditionalData = null;
 
 					if (descriptResult[i].Operation == SychronizeDescriptionOperation2.Initialization)

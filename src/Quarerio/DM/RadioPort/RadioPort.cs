@@ -769,9 +769,9 @@ namespace Quarerio.DM.RadioPort
       QualityTIT quality = QualityTIT.Poll;
       if (IsTITOutRange(stateTIT.Params, stateTIT.Value))
         quality |= QualityTIT.OutOfRange;
-      // Only NotConnected sets NoLink; AnswerTimeout and AnswerNotCorrect do not.
+      // Only the NotConnected state sets the flag; AnswerTimeout and AnswerNotCorrect do not.
       if (_state == StateDeviceRP.NotConnected)
-        quality |= QualityTIT.NoLink;
+        quality |= QualityTIT.NotConnected;
 
       // Измеренное значение
       UInt16 value = 0;
@@ -807,14 +807,14 @@ namespace Quarerio.DM.RadioPort
 
       // Признак качества для ТИР
       QualityTIR quality = QualityTIR.Poll;
-      // NotSet means counting has not started: there is no reading yet, or an absolute-time
+      // CalcNotRun means counting has not started: there is no reading yet, or an absolute-time
       // counter is still waiting for its first boundary.
       if (stateTIR.StartValue == null)
-        quality |= QualityTIR.NotSet;
+        quality |= QualityTIR.CalcNotRun;
       if (stateTIR.PowerReset)
         quality |= QualityTIR.PowerReset;
       if (_state == StateDeviceRP.NotConnected)
-        quality |= QualityTIR.NoLink;
+        quality |= QualityTIR.NotConnected;
 
       // Измеренное значение
       UInt32 value = 0;
@@ -1420,9 +1420,9 @@ namespace Quarerio.DM.RadioPort
       if (flagSwitchTU == FlagSwitchTU.On)
         flagControlTU |= FlagControlTU.On;
       if (flagSwitchTU == FlagSwitchTU.UseHoldTime)
-        flagControlTU |= FlagControlTU.HoldTime;
+        flagControlTU |= FlagControlTU.UseHoldTime;
       if (flagSwitchTU == FlagSwitchTU.CyclicSwitch)
-        flagControlTU |= FlagControlTU.CycleScheme;
+        flagControlTU |= FlagControlTU.CyclicSwitch;
 
       return flagControlTU;
     }
@@ -1449,7 +1449,7 @@ namespace Quarerio.DM.RadioPort
     private void SetRestoreTU(CommandSwitchTU command)
     {
       // Надо ли восстанавливать состояние
-      bool needRestore = (command.FlagSwitchTU & FlagSwitchTU.Promanent) != 0 ? true : false;
+      bool needRestore = (command.FlagSwitchTU & FlagSwitchTU.RestoreTU) != 0 ? true : false;
 
       // Формируем список
       List<CommandSwitchTU> listCommandSwitchTU = new List<CommandSwitchTU>();

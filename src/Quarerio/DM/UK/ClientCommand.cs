@@ -266,7 +266,7 @@ namespace Quarerio.DM.UK
                 dateTime = null;
                 number = 0;
                 valueADC = 0;
-                qualityTIT = QualityTIT.OK;
+                qualityTIT = QualityTIT.Poll;
                 if (cmnd == null) return false;
                 int index = 0;
                 byte code;

@@ -706,7 +706,7 @@ namespace Quarerio.DM.UK
                             adcValue = _driver.GetBufferTITValue(stateTIT.Number, firstAccess);
                             firstAccess = false;
 
-                            var qualityTIT = QualityTIT.OK;
+                            var qualityTIT = QualityTIT.Poll;
                             // MinADC and MaxADC both 0 mean no range check. Otherwise the bounds
                             // are inclusive.
                             if ((stateTIT.ParamsTIT.MinADC != 0) || (stateTIT.ParamsTIT.MaxADC != 0))

@@ -223,7 +223,7 @@ namespace Quarerio.DM.UK
         {
             DeviceParams deviceParams = Common.GetDeviceParams();
             // Any other state, including Fail, is reported as one initialised module.
-            if (deviceParams.State == DeviceState.Deinit || deviceParams.State == DeviceState.Empty)
+            if (deviceParams.State == DeviceState.Deinit || deviceParams.State == DeviceState.None)
                 return new ModuleInitialized[0];
             ModuleInitialized[] modulesInitialized = new ModuleInitialized[1];
             int index = 0;
@@ -304,8 +304,8 @@ namespace Quarerio.DM.UK
                     return;
                 }
                 // Cyclic mode needs both hold times to be non-zero. This check runs on the times
-                // as received, before the Limit rule below.
-                if ((flagControlTU & FlagControlTU.Cyclic) == FlagControlTU.Cyclic)
+                // as received, before the UseHoldTime rule below.
+                if ((flagControlTU & FlagControlTU.CyclicSwitch) == FlagControlTU.CyclicSwitch)
                 {
                     if (holdTimeOn == 0 || holdTimeOff == 0)
                     {
@@ -313,16 +313,16 @@ namespace Quarerio.DM.UK
                         return;
                     }
                 }
-                // Without the Limit flag, both hold times are forced to zero before they are saved
+                // Without the UseHoldTime flag, both hold times are forced to zero before they are saved
                 // or passed to the driver.
-                if ((flagControlTU & FlagControlTU.Limit) == 0)
+                if ((flagControlTU & FlagControlTU.UseHoldTime) == 0)
                 {
                     holdTimeOn = 0;
                     holdTimeOff = 0;
                 }
 
                 //Запись начального состояния ТУ
-                if ((flagControlTU & FlagControlTU.SaveState) == FlagControlTU.SaveState)
+                if ((flagControlTU & FlagControlTU.RestoreTU) == FlagControlTU.RestoreTU)
                 {
                     ParamsControlTU paramsControlTU;
                     paramsControlTU = new ParamsControlTU
@@ -346,7 +346,7 @@ namespace Quarerio.DM.UK
                 
                 //Управление ТУ
                 bool on = (flagControlTU & FlagControlTU.On) == FlagControlTU.On;
-                bool cyclic = (flagControlTU & FlagControlTU.Cyclic) == FlagControlTU.Cyclic;
+                bool cyclic = (flagControlTU & FlagControlTU.CyclicSwitch) == FlagControlTU.CyclicSwitch;
                 // Cyclic mode is reported as "off", whatever the On flag says.
                 if (cyclic)
                     SendStateTU(number, false, watchdog);
@@ -504,7 +504,7 @@ namespace Quarerio.DM.UK
                     {
                         // Overflow is added on top of Poll, so the value is still returned but the
                         // quality no longer reads as OK.
-                        qualityTIT |= QualityTIT.Overflow;
+                        qualityTIT |= QualityTIT.OutOfRange;
                     }
                 }
             }

@@ -322,7 +322,7 @@ namespace Quarerio.DM.UK
         ModuleCommands[] moduleCommands = new ModuleCommands[1];
         moduleCommands[0].DeviceID = deviceID;
         moduleCommands[0].Command = command;
-        if (buffer != BufferType.NoBuffer)
+        if (buffer != BufferType.None)
           BufferCommands(buffer, priority, bufferMode, moduleCommands); 
         else
           SendCommandFromDevice(priority, bufferMode, moduleCommands, watchdog);
@@ -356,7 +356,7 @@ namespace Quarerio.DM.UK
 
         // The resource description goes at Priority.Highest with BufferMode.None, whereas the
         // event senders use BufferMode.Save.
-        if (buffer != BufferType.NoBuffer)
+        if (buffer != BufferType.None)
           BufferCommands(buffer, Priority.Highest, BufferMode.None, moduleCommands); 
         else
           SendCommandFromDevice(Priority.Highest, BufferMode.None, moduleCommands, watchdog);
@@ -390,7 +390,7 @@ namespace Quarerio.DM.UK
         moduleCommands[0].DeviceID = DataUtils.StringToData(deviceID);
         moduleCommands[0].Command = command;
 
-        if (buffer != BufferType.NoBuffer)
+        if (buffer != BufferType.None)
           BufferCommands(buffer, Priority.Highest, BufferMode.Save, moduleCommands); 
         else
           SendCommandFromDevice(Priority.Highest, BufferMode.Save, moduleCommands, watchdog);
@@ -431,7 +431,7 @@ namespace Quarerio.DM.UK
             moduleCommands[i].DeviceID = DataUtils.StringToData(deviceID);
             moduleCommands[i].Command = command;
           }
-          if (buffer != BufferType.NoBuffer)
+          if (buffer != BufferType.None)
             BufferCommands(buffer, Priority.Higher, BufferMode.Save, moduleCommands); 
           else
             SendCommandFromDevice(Priority.Higher, BufferMode.Save, moduleCommands, watchdog);
@@ -474,7 +474,7 @@ namespace Quarerio.DM.UK
             moduleCommands[i].Command = command;
           }
 
-          if (buffer != BufferType.NoBuffer)
+          if (buffer != BufferType.None)
             BufferCommands(buffer, Priority.Highest, BufferMode.Save, moduleCommands);
           else
             SendCommandFromDevice(Priority.Highest, BufferMode.Save, moduleCommands, watchdog);
@@ -511,7 +511,7 @@ namespace Quarerio.DM.UK
           if (IsSendTIT(eventTITData[i].Number))
           {
             ModuleCommands moduleCommands = new ModuleCommands();
-            QualityTIT qualityTIT = QualityTIT.Normal;
+            QualityTIT qualityTIT = QualityTIT.Poll;
             if (eventTITData[i].OutOfRange)
               qualityTIT = (QualityTIT)((byte)qualityTIT | (byte)(QualityTIT.OutOfRange));
             byte[] command = _serverCommand.CommandPollTIT(eventTITData[i].DateTime, eventTITData[i].Number, eventTITData[i].Value, qualityTIT);
@@ -526,7 +526,7 @@ namespace Quarerio.DM.UK
         // When the filter leaves nothing, no empty batch reaches the buffer or the server.
         if (moduleCommandsList.Count > 0)
         {
-          if (buffer != BufferType.NoBuffer)
+          if (buffer != BufferType.None)
             BufferCommands(buffer, Priority.Lower, BufferMode.Save, moduleCommandsList.ToArray());
           else
             SendCommandFromDevice(Priority.Lower, BufferMode.Save, moduleCommandsList.ToArray(), watchdog);
@@ -557,7 +557,7 @@ namespace Quarerio.DM.UK
         moduleCommands[0].DeviceID = DataUtils.StringToData(deviceID);
         moduleCommands[0].Command = command;
 
-        if (buffer != BufferType.NoBuffer)
+        if (buffer != BufferType.None)
           BufferCommands(buffer, Priority.Normal, BufferMode.Save, moduleCommands); 
         else
           SendCommandFromDevice(Priority.Normal, BufferMode.Save, moduleCommands, watchdog);
@@ -590,7 +590,7 @@ namespace Quarerio.DM.UK
         moduleCommands[0].DeviceID = DataUtils.StringToData(deviceID);
         moduleCommands[0].Command = command;
 
-        if (buffer != BufferType.NoBuffer)
+        if (buffer != BufferType.None)
           BufferCommands(buffer, Priority.Normal, BufferMode.Save, moduleCommands); 
         else
           SendCommandFromDevice(Priority.Normal, BufferMode.Save, moduleCommands, watchdog);

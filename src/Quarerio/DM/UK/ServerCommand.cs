@@ -201,7 +201,7 @@ namespace Quarerio.DM.UK
             lock (this)
             {
                 number = 0;
-                flagControlTU = FlagControlTU.Prepare;
+                flagControlTU = 0;
                 holdTimeOn = 0;
                 holdTimeOff = 0;
                 if (cmnd == null) return false;
@@ -527,7 +527,7 @@ namespace Quarerio.DM.UK
                 DataUtils.ByteToData((byte)errorCode, ref _buffer, ref index);
                 // On any other result code the reply ends after two bytes, the code and the
                 // result.
-                if (errorCode == EReadCpuIdErrorCode.NoError)
+                if (errorCode == EReadCpuIdErrorCode.OK)
                 {
                     // длина ответа
                     ushort length = (ushort)DataUtils.Length(cpuId);

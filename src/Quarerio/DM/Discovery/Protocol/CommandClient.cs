@@ -9,6 +9,8 @@ namespace Quarerio.DM.Discovery.Protocol
     {
         [Settings("None")]
         None = 0x00,
+        [Settings("Init")]
+        Init = 0x01,
         [Settings("ReadTKList")]
         ReadTKList = 0x03,
         [Settings("DataTK")]
