@@ -30,12 +30,12 @@ namespace ChannelCommon.ProtocolChannel
       return result;
     }
     //
-    public static bool DecodeCommand<T>(byte[] cmnd, out T command, out byte[] data) where T : IConvertible
+    public static bool DecodeCommand<T>(byte[] cmnd, out T command, out byte[] data) where T : struct, IConvertible
     {
       return DecodeCommand(cmnd, 0, cmnd.Length(), out command, out data);
     }
     public static bool DecodeCommand<T>(byte[] cmnd, int offset, int count, out T command, out byte[] data)
-      where T : IConvertible
+      where T : struct, IConvertible
     {
       command = default(T);
       data = null;
@@ -67,7 +67,7 @@ namespace ChannelCommon.ProtocolChannel
     }
     //
     public static bool CompleteReceive<T>(byte[] receivedData, ref int receivedCount, bool filter, out int dataSize)
-      where T : IConvertible
+      where T : struct, IConvertible
     {
       // From each start the longest candidate is tried first, and the search stops at the first
       // valid frame. On success the skipped bytes are shifted out, so the frame starts at index 0

@@ -64,7 +64,7 @@ namespace Quarerio.DM.PIKA16
             }
             catch (Exception ex)
             {
-                Common.LogException(string.Format("Сохранение конфигурации, FileName={0}", _fileName), ex);
+                Common.LogException(string.Format("Сохранение конфигурации, FileName={0}", _fileName), ex, null);
             }
         }
 
@@ -97,7 +97,7 @@ namespace Quarerio.DM.PIKA16
             }
             catch (Exception ex)
             {
-                Common.LogException(string.Format("Загрузка конфигурации, FileName={0}", _fileName), ex);
+                Common.LogException(string.Format("Загрузка конфигурации, FileName={0}", _fileName), ex, null);
             }
         }
 

@@ -159,14 +159,14 @@ namespace Quarerio.DM.UK
         {
             try
             {
-                Common.Log("Start thread process");
+                Common.Log("Start thread process", null);
 
                 ITK16_L_WatchDog watchDog;
                 // If no watchdog can be created, the thread ends at once and IsAlive is never set.
                 if (!_module.StartWatchdog(_watchdogName, _watchdogPeriod, out watchDog) || (watchDog == null))
                 {
                     Common.LogError(String.Format("Failed create watchdog, Name={0}, Period={1}",
-                        _watchdogName, _watchdogPeriod));
+                        _watchdogName, _watchdogPeriod), null);
                     return;
                 }
 
@@ -255,7 +255,7 @@ namespace Quarerio.DM.UK
             }
             catch (Exception e)
             {
-                Common.LogException("ThreadProcess", e);
+                Common.LogException("ThreadProcess", e, null);
             }
         }
 
@@ -1040,7 +1040,7 @@ namespace Quarerio.DM.UK
                 }
                 catch (Exception e)
                 {
-                    Common.LogException(String.Format("ProcessBackground.Save, FileName={0}", _fileName), e);
+                    Common.LogException(String.Format("ProcessBackground.Save, FileName={0}", _fileName), e, null);
                 }
             }
         }
@@ -1052,7 +1052,7 @@ namespace Quarerio.DM.UK
             {
                 try
                 {
-                    Common.Log("ProcessBackground.Load");
+                    Common.Log("ProcessBackground.Load", null);
                     // A missing file, or a result that is not StateParams, keeps the current
                     // state. Errors are logged, not thrown.
                     if (File.Exists(_fileName))
@@ -1066,11 +1066,11 @@ namespace Quarerio.DM.UK
                     }
 
                     Common.Log(String.Format("ProcessBackground.Load - OK, StateParams=({0})",
-                        LogHelper.StateParamsToStr(_stateParams)));
+                        LogHelper.StateParamsToStr(_stateParams)), null);
                 }
                 catch (Exception e)
                 {
-                    Common.LogException(String.Format("ProcessBackground.Load, FileName={0}", _fileName), e);
+                    Common.LogException(String.Format("ProcessBackground.Load, FileName={0}", _fileName), e, null);
                 }
             }
         }
@@ -1078,7 +1078,7 @@ namespace Quarerio.DM.UK
         //-------------------------------------------
         private bool IsResetAfterWatchdog()
         {
-            Common.Log("ProcessBackground.IsResetAfterWatchdog");
+            Common.Log("ProcessBackground.IsResetAfterWatchdog", null);
 
             bool result = false;
             if (API.IsWindowsCE())
@@ -1099,27 +1099,27 @@ namespace Quarerio.DM.UK
                 }
 
                 Common.Log(String.Format("ProcessBackground.IsResetAfterWatchdog, BSPVersion=0x{0:X2}, BSPRevision=0x{1:X2}", 
-                    bspVersion, bspRevision));
+                    bspVersion, bspRevision), null);
             }
 
-            Common.Log(String.Format("ProcessBackground.IsResetAfterWatchdog - OK, Result={0}", result));
+            Common.Log(String.Format("ProcessBackground.IsResetAfterWatchdog - OK, Result={0}", result), null);
             return result;
         }
 
         //-------------------------------------------
         private bool IsPowerFail()
         {
-            Common.Log("ProcessBackground.IsPowerFail");
+            Common.Log("ProcessBackground.IsPowerFail", null);
             bool isWDOGTriggered;
             // If the reboot reason cannot be read, no power loss is assumed.
             if (!Shared_TK16L_Registry.GetRebootReason(out isWDOGTriggered))
             {
-                Common.LogError("ProcessBackground.IsPowerFail, Error GetRebootReason");
+                Common.LogError("ProcessBackground.IsPowerFail, Error GetRebootReason", null);
                 return false;
             }
 
             var result = !isWDOGTriggered;
-            Common.Log(String.Format("ProcessBackground.IsPowerFail - OK, Result={0}", result));
+            Common.Log(String.Format("ProcessBackground.IsPowerFail - OK, Result={0}", result), null);
             return result;
         }
 

@@ -169,7 +169,7 @@ namespace Quarerio.DM.Channel.TkClientModule
         /// </summary>
         private bool CommandComplete(Quarerio.Public.Exceptions.TMy_Exception except, ErrorCode errorCode, byte[] answer)
         {
-            if(errorCode != ErrorCode.NoError || except != null)
+            if(errorCode != ErrorCode.OK || except != null)
             {
                 _receive.OnCommand(this, except, errorCode, null);
                 return true;
@@ -184,7 +184,7 @@ namespace Quarerio.DM.Channel.TkClientModule
         /// </summary>
         private bool WriteConfigComplete(Quarerio.Public.Exceptions.TMy_Exception except, ErrorCode errorCode, TkClientTask task)
         {
-            if(errorCode != ErrorCode.NoError || except != null)
+            if(errorCode != ErrorCode.OK || except != null)
             {
                 _receive.OnWriteConfig(this, except, errorCode, null);
                 return true;
@@ -206,7 +206,7 @@ namespace Quarerio.DM.Channel.TkClientModule
         /// </summary>
         private bool ReadConfigComplete(Quarerio.Public.Exceptions.TMy_Exception except, ErrorCode errorCode, byte[] answer)
         {
-            if(errorCode != ErrorCode.NoError || except != null)
+            if(errorCode != ErrorCode.OK || except != null)
             {
                 _receive.OnReadConfig(this, except, errorCode, null);
                 return true;

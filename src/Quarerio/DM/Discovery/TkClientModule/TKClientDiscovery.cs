@@ -260,7 +260,7 @@ namespace Quarerio.DM.Discovery.TkClientModule
         private string TkClientTaskToStr(TkClientTask task)
         {
             if (task == null) return string.Empty;
-            return string.Format("ClientTag={0}, DeviceID={1}, InData=({2})", DataUtils.EnumToStr(task.ClientTag), DataUtils.DataToString(task.DeviceID), DataUtils.DataToStr(task.InData));
+            return string.Format("ClientTag={0}, DeviceID={1}, InData=({2})", DataUtils.EnumToStr(task.ClientTag as Enum), DataUtils.DataToString(task.DeviceID), DataUtils.DataToStr(task.InData));
         }
 
         /// <summary>

@@ -215,7 +215,7 @@ namespace Quarerio.DM.ModbusUniversal.TkClientModule
             // code list.
             if (errorCode != ErrorCode.OK || except != null || 
                 task.DescSyncResult == null || (task.DescSyncResult.Length > 0 && 
-                (task.DescSyncResult[0].KernelResult != Quarerio.Protocols.TK16L.KernelResultCode.Success ||
+                (task.DescSyncResult[0].KernelResult != Quarerio.Public.ErrorCode.OK ||
                 task.DescSyncResult[0].ModuleResult != ErrorCode.OK)))
             {
                 // A rejected result that comes with Success and no exception is reported as Fail.
