@@ -741,7 +741,7 @@ namespace Radiokanal.Client
                 _outBuffer.Add(_radioMessage.GetMessageForTK(_modemParams.NetNumber, processData.LineParams.NumberTK, _pathToTK, _command, ref crc));
             }
 
-            _outBuffer.Add(_radioMessage.GetMarkerForTK(_modemParams.NetNumber, processData.LineParams.NumberTK, _pathToTK));
+            _outBuffer.Add(_radioMessage.GetMarkerForTK(_modemParams.NetNumber, processData.LineParams.NumberTK, _pathToTK, null));
 
             string message = string.Empty;
             // Resends once after recreating the connection. A second failure returns false, and
