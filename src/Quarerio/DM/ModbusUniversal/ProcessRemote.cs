@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Text;
 using Quarerio.Common.Shared;
 using Quarerio.DM.ModbusUniversal;
 using Quarerio.Public;
@@ -101,7 +100,7 @@ namespace Quarerio.Protocol.Common.Client
 
             ClientModule clientModule = GetClientModule(deviceParams);
             if (clientModule != null && Connect(clientModule, watchdog) &&
-                clientModule.SendCommand(Encoding.UTF8.GetBytes(deviceID), cmnd, out errorCode, out answer, watchdog))
+                clientModule.SendCommand(DataUtils.StringToData(deviceID), cmnd, out errorCode, out answer, watchdog))
             {
                 return;
             }
@@ -174,7 +173,7 @@ namespace Quarerio.Protocol.Common.Client
                 {
                     ErrorCode errorCode;
                     byte[] answer;
-                    if (!clientModule.SendCommand(Encoding.UTF8.GetBytes(remoteDevices[i].DeviceID), remoteDevices[i].RemoteCommands[0], out errorCode, out answer, watchdog))
+                    if (!clientModule.SendCommand(DataUtils.StringToData(remoteDevices[i].DeviceID), remoteDevices[i].RemoteCommands[0], out errorCode, out answer, watchdog))
                     {
                         break;
                     }
@@ -212,7 +211,7 @@ namespace Quarerio.Protocol.Common.Client
                 }
                 config.Add(new SynchronizeDescription
                 {
-                    DeviceID = Encoding.UTF8.GetBytes(remoteDevices[i].DeviceID),
+                    DeviceID = DataUtils.StringToData(remoteDevices[i].DeviceID),
                     InitializeData = remoteDevices[i].RemoteAction.InitData
                 });
             }
