@@ -1,0 +1,303 @@
+using System;
+using Quarerio.Common.Shared;
+using Xunit;
+using RP = Quarerio.DM.RadioPort;
+using UK = Quarerio.DM.UK;
+using TMDA = Quarerio.DM.TMDA;
+using PIKA16 = Quarerio.DM.PIKA16;
+using Modbus = Quarerio.DM.ModbusUniversal;
+using Discovery = Quarerio.DM.Discovery;
+
+namespace ClientTK16L.Tests
+{
+    /// <summary>
+    /// Device modules: each init block the program writes is read back by the module's codec,
+    /// and each poll-state answer the module writes is read back by the program.
+    /// </summary>
+    public class DeviceModuleTests
+    {
+        private static readonly DateTime Time = new DateTime(2024, 5, 17, 10, 20, 30);
+
+        #region UK
+
+        [Fact]
+        public void UK_InitBlock_IsReadByModule()
+        {
+            byte[] init = new UK.ClientCommand().CommandInit(
+                new[] { new UK.ParamsTS { Number = 1 }, new UK.ParamsTS { Number = 5 } },
+                new[] { new UK.ParamsTIR { Number = 2, MeasureTime = 15, UseAbsoluteTime = true, ShiftTime = 300 } },
+                new[] { new UK.ParamsTU { Number = 3 } },
+                new[] { new UK.ParamsTIT { Number = 1, PollPeriod = 10, MinADC = 100, MaxADC = 4000, ShiftTime = 7 } });
+
+            UK.ParamsTS[] ts; UK.ParamsTIR[] tir; UK.ParamsTU[] tu; UK.ParamsTIT[] tit;
+            Assert.True(new UK.ServerCommand().DecodeInit(init, out ts, out tir, out tu, out tit));
+            Assert.Equal(new byte[] { 1, 5 }, Array.ConvertAll(ts, p => p.Number));
+            Assert.Equal(2, tir[0].Number);
+            Assert.Equal(15, tir[0].MeasureTime);
+            Assert.True(tir[0].UseAbsoluteTime);
+            Assert.Equal(300, tir[0].ShiftTime);
+            Assert.Equal(3, tu[0].Number);
+            Assert.Equal(4000, tit[0].MaxADC);
+            Assert.Equal(100, tit[0].MinADC);
+        }
+
+        [Fact]
+        public void UK_PollStateAnswer_IsReadByClient()
+        {
+            UK.StateUK state = new UK.StateUK
+            {
+                StateDeviceUK = UK.StateDeviceUK.OK,
+                ValuesTS = new[] { new UK.ValueTS { Number = 1, Value = false }, new UK.ValueTS { Number = 2, Value = true } },
+                ValuesTIT = new[] { new UK.ValueTIT { Number = 4, Value = 1234 } },
+                ValuesTU = new[] { new UK.ValueTU { Number = 1, Value = true } },
+                ValuesTIR = new[] { new UK.ValueTIR { Number = 6, Value = 70000 } }
+            };
+            byte[] answer = new UK.ServerCommand().CommandPollStateUK(Time, state);
+            Assert.True(new UK.ClientCommand().DecodePollStateUK(answer, out DateTime? dateTime, out UK.StateUK read));
+            Assert.Equal(Time, dateTime);
+            Assert.Equal(UK.StateDeviceUK.OK, read.StateDeviceUK);
+            Assert.True(read.ValuesTS[1].Value);
+            Assert.False(read.ValuesTS[0].Value);
+            Assert.Equal(1234, read.ValuesTIT[0].Value);
+            Assert.True(read.ValuesTU[0].Value);
+            Assert.Equal(70000u, read.ValuesTIR[0].Value);
+            // A poll answer is not taken for another answer.
+            Assert.False(new UK.ClientCommand().DecodePollStateUK(new UK.ServerCommand().CommandInit(UK.InitResultCode.OK), out dateTime, out read));
+        }
+
+        #endregion
+
+        #region TMDA
+
+        [Fact]
+        public void TMDA_InitBlock_IsReadByModule()
+        {
+            TMDA.Protocol.LineAddress line = new TMDA.Protocol.LineAddress
+            {
+                LineType = TMDA.Protocol.LineType.IP485, IPAddress = "127.0.0.1", TcpPort = 2000, IP485LineNumber = 2,
+                Baud = 19200, DataBits = 8, Parity = System.IO.Ports.Parity.Even, StopBits = System.IO.Ports.StopBits.One
+            };
+            byte[] init = new TMDA.Protocol.ClientCommand().CommandInit(line, 17, 8, 1,
+                new[] { new TMDA.Protocol.ParamsTS { Number = 3, MinDelayImpulse = 5 } },
+                new[] { new TMDA.Protocol.ParamsTIR { Number = 1, MeasureTime = 30, ShiftTime = 2, MinDelayImpulse = 50 } },
+                new[] { new TMDA.Protocol.ParamsTIT { Number = 2, PollPeriod = 5, KoeffGain = 1, KoeffCalibr = 34133, MaxADC = 900 } });
+
+            TMDA.Protocol.LineAddress readLine; byte baseAddress, periodTS, periodTIR;
+            TMDA.Protocol.ParamsTS[] ts; TMDA.Protocol.ParamsTIR[] tir; TMDA.Protocol.ParamsTIT[] tit;
+            Assert.True(new TMDA.Protocol.ServerCommand().DecodeInit(init, out readLine, out baseAddress, out periodTS, out periodTIR, out ts, out tir, out tit));
+            Assert.Equal(TMDA.Protocol.LineType.IP485, readLine.LineType);
+            Assert.Equal("127.0.0.1", readLine.IPAddress);
+            Assert.Equal(2000, readLine.TcpPort);
+            Assert.Equal(17, baseAddress);
+            Assert.Equal(8, periodTS);
+            Assert.Equal(5, ts[0].MinDelayImpulse);
+            Assert.Equal(30, tir[0].MeasureTime);
+            Assert.Equal(34133, tit[0].KoeffCalibr);
+            Assert.Equal(900, tit[0].MaxADC);
+        }
+
+        [Fact]
+        public void TMDA_PollStateAnswer_IsReadByClient()
+        {
+            TMDA.Protocol.StateTMDA state = new TMDA.Protocol.StateTMDA
+            {
+                StateLink = TMDA.Protocol.StateLink.ErrorLink,
+                ValuesTS = new[] { new TMDA.Protocol.ValueTS { Number = 1, Value = true } },
+                ValuesTIT = new[] { new TMDA.Protocol.ValueTIT { Number = 2, Value = 513 } },
+                ValuesTIR = new[] { new TMDA.Protocol.ValueTIR { Number = 3, Value = 123456 } }
+            };
+            byte[] answer = new TMDA.Protocol.ServerCommand().CommandPollStateTMDA(Time, state);
+            Assert.True(new TMDA.Protocol.ClientCommand().DecodePollStateTMDA(answer, out DateTime? dateTime, out TMDA.Protocol.StateTMDA read));
+            Assert.Equal(Time, dateTime);
+            Assert.Equal(TMDA.Protocol.StateLink.ErrorLink, read.StateLink);
+            Assert.True(read.ValuesTS[0].Value);
+            Assert.Equal(513, read.ValuesTIT[0].Value);
+            Assert.Equal(123456u, read.ValuesTIR[0].Value);
+        }
+
+        #endregion
+
+        #region PIKA16
+
+        [Fact]
+        public void PIKA16_InitBlock_IsReadByModule()
+        {
+            PIKA16.Protocol.LineAddress line = new PIKA16.Protocol.LineAddress
+            {
+                LineType = PIKA16.Protocol.LineType.RS485, RS485Number = 3,
+                Baud = 9600, DataBits = 8, Parity = System.IO.Ports.Parity.None, StopBits = System.IO.Ports.StopBits.Two
+            };
+            byte[] init = new PIKA16.Protocol.ClientCommand().CommandInit(line, 33, 10, 1,
+                new[] { new PIKA16.Protocol.ParamsTS { Number = 16, MinDelayImpulse = 50 } },
+                new[] { new PIKA16.Protocol.ParamsTIR { Number = 4, MeasureTime = 60, UseAbsoluteTime = true, MinDelayImpulse = 20 } },
+                new[] { new PIKA16.Protocol.ParamsTIT { Number = 1, PollPeriod = 3, MinMinADC = 10, MaxMaxADC = 4090 } });
+
+            PIKA16.Protocol.LineAddress readLine; byte baseAddress, periodTS, periodTIR;
+            PIKA16.Protocol.ParamsTS[] ts; PIKA16.Protocol.ParamsTIR[] tir; PIKA16.Protocol.ParamsTIT[] tit;
+            Assert.True(new PIKA16.Protocol.ServerCommand().DecodeInit(init, out readLine, out baseAddress, out periodTS, out periodTIR, out ts, out tir, out tit));
+            Assert.Equal(3, readLine.RS485Number);
+            Assert.Equal(33, baseAddress);
+            Assert.Equal(16, ts[0].Number);
+            Assert.True(tir[0].UseAbsoluteTime);
+            Assert.Equal(60, tir[0].MeasureTime);
+            Assert.Equal(4090, tit[0].MaxMaxADC);
+        }
+
+        [Fact]
+        public void PIKA16_PollStateAnswer_IsReadByClient()
+        {
+            PIKA16.Protocol.StatePIKA16 state = new PIKA16.Protocol.StatePIKA16
+            {
+                StateLink = PIKA16.Protocol.StateLink.Connected,
+                ValuesTS = new[] { new PIKA16.Protocol.ValueTS { Number = 1, Value = false }, new PIKA16.Protocol.ValueTS { Number = 2, Value = true } },
+                ValuesTIT = new[] { new PIKA16.Protocol.ValueTIT { Number = 1, Value = 2047 } },
+                ValuesTIR = new PIKA16.Protocol.ValueTIR[0]
+            };
+            byte[] answer = new PIKA16.Protocol.ServerCommand().CommandPollStatePIKA16(Time, state);
+            Assert.True(new PIKA16.Protocol.ClientCommand().DecodePollStatePIKA16(answer, out DateTime? dateTime, out PIKA16.Protocol.StatePIKA16 read));
+            Assert.Equal(Time, dateTime);
+            Assert.Equal(PIKA16.Protocol.StateLink.Connected, read.StateLink);
+            Assert.True(read.ValuesTS[1].Value);
+            Assert.Equal(2047, read.ValuesTIT[0].Value);
+        }
+
+        #endregion
+
+        #region ModbusUniversal
+
+        [Fact]
+        public void Modbus_InitBlock_IsReadByModule()
+        {
+            Modbus.LineAddress line = new Modbus.LineAddress { LineType = Modbus.LineType.TCPIP, IPAddress = "127.0.0.1", TcpPort = 502 };
+            Modbus.RemoteAddress remote = new Modbus.RemoteAddress { UseRemoteAddress = true, IpAddress = "127.0.0.1", TcpPort = 4660 };
+            byte[] init = new Modbus.ClientCommand().CommandInit(line, remote);
+
+            Modbus.LineAddress readLine; Modbus.RemoteAddress readRemote;
+            Assert.True(new Modbus.ServerCommand().DecodeInit(init, out readLine, out readRemote));
+            Assert.Equal(Modbus.LineType.TCPIP, readLine.LineType);
+            Assert.Equal(502, readLine.TcpPort);
+            Assert.True(readRemote.UseRemoteAddress);
+            Assert.Equal(4660, readRemote.TcpPort);
+
+            // Without a remote address the module sees a local device.
+            init = new Modbus.ClientCommand().CommandInit(line, new Modbus.RemoteAddress());
+            Assert.True(new Modbus.ServerCommand().DecodeInit(init, out readLine, out readRemote));
+            Assert.False(readRemote.UseRemoteAddress);
+        }
+
+        [Fact]
+        public void Modbus_PollStateAnswer_IsReadByClient()
+        {
+            Modbus.StateModbus[] state =
+            {
+                new Modbus.StateModbus
+                {
+                    CmndParams = new Modbus.CmndParams { CmndID = 77, CmndModbus = new byte[] { 1, 3, 0, 0, 0, 2 }, Baudrate = 9600, DataBits = 8 },
+                    DateTime = Time,
+                    ResultCode = Modbus.AnswerResultCode.OK,
+                    СmndModbus = new byte[] { 1, 3, 4, 0, 1, 0, 2 }
+                }
+            };
+            byte[] answer = new Modbus.ServerCommand().CommandPollState(Time, state);
+            Assert.True(new Modbus.ClientCommand().DecodePollState(answer, out DateTime? dateTime, out Modbus.StateModbus[] read));
+            Assert.Equal(Time, dateTime);
+            Assert.Single(read);
+            Assert.Equal(77, read[0].CmndParams.CmndID);
+            Assert.Equal(Modbus.AnswerResultCode.OK, read[0].ResultCode);
+            Assert.Equal(state[0].СmndModbus, read[0].СmndModbus);
+        }
+
+        #endregion
+
+        #region RadioPort
+
+        [Fact]
+        public void RP_InitBlock_IsReadByModule()
+        {
+            byte[] init = new RP.ClientCommand().CommandInit("127.0.0.1", 4001, 100, 1000,
+                new[] { new RP.ParamsTS { Number = 1, MinDelayImpulse = 20 }, new RP.ParamsTS { Number = 4, MinDelayImpulse = 30 } },
+                new[] { new RP.ParamsTIR { Number = 2, MeasureTime = 15, UseAbsoluteTime = true, ShiftTime = 5, MinDelayImpulse = 40 } },
+                new[] { new RP.ParamsTU { Number = 1 } },
+                new[] { new RP.ParamsTIT { Number = 1, PollPeriod = 2, ShiftTime = 1, MinADC = 10, MaxADC = 1000, MinValue = -50.5, MaxValue = 150.25 } });
+
+            string ip; ushort port, periodTS, periodTIR;
+            RP.ParamsTS[] ts; RP.ParamsTIR[] tir; RP.ParamsTU[] tu; RP.ParamsTIT[] tit;
+            Assert.True(new RP.ServerCommand().DecodeInit(init, out ip, out port, out periodTS, out periodTIR, out ts, out tir, out tu, out tit));
+            Assert.Equal("127.0.0.1", ip);
+            Assert.Equal(4001, port);
+            Assert.Equal(1000, periodTIR);
+            Assert.Equal(new byte[] { 1, 4 }, Array.ConvertAll(ts, p => p.Number));
+            Assert.Equal(30, ts[1].MinDelayImpulse);
+            Assert.True(tir[0].UseAbsoluteTime);
+            Assert.Equal(5, tir[0].ShiftTime);
+            Assert.Equal(1, tu[0].Number);
+            Assert.Equal(-50.5, tit[0].MinValue);
+            Assert.Equal(150.25, tit[0].MaxValue);
+        }
+
+        [Fact]
+        public void RP_PollStateAnswer_IsReadByClient()
+        {
+            RP.StateRP state = new RP.StateRP
+            {
+                StateDeviceRP = RP.StateDeviceRP.PowerReset,
+                ValuesTS = new[] { new RP.ValueTS { Number = 1, Value = true }, new RP.ValueTS { Number = 2, Value = false } },
+                ValuesTIT = new[] { new RP.ValueTIT { Number = 3, Value = 2500 } },
+                ValuesTU = new[] { new RP.ValueTU { Number = 1, Value = true } },
+                ValuesTIR = new[] { new RP.ValueTIR { Number = 2, Value = 99999 } }
+            };
+            Assert.Equal(new byte[] { (byte)RP.CommandClient.PollStateRP }, new RP.ClientCommand().CommandPollStateRP());
+            byte[] answer = new RP.ServerCommand().CommandPollStateRP(Time, state);
+            Assert.Equal((byte)RP.CommandServer.PollStateRP, answer[0]);
+            Assert.True(new RP.ClientCommand().DecodePollStateRP(answer, out DateTime? dateTime, out RP.StateRP read));
+            Assert.Equal(Time, dateTime);
+            Assert.Equal(RP.StateDeviceRP.PowerReset, read.StateDeviceRP);
+            Assert.True(read.ValuesTS[0].Value);
+            Assert.False(read.ValuesTS[1].Value);
+            Assert.Equal(2500, read.ValuesTIT[0].Value);
+            Assert.True(read.ValuesTU[0].Value);
+            Assert.Equal(99999u, read.ValuesTIR[0].Value);
+            // The answer to another command is not taken for a poll answer.
+            Assert.False(new RP.ClientCommand().DecodePollStateRP(new RP.ServerCommand().CommandStateRP(Time, RP.StateDeviceRP.Connected), out dateTime, out read));
+        }
+
+        #endregion
+
+        #region Discovery
+
+        [Fact]
+        public void Discovery_InitBlock_Layout()
+        {
+            byte[] init = new Discovery.Protocol.ClientCommand().CommandInit(Discovery.Protocol.DiscoveryType.DiscoveryClient,
+                new Discovery.Protocol.ServerParams { TcpPort = 0x1234, SendState = true },
+                new Discovery.Protocol.ClientParams { IpAddress = "127.0.0.1", TcpPort = 0x01F6, SendState = false },
+                new[] { new Discovery.Protocol.TKStaticParams { IpAddress = "127.0.0.1", TcpPort = 4660 } });
+
+            // Read back field by field as the controller module does (low byte first).
+            int offset = 0;
+            Assert.True(init.DataToByte(ref offset, out byte command));
+            Assert.Equal((byte)Discovery.Protocol.CommandClient.Init, command);
+            Assert.True(init.DataToByte(ref offset, out byte type));
+            Assert.Equal((byte)Discovery.Protocol.DiscoveryType.DiscoveryClient, type);
+            Assert.True(init.DataToUInt16(ref offset, false, out ushort serverPort));
+            Assert.Equal(0x1234, serverPort);
+            Assert.True(init.DataToBool(ref offset, out bool serverSendState));
+            Assert.True(serverSendState);
+            Assert.True(init.DataToString2(ref offset, out string clientIp));
+            Assert.Equal("127.0.0.1", clientIp);
+            Assert.True(init.DataToUInt16(ref offset, false, out ushort clientPort));
+            Assert.Equal(0x01F6, clientPort);
+            Assert.True(init.DataToBool(ref offset, out bool clientSendState));
+            Assert.False(clientSendState);
+            Assert.True(init.DataToUInt16(ref offset, false, out ushort count));
+            Assert.Equal(1, count);
+            Assert.True(init.DataToIpAddress(ref offset, out string tkIp));
+            Assert.Equal("127.0.0.1", tkIp);
+            Assert.True(init.DataToUInt16(ref offset, false, out ushort tkPort));
+            Assert.Equal(4660, tkPort);
+            Assert.Equal(init.Length, offset);
+        }
+
+        #endregion
+    }
+}
