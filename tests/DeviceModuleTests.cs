@@ -1,5 +1,14 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Xml;
+using System.Xml.Serialization;
 using Quarerio.Common.Shared;
+using Quarerio.Energy.TkClient;
+using Quarerio.Protocols.TK16L;
+using Quarerio.Public;
+using Quarerio.Public.Exceptions;
 using Xunit;
 using RP = Quarerio.DM.RadioPort;
 using UK = Quarerio.DM.UK;
@@ -12,11 +21,21 @@ namespace ClientTK16L.Tests
 {
     /// <summary>
     /// Device modules: each init block the program writes is read back by the module's codec,
-    /// and each poll-state answer the module writes is read back by the program.
+    /// each poll-state answer the module writes is read back by the program, and each module's
+    /// settings file reads back as written.
     /// </summary>
     public class DeviceModuleTests
     {
         private static readonly DateTime Time = new DateTime(2024, 5, 17, 10, 20, 30);
+
+        /// <summary>Writes settings as a module saves them (XMLSerializator) and reads them as a client's ReadConfig does.</summary>
+        private static T XmlRoundTrip<T>(T appParams) where T : class, new()
+        {
+            MemoryStream stream = new MemoryStream();
+            new Quarerio.Common.Shared.XMLSerializator(stream, appParams).Serialize();
+            XmlSerializer serializer = new XmlSerializer(typeof(T));
+            return (T)serializer.Deserialize(XmlReader.Create(new MemoryStream(stream.ToArray())));
+        }
 
         #region UK
 
@@ -63,6 +82,17 @@ namespace ClientTK16L.Tests
             Assert.Equal(70000u, read.ValuesTIR[0].Value);
             // A poll answer is not taken for another answer.
             Assert.False(new UK.ClientCommand().DecodePollStateUK(new UK.ServerCommand().CommandInit(UK.InitResultCode.OK), out dateTime, out read));
+        }
+
+        [Fact]
+        public void UK_Settings_ReadBack()
+        {
+            UK.XmlAppParams appParams = new UK.XmlAppParams();
+            appParams.DeviceParams.DeviceID = "UK-1";
+            appParams.DeviceParams.ParamsTS = new[] { new UK.ParamsTS { Number = 7 } };
+            UK.XmlAppParams read = XmlRoundTrip(appParams);
+            Assert.Equal("UK-1", read.DeviceParams.DeviceID);
+            Assert.Equal(7, read.DeviceParams.ParamsTS[0].Number);
         }
 
         #endregion
@@ -115,6 +145,16 @@ namespace ClientTK16L.Tests
             Assert.Equal(123456u, read.ValuesTIR[0].Value);
         }
 
+        [Fact]
+        public void TMDA_Settings_ReadBack()
+        {
+            TMDA.XmlAppParams appParams = new TMDA.XmlAppParams();
+            appParams.DevicesParams.Add(new TMDA.DeviceParams { DeviceID = "TMDA-1", BaseAddress = 9 });
+            TMDA.XmlAppParams read = XmlRoundTrip(appParams);
+            Assert.Equal("TMDA-1", read.DevicesParams[0].DeviceID);
+            Assert.Equal(9, read.DevicesParams[0].BaseAddress);
+        }
+
         #endregion
 
         #region PIKA16
@@ -159,6 +199,16 @@ namespace ClientTK16L.Tests
             Assert.Equal(PIKA16.Protocol.StateLink.Connected, read.StateLink);
             Assert.True(read.ValuesTS[1].Value);
             Assert.Equal(2047, read.ValuesTIT[0].Value);
+        }
+
+        [Fact]
+        public void PIKA16_Settings_ReadBack()
+        {
+            PIKA16.XmlAppParams appParams = new PIKA16.XmlAppParams();
+            appParams.DevicesParams.Add(new PIKA16.DeviceParams { DeviceID = "PIKA-1", BaseAddress = 4 });
+            PIKA16.XmlAppParams read = XmlRoundTrip(appParams);
+            Assert.Equal("PIKA-1", read.DevicesParams[0].DeviceID);
+            Assert.Equal(4, read.DevicesParams[0].BaseAddress);
         }
 
         #endregion
@@ -207,22 +257,49 @@ namespace ClientTK16L.Tests
             Assert.Equal(state[0].СmndModbus, read[0].СmndModbus);
         }
 
+        [Fact]
+        public void Modbus_Settings_ReadBack()
+        {
+            Modbus.XmlAppParams appParams = new Modbus.XmlAppParams();
+            Modbus.DeviceParams device = new Modbus.DeviceParams { DeviceID = "MB-1" };
+            device.Commands.Add(new Modbus.CommandParams { CmndID = 5, CmndModbus = new byte[] { 1, 3, 0, 16, 0, 1 } });
+            appParams.DevicesParams.Add(device);
+            Modbus.XmlAppParams read = XmlRoundTrip(appParams);
+            Assert.Equal("MB-1", read.DevicesParams[0].DeviceID);
+            Assert.Equal(new byte[] { 1, 3, 0, 16, 0, 1 }, read.DevicesParams[0].Commands[0].CmndModbus);
+        }
+
         #endregion
 
         #region RadioPort
 
-        [Fact]
-        public void RP_InitBlock_IsReadByModule()
+        private static RP.DeviceParams RPDevice()
         {
-            byte[] init = new RP.ClientCommand().CommandInit("127.0.0.1", 4001, 100, 1000,
-                new[] { new RP.ParamsTS { Number = 1, MinDelayImpulse = 20 }, new RP.ParamsTS { Number = 4, MinDelayImpulse = 30 } },
-                new[] { new RP.ParamsTIR { Number = 2, MeasureTime = 15, UseAbsoluteTime = true, ShiftTime = 5, MinDelayImpulse = 40 } },
-                new[] { new RP.ParamsTU { Number = 1 } },
-                new[] { new RP.ParamsTIT { Number = 1, PollPeriod = 2, ShiftTime = 1, MinADC = 10, MaxADC = 1000, MinValue = -50.5, MaxValue = 150.25 } });
+            return new RP.DeviceParams
+            {
+                DeviceID = "RP-1", IpAddress = "127.0.0.1", TcpPort = 4001, PeriodPollTS = 100, PeriodPollTIR = 1000,
+                ParamsTS = new[] { new RP.ParamsTS { Number = 1, MinDelayImpulse = 20 }, new RP.ParamsTS { Number = 4, MinDelayImpulse = 30 } },
+                ParamsTIR = new[] { new RP.ParamsTIR { Number = 2, MeasureTime = 15, UseAbsoluteTime = true, ShiftTime = 5, MinDelayImpulse = 40 } },
+                ParamsTU = new[] { new RP.ParamsTU { Number = 1 } },
+                ParamsTIT = new[] { new RP.ParamsTIT { Number = 1, PollPeriod = 2, ShiftTime = 1, MinADC = 10, MaxADC = 1000, MinValue = -50.5, MaxValue = 150.25 } }
+            };
+        }
+
+        [Fact]
+        public void RP_WriteConfig_SendsInitBlockTheModuleReads()
+        {
+            FakeManager manager = new FakeManager();
+            RadioPortReceiver receiver = new RadioPortReceiver();
+            RP.Protocol.TKClientRP client = new RP.Protocol.TKClientRP(manager, receiver);
+            Assert.True(client.WriteConfig(new[] { RPDevice() }));
+
+            SynchronizeDescriptionBlock2 block = manager.Blocks[0];
+            Assert.Equal(RP.Common.ModuleType, block.ModuleType);
+            Assert.Equal("RP-1", Encoding.UTF8.GetString(block.DeviceID));
 
             string ip; ushort port, periodTS, periodTIR;
             RP.ParamsTS[] ts; RP.ParamsTIR[] tir; RP.ParamsTU[] tu; RP.ParamsTIT[] tit;
-            Assert.True(new RP.ServerCommand().DecodeInit(init, out ip, out port, out periodTS, out periodTIR, out ts, out tir, out tu, out tit));
+            Assert.True(new RP.ServerCommand().DecodeInit(block.InitializeData, out ip, out port, out periodTS, out periodTIR, out ts, out tir, out tu, out tit));
             Assert.Equal("127.0.0.1", ip);
             Assert.Equal(4001, port);
             Assert.Equal(1000, periodTIR);
@@ -233,11 +310,45 @@ namespace ClientTK16L.Tests
             Assert.Equal(1, tu[0].Number);
             Assert.Equal(-50.5, tit[0].MinValue);
             Assert.Equal(150.25, tit[0].MaxValue);
+
+            // The module's answer per device comes back as InitResult.
+            manager.Task.DescSyncResult = new[]
+            {
+                new SynchronizeDescriptionBlockResult2
+                {
+                    ModuleType = RP.Common.ModuleType, DeviceID = block.DeviceID,
+                    Operation = SychronizeDescriptionOperation2.Initialization,
+                    AdditionalData = new RP.ServerCommand().CommandInit(RP.InitResult.Fail)
+                }
+            };
+            Assert.True(client.OnModuleTaskComplete(manager.Task));
+            Assert.Equal(ErrorCode.OK, receiver.ErrorCode);
+            Assert.Equal(new[] { RP.InitResult.Fail }, receiver.InitResult);
         }
 
         [Fact]
-        public void RP_PollStateAnswer_IsReadByClient()
+        public void RP_WriteConfig_KernelRejection_IsReportedAsFail()
         {
+            FakeManager manager = new FakeManager();
+            RadioPortReceiver receiver = new RadioPortReceiver();
+            RP.Protocol.TKClientRP client = new RP.Protocol.TKClientRP(manager, receiver);
+            client.WriteConfig(new[] { RPDevice() });
+            manager.Task.DescSyncResult = new[] { new SynchronizeDescriptionBlockResult2 { KernelResult = ErrorCode.ModuleNotExist } };
+            client.OnModuleTaskComplete(manager.Task);
+            Assert.Equal(ErrorCode.Fail, receiver.ErrorCode);
+            Assert.Null(receiver.InitResult);
+        }
+
+        [Fact]
+        public void RP_PollState_AnswerIsReadByClient()
+        {
+            FakeManager manager = new FakeManager();
+            RadioPortReceiver receiver = new RadioPortReceiver();
+            RP.Protocol.TKClientRP client = new RP.Protocol.TKClientRP(manager, receiver);
+            Assert.True(client.PollStateRP("RP-1"));
+            Assert.Equal(new byte[] { (byte)RP.CommandClient.PollStateRP }, manager.Task.OutData);
+            Assert.Equal("RP-1", Encoding.UTF8.GetString(manager.Task.DeviceID));
+
             RP.StateRP state = new RP.StateRP
             {
                 StateDeviceRP = RP.StateDeviceRP.PowerReset,
@@ -246,19 +357,50 @@ namespace ClientTK16L.Tests
                 ValuesTU = new[] { new RP.ValueTU { Number = 1, Value = true } },
                 ValuesTIR = new[] { new RP.ValueTIR { Number = 2, Value = 99999 } }
             };
-            Assert.Equal(new byte[] { (byte)RP.CommandClient.PollStateRP }, new RP.ClientCommand().CommandPollStateRP());
-            byte[] answer = new RP.ServerCommand().CommandPollStateRP(Time, state);
-            Assert.Equal((byte)RP.CommandServer.PollStateRP, answer[0]);
-            Assert.True(new RP.ClientCommand().DecodePollStateRP(answer, out DateTime? dateTime, out RP.StateRP read));
-            Assert.Equal(Time, dateTime);
-            Assert.Equal(RP.StateDeviceRP.PowerReset, read.StateDeviceRP);
-            Assert.True(read.ValuesTS[0].Value);
-            Assert.False(read.ValuesTS[1].Value);
-            Assert.Equal(2500, read.ValuesTIT[0].Value);
-            Assert.True(read.ValuesTU[0].Value);
-            Assert.Equal(99999u, read.ValuesTIR[0].Value);
-            // The answer to another command is not taken for a poll answer.
-            Assert.False(new RP.ClientCommand().DecodePollStateRP(new RP.ServerCommand().CommandStateRP(Time, RP.StateDeviceRP.Connected), out dateTime, out read));
+            manager.Task.InData = new RP.ServerCommand().CommandPollStateRP(Time, state);
+            Assert.Equal((byte)RP.CommandServer.PollStateRP, manager.Task.InData[0]);
+            Assert.True(client.OnModuleTaskComplete(manager.Task));
+            Assert.Equal(ErrorCode.OK, receiver.ErrorCode);
+            Assert.Equal(Time, receiver.DateTime);
+            Assert.Equal(RP.StateDeviceRP.PowerReset, receiver.StateRP.StateDeviceRP);
+            Assert.True(receiver.StateRP.ValuesTS[0].Value);
+            Assert.False(receiver.StateRP.ValuesTS[1].Value);
+            Assert.Equal(2500, receiver.StateRP.ValuesTIT[0].Value);
+            Assert.True(receiver.StateRP.ValuesTU[0].Value);
+            Assert.Equal(99999u, receiver.StateRP.ValuesTIR[0].Value);
+
+            // Any other answer is reported as an unknown command.
+            manager.Task.InData = new RP.ServerCommand().CommandStateRP(Time, RP.StateDeviceRP.Connected);
+            Assert.False(client.OnModuleTaskComplete(manager.Task));
+            Assert.Equal(ErrorCode.ModuleUnknownCommand, receiver.ErrorCode);
+        }
+
+        [Fact]
+        public void RP_ReadConfig_ParsesModuleSettingsFile()
+        {
+            RP.XmlAppParams appParams = new RP.XmlAppParams();
+            appParams.DevicesParams.Add(RPDevice());
+            appParams.DevicesParams[0].RestoreTU = new[] { new RP.CommandSwitchTU { Number = 1, FlagSwitchTU = RP.FlagSwitchTU.On, HoldTimeOn = 500 } };
+            MemoryStream stream = new MemoryStream();
+            new Quarerio.Common.Shared.XMLSerializator(stream, appParams).Serialize();
+
+            FakeManager manager = new FakeManager();
+            RadioPortReceiver receiver = new RadioPortReceiver();
+            RP.Protocol.TKClientRP client = new RP.Protocol.TKClientRP(manager, receiver);
+            Assert.True(client.ReadConfig(1000));
+            manager.Task.InData = stream.ToArray();
+            Assert.True(client.OnModuleTaskComplete(manager.Task));
+            Assert.Equal(ErrorCode.OK, receiver.ErrorCode);
+            Assert.Equal("RP-1", receiver.DevicesParams[0].DeviceID);
+            Assert.Equal(4001, receiver.DevicesParams[0].TcpPort);
+            Assert.Equal(150.25, receiver.DevicesParams[0].ParamsTIT[0].MaxValue);
+            Assert.Equal(500, receiver.DevicesParams[0].RestoreTU[0].HoldTimeOn);
+
+            // A file that is not the module's settings is reported as an unknown command.
+            manager.Task.InData = Encoding.UTF8.GetBytes("<Other/>");
+            Assert.False(client.OnModuleTaskComplete(manager.Task));
+            Assert.Equal(ErrorCode.ModuleUnknownCommand, receiver.ErrorCode);
+            Assert.Null(receiver.DevicesParams);
         }
 
         #endregion
@@ -296,6 +438,62 @@ namespace ClientTK16L.Tests
             Assert.True(init.DataToUInt16(ref offset, false, out ushort tkPort));
             Assert.Equal(4660, tkPort);
             Assert.Equal(init.Length, offset);
+        }
+
+        [Fact]
+        public void Discovery_Settings_ReadBack()
+        {
+            Discovery.XmlAppParams appParams = new Discovery.XmlAppParams();
+            appParams.DeviceParams.DeviceID = "DSC-1";
+            appParams.DeviceParams.TKStaticList = new[] { new Discovery.Protocol.TKStaticParams { IpAddress = "127.0.0.1", TcpPort = 4660 } };
+            Discovery.XmlAppParams read = XmlRoundTrip(appParams);
+            Assert.Equal("DSC-1", read.DeviceParams.DeviceID);
+            Assert.Equal(4660, read.DeviceParams.TKStaticList[0].TcpPort);
+        }
+
+        #endregion
+
+        #region Test doubles
+
+        /// <summary>Keeps the last task and description blocks a module client hands to the manager.</summary>
+        private class FakeManager : I_TK16Manager
+        {
+            public TkClientTask Task;
+            public SynchronizeDescriptionBlock2[] Blocks;
+
+            public bool ATTACH_MODULE(I_TK16ClientModule module) { return true; }
+            public bool DEATTACH_MODULE(I_TK16ClientModule module) { return true; }
+            public bool Connect(TkClientTask task, string password, string clientName, ushort moduleType) { Task = task; return true; }
+            public bool SetTime(TkClientTask task, uint maxDeviation, uint minDeviation, ushort maxDelay, string password, ushort moduleType) { Task = task; return true; }
+            public bool GetSessionId(TkClientTask task, ushort moduleType) { Task = task; return true; }
+            public bool SetSessionId(TkClientTask task, string newTransactionId, ushort moduleType) { Task = task; return true; }
+            public bool SyncDescription(TkClientTask task, SynchronizeDescriptionBlock2[] blocks, ushort moduleType) { Task = task; Blocks = blocks; return true; }
+            public bool GetModuleDescription(TkClientTask task, ushort maxPortionSize, ushort moduleType) { Task = task; return true; }
+            public bool SendCommand(TkClientTask task, ushort moduleType) { Task = task; return true; }
+            public bool SendCommandAsync(TkClientTask task, ushort moduleType) { Task = task; return true; }
+            public bool StartDataTransfer(ushort moduleType) { return true; }
+            public bool StopDataTransfer() { return true; }
+            public bool GetUspdLogBook(TkClientTask task, DateTime startDt, DateTime endDt, ushort maxEvents, ushort moduleType) { Task = task; return true; }
+            public bool GetTimeSourceState(TkClientTask task, ushort moduleType) { Task = task; return true; }
+            public bool Disconnect(TkClientTask task, ushort moduleType) { Task = task; return true; }
+            public bool Connected { get { return true; } }
+            public bool WriteFile(TkClientTask task, string filepath, byte[] data, ushort maxPortionSize, ushort moduleType) { Task = task; return true; }
+        }
+
+        private class RadioPortReceiver : RP.TkClientModule.IRadioPortReceive
+        {
+            public ErrorCode ErrorCode;
+            public DateTime? DateTime;
+            public RP.StateRP StateRP;
+            public RP.DeviceParams[] DevicesParams;
+            public RP.InitResult[] InitResult;
+
+            public void OnConnected(TMy_Exception except, ushort protocolVersion, string info) { }
+            public void OnDisconnected(TMy_Exception except) { }
+            public void OnPollStateRP(TMy_Exception exc, ErrorCode errorCode, DateTime? dateTime, RP.StateRP stateRP) { ErrorCode = errorCode; DateTime = dateTime; StateRP = stateRP; }
+            public void OnReadConfigRP(TMy_Exception exc, ErrorCode errorCode, RP.DeviceParams[] devicesParams) { ErrorCode = errorCode; DevicesParams = devicesParams; }
+            public void OnWriteConfigRP(TMy_Exception exc, ErrorCode errorCode, RP.InitResult[] initResult) { ErrorCode = errorCode; InitResult = initResult; }
+            public void OnUpdateSessionIDRP(TMy_Exception exc, ErrorCode errorCode) { ErrorCode = errorCode; }
         }
 
         #endregion
