@@ -1,7 +1,7 @@
 using System.IO;
 using System.Reflection;
 using Quarerio.Common.Shared;
-using Quarerio.TK_16L.Kernel.Settings;
+using static Quarerio.TK_16L.Kernel.Settings;
 
 namespace tsetup
 {
