@@ -1,5 +1,3 @@
-using RemoteAdmin.Client;
-
 namespace Quarerio.Common.Server
 {
     /// <summary>
@@ -7,9 +5,9 @@ namespace Quarerio.Common.Server
     /// </summary>
     public enum SiteID : ushort
     {
-        UK = Common.UKModuleType,
-        ModuleTMDA = Common.TMDAModuleType,
-        TerminalTK16LModbusUniversal = Common.ModbusUniversalModuleType,
-        TerminalTK16LEnergy = Common.EnergyModuleType
+        UK = RemoteAdmin.Client.Common.UKModuleType,
+        ModuleTMDA = RemoteAdmin.Client.Common.TMDAModuleType,
+        TerminalTK16LModbusUniversal = RemoteAdmin.Client.Common.ModbusUniversalModuleType,
+        TerminalTK16LEnergy = RemoteAdmin.Client.Common.EnergyModuleType
     }
 }
