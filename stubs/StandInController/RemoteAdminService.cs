@@ -92,7 +92,8 @@ namespace StandInController
             ServerSocket serverSocket = new ServerSocket(socket);
             try
             {
-                while (IsConnected(socket))
+                // ServerSocket.Read throws when the client has closed the connection.
+                while (true)
                 {
                     Command command;
                     byte[] data = serverSocket.Read(100, out command);
@@ -102,9 +103,8 @@ namespace StandInController
                         serverSocket.Write(answer);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                Console.Error.WriteLine("RemoteAdmin: {0}", ex.Message);
             }
             finally
             {
@@ -116,22 +116,6 @@ namespace StandInController
                 {
                 }
                 socket.Close();
-            }
-        }
-
-        private static bool IsConnected(Socket socket)
-        {
-            try
-            {
-                return socket.Connected && !(socket.Poll(0, SelectMode.SelectRead) && socket.Available == 0);
-            }
-            catch (SocketException)
-            {
-                return false;
-            }
-            catch (ObjectDisposedException)
-            {
-                return false;
             }
         }
 

@@ -41,7 +41,7 @@ namespace RemoteAdmin.Protocol
 
         // Проверка версии
         ushort version;
-        // This side passes false for the byte-order flag, whereas ClientCommand passes true.
+        // Little-endian (flag false), as Quarerio.Common.Server.ClientCommand writes the frame.
         DataUtils.DataToUInt16(data, ref pos, false, out version);
         if (version == 0xFFFF)
         {
