@@ -1,9 +1,10 @@
 // Part of the stand-in for a TK-16L controller (see Program.cs): its RemoteAdmin service (port 3100).
 // Requests are read with the tree's RemoteAdmin.Protocol.ServerSocket and answered in the frame of
-// src/RemoteAdmin/Client/ClientCommand.cs from the state folder: the registry (registry.xml), the
-// controller's file system (the folder fs/, where "\NANDFlash\x" is fs/NANDFlash/x, names matched
-// without regard to case), the controller clock (clock.txt, its offset from this computer's UTC),
-// and the named events. Running a file or tests answers from that state: nothing is executed.
+// src/RemoteAdmin/Client/ClientCommand.cs from the state folder: the registry (registry/, one file
+// per value, see RegistryStore), the controller's file system (fs/, where "\NANDFlash\x" is
+// fs/NANDFlash/x, names matched without regard to case), the controller clock (kernel/clock-offset,
+// shared with the stand-in kernel) and the named events. Running a file or tests answers from that
+// state: nothing is executed. A shutdown applies the init-registry file, as a restart would.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -43,7 +44,7 @@ namespace StandInController
             _port = port;
             _state = state;
             Directory.CreateDirectory(FileSystemRoot);
-            _registry = new RegistryStore(_state.PathOf("registry.xml"));
+            _registry = new RegistryStore(_state.PathOf("registry"));
             Seed();
         }
 
@@ -374,13 +375,18 @@ namespace StandInController
             return new RemoteAdminAnswer(request.Command, ResultCommand.OK).String(string.Empty).ToArray();
         }
 
-        /// <summary>
-        /// The sandbox path of a controller path: separators '\' and '/', each name matched to an
-        /// existing one without regard to case; ".." stays inside the sandbox.
-        /// </summary>
         private string MapPath(string controllerPath)
         {
-            string path = FileSystemRoot;
+            return Resolve(FileSystemRoot, controllerPath);
+        }
+
+        /// <summary>
+        /// The path under root of a controller path: separators '\' and '/', each name matched to
+        /// an existing one without regard to case; ".." stays under root.
+        /// </summary>
+        public static string Resolve(string root, string controllerPath)
+        {
+            string path = root;
             if (controllerPath == null)
                 return path;
             foreach (string name in controllerPath.Split(new char[] { '\\', '/' }, StringSplitOptions.RemoveEmptyEntries))
@@ -389,7 +395,7 @@ namespace StandInController
                     continue;
                 if (name == "..")
                 {
-                    if (path.Length > FileSystemRoot.Length)
+                    if (path.Length > root.Length)
                         path = Path.GetDirectoryName(path);
                     continue;
                 }
@@ -470,7 +476,8 @@ namespace StandInController
         }
 
         /// <summary>
-        /// The controller restarts after timeout seconds: the connection is closed then.
+        /// The controller restarts after timeout seconds: the connection is closed and the
+        /// init-registry file is applied to the registry, as at a controller's start.
         /// </summary>
         private byte[] Shutdown(RemoteAdminRequest request, Socket socket)
         {
@@ -487,10 +494,69 @@ namespace StandInController
                     catch (Exception)
                     {
                     }
+                    ApplyInitRegistry();
                     timer.Dispose();
                 }, null, Math.Max(0, timeout) * 1000 + 200, Timeout.Infinite);
             }
             return new RemoteAdminAnswer(Command.Shutdown, ResultCommand.OK).ToArray();
+        }
+
+        /// <summary>
+        /// The init-registry file (init\InitRegistry, the .xml of its list): registry/key[@name]
+        /// elements, the name starting with the root, holding value[@name] elements. A value in
+        /// quotes is a string, several quoted ones separated by commas a multi-string; one without
+        /// quotes is hex digits for a dword value, else a string; an empty value removes the value.
+        /// </summary>
+        private void ApplyInitRegistry()
+        {
+            RegistryValueType type;
+            object files;
+            _registry.Get(RegistryRoot.HKEY_LOCAL_MACHINE, "init", "InitRegistry", out type, out files);
+            string file = null;
+            foreach (string item in Convert.ToString(files).Split(';'))
+            {
+                if (string.Equals(Path.GetExtension(item), ".xml", StringComparison.OrdinalIgnoreCase))
+                    file = MapPath(item);
+            }
+            if (file == null || !File.Exists(file))
+                return;
+            XmlDocument document = new XmlDocument();
+            document.Load(file);
+            foreach (XmlElement key in document.SelectNodes("registry/key"))
+            {
+                string keyName = key.GetAttribute("name");
+                int separator = keyName.IndexOf('\\');
+                RegistryRoot root;
+                if (separator < 0 || !Enum.TryParse(keyName.Substring(0, separator), out root))
+                    continue;
+                foreach (XmlElement value in key.SelectNodes("value"))
+                {
+                    string text = value.InnerText.Trim();
+                    uint number;
+                    if (text.Length == 0)
+                        _registry.Set(root, keyName.Substring(separator + 1), value.GetAttribute("name"), RegistryValueType.None, null);
+                    else if (text.StartsWith("\""))
+                    {
+                        string[] strings = text.Substring(1, text.Length - 2).Split(new string[] { "\",\"" }, StringSplitOptions.None);
+                        _registry.Set(root, keyName.Substring(separator + 1), value.GetAttribute("name"),
+                            strings.Length == 1 ? RegistryValueType.String : RegistryValueType.MultiString,
+                            strings.Length == 1 ? (object)strings[0] : strings);
+                    }
+                    else if (IsDword(root, keyName.Substring(separator + 1), value.GetAttribute("name")) &&
+                        uint.TryParse(text, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out number))
+                        _registry.Set(root, keyName.Substring(separator + 1), value.GetAttribute("name"), RegistryValueType.UInt32, number);
+                    else
+                        _registry.Set(root, keyName.Substring(separator + 1), value.GetAttribute("name"), RegistryValueType.String, text);
+                }
+            }
+        }
+
+        private bool IsDword(RegistryRoot root, string subKey, string name)
+        {
+            RegistryValueType type;
+            object value;
+            _registry.Get(root, subKey, name, out type, out value);
+            return type == RegistryValueType.UInt32;
         }
 
         #endregion
@@ -502,19 +568,25 @@ namespace StandInController
             get { return DateTime.UtcNow + ClockOffset; }
         }
 
+        /// <summary>
+        /// Seconds the controller clock runs ahead of this computer's (kernel/clock-offset, shared
+        /// with the stand-in kernel).
+        /// </summary>
         private TimeSpan ClockOffset
         {
             get
             {
-                string file = _state.PathOf("clock.txt");
-                long ticks;
-                if (File.Exists(file) && long.TryParse(File.ReadAllText(file).Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out ticks))
-                    return new TimeSpan(ticks);
+                string file = _state.PathOf(Path.Combine("kernel", "clock-offset"));
+                double seconds;
+                if (File.Exists(file) && double.TryParse(File.ReadAllText(file).Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out seconds))
+                    return TimeSpan.FromSeconds(seconds);
                 return TimeSpan.Zero;
             }
             set
             {
-                File.WriteAllText(_state.PathOf("clock.txt"), value.Ticks.ToString(CultureInfo.InvariantCulture));
+                string file = _state.PathOf(Path.Combine("kernel", "clock-offset"));
+                Directory.CreateDirectory(Path.GetDirectoryName(file));
+                File.WriteAllText(file, value.TotalSeconds.ToString(CultureInfo.InvariantCulture));
             }
         }
 
@@ -801,6 +873,7 @@ namespace StandInController
             SeedValue(tk16l, "StartUpFolder", RegistryValueType.String, @"\NANDFLASH\TK16L");
             SeedValue(tk16l, "InitFolder", RegistryValueType.String, @"\NANDFLASH\TK16L\init");
             SeedValue(tk16l, "Version", RegistryValueType.String, "2.0.0");
+            SeedValue("init", "InitRegistry", RegistryValueType.String, @"\NANDFlash\initreg.xml");
             SeedValue(TsetupKey, "ModemConnectionType", RegistryValueType.UInt32, 1u);
             SeedValue(TsetupKey, "ModemConnectionStatus", RegistryValueType.UInt32, 0u);
             SeedValue(TsetupKey, "ModemConnectionIp", RegistryValueType.String, string.Empty);
@@ -852,105 +925,92 @@ namespace StandInController
     }
 
     /// <summary>
-    /// The stand-in's registry, kept in one XML file: key elements (root, name) holding value
-    /// elements (name, type); names are matched without regard to case.
+    /// The stand-in's registry, one file per value: registry/ROOT/key/.../name (the layout the
+    /// stand-in kernel reads its passwords from). A string is the file's text; other types carry
+    /// a .reg-style prefix: "dword:" + 8 hex digits, "qword:" + 16 hex digits, "hex:" + bytes
+    /// separated by commas, "multi_sz:" + one string per line. Names are matched without regard
+    /// to case.
     /// </summary>
     public class RegistryStore
     {
-        private readonly string _file;
-        private readonly XmlDocument _document = new XmlDocument();
+        private readonly string _folder;
 
-        public RegistryStore(string file)
+        public RegistryStore(string folder)
         {
-            _file = file;
-            if (File.Exists(file))
-                _document.Load(file);
-            else
-                _document.AppendChild(_document.CreateElement("registry"));
+            _folder = folder;
         }
 
         public void Get(RegistryRoot root, string subKey, string name, out RegistryValueType type, out object value)
         {
-            lock (_document)
+            type = RegistryValueType.None;
+            value = null;
+            lock (this)
             {
-                type = RegistryValueType.None;
-                value = null;
-                XmlElement element = FindValue(root, subKey, name, false);
-                if (element == null)
+                string path = PathOf(root, subKey, name);
+                if (!File.Exists(path))
                     return;
-                type = (RegistryValueType)Enum.Parse(typeof(RegistryValueType), element.GetAttribute("type"));
-                switch (type)
+                string text = File.ReadAllText(path, Encoding.UTF8);
+                if (text.StartsWith("dword:"))
                 {
-                    case RegistryValueType.String: value = element.InnerText; break;
-                    case RegistryValueType.UInt32: value = uint.Parse(element.InnerText, CultureInfo.InvariantCulture); break;
-                    case RegistryValueType.UInt64: value = ulong.Parse(element.InnerText, CultureInfo.InvariantCulture); break;
-                    case RegistryValueType.Binary: value = Convert.FromBase64String(element.InnerText); break;
-                    case RegistryValueType.MultiString:
-                        XmlNodeList items = element.SelectNodes("s");
-                        string[] strings = new string[items.Count];
-                        for (int i = 0; i < strings.Length; i++)
-                            strings[i] = items[i].InnerText;
-                        value = strings;
-                        break;
+                    type = RegistryValueType.UInt32;
+                    value = uint.Parse(text.Substring(6).Trim(), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
+                }
+                else if (text.StartsWith("qword:"))
+                {
+                    type = RegistryValueType.UInt64;
+                    value = ulong.Parse(text.Substring(6).Trim(), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
+                }
+                else if (text.StartsWith("hex:"))
+                {
+                    type = RegistryValueType.Binary;
+                    string[] items = text.Substring(4).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                    byte[] bytes = new byte[items.Length];
+                    for (int i = 0; i < items.Length; i++)
+                        bytes[i] = byte.Parse(items[i].Trim(), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
+                    value = bytes;
+                }
+                else if (text.StartsWith("multi_sz:"))
+                {
+                    type = RegistryValueType.MultiString;
+                    string items = text.Substring(9);
+                    value = items.Length == 0 ? new string[0] : items.Split('\n');
+                }
+                else
+                {
+                    type = RegistryValueType.String;
+                    value = text.Trim();
                 }
             }
         }
 
         public void Set(RegistryRoot root, string subKey, string name, RegistryValueType type, object value)
         {
-            lock (_document)
+            lock (this)
             {
-                XmlElement element = FindValue(root, subKey, name, true);
-                element.SetAttribute("type", type.ToString());
-                element.InnerText = string.Empty;
+                string path = PathOf(root, subKey, name);
+                if (type == RegistryValueType.None)
+                {
+                    if (File.Exists(path))
+                        File.Delete(path);
+                    return;
+                }
+                string text;
                 switch (type)
                 {
-                    case RegistryValueType.String: element.InnerText = Convert.ToString(value); break;
-                    case RegistryValueType.UInt32: element.InnerText = Convert.ToUInt32(value).ToString(CultureInfo.InvariantCulture); break;
-                    case RegistryValueType.UInt64: element.InnerText = Convert.ToUInt64(value).ToString(CultureInfo.InvariantCulture); break;
-                    case RegistryValueType.Binary: element.InnerText = Convert.ToBase64String((byte[])value ?? new byte[0]); break;
-                    case RegistryValueType.MultiString:
-                        foreach (string item in (string[])value ?? new string[0])
-                            element.AppendChild(_document.CreateElement("s")).InnerText = item;
-                        break;
-                    case RegistryValueType.None:
-                        element.ParentNode.RemoveChild(element);
-                        break;
+                    case RegistryValueType.UInt32: text = "dword:" + Convert.ToUInt32(value).ToString("x8"); break;
+                    case RegistryValueType.UInt64: text = "qword:" + Convert.ToUInt64(value).ToString("x16"); break;
+                    case RegistryValueType.Binary: text = "hex:" + BitConverter.ToString((byte[])value ?? new byte[0]).Replace('-', ','); break;
+                    case RegistryValueType.MultiString: text = "multi_sz:" + string.Join("\n", (string[])value ?? new string[0]); break;
+                    default: text = Convert.ToString(value); break;
                 }
-                _document.Save(_file);
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.WriteAllText(path, text, new UTF8Encoding(false));
             }
         }
 
-        private XmlElement FindValue(RegistryRoot root, string subKey, string name, bool create)
+        private string PathOf(RegistryRoot root, string subKey, string name)
         {
-            string keyName = (subKey ?? string.Empty).Trim('\\');
-            XmlElement key = null;
-            foreach (XmlElement item in _document.DocumentElement.SelectNodes("key"))
-            {
-                if (item.GetAttribute("root") == root.ToString() && string.Equals(item.GetAttribute("name"), keyName, StringComparison.OrdinalIgnoreCase))
-                {
-                    key = item;
-                    break;
-                }
-            }
-            if (key == null)
-            {
-                if (!create)
-                    return null;
-                key = (XmlElement)_document.DocumentElement.AppendChild(_document.CreateElement("key"));
-                key.SetAttribute("root", root.ToString());
-                key.SetAttribute("name", keyName);
-            }
-            foreach (XmlElement item in key.SelectNodes("value"))
-            {
-                if (string.Equals(item.GetAttribute("name"), name ?? string.Empty, StringComparison.OrdinalIgnoreCase))
-                    return item;
-            }
-            if (!create)
-                return null;
-            XmlElement value = (XmlElement)key.AppendChild(_document.CreateElement("value"));
-            value.SetAttribute("name", name ?? string.Empty);
-            return value;
+            return RemoteAdminService.Resolve(_folder, string.Format(@"{0}\{1}\{2}", root, subKey, name));
         }
     }
 }
