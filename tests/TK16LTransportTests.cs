@@ -169,6 +169,31 @@ namespace ClientTK16L.Tests
             Assert.False(_manager.Connected);
         }
 
+        [Fact]
+        public void TMDA_client_reads_its_configuration_through_the_manager()
+        {
+            Quarerio.DM.TMDA.XmlAppParams appParams = new Quarerio.DM.TMDA.XmlAppParams();
+            appParams.DevicesParams.Add(new Quarerio.DM.TMDA.DeviceParams { DeviceID = "TMDA-1", BaseAddress = 5 });
+            Directory.CreateDirectory(Path.Combine(_stateFolder, "modules"));
+            using (FileStream file = File.Create(Path.Combine(_stateFolder, "modules", "403.xml")))
+                new System.Xml.Serialization.XmlSerializer(typeof(Quarerio.DM.TMDA.XmlAppParams)).Serialize(file, appParams);
+            _manager.DEATTACH_MODULE(_module);
+            TmdaReceiver receiver = new TmdaReceiver();
+            Quarerio.DM.TMDA.TkClientModule.TKClientTMDA tmda = new Quarerio.DM.TMDA.TkClientModule.TKClientTMDA(_manager, receiver);
+
+            Assert.True(tmda.Connect("Config16L", "16l"));
+            Assert.True(receiver.Done.WaitOne(15000));
+            Assert.Null(receiver.Exception);
+            Assert.True(tmda.ReadConfig(100));
+            Assert.True(receiver.Done.WaitOne(15000));
+
+            Assert.Null(receiver.Exception);
+            Assert.Equal(ErrorCode.OK, receiver.ErrorCode);
+            Quarerio.DM.TMDA.DeviceParams device = receiver.Devices.Single();
+            Assert.Equal("TMDA-1", device.DeviceID);
+            Assert.Equal(5, device.BaseAddress);
+        }
+
         #region Helpers
 
         private TkClientTask Connect(string password)
@@ -226,6 +251,36 @@ namespace ClientTK16L.Tests
                 TkClientTask task;
                 Assert.True(_completed.TryTake(out task, 15000), "no task completed");
                 return task;
+            }
+        }
+
+        /// <summary>
+        /// The panel side of the TMDA client.
+        /// </summary>
+        private class TmdaReceiver : Quarerio.DM.TMDA.TkClientModule.ITMDADataReceive
+        {
+            public readonly AutoResetEvent Done = new AutoResetEvent(false);
+            public Quarerio.Public.Exceptions.TMy_Exception Exception;
+            public ErrorCode ErrorCode;
+            public Quarerio.DM.TMDA.DeviceParams[] Devices;
+
+            public void OnConnected(Quarerio.Public.Exceptions.TMy_Exception except, ushort protocolVersion, string info)
+            {
+                Exception = except;
+                Done.Set();
+            }
+
+            public void OnDisconnected(Quarerio.Public.Exceptions.TMy_Exception except) { }
+            public void OnPollStateTMDA(Quarerio.Public.Exceptions.TMy_Exception exc, ErrorCode errorCode, DateTime? dateTime, Quarerio.DM.TMDA.Protocol.StateTMDA stateTMDA) { }
+            public void OnWriteConfigTMDA(Quarerio.Public.Exceptions.TMy_Exception exc, ErrorCode errorCode, int countTMDA) { }
+            public void OnUpdateSessionIDTMDA(Quarerio.Public.Exceptions.TMy_Exception exc, ErrorCode errorCode) { }
+
+            public void OnReadConfigTMDA(Quarerio.Public.Exceptions.TMy_Exception exc, ErrorCode errorCode, Quarerio.DM.TMDA.DeviceParams[] devicesParams)
+            {
+                Exception = exc;
+                ErrorCode = errorCode;
+                Devices = devicesParams;
+                Done.Set();
             }
         }
 
