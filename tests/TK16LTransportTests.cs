@@ -10,7 +10,10 @@ using Quarerio.Common.Shared;
 using Quarerio.Energy.TkClient;
 using Quarerio.Protocols.TK16L;
 using Quarerio.Public;
+using Quarerio.Public.Exceptions;
 using StandInController;
+using EResultCode = Quarerio.Protocols.TK16LEnergy.ResultCode;
+using PlcCommandResult = Quarerio.Energy.PLC.DM.Protocol.CommandResult;
 using Xunit;
 
 namespace ClientTK16L.Tests
@@ -194,6 +197,31 @@ namespace ClientTK16L.Tests
             Assert.Equal(5, device.BaseAddress);
         }
 
+        [Fact]
+        public void Energy_client_gets_7007_for_a_wrong_password_and_an_empty_description_without_its_file()
+        {
+            _service.AddModule(new EchoModule(0x0C0A));
+            EnergyReceiver receiver = new EnergyReceiver();
+            using (TK16ClientEnergy energy = new TK16ClientEnergy(_manager, receiver))
+            {
+                Assert.True(energy.Connect("Config16L", "wrong"));
+                Assert.True(receiver.Done.WaitOne(15000));
+                Assert.Equal(7007, receiver.Exception.ErrorCode);
+
+                Assert.True(energy.Connect("Config16L", "16l"));
+                Assert.True(receiver.Done.WaitOne(15000));
+                Assert.Null(receiver.Exception);
+                Assert.Equal(TK16LService.ProtocolVersion, receiver.Version);
+
+                // the kernel has the module but no description file (error 26): an empty description
+                Assert.True(energy.GetModuleDescription(2000));
+                Assert.True(receiver.Done.WaitOne(15000));
+                Assert.Null(receiver.Exception);
+                Assert.Equal(ErrorCode.OK, receiver.ErrorCode);
+                Assert.NotNull(receiver.Description);
+            }
+        }
+
         #region Helpers
 
         private TkClientTask Connect(string password)
@@ -282,6 +310,44 @@ namespace ClientTK16L.Tests
                 Devices = devicesParams;
                 Done.Set();
             }
+        }
+
+        /// <summary>
+        /// The controller side of the Energy client: keeps what connect and description reads report.
+        /// </summary>
+        private class EnergyReceiver : I_ModuleDataReceive
+        {
+            public readonly AutoResetEvent Done = new AutoResetEvent(false);
+            public TMy_Exception Exception;
+            public ushort Version;
+            public ErrorCode ErrorCode;
+            public Quarerio.Energy.IO.ENERGY_STRUCTURE Description;
+
+            public void _OnConnected(TMy_Exception exc, ushort protocolVersion, string Info) { Exception = exc; Version = protocolVersion; Done.Set(); }
+            public void _OnModuleDesc(Quarerio.Energy.IO.ENERGY_STRUCTURE ModuleDesc, ErrorCode ProcessErr, TMy_Exception exc) { Description = ModuleDesc; ErrorCode = ProcessErr; Exception = exc; Done.Set(); }
+            public void _OnDisconnected(TMy_Exception exc) { }
+            public void _OnProfiles(ProfileLoadData ProfileData, EResultCode ResCode, EResultCode CmdCode, ErrorCode ProcessErr, TMy_Exception exc) { }
+            public void _OnDrums(DrumsData DrmData, EResultCode ResCode, EResultCode CmdCode, ErrorCode ProcessErr, TMy_Exception exc) { }
+            public void _OnLogBook(EventLogData LogData, EResultCode ResCode, EResultCode CmdCode, ErrorCode ProcessErr, TMy_Exception exc) { }
+            public void _OnMeterSessionLog(MeterSessionLogData MeterLogData, EResultCode ResCode, EResultCode CmdCode, ErrorCode ProcessErr, TMy_Exception exc) { }
+            public void _OnSyncDesc(List<TI_SyncResult> TiSyncRes, ErrorCode ProcessErr, TMy_Exception exc) { }
+            public void _OnSetTime(long TimeDelay, ushort ChannelDelay, ErrorCode ProcessErr, TMy_Exception exc) { }
+            public void _OnUspdLogBook(List<Quarerio.TK_16L.Kernel.EventJournal> Events, bool isNotFull, Quarerio.TK16L.ProtocolModule.ResultCode NullModuleResCode, ErrorCode ProcessErr, TMy_Exception exc) { }
+            public void _OnTimeSourceState(TimeSyncType ClockSrcType, DateTime? LastSetDtUtc, TimeSyncLinkState SrcLinkState, double LastClockOffset, DateTime? TkTimeDataUtc, string TktimeZine, Quarerio.TK16L.ProtocolModule.ResultCode NullModuleResCode, ErrorCode ProcessErr, TMy_Exception exc) { }
+            public void _OnStartReadQuality(EResultCode cmndCode, EResultCode resultCode, ErrorCode ProcessErr, TMy_Exception exc) { }
+            public void _OnStopReadQuality(EResultCode cmndCode, EResultCode resultCode, ErrorCode ProcessErr, TMy_Exception exc) { }
+            public void _OnQualityDataReceived(QualityData[] QualityData) { }
+            public void _OnWriteFileComplete(ErrorCode ProcessErr, TMy_Exception exc) { }
+            public void _OnTiProfiles(TiProfileLoadData ProfileData, EResultCode ResCode, EResultCode CmdCode, ErrorCode ProcessErr, TMy_Exception exc) { }
+            public void _OnSessionIdUpdateComplete(ErrorCode ProcessErr, TMy_Exception exc) { }
+            public void _OnGetModuleDescriptionHash(string hash, EResultCode cmndCode, EResultCode resultCode, ErrorCode ProcessErr, TMy_Exception exc) { }
+            public void _OnSyncDescriptionDirectXml(EResultCode cmndCode, EResultCode resultCode, ErrorCode ProcessErr, TMy_Exception exc) { }
+            public void _OnAddPowerCommands(TMy_Exception exc, ErrorCode errorCode, PlcCommandResult commandResult) { }
+            public void _OnAddMeterDirectCommands(TMy_Exception exc, ErrorCode errorCode, PlcCommandResult commandResult) { }
+            public void _OnReadConsumerPower(TMy_Exception exc, ErrorCode errorCode, bool overflow, Quarerio.Energy.PLC.ConsumerData.ConsumerPowerManagementStore[] meterPowerList) { }
+            public void _OnReadMeterDirectCommandsStore(TMy_Exception exc, ErrorCode errorCode, bool overflow, Quarerio.Energy.PLC.ConsumerData.ConsumerMeterDirectCommandsStore[] meterCommandList) { }
+            public void _OnReadTariffStore(TMy_Exception exc, ErrorCode errorCode, bool overflow, Quarerio.Energy.PLC.ConsumerData.ConsumerMeterTariffStore[] meterTariffList) { }
+            public void _OnPollMeterCommand(TMy_Exception exc, ErrorCode errorCode, PlcCommandResult commandResult) { }
         }
 
         /// <summary>
