@@ -150,6 +150,27 @@ namespace ClientTK16L.Tests
         }
 
         [Fact]
+        public void Asynchronous_command_is_quitted_and_its_data_pushed_to_the_module()
+        {
+            _service.AddModule(new EchoModule(TMDA));
+            Connect("16l");
+
+            TkClientTask task = new TkClientTask { DeviceID = new byte[] { 0x31 }, OutData = new byte[] { 1, 2 } };
+            Assert.True(_manager.SendCommandAsync(task, TMDA));
+            _module.Wait();
+            Assert.Null(task.TaskExc);
+            Assert.Equal(ErrorCode.OK, task.ErrCode);
+
+            ModuleData[] pushed = _module.WaitData();
+            Assert.Equal(new byte[] { 0x31 }, pushed.Single().DeviceID);
+            Assert.Equal(new byte[] { 0x31, 2, 1 }, pushed.Single().Data);
+            byte[][] frames = _transfer.Frames;
+            Assert.Equal(Bytes("21 00 0a 00", "00 01 01 93 01 31 00 02 01 02"), frames[1]);
+            // the push (packet 1 of the kernel) is quitted with OK
+            Assert.Equal(Bytes("22 00 03 00", "00 01 00"), frames[2]);
+        }
+
+        [Fact]
         public void Link_dropping_mid_task_fails_the_task_and_the_connection()
         {
             EchoModule module = new EchoModule(TMDA) { Hold = new ManualResetEvent(false) };
@@ -272,6 +293,16 @@ namespace ClientTK16L.Tests
 
             public void OnModuleDataReceived(ModuleData[] commands)
             {
+                _data.Add(commands);
+            }
+
+            private readonly BlockingCollection<ModuleData[]> _data = new BlockingCollection<ModuleData[]>();
+
+            public ModuleData[] WaitData()
+            {
+                ModuleData[] data;
+                Assert.True(_data.TryTake(out data, 15000), "no data pushed");
+                return data;
             }
 
             public TkClientTask Wait()
