@@ -192,7 +192,7 @@ namespace ClientTK16L
 		public delegate void OnUpdateSessionIDHandler(TMy_Exception exc, ErrorCode errorCode);
 
 		[XmlIgnore]
-		public abstract ProcessProtocol ProcessProtocol { get; }
+		public abstract RemoteAdmin.Client.ProcessProtocol ProcessProtocol { get; }
 
 		[XmlIgnore]
 		public abstract TK16ClientModuleManager ClientManager { get; }
@@ -408,7 +408,7 @@ namespace ClientTK16L
         public string Header = string.Empty;
         public string Comment = string.Empty;
 
-        protected ProcessProtocol _processProtocol = null;
+        protected RemoteAdmin.Client.ProcessProtocol _processProtocol = null;
 
 		protected TK16ClientModuleManager _clientManager = null;
 		protected TK16ClientEnergy _clientEnergy = null;

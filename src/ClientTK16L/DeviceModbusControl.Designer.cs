@@ -12,13 +12,13 @@ namespace ClientTK16L
 		private TabControl tabControl;
 		private TabPage tabPage2;
 		private TabPage tabPage1;
-		private PropertyGrid propsDeviceParams;
+		private System.Windows.Forms.PropertyGrid propsDeviceParams;
 		private Splitter splitter1;
 		private Panel panel6;
 		private Button btnReadState;
 		private GroupBox groupBox1;
 		private Panel panel4;
-		private PropertyGrid propsStateCommand;
+		private System.Windows.Forms.PropertyGrid propsStateCommand;
 		private Panel panel5;
 		private Label lblStateCommand;
 		private Splitter splitter2;

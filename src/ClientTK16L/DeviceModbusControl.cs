@@ -6,6 +6,7 @@ using Quarerio.DM.ModbusUniversal;
 using Quarerio.Public;
 using Quarerio.Public.Exceptions;
 using ClientTK16L.PropertyGrid;
+using ErrorCode = Quarerio.Public.ErrorCode;
 
 namespace ClientTK16L
 {
@@ -141,7 +142,7 @@ namespace ClientTK16L
 					return;
 				}
 
-				if (errorCode != ErrorCode.NoError)
+				if (errorCode != ErrorCode.OK)
 				{
 					Common.LogError(string.Format("Ошибка чтения состояния ModbusUniversal, ErrorCode={0}", (int)errorCode));
 					Common.ShowError(string.Format("Ошибка чтения состояния ModbusUniversal.\r\n {0}",

@@ -12,7 +12,7 @@ using ClientTK16L.Modules.TMDA;
 using Quarerio.Common.Shared;
 using Quarerio.Energy.IO;
 using RemoteAdmin.Client;
-using Settings = ClientTK16L.Settings.Settings;
+using Settings = ClientTK16L.Settings;
 
 namespace ClientTK16L
 {
@@ -177,23 +177,24 @@ namespace ClientTK16L
 
     private void menuSearchControllers_Click(object sender, EventArgs e)
     {
-      string ipAddress = string.Empty;
-      string subnetMask = string.Empty;
-      int port = 0;
-      int timeout = 0;
-      ushort portTK16L = 0;
-      ushort portRemoteAdmin = 0;
+      // The dialog returns the range and ports in the order of XmlAppParams.Search*.
+      string startIpAddress = string.Empty;
+      string endIpAddress = string.Empty;
+      int portTK16L = 0;
+      int portRemoteAdmin = 0;
+      ushort timeout = 0;
+      ushort pingTimeout = 0;
 
       List<SearchControllerResult> result = null;
 
-      if (!SearchControllers.ShowSearchControllers(out ipAddress, out subnetMask, out port, out timeout,
-                                                   out portTK16L,
-                                                   out portRemoteAdmin))
+      if (!SearchControllers.ShowSearchControllers(out startIpAddress, out endIpAddress, out portTK16L, out portRemoteAdmin,
+                                                   out timeout,
+                                                   out pingTimeout))
         return;
 
-      _processController.SearchControllers(this, ipAddress, subnetMask, port, timeout, Config.Params.Password,
-                                           portTK16L,
-                                           portRemoteAdmin, false, out result);
+      _processController.SearchControllers(this, startIpAddress, endIpAddress, portTK16L, portRemoteAdmin, Config.Params.Password,
+                                           timeout,
+                                           pingTimeout, false, out result);
 
       ShowSearchResult(result);
     }

@@ -282,8 +282,8 @@ namespace ClientTK16L
         return false;
       for ( int i = 0; i < paramsValue.Length; i++ )
       {
-        // A value of type RegistryRW_Unknown marks a key that returned nothing.
-        if ( paramsValue[i].ParamType != ERegistryRW.RegistryRW_Unknown )
+        // A value of type RegistryValueType.None marks a key that returned nothing.
+        if ( paramsValue[i].ParamType != RegistryValueType.None )
           return true;
       }
       return false;
@@ -529,7 +529,7 @@ namespace ClientTK16L
       for ( int i = 0; i < paramsName.Length; i++ )
       {
         if ( paramsName[i].ParamName == paramName && 
-          i < paramsValue.Length && paramsValue[i].ParamType != ERegistryRW.RegistryRW_Unknown )
+          i < paramsValue.Length && paramsValue[i].ParamType != RegistryValueType.None )
         {
           value = paramsValue[i].ParamValue;
           return true;

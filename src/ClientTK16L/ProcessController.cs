@@ -341,7 +341,7 @@ namespace ClientTK16L
             }
             // The read counts as successful only when the error code is NO and no exception came
             // back. Any other outcome is logged and skipped without stopping the scan.
-            if ((_resultErrorCode != ErrorCode.NO) || (_resultException != null))
+            if ((_resultErrorCode != ErrorCode.OK) || (_resultException != null))
             {
                 Common.LogWarning(String.Format("Ошибка чтения конфигурации PLC, {0}, ProcessError={1}, Exception={2}", commandInfoDevice,
                     ((Int32)_resultErrorCode), (_resultException == null ? "" : _resultException.Message)));
@@ -369,7 +369,7 @@ namespace ClientTK16L
                 Common.LogError(String.Format("Нет ответа на чтение конфигурации ModbusUniversal, {0}", commandInfoDevice));
                 return;
             }
-            if ((_resultErrorCode != ErrorCode.NO) || (_resultException != null))
+            if ((_resultErrorCode != ErrorCode.OK) || (_resultException != null))
             {
                 Common.LogWarning(String.Format("Ошибка чтения конфигурации ModbusUniversal, {0}, ProcessError={1}, Exception={2}", commandInfoDevice,
                     (Int32)_resultErrorCode, (_resultException == null ? "" : _resultException.Message)));
@@ -397,7 +397,7 @@ namespace ClientTK16L
                 Common.LogError(String.Format("Нет ответа на чтение конфигурации РП, {0}", commandInfoDevice));
                 return;
             }
-            if ((_resultErrorCode != ErrorCode.NO) || (_resultException != null))
+            if ((_resultErrorCode != ErrorCode.OK) || (_resultException != null))
             {
                 Common.LogWarning(String.Format("Ошибка чтения конфигурации РП, {0}, ProcessError={1}, Exception={2}", commandInfoDevice,
                     (Int32)_resultErrorCode, (_resultException == null ? "" : _resultException.Message)));
@@ -426,7 +426,7 @@ namespace ClientTK16L
                 Common.LogError(String.Format("Нет ответа на чтение конфигурации ТМДА, {0}", commandInfoDevice));
                 return;
             }
-            if ((_resultErrorCode != ErrorCode.NO) || (_resultException != null))
+            if ((_resultErrorCode != ErrorCode.OK) || (_resultException != null))
             {
                 Common.LogWarning(String.Format("Ошибка чтения конфигурации ТМДА, {0}, ProcessError={1}, Exception={2}", commandInfoDevice,
                     (Int32)_resultErrorCode, (_resultException == null ? "" : _resultException.Message)));
@@ -455,7 +455,7 @@ namespace ClientTK16L
                 Common.LogError(String.Format("Нет ответа на чтение конфигурации ПИКА16, {0}", commandInfoDevice));
                 return;
             }
-            if ((_resultErrorCode != ErrorCode.NO) || (_resultException != null))
+            if ((_resultErrorCode != ErrorCode.OK) || (_resultException != null))
             {
                 Common.LogWarning(String.Format("Ошибка чтения конфигурации ПИКА16, {0}, ProcessError={1}, Exception={2}", commandInfoDevice,
                     (Int32)_resultErrorCode, (_resultException == null ? "" : _resultException.Message)));
@@ -484,7 +484,7 @@ namespace ClientTK16L
                 Common.LogError(String.Format("Нет ответа на чтение конфигурации УК, {0}", commandInfoDevice));
                 return;
             }
-            if ((_resultErrorCode != ErrorCode.NO) || (_resultException != null))
+            if ((_resultErrorCode != ErrorCode.OK) || (_resultException != null))
             {
                 Common.LogWarning(String.Format("Ошибка чтения конфигурации УК, {0}, ProcessError={1}, Exception={2}", commandInfoDevice,
                     (Int32)_resultErrorCode, (_resultException == null ? "" : _resultException.Message)));
@@ -515,7 +515,7 @@ namespace ClientTK16L
                 Common.LogError(String.Format("Нет ответа на чтение конфигурации энергетики, {0}", commandInfoDevice));
                 return;
             }
-            if ((_resultErrorCode != ErrorCode.NO) || (_resultException != null))
+            if ((_resultErrorCode != ErrorCode.OK) || (_resultException != null))
             {
                 Common.LogWarning(String.Format("Ошибка чтения конфигурации энергетики, {0}, ProcessError={1}, Exception={2}", commandInfoDevice,
                     (Int32)_resultErrorCode, (_resultException == null ? "" : _resultException.Message)));

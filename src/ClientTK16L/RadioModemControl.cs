@@ -304,7 +304,7 @@ namespace ClientTK16L
         public int AnswerTimeout = 3000;
 
         private bool _isParamsChange;
-        private Modem _modem;
+        private Radiokanal.Client.Modem _modem;
 
         public RadioModemParams() { }
 
@@ -363,17 +363,17 @@ namespace ClientTK16L
         }
 
         [System.Xml.Serialization.XmlIgnore]
-        public Modem Modem
+        public Radiokanal.Client.Modem Modem
         {
             get 
             {
-                ModemParams modemParams = GetModemParams();
+                Radiokanal.Client.ModemParams modemParams = GetModemParams();
 
                 if (_modem == null || !DataUtils.EqualStruct(_modem.ModemParams, modemParams))
                 {
                     if (_modem != null)
                         _modem.Dispose();
-                    _modem = new Modem(modemParams);
+                    _modem = new Radiokanal.Client.Modem(modemParams);
                 }
                 return _modem; 
             }
@@ -387,11 +387,11 @@ namespace ClientTK16L
             return true;
         }
 
-        private ModemParams GetModemParams()
+        private Radiokanal.Client.ModemParams GetModemParams()
         {
             // The \\.\ prefix forms the Windows device path, e.g. "COM12" becomes "\\.\COM12".
             // Plain names work only up to COM9.
-            return new ModemParams
+            return new Radiokanal.Client.ModemParams
             {
                 ModemType = this.ModemType,
                 NetNumber = this.NetNumber,

@@ -18,9 +18,9 @@ namespace ClientTK16L
         {
             InitializeComponent();
 
-            // A set DbgSupport bit reveals the RTC button, which is hidden by default in the
+            // A set TestRtc bit (-rtc) reveals the RTC button, which is hidden by default in the
             // designer.
-            if ((Common.ProgramMode & ProgramMode.DbgSupport) > 0)
+            if ((Common.ProgramMode & ProgramMode.TestRtc) > 0)
             {
                 btnReadTimeRtc.Visible = true;
             }
@@ -141,9 +141,9 @@ namespace ClientTK16L
                     return;
                 }
 
-                // Both the process error and the result code must be Successful for the reply to
+                // Both the process error and the result code must be OK for the reply to
                 // be shown.
-                if (processErr != ErrorCode.Successful || nullModuleResCode != ResultCode.Successful)
+                if (processErr != ErrorCode.OK || nullModuleResCode != ResultCode.OK)
                 {
                     Common.LogError(string.Format("Ошибка чтения времени, {0}, ErrorCode={1}, ResultCode={2}", paramsLog, (int)processErr, (int)nullModuleResCode));
                     Common.ShowError(string.Format("Ошибка чтения времени.\r\n {0}", ErrorMessage.GetErrorMessage(nullModuleResCode, processErr)));
@@ -283,7 +283,7 @@ namespace ClientTK16L
                     return;
                 }
 
-                if (processErr != ErrorCode.Successful)
+                if (processErr != ErrorCode.OK)
                 {
                     Common.LogError(string.Format("Ошибка установки времени, {0}, ErrorCode={1}", paramsLog, (int)processErr));
                     Common.ShowError(string.Format("Ошибка установки времени.\r\n {0}", ErrorMessage.GetErrorMessage(processErr)));
@@ -438,7 +438,7 @@ namespace ClientTK16L
             var result = utcDateTime.ToLocalTime();
 
             // Читаем временную зону из строки
-            TIME_ZONE_INFORMATION tzi;
+            API.TIME_ZONE_INFORMATION tzi;
             if (!TimeOperations.StrToTimeZoneInfo(timeZone, out tzi))
             {
                 return result;

@@ -8,7 +8,6 @@ using Quarerio.Public;
 using Quarerio.Protocols.TK16LEnergy;
 using Quarerio.Energy.TkClient;
 
-using ClientTK16L.Common;
 
 namespace ClientTK16L.Modules.Energy
 {
@@ -229,7 +228,7 @@ namespace ClientTK16L.Modules.Energy
                     return;
                 }
                 // Проверка результатов исполнения
-                if (ProcessErr != ErrorCode.ER_NO_ERROR || ResCode != ResultCode.RC_OK || CmdCode != ResultCode.RC_OK)
+                if (ProcessErr != ErrorCode.OK || ResCode != ResultCode.OK || CmdCode != ResultCode.OK)
                 {
                     Common.LogError(string.Format("Ошибка чтения барабанов, {0}, ErrorCode={1}, ResultCode={2}, CommandCode={3}", info, (int)ProcessErr, (int)ResCode, (int)CmdCode));
                     Common.ShowError(string.Format("Ошибка чтения барабанов.\r\n {0}", ErrorMessage.GetErrorMessage(ResCode, CmdCode, ProcessErr)));

@@ -204,8 +204,8 @@ namespace ClientTK16L.Modules.Energy
 
                     // All three codes must be ReadOk. Any other value reports an error and leaves
                     // the table empty.
-                    if (ProcessErr != ErrorCode.NoError || ResCode != ResultCode.ReadOk ||
-                        CmdCode != ResultCode.ReadOk)
+                    if (ProcessErr != ErrorCode.OK || ResCode != ResultCode.OK ||
+                        CmdCode != ResultCode.OK)
                     {
                         Common.LogError(string.Format("Ошибка чтения журнала счетчика, {0}, " +
                             "ErrorCode={1}, ResultCode={2}, CommandCode={3}", debugInfo,

@@ -9,7 +9,7 @@ namespace ClientTK16L.Modules.Energy
     /// </summary>	
     [System.Serializable]
 	[Quarerio.Common.Shared.ExcludeObfuscation]
-	[ClientTK16L.Common.DataAttribute]
+	[ClientTK16L.DataAttribute]
 	public class JournalWorkParams : IParams
 	{
 		#region Переменные-члены класса

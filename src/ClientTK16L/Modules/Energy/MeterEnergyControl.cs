@@ -9,6 +9,7 @@ using Quarerio.Public.Exceptions;
 using Quarerio.Public;
 using Quarerio.Common.Shared;
 using Quarerio.Energy.PLC.DM.Protocol;
+using EditCommandParams = ClientTK16L.Modules.PLC.EditCommandPLCParams;
 
 namespace ClientTK16L.Modules.Energy
 {
@@ -136,12 +137,12 @@ namespace ClientTK16L.Modules.Energy
         private Panel panel1;
         private Button btnRunCommand;
         private Splitter splitter2;
-        private PropertyGrid propsCommandParams;
+        private System.Windows.Forms.PropertyGrid propsCommandParams;
         private TabPage pageDirectCommand;
         private Panel panel3;
         private Button btnRunMeterCommand;
         private Splitter splitter3;
-        private PropertyGrid propsMeterCommand;
+        private System.Windows.Forms.PropertyGrid propsMeterCommand;
         private ImageList imageList;
         private Timer tmTimeout;
         private NumericUpDown numTcpPortMain;
@@ -1361,13 +1362,13 @@ namespace ClientTK16L.Modules.Energy
                     return;
                 }
 
-                if (errorCode != ErrorCode.NO_ERROR)
+                if (errorCode != ErrorCode.OK)
                 {
                     Common.LogError(string.Format("Ошибка выполнения команды, ErrorCode={0}", (int)errorCode));
                     Common.ShowError(string.Format("Ошибка выполнения команды.\r\n {0}", ErrorMessage.GetErrorMessage(errorCode)));
                     return;
                 }
-                if (commandResult != CommandResult.Ok)
+                if (commandResult != CommandResult.OK)
                 {
                     Common.ShowError(string.Format("Ошибка выполнения команды.\r\n{0}", CommandResultToMessage(commandResult)));
                     return;
@@ -1415,7 +1416,7 @@ namespace ClientTK16L.Modules.Energy
                     return;
                 } 
 
-                if (errorCode != ErrorCode.NO_ERROR)
+                if (errorCode != ErrorCode.OK)
                 {
                     Common.LogError(string.Format("Ошибка выполнения команд, ErrorCode={0}", (int) errorCode));
                     Common.ShowError(
@@ -1423,7 +1424,7 @@ namespace ClientTK16L.Modules.Energy
                     return;
                 }
 
-                if (commandResult != CommandResult.Ok)
+                if (commandResult != CommandResult.OK)
                 {
                     Common.ShowError(
                         string.Format("Ошибка выполнения команды.\r\n{0}", CommandResultToMessage(commandResult)));
@@ -1471,13 +1472,13 @@ namespace ClientTK16L.Modules.Energy
                     return;
                 }
 
-                if (errorCode != ErrorCode.NO_ERROR)
+                if (errorCode != ErrorCode.OK)
                 {
                     Common.LogError(string.Format("Ошибка выполнения команды счетчика, ErrorCode={0}", (int)errorCode));
                     Common.ShowError(string.Format("Ошибка выполнения команды счетчика.\r\n {0}", ErrorMessage.GetErrorMessage(errorCode)));
                     return;
                 }
-                if (commandResult != CommandResult.Ok)
+                if (commandResult != CommandResult.OK)
                 {
                     Common.ShowError(string.Format("Ошибка выполнения команды счетчика.\r\n{0}", CommandResultToMessage(commandResult)));
                     return;
@@ -1672,7 +1673,7 @@ namespace ClientTK16L.Modules.Energy
                     DeviceType deviceType = Common.GetDeviceType(lineAddress.TcpPort);
                     switch (deviceType)
                     {
-                        case DeviceType.TK:
+                        case DeviceType.E422:
                             return Convert.ToByte(lineAddress.TcpPort / 1000);
                         case DeviceType.ERS422:
                             // ERS422 ports do not carry the line number, so it is kept separately
@@ -1706,7 +1707,7 @@ namespace ClientTK16L.Modules.Energy
                     // port is left as it was and only IP485LineNumber changes.
                     DeviceType deviceType = Common.GetDeviceType(lineAddress.TcpPort);
                     lineAddress.IP485LineNumber = lineNumber;
-                    if (deviceType == DeviceType.TK || deviceType == DeviceType.TK16L)
+                    if (deviceType == DeviceType.E422 || deviceType == DeviceType.TK16L)
                     {
                         lineAddress.TcpPort = Common.GetTcpPort(lineNumber, deviceType);
                     }

@@ -206,9 +206,9 @@ namespace ClientTK16L.Modules.Energy
                         Common.ShowException(string.Format("Чтение профиля нагрузки, {0}", strLog), exc);
 						return;
 					}
-					if (ProcessErr!=ErrorCode.NO_ERRORS ||
-						ResCode!=ResultCode.Command_Executed_Normaly ||
-						CmdCode!=ResultCode.Command_Executed_Normaly)
+					if (ProcessErr!=ErrorCode.OK ||
+						ResCode!=ResultCode.OK ||
+						CmdCode!=ResultCode.OK)
 					{
                         // логирование
                         Common.LogError(string.Format("Ошибка чтения профиля нагрузки, {0}, ErrorCode={1}, ResultCode={2}, CommandCode={3}", 

@@ -154,7 +154,7 @@ namespace ClientTK16L.Modules.PIKA16
                     return;
                 }
 
-                if (errorCode != ErrorCode.None)
+                if (errorCode != ErrorCode.OK)
                 {
                     Common.LogError(string.Format("Ошибка чтения состояния ПИКА16, ErrorCode={0}", (int)errorCode));
                     Common.ShowError(string.Format("Ошибка чтения состояния ПИКА16.\r\n {0}", ErrorMessage.GetErrorMessage(errorCode)));

@@ -194,7 +194,7 @@ namespace ClientTK16L.Modules.PLC
                         return;
                     }
 
-                    if (errorCode != ErrorCode.None)
+                    if (errorCode != ErrorCode.OK)
                     {
                         Common.LogError(String.Format("Ошибка чтения журнала команд счетчика, ErrorCode={0}", (int)errorCode));
                         Common.ShowError(String.Format("Ошибка чтения журнала команд счетчика.\r\n {0}",

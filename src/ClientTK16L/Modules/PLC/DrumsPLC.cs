@@ -193,7 +193,7 @@ namespace ClientTK16L.Modules.PLC
                     Common.ShowException("Чтение барабанов PLC", exc);
                     return;
                 }
-                if (errorCode != ErrorCode.Ok)
+                if (errorCode != ErrorCode.OK)
                 {
                     Common.LogError(String.Format("Ошибка чтения барабанов PLC, ErrorCode={0}", (int)errorCode));
 

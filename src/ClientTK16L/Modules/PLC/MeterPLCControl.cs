@@ -324,13 +324,13 @@ namespace ClientTK16L.Modules.PLC
                     Common.ShowException("Выполнение команды PLC", exc);
                     return;
                 }
-                if (errorCode != ErrorCode.Success)
+                if (errorCode != ErrorCode.OK)
                 {
                     Common.LogError(string.Format("Ошибка выполнения команд PLC, ErrorCode={0}", (int)errorCode));
                     Common.ShowError(string.Format("Ошибка выполнения команд PLC.\r\n {0}", ErrorMessage.GetErrorMessage(errorCode)));
                     return;
                 }
-                if (commandResult != CommandResult.Success)
+                if (commandResult != CommandResult.OK)
                 {
                     Common.ShowError(string.Format("Ошибка выполнения команды PLC.\r\n{0}", CommandResultToMessage(commandResult)));
                     return;
@@ -367,13 +367,13 @@ namespace ClientTK16L.Modules.PLC
                     Common.ShowException("Выполнение команды PLC", exc);
                     return;
                 }
-                if (errorCode != ErrorCode.Success)
+                if (errorCode != ErrorCode.OK)
                 {
                     Common.LogError(string.Format("Ошибка выполнения команды счетчика PLC, ErrorCode={0}", (int)errorCode));
                     Common.ShowError(string.Format("Ошибка выполнения команды счетчика PLC.\r\n {0}", ErrorMessage.GetErrorMessage(errorCode)));
                     return;
                 }
-                if (commandResult != CommandResult.Success)
+                if (commandResult != CommandResult.OK)
                 {
                     Common.ShowError(string.Format("Ошибка выполнения команды счетчика PLC.\r\n{0}", CommandResultToMessage(commandResult)));
                     return;
@@ -409,7 +409,7 @@ namespace ClientTK16L.Modules.PLC
                     Common.ShowException("Чтение состояния счетчика PLC", exc);
                     return;
                 }
-                if (errorCode != ErrorCode.Success)
+                if (errorCode != ErrorCode.OK)
                 {
                     Common.LogError(string.Format("Ошибка чтения состояния счетчика PLC, ErrorCode={0}", (int)errorCode));
                     Common.ShowError(string.Format("Ошибка чтения состояния счетчика PLC.\r\n {0}", ErrorMessage.GetErrorMessage(errorCode)));

@@ -235,7 +235,7 @@ namespace ClientTK16L.Modules.PLC
                     return;
                 }
 
-                if (errorCode != Quarerio.Public.ErrorCode.NO_ERROR)
+                if (errorCode != Quarerio.Public.ErrorCode.OK)
                 {
                     Common.LogError(String.Format("Ошибка чтения журнала счетчика PLC, ErrorCode={0}", (int) errorCode));
                     Common.ShowError(String.Format("Ошибка чтения журнала счетчика PLC.\r\n {0}",

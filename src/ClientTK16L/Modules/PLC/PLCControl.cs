@@ -259,7 +259,7 @@ namespace ClientTK16L.Modules.PLC
                     return;
                 }
 
-                if (errorCode != ErrorCode.NoError)
+                if (errorCode != ErrorCode.OK)
                 {
                     Common.LogError(string.Format("Ошибка чтения конфигурации PLC, ErrorCode={0}", (int)errorCode));
                     Common.ShowError(string.Format("Ошибка чтения конфигурации PLC.\r\n {0}", ErrorMessage.GetErrorMessage(errorCode)));
@@ -325,7 +325,7 @@ namespace ClientTK16L.Modules.PLC
                     return;
                 }
 
-                if (errorCode != ErrorCode.NoError)
+                if (errorCode != ErrorCode.OK)
                 {
                     Common.LogError(string.Format("Ошибка записи конфигурации PLC, ErrorCode={0}", (int)errorCode));
                     Common.ShowError(string.Format("Ошибка записи конфигурации PLC.\r\n {0}", ErrorMessage.GetErrorMessage(errorCode)));
@@ -338,7 +338,7 @@ namespace ClientTK16L.Modules.PLC
                 {
                     for(int i = 0; i < initResult.Length; i++)
                     {
-                        if (initResult[i] != InitResult.Ok)
+                        if (initResult[i] != InitResult.OK)
                         {
                             Common.ShowError("Ошибка записи конфигурации PLC.\r\nНекорректный результат инициализации.");
                             return;
@@ -452,7 +452,7 @@ namespace ClientTK16L.Modules.PLC
                     return;
                 }
 
-                if (errorCode != ErrorCode.NoError)
+                if (errorCode != ErrorCode.OK)
                 {
                     Common.LogError(string.Format("Ошибка обновления идентификатора сессии, ErrorCode={0}", (int)errorCode));
                     Common.ShowError(string.Format("Ошибка обновления идентификатора сессии.\r\n {0}", ErrorMessage.GetErrorMessage(errorCode)));

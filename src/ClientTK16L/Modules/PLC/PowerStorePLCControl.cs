@@ -155,7 +155,7 @@ namespace ClientTK16L.Modules.PLC
                     return;
                 }
 
-                if (errorCode != ErrorCode.eOK)
+                if (errorCode != ErrorCode.OK)
                 {
                     Common.LogError(string.Format("Ошибка чтения журнала нагрузки PLC, ErrorCode={0}", (int)errorCode));
                     Common.ShowError(string.Format("Ошибка чтения журнала нагрузки PLC.\r\n {0}", ErrorMessage.GetErrorMessage(errorCode)));

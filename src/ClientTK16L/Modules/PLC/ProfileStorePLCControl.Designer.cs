@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using ClientTK16L.Common;
 using Quarerio.Common.Shared;
 using Quarerio.Public;
 using Quarerio.Public.Exceptions;
@@ -75,14 +74,14 @@ namespace ClientTK16L.Modules.PLC
             bool isStarted = false;
             try
             {
-                Common.Common.Log(string.Format("Чтение профиля нагрузки PLC, LineInfoTK16L={0}, AnswerTimeout={1}", _controller.LineInfoTK16L, _controller.AnswerTimeout));
+                Common.Log(string.Format("Чтение профиля нагрузки PLC, LineInfoTK16L={0}, AnswerTimeout={1}", _controller.LineInfoTK16L, _controller.AnswerTimeout));
 
-                Common.Common.SetEnabled(btnRead, false);
-                Common.Common.SetEnabled(btnExport, false);
+                Common.SetEnabled(btnRead, false);
+                Common.SetEnabled(btnExport, false);
 
                 _profileStorePLCParams.Data.Clear();
                 _profileStorePLCParams.Data.Columns.Clear();
-                Common.Common.SetDataSource(this, _profileStorePLCParams, _profileStorePLCParams.Data, dataGridView);
+                Common.SetDataSource(this, _profileStorePLCParams, _profileStorePLCParams.Data, dataGridView);
                 
                 // Подключение к контроллеру
                 if (!_controller.Connected)
@@ -91,11 +90,11 @@ namespace ClientTK16L.Modules.PLC
                         return;
                 }
                 
-                DevicePLCParams devicePLCParams = (DevicePLCParams)Common.Common.GetParentParams(_profileStorePLCParams, ItemType.DevicePLC);
+                DevicePLCParams devicePLCParams = (DevicePLCParams)Common.GetParentParams(_profileStorePLCParams, ItemType.DevicePLC);
                 if (devicePLCParams == null)
                     return;
 
-                MeterPLCParams meterPLCParams = (MeterPLCParams)Common.Common.GetParentParams(_profileStorePLCParams, ItemType.MeterPLC);
+                MeterPLCParams meterPLCParams = (MeterPLCParams)Common.GetParentParams(_profileStorePLCParams, ItemType.MeterPLC);
                 if (meterPLCParams == null)
                     return;
 
@@ -105,7 +104,7 @@ namespace ClientTK16L.Modules.PLC
                 
                 DateTime dateStart = dtpDateStart.Value;
                 DateTime dateEnd = dtpDateEnd.Value;
-                Common.Common.SetDateRange(ref dateStart, ref dateEnd);
+                Common.SetDateRange(ref dateStart, ref dateEnd);
 
                 var profileRequest = new Quarerio.Energy.PLC.DM.Protocol.MeterProfileStoreParams[1];
 
@@ -114,11 +113,11 @@ namespace ClientTK16L.Modules.PLC
                 profileRequest[0].EndDT = dateEnd;
                 profileRequest[0].MaskChannels = 0;
 
-                Common.Common.Log(string.Format("Чтение профиля нагрузки PLC, DeviceID={0}, SerialNumber={1}, DateStart={2}, DateEnd={3}", devicePLCParams.DeviceParams.Id, meterPLCParams.DeviceParams.Serial, dateStart, dateEnd));
+                Common.Log(string.Format("Чтение профиля нагрузки PLC, DeviceID={0}, SerialNumber={1}, DateStart={2}, DateEnd={3}", devicePLCParams.DeviceParams.Id, meterPLCParams.DeviceParams.Serial, dateStart, dateEnd));
 
                 if (!_controller.ClientPLC.ReadProfileStore(devicePLCParams.DeviceParams.Id.ToString(), true, profileRequest))
                 {
-                    Common.Common.LogError("Ошибка чтения профиля нагрузки PLC");
+                    Common.LogError("Ошибка чтения профиля нагрузки PLC");
                     return;
                 }
 
@@ -128,7 +127,7 @@ namespace ClientTK16L.Modules.PLC
             }
             catch (Exception ex)
             {
-                Common.Common.ShowException("Чтение профиля нагрузки PLC", ex);
+                Common.ShowException("Чтение профиля нагрузки PLC", ex);
             }
             finally
             {
@@ -160,27 +159,27 @@ namespace ClientTK16L.Modules.PLC
 
             try
             {
-               Common.Common.Log(string.Format("Завершение чтения профиля нагрузки PLC, Exception={0}, ErrorCode={1}, MeterProfileList=({2})",
+               Common.Log(string.Format("Завершение чтения профиля нагрузки PLC, Exception={0}, ErrorCode={1}, MeterProfileList=({2})",
                     (exc != null) ? exc.Message : "", (int)errorCode, Quarerio.Energy.PLC.DM.Common.MeterProfileListToStr(meterProfileList)));
 
                 tmTimeout.Enabled = false;
                 if (exc != null)
                 {
-                    Common.Common.ShowException("Чтение профиля нагрузки PLC", exc);
+                    Common.ShowException("Чтение профиля нагрузки PLC", exc);
                     return;
                 }
 
                 if (exc != null)
                 {
-                    Common.Common.ShowException("Чтение профиля нагрузки PLC", exc);
+                    Common.ShowException("Чтение профиля нагрузки PLC", exc);
                     return;
                 }
 
-                if (errorCode != ErrorCode.Ok)
+                if (errorCode != ErrorCode.OK)
                 {
-                    Common.Common.LogError(string.Format("Ошибка чтения профиля нагрузки PLC, ErrorCode={0}", (int)errorCode));
+                    Common.LogError(string.Format("Ошибка чтения профиля нагрузки PLC, ErrorCode={0}", (int)errorCode));
 
-                    Common.Common.ShowError(string.Format("Ошибка чтения профиля нагрузки PLC.\r\n {0}", ErrorMessage.GetErrorMessage(errorCode)));
+                    Common.ShowError(string.Format("Ошибка чтения профиля нагрузки PLC.\r\n {0}", ErrorMessage.GetErrorMessage(errorCode)));
                     return;
                 }
 
@@ -190,11 +189,11 @@ namespace ClientTK16L.Modules.PLC
 
                 ShowProfileStorePLC(profileData);
 
-                Common.Common.Log("Чтение профиля нагрузки PLC - ОК");
+                Common.Log("Чтение профиля нагрузки PLC - ОК");
             }
             catch (Exception ex)
             {
-              Common.Common.ShowException("Чтение профиля нагрузки", ex);
+              Common.ShowException("Чтение профиля нагрузки", ex);
             }
             finally
             {
@@ -207,7 +206,7 @@ namespace ClientTK16L.Modules.PLC
             if (_controller == null)
                 return;
 
-            Common.Common.ShowError("Нет ответа");
+            Common.ShowError("Нет ответа");
 
             Complete();
         }
@@ -237,9 +236,9 @@ namespace ClientTK16L.Modules.PLC
             if (profileData == null || profileData.ArrayDayValues == null || profileData.ArrayDayValues.Count == 0)
             {
                 if (table.Rows.Count == 0)
-                    Common.Common.SetDataNotExist(ref table);
+                    Common.SetDataNotExist(ref table);
 
-                Common.Common.SetDataSource(this, _profileStorePLCParams, table, dataGridView);
+                Common.SetDataSource(this, _profileStorePLCParams, table, dataGridView);
                 
                 return;
             }
@@ -270,7 +269,7 @@ namespace ClientTK16L.Modules.PLC
                 Col = new System.Data.DataColumn(Column, typeof(string));
                 string name = string.Empty;
                 int divider = 1;
-                Common.Common.GetChannelParams(channel, out name, out divider);
+                Common.GetChannelParams(channel, out name, out divider);
                 Col.Caption = name;
                 Col.ExtendedProperties["divider"] = divider;
                 if (table.Columns.IndexOf(Column) == -1)
@@ -306,7 +305,7 @@ namespace ClientTK16L.Modules.PLC
                         {
                             Col = new System.Data.DataColumn(Column, typeof(string));
                             string name = string.Empty;
-                            Common.Common.GetChannelParams(channel, out name, out divider);
+                            Common.GetChannelParams(channel, out name, out divider);
                             Col.Caption = name;
                             Col.ExtendedProperties["divider"] = divider;
                             if (table.Columns.IndexOf(Column) == -1)
@@ -346,7 +345,7 @@ namespace ClientTK16L.Modules.PLC
                 }
             }
 
-            Common.Common.SetDataSource(this, _profileStorePLCParams, table, dataGridView);
+            Common.SetDataSource(this, _profileStorePLCParams, table, dataGridView);
         }
         
         /// <summary>
@@ -354,8 +353,8 @@ namespace ClientTK16L.Modules.PLC
         /// </summary>
         private void Complete()
         {
-            Common.Common.SetEnabled(btnRead, true);
-            Common.Common.SetEnabled(btnExport, true);
+            Common.SetEnabled(btnRead, true);
+            Common.SetEnabled(btnExport, true);
 
             if (_controller != null)
             {
@@ -374,8 +373,8 @@ namespace ClientTK16L.Modules.PLC
         private void Init(ref ProfileStorePLCParams profileStorePLCParams)
 		{
             _profileStorePLCParams = profileStorePLCParams;
-            _controller = Common.Common.GetController(_profileStorePLCParams);
-		    Common.Common.SetDataSource(this, _profileStorePLCParams, _profileStorePLCParams.Data, dataGridView); 
+            _controller = Common.GetController(_profileStorePLCParams);
+		    Common.SetDataSource(this, _profileStorePLCParams, _profileStorePLCParams.Data, dataGridView); 
 		}
         
         #endregion

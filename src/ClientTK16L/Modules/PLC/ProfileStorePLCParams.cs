@@ -5,7 +5,6 @@ using Quarerio.Common.Shared;
 using System.Data;
 using Quarerio.Energy.PLC.ConsumerData;
 using Quarerio.Energy.PLC.DM.Protocol;
-using ClientTK16L.Common;
 
 namespace ClientTK16L.Modules.PLC
 {

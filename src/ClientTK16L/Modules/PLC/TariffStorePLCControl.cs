@@ -173,7 +173,7 @@ namespace ClientTK16L.Modules.PLC
                     return;
                 }
 
-                if (errorCode != Quarerio.Public.ErrorCode.NoError)
+                if (errorCode != Quarerio.Public.ErrorCode.OK)
                 {
                     Common.LogError(string.Format("Ошибка чтения журнала тарифов PLC, ErrorCode={0}", (int)errorCode));
                     Common.ShowError(string.Format("Ошибка чтения журнала тарифов PLC.\r\n {0}", ErrorMessage.GetErrorMessage(errorCode)));

@@ -140,7 +140,7 @@ namespace ClientTK16L.Modules.PLC
                     return;
                 }
 
-                if (errorCode != ErrorCode.ERR_NO)
+                if (errorCode != ErrorCode.OK)
                 {
                     Common.LogError(string.Format("Ошибка чтения журнала работы концентратора PLC, ErrorCode={0}",
                                                   (int) errorCode));

@@ -151,7 +151,7 @@ namespace ClientTK16L.Modules.TMDA
 					return;
 		        }
 
-		        if (errorCode != ErrorCode.Success)
+		        if (errorCode != ErrorCode.OK)
 		        {
 					Common.LogError(string.Format("Ошибка чтения состояния ТМДА, ErrorCode={0}", errorCode));
 					Common.ShowError(string.Format("Ошибка чтения состояния ТМДА.\r\n {0}", ErrorMessage.GetErrorMessage(errorCode)));
