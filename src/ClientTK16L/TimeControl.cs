@@ -438,7 +438,7 @@ namespace ClientTK16L
             var result = utcDateTime.ToLocalTime();
 
             // Читаем временную зону из строки
-            API.TIME_ZONE_INFORMATION tzi;
+            TIME_ZONE_INFORMATION tzi;
             if (!TimeOperations.StrToTimeZoneInfo(timeZone, out tzi))
             {
                 return result;
