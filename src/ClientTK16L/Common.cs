@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using System.Xml;
 using Quarerio.Energy.Common;
 using RemoteAdmin.Client;
-using RemoteAdmin.Common;
 using System.Reflection;
 using System.Text;
 using System.Collections;

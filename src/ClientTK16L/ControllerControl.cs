@@ -4,7 +4,7 @@ using Quarerio.AsnPrj.Config;
 using ClientTK16L.Modules.Energy;
 using ConfigTK16L;
 using Quarerio.Common.Shared;
-using Quarerio.Energy.IO.ENERGY_STRUCTURE;
+using static Quarerio.Energy.IO.ENERGY_STRUCTURE;
 using Quarerio.Protocols.TK16LEnergy;
 using RemoteAdmin.Protocol;
 using Quarerio.Common.Shared;

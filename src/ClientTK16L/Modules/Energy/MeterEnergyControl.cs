@@ -3,8 +3,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using Quarerio.AsuTp.ClientTK16L;
-using Quarerio.Protocols.TK16L.Common;
-using Quarerio.Protocols.TK16L.Common.Param;
 using Quarerio.Public.Exceptions;
 using Quarerio.Public;
 using Quarerio.Common.Shared;

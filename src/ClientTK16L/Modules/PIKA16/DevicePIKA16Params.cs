@@ -530,12 +530,12 @@ namespace ClientTK16L.Modules.PIKA16
             [PropertyOrder(10)]
             [DisplayName(@"Тип линии")]
             [Description(@"Тип линии передачи данных")]
-            public LineType LineType
+            public Quarerio.DM.PIKA16.Protocol.LineType LineType
             {
                 get { return _lineType; }
                 set { _lineType = value; }
             }
-            private LineType _lineType;
+            private Quarerio.DM.PIKA16.Protocol.LineType _lineType;
 
             /// <summary>
             /// Номер линии.

@@ -6,7 +6,7 @@ using Quarerio.Public;
 using Quarerio.Public.Exceptions;
 using Quarerio.Common.Shared;
 using Quarerio.Energy.Common;
-using Quarerio.Energy.PLC.IO.PLC_DESC.M225;
+using static Quarerio.Energy.PLC.IO.PLC_DESC.M225;
 using Quarerio.Energy.PLC.ConsumerData;
 using Quarerio.Energy.PLC.M225;
 using Quarerio.Energy.PLC.PlcMeter.Commands;

@@ -9,11 +9,10 @@ namespace ClientTK16L.Modules.PLC
 	using System.Xml.Serialization;
 	using Quarerio.Energy.PLC;
 	using Quarerio.Energy.PLC.M225;
-	using Quarerio.Energy.PLC.IO.PLC_DESC.M225;
+	using static Quarerio.Energy.PLC.IO.PLC_DESC.M225;
 	using Quarerio.Energy.PLC.ConsumerData;
 	using Quarerio.Common.Shared;
 	using Quarerio.Common;
-	using Quarerio.AsuTP.Utils;
 	using ClientTK16L.PropertyGrid;
 	
 	/// <summary>
