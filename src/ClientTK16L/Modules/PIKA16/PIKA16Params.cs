@@ -3,6 +3,7 @@ using System.Data;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using Quarerio.Common.Shared;
+using ClientTK16L.Modules.Modbus;
 
 namespace ClientTK16L.Modules.PIKA16
 {
