@@ -176,15 +176,15 @@ namespace ClientTK16L
         /// <summary>
         /// Радиомодем, через который доступен контроллер (родительский элемент дерева)
         /// </summary>
-        private Modem GetModem()
+        private Radiokanal.Client.Modem GetModem()
         {
             RadioModemParams radioModem = Common.GetParentParams(this, ItemType.RadioModem) as RadioModemParams;
             return radioModem == null ? null : radioModem.Modem;
         }
 
-        private LineParams GetLineParams(Radiokanal.Protocol.ProtocolType protocolType)
+        private Radiokanal.Client.LineParams GetLineParams(Radiokanal.Protocol.ProtocolType protocolType)
         {
-            LineParams lineParams = new LineParams();
+            Radiokanal.Client.LineParams lineParams = new Radiokanal.Client.LineParams();
             lineParams.NumberTK = NumberTK;
             lineParams.PathToTK = PathToTK;
             lineParams.ProtocolType = protocolType;
@@ -196,7 +196,7 @@ namespace ClientTK16L
         /// </summary>
         protected override bool InitManager()
         {
-            Modem modem = GetModem();
+            Radiokanal.Client.Modem modem = GetModem();
             if (modem == null) return false;
             if (_clientManager == null || _transferTK16L == null || _transferTK16L.Modem != modem ||
                 _transferTK16L.LineParams.NumberTK != NumberTK || _transferTK16L.LineParams.PathToTK != PathToTK ||
@@ -213,7 +213,7 @@ namespace ClientTK16L
 
         private void InitRemoteAdmin()
         {
-            Modem modem = GetModem();
+            Radiokanal.Client.Modem modem = GetModem();
             if (modem == null) return;
             if (_processProtocol == null || _transferRemoteAdmin == null || _transferRemoteAdmin.Modem != modem ||
                 _transferRemoteAdmin.LineParams.NumberTK != NumberTK || _transferRemoteAdmin.LineParams.PathToTK != PathToTK)

@@ -10,7 +10,6 @@ using Quarerio.Common.Shared;
 using Quarerio.Energy;
 using Quarerio.Energy.IO;
 using Quarerio.Energy.PLC.IO;
-using Quarerio.DM.File;
 using Quarerio.Public;
 using Quarerio.Public.Exceptions;
 using Quarerio.DM.UK;

@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using System.Windows.Forms.Design;
 using System.IO.Ports;
 using Radiokanal.Client;
+using static Quarerio.TK_16L.RK.RK_Modem_Support;
 using Quarerio.Common.Shared;
 using System.Data;
 

@@ -5,6 +5,7 @@ using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Xml.Serialization;
+using static Quarerio.Energy.PLC.IO.PLC_DESC;
 using Quarerio.Protocols.TK16LEnergy;
 using Quarerio.Common.Shared;
 using ClientTK16L.PropertyGrid;

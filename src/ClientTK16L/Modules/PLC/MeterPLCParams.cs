@@ -11,6 +11,7 @@ namespace ClientTK16L.Modules.PLC
 	using Quarerio.Energy.PLC.M225;
 	using static Quarerio.Energy.PLC.IO.PLC_DESC.M225;
 	using Quarerio.Energy.PLC.ConsumerData;
+	using static Quarerio.Energy.Common.Energy_Meter_Quality;
 	using Quarerio.Common.Shared;
 	using Quarerio.Common;
 	using ClientTK16L.PropertyGrid;
