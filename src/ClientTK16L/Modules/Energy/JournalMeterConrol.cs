@@ -120,7 +120,7 @@ namespace ClientTK16L.Modules.Energy
                 // The handler is attached before GetLogBook, so it is already in place for an
                 // answer that arrives as soon as the request is sent.
                 _controller.OnJournalMeterHnd =
-                    new ClientTK16L.Modules.Energy.ControllerBase.LogBookHandler(OnJournalMeter);
+                    new ClientTK16L.ControllerBase.LogBookHandler(OnJournalMeter);
 
                 DateTime dateStart = dtpDateStart.Value;
                 DateTime dateEnd = dtpDateEnd.Value;

@@ -623,7 +623,7 @@ namespace ClientTK16L.Modules.PIKA16
                 // IPAddress and DeviceType are filtered on LineType equal to IP485, and this
                 // summary uses the same condition. For any other line type, both values stay
                 // stored but are neither listed nor printed.
-                if (LineType == LineType.IP485)
+                if (LineType == Quarerio.DM.PIKA16.Protocol.LineType.IP485)
                     return string.Format("{0}, Линия={1}, IP={2}, Устройство={3}", SettingsAttribute.EnumToStr(LineType), LineNumber, IPAddress, SettingsAttribute.EnumToStr(DeviceType));
 
                 return string.Format("{0}, Линия={1}", SettingsAttribute.EnumToStr(LineType), LineNumber);

@@ -233,7 +233,7 @@ namespace ClientTK16L.Modules.TMDA
 				// Null counts as zero devices.
 				_tmdaParams.DevicesParams = devicesParams;
 				FillDevicesTMDA(devicesParams, _controller);
-				Common.SetChangeParams(state: false, _tmdaParams, ItemType.TMDA);
+				Common.SetChangeParams(value: false, _tmdaParams, ItemType.TMDA);
 				if (_updateParams != null)
 				{
 					_updateParams.UpdateParams();
@@ -281,7 +281,7 @@ namespace ClientTK16L.Modules.TMDA
 					Common.ShowError(string.Format("Ошибка записи конфигурации ТМДА.\r\n {0}", ErrorMessage.GetErrorMessage(errorCode)));
 					return;
 				}
-				Common.SetChangeParams(state: false, _tmdaParams, ItemType.TMDA);
+				Common.SetChangeParams(value: false, _tmdaParams, ItemType.TMDA);
 				if (_updateParams != null)
 				{
 					_updateParams.UpdateParams();

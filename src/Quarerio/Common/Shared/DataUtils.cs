@@ -994,6 +994,16 @@ namespace Quarerio.Common.Shared
             return DataToStrHex(data, 0, data.Length, " ");
         }
 
+        /// <summary>
+        /// Данные в шестнадцатеричном виде, через пробел при withSpaces
+        /// </summary>
+        public static string DataToStr(this byte[] data, bool withSpaces)
+        {
+            if (data == null)
+                return string.Empty;
+            return DataToStrHex(data, 0, data.Length, withSpaces ? " " : string.Empty);
+        }
+
         public static string DataToStrHex(byte[] data, char divider)
         {
             if (data == null)
