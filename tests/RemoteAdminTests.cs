@@ -211,12 +211,16 @@ namespace ClientTK16L.Tests
             string source = Path.Combine(_localFolder, "data.bin");
             File.WriteAllBytes(source, bytes);
 
-            Assert.True(_protocol.UploadFile(source, @"\NANDFlash\upload", 32768, true, 1, true, true));
-            string target = Path.Combine(_localFolder, "back");
-            Directory.CreateDirectory(target);
-            Assert.True(_protocol.DownloadFile(@"\NANDFlash\upload\data.bin", target, 30000, 1, false, true));
+            foreach (bool compress in new[] { false, true })
+            {
+                string remote = compress ? @"\NANDFlash\zip" : @"\NANDFlash\plain";
+                Assert.True(_protocol.UploadFile(source, remote, 32768, true, 1, compress, true));
+                string target = Path.Combine(_localFolder, compress ? "zip" : "plain");
+                Directory.CreateDirectory(target);
+                Assert.True(_protocol.DownloadFile(remote + @"\data.bin", target, 30000, 1, compress, true));
 
-            Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(target, "data.bin")));
+                Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(target, "data.bin")));
+            }
         }
 
         [Fact]
