@@ -6,7 +6,7 @@ using Quarerio.Public;
 using Quarerio.Public.Exceptions;
 using Quarerio.Common.Shared;
 using Quarerio.Energy.Common;
-using Quarerio.Energy.PLC.IO.PLC_DESC.M225;
+using static Quarerio.Energy.PLC.IO.PLC_DESC.M225;
 using Quarerio.Energy.PLC.ConsumerData;
 using Quarerio.Energy.PLC.M225;
 using Quarerio.Energy.PLC.PlcMeter.Commands;
@@ -324,13 +324,13 @@ namespace ClientTK16L.Modules.PLC
                     Common.ShowException("Выполнение команды PLC", exc);
                     return;
                 }
-                if (errorCode != ErrorCode.Success)
+                if (errorCode != ErrorCode.OK)
                 {
                     Common.LogError(string.Format("Ошибка выполнения команд PLC, ErrorCode={0}", (int)errorCode));
                     Common.ShowError(string.Format("Ошибка выполнения команд PLC.\r\n {0}", ErrorMessage.GetErrorMessage(errorCode)));
                     return;
                 }
-                if (commandResult != CommandResult.Success)
+                if (commandResult != CommandResult.OK)
                 {
                     Common.ShowError(string.Format("Ошибка выполнения команды PLC.\r\n{0}", CommandResultToMessage(commandResult)));
                     return;
@@ -367,13 +367,13 @@ namespace ClientTK16L.Modules.PLC
                     Common.ShowException("Выполнение команды PLC", exc);
                     return;
                 }
-                if (errorCode != ErrorCode.Success)
+                if (errorCode != ErrorCode.OK)
                 {
                     Common.LogError(string.Format("Ошибка выполнения команды счетчика PLC, ErrorCode={0}", (int)errorCode));
                     Common.ShowError(string.Format("Ошибка выполнения команды счетчика PLC.\r\n {0}", ErrorMessage.GetErrorMessage(errorCode)));
                     return;
                 }
-                if (commandResult != CommandResult.Success)
+                if (commandResult != CommandResult.OK)
                 {
                     Common.ShowError(string.Format("Ошибка выполнения команды счетчика PLC.\r\n{0}", CommandResultToMessage(commandResult)));
                     return;
@@ -409,7 +409,7 @@ namespace ClientTK16L.Modules.PLC
                     Common.ShowException("Чтение состояния счетчика PLC", exc);
                     return;
                 }
-                if (errorCode != ErrorCode.Success)
+                if (errorCode != ErrorCode.OK)
                 {
                     Common.LogError(string.Format("Ошибка чтения состояния счетчика PLC, ErrorCode={0}", (int)errorCode));
                     Common.ShowError(string.Format("Ошибка чтения состояния счетчика PLC.\r\n {0}", ErrorMessage.GetErrorMessage(errorCode)));
