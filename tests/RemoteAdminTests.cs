@@ -68,6 +68,12 @@ namespace ClientTK16L.Tests
                 out result, out error, out size, out crc));
             Assert.Equal(ResultCommand.FileNotExist, result);
             Assert.Equal("нет файла", error);
+
+            var delete = new RemoteAdminRequest(_client.CommandDeleteFile(@"\a\b.bin"));
+            Assert.Equal(Command.DeleteFile, delete.Command);
+            Assert.Equal(@"\a\b.bin", delete.ReadString());
+            Assert.True(_client.DecodeDeleteFile(new RemoteAdminAnswer(Command.DeleteFile, ResultCommand.OK).String("").ToArray(), out result, out error));
+            Assert.Equal(ResultCommand.OK, result);
         }
 
         [Fact]
