@@ -171,6 +171,19 @@ namespace ClientTK16L.Tests
         }
 
         [Fact]
+        public void Idle_link_is_kept_alive()
+        {
+            Connect("16l");
+            DateTime until = DateTime.UtcNow.AddSeconds(20);
+            while (_transfer.Frames.Length < 2 && DateTime.UtcNow < until)
+                Thread.Sleep(200);
+
+            Assert.Equal(Bytes("0b 00 00 00"), _transfer.Frames[1]);
+            Thread.Sleep(500);
+            Assert.True(_manager.Connected);
+        }
+
+        [Fact]
         public void Link_dropping_mid_task_fails_the_task_and_the_connection()
         {
             EchoModule module = new EchoModule(TMDA) { Hold = new ManualResetEvent(false) };
