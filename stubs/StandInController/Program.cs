@@ -1,7 +1,9 @@
 // Stand-in for a TK-16L controller: no controller can be had on the machines that build and test
 // ClientTK16L, so this console program answers in its place, on the loopback address only.
 // It serves the TK16L kernel protocol (TK16LService) and the RemoteAdmin service (RemoteAdminService)
-// from the state kept in a folder, with the project's own server-side code.
+// from the state kept in a folder, with the project's own server-side code, and the links
+// other than TCP: a GSM modem (GsmModemService), a radio modem (RadioModemService) and an IP485
+// port with Modbus devices (IP485DeviceService).
 //
 // usage: mono StandInController.exe [address] [tk16lPort] [remoteAdminPort] [stateFolder]
 //        defaults: 127.0.0.1 4660 3100 ./standin-state
@@ -31,6 +33,11 @@ namespace StandInController
             var remoteAdmin = new RemoteAdminService(address, portRemoteAdmin, state);
             tk16l.Start();
             remoteAdmin.Start();
+            // the links other than TCP: GSM modem on a pseudo-terminal, radio modem on TCP 4661,
+            // IP485 port of line 1 (10001) with a TMDA and a PIKA16 module
+            new GsmModemService(Path.Combine(stateFolder, "ttyGSM"), address, portTK16L).Start();
+            new RadioModemService(address, 4661, 0, 0, portTK16L, portRemoteAdmin).Start();
+            new IP485DeviceService(address, 10001, ModbusDevice.TMDA(stateFolder), ModbusDevice.PIKA16(stateFolder)).Start();
             Console.WriteLine("Stand-in controller on {0}: TK16L {1}, RemoteAdmin {2}, state {3}",
                 address, portTK16L, portRemoteAdmin, stateFolder);
             Thread.Sleep(Timeout.Infinite);

@@ -1,0 +1,190 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using Quarerio.Common.Shared;
+using Quarerio.Energy.TkClient;
+using Quarerio.TK_16L.RK;
+using Radiokanal.Client;
+using RemoteAdmin.Shared;
+using StandInController;
+using Xunit;
+
+namespace ClientTK16L.Tests
+{
+    /// <summary>
+    /// The links other than TCP against their stand-ins on 127.0.0.1 and a pseudo-terminal: the
+    /// GSM modem, the radio modem with a virtual port, the IP485 port.
+    /// </summary>
+    public class LinkTests : IDisposable
+    {
+        private const ushort TMDA = 403;
+
+        private readonly string _stateFolder;
+        private readonly TK16LService _controller;
+
+        public LinkTests()
+        {
+            _stateFolder = Path.Combine(Path.GetTempPath(), "links-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(_stateFolder);
+            _controller = new TK16LService(IPAddress.Loopback, 0, new State(_stateFolder));
+            _controller.Start();
+        }
+
+        public void Dispose()
+        {
+            _controller.Stop();
+            Directory.Delete(_stateFolder, true);
+        }
+
+        [Fact]
+        public void GSMTransfer_dials_the_modem_and_a_TK_connect_runs_through_the_call()
+        {
+            GsmModemService modem = StartModem();
+            try
+            {
+                using (TK16ClientModuleManager manager = new TK16ClientModuleManager(NewGSMTransfer(), 5000))
+                {
+                    TestModule module = new TestModule(TMDA);
+                    manager.ATTACH_MODULE(module);
+                    TkClientTask task = new TkClientTask();
+                    Assert.True(manager.Connect(task, "16l", "Config16L", TMDA));
+                    Assert.Same(task, module.Wait());
+                    Assert.Null(task.TaskExc);
+                    Assert.True(manager.Connected);
+                }
+            }
+            finally
+            {
+                modem.Stop();
+            }
+        }
+
+        [Fact]
+        public void GO_DIALUP180_gets_the_controllers_OK_past_the_TK16L_packet_check()
+        {
+            GsmModemService modem = StartModem();
+            try
+            {
+                // as in ControllerParams.GoToDialUp, where the manager has put its packet check
+                // on the transfer
+                GSMTransfer transfer = NewGSMTransfer();
+                new Quarerio.Protocols.TK16L.ClientSocket(transfer);
+                transfer.Connect();
+                byte[] command = Encoding.ASCII.GetBytes("GO DIALUP180");
+                transfer.Write(command, 0, command.Length);
+                byte[] answer = transfer.Read(7000);
+                transfer.Disconnect();
+                Assert.NotNull(answer);
+                Assert.True(Encoding.ASCII.GetString(answer).IndexOf("OK", StringComparison.Ordinal) > 0);
+            }
+            finally
+            {
+                modem.Stop();
+            }
+        }
+
+        [Fact]
+        public void A_virtual_port_tunnels_a_TK_connect_through_the_radio_modem()
+        {
+            RadioModemService radio = new RadioModemService(IPAddress.Loopback, 0, 3, 5, _controller.Port, 0);
+            radio.Start();
+            ModemParams modemParams = new ModemParams
+            {
+                ModemType = RK_Modem_Support.eRK_Modem_Type.IP,
+                NetNumber = 3,
+                IpAddress = "127.0.0.1",
+                TcpPort = radio.Port,
+                RsSwitchTime = 0,
+                MaxCommandSize = 200,
+                AnswerTimeout = 3000,
+            };
+            LineParams lineParams = new LineParams
+            {
+                TcpPort = FreePort(),
+                NumberTK = 5,
+                PathToTK = new byte[0],
+                ProtocolType = Radiokanal.Protocol.ProtocolType.TK16L,
+            };
+            using (Modem modem = new Modem(modemParams))
+            using (ConnectionManager virtualPort = new ConnectionManager(lineParams, modem))
+            {
+                Assert.True(modem.Open(false));
+                Assert.True(virtualPort.Open());
+                using (TK16ClientModuleManager manager = new TK16ClientModuleManager(new SocketTransfer("127.0.0.1", lineParams.TcpPort), 15000))
+                {
+                    TestModule module = new TestModule(TMDA);
+                    manager.ATTACH_MODULE(module);
+                    TkClientTask task = new TkClientTask();
+                    Assert.True(manager.Connect(task, "16l", "Config16L", TMDA));
+                    Assert.Same(task, module.Wait());
+                    Assert.Null(task.TaskExc);
+                    Assert.True(manager.Connected);
+                }
+            }
+            radio.Stop();
+        }
+
+        #region Helpers
+
+        private GsmModemService StartModem()
+        {
+            GsmModemService modem = new GsmModemService(Path.Combine(_stateFolder, "ttyGSM"), IPAddress.Loopback, _controller.Port);
+            modem.Start();
+            return modem;
+        }
+
+        /// <summary>
+        /// The modem port name as ControllerParams.InitManager hands it on
+        /// </summary>
+        private GSMTransfer NewGSMTransfer()
+        {
+            return new GSMTransfer("+79001234567", @"\\.\" + Path.Combine(_stateFolder, "ttyGSM"), 115200);
+        }
+
+        private static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// The client module side: collects the completed tasks.
+        /// </summary>
+        private class TestModule : I_TK16ClientModule
+        {
+            private readonly BlockingCollection<TkClientTask> _completed = new BlockingCollection<TkClientTask>();
+
+            public TestModule(ushort moduleType)
+            {
+                ModuleType = moduleType;
+            }
+
+            public ushort ModuleType { get; private set; }
+
+            public bool OnModuleTaskComplete(TkClientTask task)
+            {
+                _completed.Add(task);
+                return true;
+            }
+
+            public void OnModuleDataReceived(ModuleData[] commands)
+            {
+            }
+
+            public TkClientTask Wait()
+            {
+                TkClientTask task;
+                Assert.True(_completed.TryTake(out task, 30000), "no task completed");
+                return task;
+            }
+        }
+
+        #endregion
+    }
+}
