@@ -37,7 +37,7 @@ namespace Quarerio.Energy.PLC.DM.TkClientModule
         public WriteMsgLogDelegate OnWriteMsgLog;
         I_TK16Manager _manager;
         IPLCReceive _dataReceive;
-        ClientCommand _clientCommand = new ClientCommand();
+        Protocol.ClientCommand _clientCommand = new Protocol.ClientCommand();
 
         #endregion
 
@@ -550,7 +550,7 @@ namespace Quarerio.Energy.PLC.DM.TkClientModule
             // Completion handlers share one rule. A transport error or exception is passed on with
             // its own code and returns true. A decode failure is reported as ModuleUnknownCommand
             // and returns false.
-            if (errorCode != ErrorCode.NoErr || except != null)
+            if (errorCode != ErrorCode.OK || except != null)
             {
                 _dataReceive.OnAddMeterCommands(except, errorCode, CommandResult.Fail);                
                 return true;
@@ -570,7 +570,7 @@ namespace Quarerio.Energy.PLC.DM.TkClientModule
         bool ReadCommandStoreComplete(TMy_Exception except, ErrorCode errorCode, byte[] data)
         {
             WriteMsgLog("ReadCommandStoreComplete");
-            if (errorCode != ErrorCode.NoErr || except != null)
+            if (errorCode != ErrorCode.OK || except != null)
             {
                 _dataReceive.OnReadCommandStore(except, errorCode, false, null);
                 return true;
@@ -590,7 +590,7 @@ namespace Quarerio.Energy.PLC.DM.TkClientModule
         bool ReadConsumerEventComplete(TMy_Exception except, ErrorCode errorCode, byte[] data)
         {
             WriteMsgLog("ReadConsumerEventComplete");
-            if (errorCode != ErrorCode.NoErr || except != null)
+            if (errorCode != ErrorCode.OK || except != null)
             {
                 string exceptStr = "";
                 if (except != null)
@@ -631,7 +631,7 @@ namespace Quarerio.Energy.PLC.DM.TkClientModule
         bool ReadProfileStoreComplete(TMy_Exception except, ErrorCode errorCode, byte[] data)
         {
             WriteMsgLog("ReadProfileStoreComplete");
-            if (errorCode != ErrorCode.NoErr || except != null)
+            if (errorCode != ErrorCode.OK || except != null)
             {
                 string exceptStr = "";
                 if (except != null)
@@ -654,7 +654,7 @@ namespace Quarerio.Energy.PLC.DM.TkClientModule
 
         bool ReadTopologyComplete(TMy_Exception except, ErrorCode errorCode, byte[] data)
         {
-            if (errorCode != ErrorCode.NoErr || except != null)
+            if (errorCode != ErrorCode.OK || except != null)
             {
                 WriteMsgLog("ReadTopologyComplete error");
                 _dataReceive.OnReadTopology(except, errorCode, null, null);
@@ -694,7 +694,7 @@ namespace Quarerio.Energy.PLC.DM.TkClientModule
         bool ReadWorkStoreComplete(TMy_Exception except, ErrorCode errorCode, byte[] data)
         {
             WriteMsgLog("ReadWorkStoreComplete");
-            if (errorCode != ErrorCode.NoErr || except != null)
+            if (errorCode != ErrorCode.OK || except != null)
             {
                 WriteMsgLog("ReadWorkStoreComplete execute OnReadWorkStore error code=" + errorCode.ToString());
                 if (except != null)
@@ -718,7 +718,7 @@ namespace Quarerio.Energy.PLC.DM.TkClientModule
         bool CheckConfigHashComplete(TMy_Exception except, ErrorCode errorCode, byte[] data)
         {
             WriteMsgLog("CheckConfigHashComplete");
-            if (errorCode != ErrorCode.NoErr || except != null)
+            if (errorCode != ErrorCode.OK || except != null)
             {
                 _dataReceive.OnCheckConfigHash(except, errorCode, false);
                 return true;
@@ -738,7 +738,7 @@ namespace Quarerio.Energy.PLC.DM.TkClientModule
         bool ReadTariffStoreComplete(TMy_Exception except, ErrorCode errorCode, byte[] data)
         {
             WriteMsgLog("ReadTariffStoreComplete");
-            if (errorCode != ErrorCode.NoErr || except != null)
+            if (errorCode != ErrorCode.OK || except != null)
             {
                 _dataReceive.OnReadTariffStore(except, errorCode, false, null);
                 return true;
@@ -758,7 +758,7 @@ namespace Quarerio.Energy.PLC.DM.TkClientModule
         bool ReadDrumsComplete(TMy_Exception except, ErrorCode errorCode, byte[] data)
         {
             WriteMsgLog("ReadDrumsComplete");
-            if (errorCode != ErrorCode.NoErr || except != null)
+            if (errorCode != ErrorCode.OK || except != null)
             {
                 _dataReceive.OnReadDrums(except, errorCode, false, null);
                 return true;
@@ -777,7 +777,7 @@ namespace Quarerio.Energy.PLC.DM.TkClientModule
         bool ReadAllDrumsComplete(TMy_Exception except, ErrorCode errorCode, byte[] data)
         {
             WriteMsgLog("ReadAllDrumsComplete");
-            if (errorCode != ErrorCode.NoErr || except != null)
+            if (errorCode != ErrorCode.OK || except != null)
             {
                 // Results of ReadAllDrums are delivered through OnReadDrums, the same callback
                 // ReadDrums uses.
@@ -799,7 +799,7 @@ namespace Quarerio.Energy.PLC.DM.TkClientModule
         bool AddCommandsComplete(TMy_Exception except, ErrorCode errorCode, byte[] data)
         {
             WriteMsgLog("AddCommandsComplete");
-            if (errorCode != ErrorCode.NoErr || except != null)
+            if (errorCode != ErrorCode.OK || except != null)
             {
                 // On a transport error, CommandResult.Fail is reported regardless of what the
                 // controller did.
@@ -820,7 +820,7 @@ namespace Quarerio.Energy.PLC.DM.TkClientModule
         bool ReadConsumerPowerComplete(TMy_Exception except, ErrorCode errorCode, byte[] data)
         {
             WriteMsgLog("ReadConsumerPowerComplete");
-            if (errorCode != ErrorCode.NoErr || except != null)
+            if (errorCode != ErrorCode.OK || except != null)
             {
                 _dataReceive.OnReadConsumerPower(except, errorCode, false, null);
                 return true;
@@ -840,7 +840,7 @@ namespace Quarerio.Energy.PLC.DM.TkClientModule
         bool ReadMeterStateComplete(TMy_Exception except, ErrorCode errorCode, byte[] data)
         {
             WriteMsgLog("ReadMeterStateComplete");
-            if (errorCode != ErrorCode.NoErr || except != null)
+            if (errorCode != ErrorCode.OK || except != null)
             {
                 // Meter state has no overflow flag; errors deliver a null array.
                 _dataReceive.OnReadMeterState(except, errorCode, null);
@@ -862,7 +862,7 @@ namespace Quarerio.Energy.PLC.DM.TkClientModule
             WriteMsgLog("UpdateSessionIDComplete");
             // Both branches make the same call; the receiver gets the code and exception
             // unchanged.
-            if (errorCode != ErrorCode.NoErr || except != null)
+            if (errorCode != ErrorCode.OK || except != null)
             {
                 _dataReceive.OnUpdateSessionID(except, errorCode);
                 return true;
@@ -878,28 +878,28 @@ namespace Quarerio.Energy.PLC.DM.TkClientModule
             // Fails when the transport reports an error, when DescSyncResult is null, or when the
             // first sync entry carries a kernel or module error. An empty DescSyncResult passes
             // this test and delivers an empty result array.
-            if (errorCode != ErrorCode.NoErr || except != null ||
+            if (errorCode != ErrorCode.OK || except != null ||
                 task.DescSyncResult == null || 
-                (task.DescSyncResult.Length > 0 && (task.DescSyncResult[0].KernelResult != ErrorCode.NoErr || task.DescSyncResult[0].ModuleResult != ErrorCode.NoErr)))
+                (task.DescSyncResult.Length > 0 && (task.DescSyncResult[0].KernelResult != ErrorCode.OK || task.DescSyncResult[0].ModuleResult != ErrorCode.OK)))
             {
                 // A failure found only through DescSyncResult would otherwise still read NoErr, so
                 // it is turned into Fail. The receiver then never sees NoErr together with null
                 // results.
-                if (except == null && errorCode == ErrorCode.NoErr)
+                if (except == null && errorCode == ErrorCode.OK)
                     errorCode = ErrorCode.Fail;
                 _dataReceive.OnWriteConfig(except, errorCode, null);
                 return true;
             }
 
             List<InitResult> results_init = new List<InitResult>();
-            // Only SET entries are decoded and added, so the delivered array can be shorter than
-            // DescSyncResult. For example, three entries with one SET yield one InitResult.
+            // Only Initialization entries are decoded and added, so the delivered array can be shorter than
+            // DescSyncResult. For example, three entries with one Initialization yield one InitResult.
             for (int i = 0; i < task.DescSyncResult.Length; i++)
             {
                 InitResult results = InitResult.OK;
-                if (task.DescSyncResult[i].Operation == SynchronizeDescriptionOperation.SET)
+                if (task.DescSyncResult[i].Operation == SychronizeDescriptionOperation2.Initialization)
                 {
-                    // One undecodable SET entry aborts the whole delivery with
+                    // One undecodable Initialization entry aborts the whole delivery with
                     // ModuleUnknownCommand and null results, even if earlier entries decoded.
                     if (!_clientCommand.DecodeInit(task.DescSyncResult[i].AdditionalData, out results))
                     {
@@ -916,7 +916,7 @@ namespace Quarerio.Energy.PLC.DM.TkClientModule
         bool ReadConfigComplete(TMy_Exception except, ErrorCode errorCode, byte[] data)
         {
             WriteMsgLog("ReadConfigComplete");
-            if (errorCode != ErrorCode.NoErr || except != null)
+            if (errorCode != ErrorCode.OK || except != null)
             {
                 _dataReceive.OnReadConfig(except, errorCode, null);
                 return true;
