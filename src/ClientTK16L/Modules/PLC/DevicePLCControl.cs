@@ -418,7 +418,7 @@ namespace ClientTK16L.Modules.PLC
     /// Параметры устройства
     /// </summary>
     [XmlElement(Namespace = @"Quarerio.Energy.PLC.IO.PLC_DESC")]
-    public M225 DeviceParams = new M225();
+    public Quarerio.Energy.PLC.IO.PLC_DESC.M225 DeviceParams = new Quarerio.Energy.PLC.IO.PLC_DESC.M225();
 
     /// <summary>
     /// Показать параметры устройства в графическом интерфейсе
@@ -591,7 +591,7 @@ namespace ClientTK16L.Modules.PLC
     [DisplayName("Тип концентратора")]
     [Description("Тип концентратора M225 PLC II или PLC III")]
     [Category("Параметры концентратора")]
-    public M225.EM225Type M225Type { get; set; }
+    public Quarerio.Energy.PLC.IO.PLC_DESC.M225.EM225Type M225Type { get; set; }
 
     /// <summary>
     /// Высокая скорость тарнсивера PLC III
