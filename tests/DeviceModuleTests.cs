@@ -376,6 +376,51 @@ namespace ClientTK16L.Tests
         }
 
         [Fact]
+        public void RP_Module_InitAndPollState_ThroughKernelCalls()
+        {
+            // The module keeps its settings file in InitDir.
+            RP.Common.InitDir = Path.Combine(Path.GetTempPath(), "DeviceModuleTests_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(RP.Common.InitDir);
+            // A port nobody listens on: the module's link to the RP-422 stays down.
+            System.Net.Sockets.TcpListener listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            ushort port = (ushort)((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            RP.ProcessProtocol module = new RP.ProcessProtocol { Debug = true };
+            try
+            {
+                RP.DeviceParams device = RPDevice();
+                device.TcpPort = port;
+                byte[] deviceID = DataUtils.StringToData(device.DeviceID);
+                RP.ClientCommand client = new RP.ClientCommand();
+                module.OnInitializeDevice("test", deviceID, client.CommandInit(device.IpAddress, device.TcpPort, device.PeriodPollTS,
+                    device.PeriodPollTIR, device.ParamsTS, device.ParamsTIR, device.ParamsTU, device.ParamsTIT),
+                    out ErrorCode result, out byte[] initAnswer, null);
+                Assert.Equal(ErrorCode.OK, result);
+                Assert.True(client.DecodeInit(initAnswer, out RP.InitResult initResult));
+                Assert.Equal(RP.InitResult.OK, initResult);
+
+                // The poll is answered by the device's own thread.
+                module.OnDeviceTransaction("test", deviceID, client.CommandPollStateRP(), out ErrorCode errorCode, out byte[] answer, null);
+                Assert.Equal(ErrorCode.OK, errorCode);
+                Assert.True(client.DecodePollStateRP(answer, out DateTime? dateTime, out RP.StateRP state));
+                Assert.NotNull(dateTime);
+                Assert.NotEqual(RP.StateDeviceRP.Connected, state.StateDeviceRP);
+                Assert.Equal(2, state.ValuesTS.Length);
+                Assert.Equal(new byte[] { 1 }, Array.ConvertAll(state.ValuesTIT, v => v.Number));
+
+                // The device was saved in the module's settings file.
+                Assert.Contains("RP-1", File.ReadAllText(Path.Combine(RP.Common.InitDir, RP.Common.SettingsFileName)));
+            }
+            finally
+            {
+                module.Dispose();
+                Directory.Delete(RP.Common.InitDir, true);
+            }
+        }
+
+        [Fact]
         public void RP_ReadConfig_ParsesModuleSettingsFile()
         {
             RP.XmlAppParams appParams = new RP.XmlAppParams();
