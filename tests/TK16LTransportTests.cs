@@ -10,7 +10,10 @@ using Quarerio.Common.Shared;
 using Quarerio.Energy.TkClient;
 using Quarerio.Protocols.TK16L;
 using Quarerio.Public;
+using Quarerio.Public.Exceptions;
 using StandInController;
+using EResultCode = Quarerio.Protocols.TK16LEnergy.ResultCode;
+using PlcCommandResult = Quarerio.Energy.PLC.DM.Protocol.CommandResult;
 using Xunit;
 
 namespace ClientTK16L.Tests
@@ -147,6 +150,40 @@ namespace ClientTK16L.Tests
         }
 
         [Fact]
+        public void Asynchronous_command_is_quitted_and_its_data_pushed_to_the_module()
+        {
+            _service.AddModule(new EchoModule(TMDA));
+            Connect("16l");
+
+            TkClientTask task = new TkClientTask { DeviceID = new byte[] { 0x31 }, OutData = new byte[] { 1, 2 } };
+            Assert.True(_manager.SendCommandAsync(task, TMDA));
+            _module.Wait();
+            Assert.Null(task.TaskExc);
+            Assert.Equal(ErrorCode.OK, task.ErrCode);
+
+            ModuleData[] pushed = _module.WaitData();
+            Assert.Equal(new byte[] { 0x31 }, pushed.Single().DeviceID);
+            Assert.Equal(new byte[] { 0x31, 2, 1 }, pushed.Single().Data);
+            byte[][] frames = _transfer.Frames;
+            Assert.Equal(Bytes("21 00 0a 00", "00 01 01 93 01 31 00 02 01 02"), frames[1]);
+            // the push (packet 1 of the kernel) is quitted with OK
+            Assert.Equal(Bytes("22 00 03 00", "00 01 00"), frames[2]);
+        }
+
+        [Fact]
+        public void Idle_link_is_kept_alive()
+        {
+            Connect("16l");
+            DateTime until = DateTime.UtcNow.AddSeconds(20);
+            while (_transfer.Frames.Length < 2 && DateTime.UtcNow < until)
+                Thread.Sleep(200);
+
+            Assert.Equal(Bytes("0b 00 00 00"), _transfer.Frames[1]);
+            Thread.Sleep(500);
+            Assert.True(_manager.Connected);
+        }
+
+        [Fact]
         public void Link_dropping_mid_task_fails_the_task_and_the_connection()
         {
             EchoModule module = new EchoModule(TMDA) { Hold = new ManualResetEvent(false) };
@@ -167,6 +204,56 @@ namespace ClientTK16L.Tests
             Assert.Same(queued, _module.Wait());
             Assert.IsType<TK16lClientException>(queued.TaskExc);
             Assert.False(_manager.Connected);
+        }
+
+        [Fact]
+        public void TMDA_client_reads_its_configuration_through_the_manager()
+        {
+            Quarerio.DM.TMDA.XmlAppParams appParams = new Quarerio.DM.TMDA.XmlAppParams();
+            appParams.DevicesParams.Add(new Quarerio.DM.TMDA.DeviceParams { DeviceID = "TMDA-1", BaseAddress = 5 });
+            Directory.CreateDirectory(Path.Combine(_stateFolder, "modules"));
+            using (FileStream file = File.Create(Path.Combine(_stateFolder, "modules", "403.xml")))
+                new System.Xml.Serialization.XmlSerializer(typeof(Quarerio.DM.TMDA.XmlAppParams)).Serialize(file, appParams);
+            _manager.DEATTACH_MODULE(_module);
+            TmdaReceiver receiver = new TmdaReceiver();
+            Quarerio.DM.TMDA.TkClientModule.TKClientTMDA tmda = new Quarerio.DM.TMDA.TkClientModule.TKClientTMDA(_manager, receiver);
+
+            Assert.True(tmda.Connect("Config16L", "16l"));
+            Assert.True(receiver.Done.WaitOne(15000));
+            Assert.Null(receiver.Exception);
+            Assert.True(tmda.ReadConfig(100));
+            Assert.True(receiver.Done.WaitOne(15000));
+
+            Assert.Null(receiver.Exception);
+            Assert.Equal(ErrorCode.OK, receiver.ErrorCode);
+            Quarerio.DM.TMDA.DeviceParams device = receiver.Devices.Single();
+            Assert.Equal("TMDA-1", device.DeviceID);
+            Assert.Equal(5, device.BaseAddress);
+        }
+
+        [Fact]
+        public void Energy_client_gets_7007_for_a_wrong_password_and_an_empty_description_without_its_file()
+        {
+            _service.AddModule(new EchoModule(0x0C0A));
+            EnergyReceiver receiver = new EnergyReceiver();
+            using (TK16ClientEnergy energy = new TK16ClientEnergy(_manager, receiver))
+            {
+                Assert.True(energy.Connect("Config16L", "wrong"));
+                Assert.True(receiver.Done.WaitOne(15000));
+                Assert.Equal(7007, receiver.Exception.ErrorCode);
+
+                Assert.True(energy.Connect("Config16L", "16l"));
+                Assert.True(receiver.Done.WaitOne(15000));
+                Assert.Null(receiver.Exception);
+                Assert.Equal(TK16LService.ProtocolVersion, receiver.Version);
+
+                // the kernel has the module but no description file (error 26): an empty description
+                Assert.True(energy.GetModuleDescription(2000));
+                Assert.True(receiver.Done.WaitOne(15000));
+                Assert.Null(receiver.Exception);
+                Assert.Equal(ErrorCode.OK, receiver.ErrorCode);
+                Assert.NotNull(receiver.Description);
+            }
         }
 
         #region Helpers
@@ -219,6 +306,16 @@ namespace ClientTK16L.Tests
 
             public void OnModuleDataReceived(ModuleData[] commands)
             {
+                _data.Add(commands);
+            }
+
+            private readonly BlockingCollection<ModuleData[]> _data = new BlockingCollection<ModuleData[]>();
+
+            public ModuleData[] WaitData()
+            {
+                ModuleData[] data;
+                Assert.True(_data.TryTake(out data, 15000), "no data pushed");
+                return data;
             }
 
             public TkClientTask Wait()
@@ -227,6 +324,74 @@ namespace ClientTK16L.Tests
                 Assert.True(_completed.TryTake(out task, 15000), "no task completed");
                 return task;
             }
+        }
+
+        /// <summary>
+        /// The panel side of the TMDA client.
+        /// </summary>
+        private class TmdaReceiver : Quarerio.DM.TMDA.TkClientModule.ITMDADataReceive
+        {
+            public readonly AutoResetEvent Done = new AutoResetEvent(false);
+            public Quarerio.Public.Exceptions.TMy_Exception Exception;
+            public ErrorCode ErrorCode;
+            public Quarerio.DM.TMDA.DeviceParams[] Devices;
+
+            public void OnConnected(Quarerio.Public.Exceptions.TMy_Exception except, ushort protocolVersion, string info)
+            {
+                Exception = except;
+                Done.Set();
+            }
+
+            public void OnDisconnected(Quarerio.Public.Exceptions.TMy_Exception except) { }
+            public void OnPollStateTMDA(Quarerio.Public.Exceptions.TMy_Exception exc, ErrorCode errorCode, DateTime? dateTime, Quarerio.DM.TMDA.Protocol.StateTMDA stateTMDA) { }
+            public void OnWriteConfigTMDA(Quarerio.Public.Exceptions.TMy_Exception exc, ErrorCode errorCode, int countTMDA) { }
+            public void OnUpdateSessionIDTMDA(Quarerio.Public.Exceptions.TMy_Exception exc, ErrorCode errorCode) { }
+
+            public void OnReadConfigTMDA(Quarerio.Public.Exceptions.TMy_Exception exc, ErrorCode errorCode, Quarerio.DM.TMDA.DeviceParams[] devicesParams)
+            {
+                Exception = exc;
+                ErrorCode = errorCode;
+                Devices = devicesParams;
+                Done.Set();
+            }
+        }
+
+        /// <summary>
+        /// The controller side of the Energy client: keeps what connect and description reads report.
+        /// </summary>
+        private class EnergyReceiver : I_ModuleDataReceive
+        {
+            public readonly AutoResetEvent Done = new AutoResetEvent(false);
+            public TMy_Exception Exception;
+            public ushort Version;
+            public ErrorCode ErrorCode;
+            public Quarerio.Energy.IO.ENERGY_STRUCTURE Description;
+
+            public void _OnConnected(TMy_Exception exc, ushort protocolVersion, string Info) { Exception = exc; Version = protocolVersion; Done.Set(); }
+            public void _OnModuleDesc(Quarerio.Energy.IO.ENERGY_STRUCTURE ModuleDesc, ErrorCode ProcessErr, TMy_Exception exc) { Description = ModuleDesc; ErrorCode = ProcessErr; Exception = exc; Done.Set(); }
+            public void _OnDisconnected(TMy_Exception exc) { }
+            public void _OnProfiles(ProfileLoadData ProfileData, EResultCode ResCode, EResultCode CmdCode, ErrorCode ProcessErr, TMy_Exception exc) { }
+            public void _OnDrums(DrumsData DrmData, EResultCode ResCode, EResultCode CmdCode, ErrorCode ProcessErr, TMy_Exception exc) { }
+            public void _OnLogBook(EventLogData LogData, EResultCode ResCode, EResultCode CmdCode, ErrorCode ProcessErr, TMy_Exception exc) { }
+            public void _OnMeterSessionLog(MeterSessionLogData MeterLogData, EResultCode ResCode, EResultCode CmdCode, ErrorCode ProcessErr, TMy_Exception exc) { }
+            public void _OnSyncDesc(List<TI_SyncResult> TiSyncRes, ErrorCode ProcessErr, TMy_Exception exc) { }
+            public void _OnSetTime(long TimeDelay, ushort ChannelDelay, ErrorCode ProcessErr, TMy_Exception exc) { }
+            public void _OnUspdLogBook(List<Quarerio.TK_16L.Kernel.EventJournal> Events, bool isNotFull, Quarerio.TK16L.ProtocolModule.ResultCode NullModuleResCode, ErrorCode ProcessErr, TMy_Exception exc) { }
+            public void _OnTimeSourceState(TimeSyncType ClockSrcType, DateTime? LastSetDtUtc, TimeSyncLinkState SrcLinkState, double LastClockOffset, DateTime? TkTimeDataUtc, string TktimeZine, Quarerio.TK16L.ProtocolModule.ResultCode NullModuleResCode, ErrorCode ProcessErr, TMy_Exception exc) { }
+            public void _OnStartReadQuality(EResultCode cmndCode, EResultCode resultCode, ErrorCode ProcessErr, TMy_Exception exc) { }
+            public void _OnStopReadQuality(EResultCode cmndCode, EResultCode resultCode, ErrorCode ProcessErr, TMy_Exception exc) { }
+            public void _OnQualityDataReceived(QualityData[] QualityData) { }
+            public void _OnWriteFileComplete(ErrorCode ProcessErr, TMy_Exception exc) { }
+            public void _OnTiProfiles(TiProfileLoadData ProfileData, EResultCode ResCode, EResultCode CmdCode, ErrorCode ProcessErr, TMy_Exception exc) { }
+            public void _OnSessionIdUpdateComplete(ErrorCode ProcessErr, TMy_Exception exc) { }
+            public void _OnGetModuleDescriptionHash(string hash, EResultCode cmndCode, EResultCode resultCode, ErrorCode ProcessErr, TMy_Exception exc) { }
+            public void _OnSyncDescriptionDirectXml(EResultCode cmndCode, EResultCode resultCode, ErrorCode ProcessErr, TMy_Exception exc) { }
+            public void _OnAddPowerCommands(TMy_Exception exc, ErrorCode errorCode, PlcCommandResult commandResult) { }
+            public void _OnAddMeterDirectCommands(TMy_Exception exc, ErrorCode errorCode, PlcCommandResult commandResult) { }
+            public void _OnReadConsumerPower(TMy_Exception exc, ErrorCode errorCode, bool overflow, Quarerio.Energy.PLC.ConsumerData.ConsumerPowerManagementStore[] meterPowerList) { }
+            public void _OnReadMeterDirectCommandsStore(TMy_Exception exc, ErrorCode errorCode, bool overflow, Quarerio.Energy.PLC.ConsumerData.ConsumerMeterDirectCommandsStore[] meterCommandList) { }
+            public void _OnReadTariffStore(TMy_Exception exc, ErrorCode errorCode, bool overflow, Quarerio.Energy.PLC.ConsumerData.ConsumerMeterTariffStore[] meterTariffList) { }
+            public void _OnPollMeterCommand(TMy_Exception exc, ErrorCode errorCode, PlcCommandResult commandResult) { }
         }
 
         /// <summary>
