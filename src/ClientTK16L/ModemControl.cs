@@ -282,7 +282,7 @@ namespace ClientTK16L
         return false;
       for ( int i = 0; i < paramsValue.Length; i++ )
       {
-        // A value of type RegistryValueType.None marks a key that returned nothing.
+        // A value of type None marks a key that returned nothing.
         if ( paramsValue[i].ParamType != RegistryValueType.None )
           return true;
       }
