@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 using Quarerio.Common.Shared;
 using Quarerio.Energy.IO;
-using ClientTK16L.Modules.Modbus;
 
 namespace ClientTK16L.Modules.Energy
 {

@@ -3,7 +3,6 @@ using System.Data;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using Quarerio.Common.Shared;
-using ClientTK16L.Modules.Modbus;
 
 namespace ClientTK16L.Modules.PIKA16
 {
