@@ -5,6 +5,7 @@ using System.Xml.Serialization;
 using System.Threading;
 using Quarerio.Common.Shared;
 using RemoteAdmin.Client;
+using RemoteAdmin.Shared;
 using ClientTK16L.Properties;
 using Quarerio.Energy.TkClient;
 using DataCollect.Public;
