@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.IO.Ports;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using Quarerio.Common.Shared;
+using Quarerio.Common.SerialPort_IP485;
 using Quarerio.Energy.TkClient;
 using Quarerio.TK_16L.RK;
 using Radiokanal.Client;
@@ -127,7 +129,104 @@ namespace ClientTK16L.Tests
             radio.Stop();
         }
 
+        [Fact]
+        public void ConfigTMDA_reads_and_writes_the_device_settings_through_the_IP485_port()
+        {
+            IP485DeviceService line = new IP485DeviceService(IPAddress.Loopback, 0, ModbusDevice.TMDA(_stateFolder), ModbusDevice.PIKA16(_stateFolder));
+            line.Start();
+            Remote_IP485_Port port = OpenPort(line.Port, Parity.Even);
+            try
+            {
+                // ConfigTMDA.ReadConfig: presence test (17), then registers 0x100-0x132 (3)
+                Assert.True(IsAnswer(SendCommand(port, Modbus(48, 17)), 48, 17));
+                byte[] readConfig = Modbus(48, 3, 0x01, 0x00, 0x00, 51);
+                byte[] config = SendCommand(port, readConfig);
+                Assert.True(IsAnswer(config, 48, 3));
+                Assert.Equal(3 + 102 + 2, config.Length);
+                Assert.Equal(new byte[] { 48, 0xC3, 40, 40, 0 }, Slice(config, 99, 5));
+
+                // ConfigTMDA.WriteConfig, second block: 3 registers at 0x130 (16), read back
+                byte[] answer = SendCommand(port, Modbus(48, 16, 0x01, 0x30, 0x00, 0x03, 6, 49, 0xC3, 20, 30, 1, 0));
+                Assert.True(IsAnswer(answer, 48, 16));
+                Assert.Equal(new byte[] { 49, 0xC3, 20, 30, 1 }, Slice(SendCommand(port, readConfig), 99, 5));
+            }
+            finally
+            {
+                port.Close();
+                line.Stop();
+            }
+        }
+
+        [Fact]
+        public void The_IP485_port_carries_the_line_settings_so_another_parity_gets_no_answer()
+        {
+            IP485DeviceService line = new IP485DeviceService(IPAddress.Loopback, 0, ModbusDevice.TMDA(_stateFolder));
+            line.Start();
+            Remote_IP485_Port port = OpenPort(line.Port, Parity.None);
+            try
+            {
+                Assert.Empty(SendCommand(port, Modbus(48, 17)));
+            }
+            finally
+            {
+                port.Close();
+                line.Stop();
+            }
+        }
+
         #region Helpers
+
+        /// <summary>
+        /// The port as ConfigTMDA.OpenPort sets it up
+        /// </summary>
+        private static Remote_IP485_Port OpenPort(int tcpPort, Parity parity)
+        {
+            Remote_IP485_Port port = new Remote_IP485_Port("127.0.0.1", (ushort)tcpPort, 1, true);
+            port.Open();
+            port.SetReadPortSettings(9600, 8, StopBits.One, parity, true, true, true);
+            port.SetPortTimeouts(50, 0, 3000, 0, UInt32.MaxValue);
+            return port;
+        }
+
+        /// <summary>
+        /// ConfigTMDA.SendCommand: one write, one read
+        /// </summary>
+        private static byte[] SendCommand(Remote_IP485_Port port, byte[] command)
+        {
+            byte[] buffer = new byte[300];
+            port.Write(command, 0, command.Length);
+            int count = port.Read(ref buffer, 0, buffer.Length);
+            return Slice(buffer, 0, count);
+        }
+
+        /// <summary>
+        /// A Modbus RTU frame with its CRC, low byte first
+        /// </summary>
+        private static byte[] Modbus(params byte[] frame)
+        {
+            ushort crc = frame.CRC16(0, frame.Length);
+            byte[] result = new byte[frame.Length + 2];
+            Buffer.BlockCopy(frame, 0, result, 0, frame.Length);
+            result[frame.Length] = (byte)crc;
+            result[frame.Length + 1] = (byte)(crc >> 8);
+            return result;
+        }
+
+        /// <summary>
+        /// ConfigTMDA.CheckAnswer
+        /// </summary>
+        private static bool IsAnswer(byte[] answer, byte address, byte function)
+        {
+            return answer.Length > 4 && answer[0] == address && answer[1] == function &&
+                answer.CRC16(0, answer.Length - 2) == (answer[answer.Length - 2] | (answer[answer.Length - 1] << 8));
+        }
+
+        private static byte[] Slice(byte[] data, int offset, int count)
+        {
+            byte[] result = new byte[count];
+            Buffer.BlockCopy(data, offset, result, 0, count);
+            return result;
+        }
 
         private GsmModemService StartModem()
         {
