@@ -47,16 +47,7 @@ namespace ClientTK16L.Tests
             GsmModemService modem = StartModem();
             try
             {
-                using (TK16ClientModuleManager manager = new TK16ClientModuleManager(NewGSMTransfer(), 5000))
-                {
-                    TestModule module = new TestModule(TMDA);
-                    manager.ATTACH_MODULE(module);
-                    TkClientTask task = new TkClientTask();
-                    Assert.True(manager.Connect(task, "16l", "Config16L", TMDA));
-                    Assert.Same(task, module.Wait());
-                    Assert.Null(task.TaskExc);
-                    Assert.True(manager.Connected);
-                }
+                ConnectTK(NewGSMTransfer());
             }
             finally
             {
@@ -93,38 +84,26 @@ namespace ClientTK16L.Tests
         {
             RadioModemService radio = new RadioModemService(IPAddress.Loopback, 0, 3, 5, _controller.Port, 0);
             radio.Start();
-            ModemParams modemParams = new ModemParams
-            {
-                ModemType = RK_Modem_Support.eRK_Modem_Type.IP,
-                NetNumber = 3,
-                IpAddress = "127.0.0.1",
-                TcpPort = radio.Port,
-                RsSwitchTime = 0,
-                MaxCommandSize = 200,
-                AnswerTimeout = 3000,
-            };
-            LineParams lineParams = new LineParams
-            {
-                TcpPort = FreePort(),
-                NumberTK = 5,
-                PathToTK = new byte[0],
-                ProtocolType = Radiokanal.Protocol.ProtocolType.TK16L,
-            };
-            using (Modem modem = new Modem(modemParams))
+            LineParams lineParams = RadioLine(FreePort());
+            using (Modem modem = new Modem(RadioModem(radio.Port)))
             using (ConnectionManager virtualPort = new ConnectionManager(lineParams, modem))
             {
                 Assert.True(modem.Open(false));
                 Assert.True(virtualPort.Open());
-                using (TK16ClientModuleManager manager = new TK16ClientModuleManager(new SocketTransfer("127.0.0.1", lineParams.TcpPort), 15000))
-                {
-                    TestModule module = new TestModule(TMDA);
-                    manager.ATTACH_MODULE(module);
-                    TkClientTask task = new TkClientTask();
-                    Assert.True(manager.Connect(task, "16l", "Config16L", TMDA));
-                    Assert.Same(task, module.Wait());
-                    Assert.Null(task.TaskExc);
-                    Assert.True(manager.Connected);
-                }
+                ConnectTK(new SocketTransfer("127.0.0.1", lineParams.TcpPort));
+            }
+            radio.Stop();
+        }
+
+        [Fact]
+        public void A_ControllerModem_item_connects_through_the_radio_modem()
+        {
+            RadioModemService radio = new RadioModemService(IPAddress.Loopback, 0, 3, 5, _controller.Port, 0);
+            radio.Start();
+            // ControllerModemParams.InitManager: a ModemTransfer on the parent radio modem
+            using (Modem modem = new Modem(RadioModem(radio.Port)))
+            {
+                ConnectTK(new ModemTransfer(modem, RadioLine(0)));
             }
             radio.Stop();
         }
@@ -175,6 +154,48 @@ namespace ClientTK16L.Tests
         }
 
         #region Helpers
+
+        private static ModemParams RadioModem(int tcpPort)
+        {
+            return new ModemParams
+            {
+                ModemType = RK_Modem_Support.eRK_Modem_Type.IP,
+                NetNumber = 3,
+                IpAddress = "127.0.0.1",
+                TcpPort = tcpPort,
+                RsSwitchTime = 0,
+                MaxCommandSize = 200,
+                AnswerTimeout = 3000,
+            };
+        }
+
+        private static LineParams RadioLine(int tcpPort)
+        {
+            return new LineParams
+            {
+                TcpPort = tcpPort,
+                NumberTK = 5,
+                PathToTK = new byte[0],
+                ProtocolType = Radiokanal.Protocol.ProtocolType.TK16L,
+            };
+        }
+
+        /// <summary>
+        /// A TK connect of the client transport over the given link
+        /// </summary>
+        private static void ConnectTK(ITransfer transfer)
+        {
+            using (TK16ClientModuleManager manager = new TK16ClientModuleManager(transfer, 15000))
+            {
+                TestModule module = new TestModule(TMDA);
+                manager.ATTACH_MODULE(module);
+                TkClientTask task = new TkClientTask();
+                Assert.True(manager.Connect(task, "16l", "Config16L", TMDA));
+                Assert.Same(task, module.Wait());
+                Assert.Null(task.TaskExc);
+                Assert.True(manager.Connected);
+            }
+        }
 
         /// <summary>
         /// The port as ConfigTMDA.OpenPort sets it up

@@ -115,21 +115,9 @@ namespace StandInController
                             string command = ReadCommand(terminal, echo);
                             if (command == null)
                                 break;
-                            if (command.StartsWith("ATH", StringComparison.Ordinal))
-                            {
-                                held.Close();
-                                Reply(terminal, "OK");
-                            }
-                            else if (command.StartsWith("ATO", StringComparison.Ordinal))
-                            {
-                                call = held;
-                                Reply(terminal, "CONNECT 9600");
-                            }
-                            else
-                            {
-                                held.Close();
-                                Reply(terminal, "OK");
-                            }
+                            // ATH (or any other command) ends the call
+                            held.Close();
+                            Reply(terminal, "OK");
                             continue;
                         }
                         lastData = DateTime.UtcNow;

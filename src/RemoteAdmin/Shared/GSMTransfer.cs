@@ -14,7 +14,7 @@ namespace RemoteAdmin.Shared
     /// CR LF ("\r\nOK\r\n", "\r\nNO CARRIER\r\n"), а иначе пакет, границу которого определяет
     /// OnCompleteReceive.
     /// </summary>
-    public class GSMTransfer : ITransfer, IDisposable
+    public class GSMTransfer : ITransfer
     {
         private const int ReceiveBlockSize = 1024;
         private const int CommandTimeout = 3000;
@@ -190,11 +190,6 @@ namespace RemoteAdmin.Shared
         public string LineInfo
         {
             get { return string.Format("{0} ({1})", _phoneNumber, _portName); }
-        }
-
-        public void Dispose()
-        {
-            Disconnect();
         }
 
         #region Private members

@@ -29,10 +29,7 @@ namespace Quarerio.TK_16L.RK
         /// </summary>
         public enum ModemBaudRate
         {
-            br1200 = 1200,
-            br2400 = 2400,
-            br4800 = 4800,
-            br9600 = 9600
+            br1200 = 1200
         }
 
         /// <summary>
