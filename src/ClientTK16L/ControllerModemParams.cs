@@ -38,11 +38,11 @@ namespace ClientTK16L
 
         #region IParams
 
-        /// <summary>
-        /// No panel of its own exists in the program; its children carry the jobs.
-        /// </summary>
         public void Show(Control ownerControl, IUpdateParams updateParams)
         {
+            // A local copy is needed because this cannot be passed by ref.
+            ControllerModemParams controllerModemParams = this;
+            ControllerModemControl.ShowData(ownerControl, ref controllerModemParams, updateParams);
         }
 
         public string Name

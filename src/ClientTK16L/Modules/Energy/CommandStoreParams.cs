@@ -21,11 +21,11 @@ namespace ProtocolTK16L.DeviceTK16L
         /// </summary>
         private DataTable _data = new DataTable();
 
-        /// <summary>
-        /// No panel exists for this item in the program, so nothing is shown.
-        /// </summary>
         public void Show(Control ownerControl, ClientTK16L.IUpdateParams updateParams)
         {
+            // A local copy is needed because this cannot be passed by ref.
+            CommandStoreParams commandStoreParams = this;
+            ClientTK16L.Modules.Energy.CommandStoreControl.ShowData(ownerControl, ref commandStoreParams);
         }
 
         public string Name

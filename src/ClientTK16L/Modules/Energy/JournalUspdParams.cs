@@ -21,11 +21,11 @@ namespace ClientTK16L.Modules.Energy
         /// </summary>
         private DataTable _data = new DataTable();
 
-        /// <summary>
-        /// No panel exists for this item in the program, so nothing is shown.
-        /// </summary>
         public void Show(Control ownerControl, IUpdateParams updateParams)
         {
+            // A local copy is needed because this cannot be passed by ref.
+            JournalUspdParams journalUspdParams = this;
+            JournalUspdControl.ShowData(ownerControl, ref journalUspdParams);
         }
 
         public string Name

@@ -43,6 +43,9 @@ namespace ClientTK16L.Modules.Energy
         /// </summary>
         public void Show(Control ownerControl, IUpdateParams updateParams)
         {
+            // A local copy is needed because this cannot be passed by ref.
+            PointEnergyParams pointEnergyParams = this;
+            PointEnergyControl.ShowData(ownerControl, ref pointEnergyParams, updateParams);
         }
 
         public string Name

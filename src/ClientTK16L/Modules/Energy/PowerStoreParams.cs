@@ -21,11 +21,11 @@ namespace ProtocolTK16L.DeviceTK16L
         /// </summary>
         private DataTable _data = new DataTable();
 
-        /// <summary>
-        /// No panel exists for this item in the program, so nothing is shown.
-        /// </summary>
         public void Show(Control ownerControl, ClientTK16L.IUpdateParams updateParams)
         {
+            // A local copy is needed because this cannot be passed by ref.
+            PowerStoreParams powerStoreParams = this;
+            ClientTK16L.Modules.Energy.PowerStoreControl.ShowData(ownerControl, ref powerStoreParams);
         }
 
         public string Name

@@ -21,11 +21,11 @@ namespace ProtocolTK16L.DeviceTK16L
         /// </summary>
         private DataTable _data = new DataTable();
 
-        /// <summary>
-        /// No panel exists for this item in the program, so nothing is shown.
-        /// </summary>
         public void Show(Control ownerControl, ClientTK16L.IUpdateParams updateParams)
         {
+            // A local copy is needed because this cannot be passed by ref.
+            TariffStoreParams tariffStoreParams = this;
+            ClientTK16L.Modules.Energy.TariffStoreControl.ShowData(ownerControl, ref tariffStoreParams);
         }
 
         public string Name
