@@ -5,7 +5,6 @@ using System.IO;
 using System.Windows.Forms;
 using ClientTK16L.Modules.Discovery;
 using ClientTK16L.Modules.Energy;
-using ClientTK16L.Modules.Modbus;
 using ClientTK16L.Modules.PIKA16;
 using ClientTK16L.Modules.PLC;
 using ClientTK16L.Modules.TMDA;

@@ -1,4 +1,4 @@
-namespace ClientTK16L.Modules.Modbus
+namespace ClientTK16L.Modules.Energy
 {
 	partial class EnergyControl
 	{

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using ClientTK16L.Modules.Energy;
 using Quarerio.Common.Shared;
 using Quarerio.Energy.Common;
 using Quarerio.Energy.IO;
@@ -10,7 +9,7 @@ using Quarerio.Public;
 using Quarerio.Public.Exceptions;
 using RemoteAdmin.Client;
 
-namespace ClientTK16L.Modules.Modbus
+namespace ClientTK16L.Modules.Energy
 {
 	/// <summary>
 	/// Модуль энергоучета: чтение описания модуля из контроллера в дерево (точки учета и

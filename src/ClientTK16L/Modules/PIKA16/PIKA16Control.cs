@@ -6,9 +6,8 @@ using Quarerio.Common.Shared;
 using Quarerio.DM.PIKA16;
 using Quarerio.Public.Exceptions;
 using RemoteAdmin.Client;
-using ClientTK16L.Modules.PIKA16;
 
-namespace ClientTK16L.Modules.Modbus
+namespace ClientTK16L.Modules.PIKA16
 {
 	public partial class PIKA16Control : UserControl
 	{
