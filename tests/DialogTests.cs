@@ -1,4 +1,7 @@
+using System;
 using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 using Quarerio.AsnPrj.Config;
@@ -8,6 +11,57 @@ namespace ClientTK16L.Tests
 {
     public class DialogTests
     {
+        private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+
+        private static void Enter(Form form, string control, string text)
+        {
+            ((Control) form.GetType().GetField(control, Private).GetValue(form)).Text = text;
+        }
+
+        /// <summary>
+        /// Presses OK through the dialog's own handler; true when it accepted the entries.
+        /// </summary>
+        private static bool PressOK(Form form)
+        {
+            form.DialogResult = DialogResult.None;
+            form.GetType().GetMethod("btnOK_Click", Private).Invoke(form, new object[] { null, EventArgs.Empty });
+            return form.DialogResult == DialogResult.OK;
+        }
+
+        // A dialog keeps itself open on a wrong entry and closes with OK on a right one
+        [Fact]
+        public void DialogsRefuseWrongEntries()
+        {
+            // The serial number is required only in factory mode, where it is written.
+            using (var form = new ClientTK16L.Controller.SetDeviceInfo(string.Empty, "h", "c", true))
+                Assert.False(PressOK(form));
+            using (var form = new ClientTK16L.Controller.SetDeviceInfo(string.Empty, "h", "c", false))
+                Assert.True(PressOK(form));
+        }
+
+        // Ctrl+F search of the configuration tree: the next matching node after the selected
+        // one, wrapping round; no text finds nothing
+        [Fact]
+        public void SearchFormFindsNextNodeAndWraps()
+        {
+            var tree = new TreeView();
+            TreeNode root = tree.Nodes.Add("Конфигурация");
+            TreeNode first = root.Nodes.Add("Счетчик 1");
+            root.Nodes.Add("Точка учета");
+            TreeNode second = root.Nodes.Add("счетчик 2");
+            using (var form = new SearchForm(tree))
+            {
+                Assert.False(form.FindNext());
+                Enter(form, "tbxText", "СЧЕТЧИК");
+                Assert.True(form.FindNext());
+                Assert.Same(first, tree.SelectedNode);
+                Assert.True(form.FindNext());
+                Assert.Same(second, tree.SelectedNode);
+                Assert.True(form.FindNext());
+                Assert.Same(first, tree.SelectedNode);
+            }
+        }
+
         private static ExcelExporter.Record Meter(string ip, string serial)
         {
             return new ExcelExporter.Record { IpАдрес = ip, Заголовок = "К" + ip, ПараметрСчётчикаСерийныйНомер = serial };
