@@ -6,6 +6,7 @@ namespace ClientTK16L
   using System.IO.Ports;
   using System.Net;
   using Radiokanal.Client;
+  using static Quarerio.TK_16L.RK.RK_Modem_Support;
   using Quarerio.Common.Shared;
 
   public class AddRadioModem : Form

@@ -84,7 +84,7 @@ namespace ClientTK16L.Modules.Energy
 				energyParams.InitEnergy = energy;
 			}
 			itemEnergy.Items.RemoveAll(item => item.ItemType == ItemType.PointEnergy);
-			for (int i = 0; i < DataUtils.Length(energy.LIST_TI); i++)
+			for (int i = 0; energy.LIST_TI != null && i < energy.LIST_TI.Count; i++)
 			{
 				ENERGY_STRUCTURE.ENERGY_TI ti = energy.LIST_TI[i];
 				PointEnergyParams pointParams = new PointEnergyParams();
@@ -99,7 +99,7 @@ namespace ClientTK16L.Modules.Energy
 				{
 					continue;
 				}
-				for (int j = 0; j < DataUtils.Length(ti.LIST_METERS); j++)
+				for (int j = 0; ti.LIST_METERS != null && j < ti.LIST_METERS.Count; j++)
 				{
 					ENERGY_STRUCTURE.ENERGY_TI.ENERGY_METER meter = ti.LIST_METERS[j];
 					MeterEnergyParams meterParams = new MeterEnergyParams();
@@ -109,7 +109,7 @@ namespace ClientTK16L.Modules.Energy
 					meterParams.Password = meter.PROP_.LINK_PARAM.METER_PASSWORD_3082;
 					meterParams.InputDateTime = meter.PROP_.OTHER.IN_DT_3082;
 					meterParams.OutputDateTime = meter.PROP_.OTHER.OUT_DT_3082;
-					if (meter.LINK_TO_TK != null && DataUtils.Length(meter.LINK_TO_TK.LIST_TK) > 0)
+					if (meter.LINK_TO_TK != null && meter.LINK_TO_TK.LIST_TK != null && meter.LINK_TO_TK.LIST_TK.Count > 0)
 					{
 						meterParams.PhoneNumber = meter.LINK_TO_TK.LIST_TK[0].PROP_.TK.TK_PHONENUMBER;
 					}
@@ -321,7 +321,7 @@ namespace ClientTK16L.Modules.Energy
 					_updateParams.UpdateParams();
 				}
 				Config.SaveEnabled = true;
-				Common.ShowInfo(string.Format("Чтение описания модуля энергоучета - OK.\r\nКол-во точек учета={0}", moduleDesc != null ? DataUtils.Length(moduleDesc.LIST_TI) : 0));
+				Common.ShowInfo(string.Format("Чтение описания модуля энергоучета - OK.\r\nКол-во точек учета={0}", moduleDesc != null && moduleDesc.LIST_TI != null ? moduleDesc.LIST_TI.Count : 0));
 			}
 			catch (Exception ex)
 			{

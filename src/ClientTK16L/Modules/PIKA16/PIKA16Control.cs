@@ -219,7 +219,7 @@ namespace ClientTK16L.Modules.PIKA16
 				// Null counts as zero devices.
 				_pika16Params.DevicesParams = devicesParams;
 				FillDevicesPIKA16(devicesParams, _controller);
-				Common.SetChangeParams(state: false, _pika16Params, ItemType.PIKA16);
+				Common.SetChangeParams(false, _pika16Params, ItemType.PIKA16);
 				if (_updateParams != null)
 				{
 					_updateParams.UpdateParams();
@@ -267,7 +267,7 @@ namespace ClientTK16L.Modules.PIKA16
 					Common.ShowError(string.Format("Ошибка записи конфигурации ПИКА16.\r\n {0}", ErrorMessage.GetErrorMessage(errorCode)));
 					return;
 				}
-				Common.SetChangeParams(state: false, _pika16Params, ItemType.PIKA16);
+				Common.SetChangeParams(false, _pika16Params, ItemType.PIKA16);
 				if (_updateParams != null)
 				{
 					_updateParams.UpdateParams();
