@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Drawing;
 using System.Reflection;
+using System.Resources;
 using System.Windows.Forms;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
@@ -90,6 +92,22 @@ namespace ClientTK16L.Tests
             Assert.Equal(3, sheet.NumMergedRegions);
             Assert.Equal("B2:B3", sheet.GetMergedRegion(1).FormatAsString());
             File.Delete(file);
+        }
+
+        // The main window's designer code loads its icons from ClientTK16L.Main.resources: the
+        // tree's image list needs an image for each index it names (0..22)
+        [Fact]
+        public void MainWindowResourcesLoadUnderTheirClassName()
+        {
+            Assembly program = typeof(Quarerio.AsnPrj.Config.ExcelExporter).Assembly;
+            var resources = new ResourceManager("ClientTK16L.Main", program);
+            using (var images = new ImageList())
+            {
+                images.ImageStream = (ImageListStreamer) resources.GetObject("imageTree.ImageStream");
+                Assert.Equal(23, images.Images.Count);
+            }
+            Assert.IsType<Icon>(resources.GetObject("$this.Icon"));
+            Assert.IsType<Bitmap>(resources.GetObject("toolSave.Image"));
         }
     }
 }
