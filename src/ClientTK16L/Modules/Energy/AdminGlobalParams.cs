@@ -16,11 +16,11 @@ namespace ClientTK16L.Modules.Energy
     {
         private bool _isParamsChange;
 
-        /// <summary>
-        /// No panel exists for this item in the program, so nothing is shown.
-        /// </summary>
         public void Show(Control ownerControl, IUpdateParams updateParams)
         {
+            // A local copy is needed because this cannot be passed by ref.
+            AdminGlobalParams adminGlobalParams = this;
+            AdminGlobalControl.ShowData(ownerControl, ref adminGlobalParams);
         }
 
         public string Name
