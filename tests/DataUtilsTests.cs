@@ -93,14 +93,18 @@ namespace ClientTK16L.Tests
         }
 
         [Fact]
-        public void DateTime2000NullReadsBackAsNull()
+        public void DateTime2000NullAndOutOfRangeReadBackAsNull()
         {
-            byte[] data = null;
-            int offset = 0;
-            DataUtils.DateTime2000ToData(null, ref data, ref offset, false);
-            offset = 0;
-            Assert.True(DataUtils.DataToDateTime2000(data, ref offset, false, out DateTime? read));
-            Assert.Null(read);
+            // a meter command's "not set" dates are DateTime.MinValue/MaxValue
+            foreach (DateTime? value in new DateTime?[] { null, DateTime.MinValue, DateTime.MaxValue })
+            {
+                byte[] data = null;
+                int offset = 0;
+                DataUtils.DateTime2000ToData(value, ref data, ref offset, false);
+                offset = 0;
+                Assert.True(DataUtils.DataToDateTime2000(data, ref offset, false, out DateTime? read));
+                Assert.Null(read);
+            }
         }
     }
 }

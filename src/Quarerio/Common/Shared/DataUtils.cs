@@ -623,7 +623,8 @@ namespace Quarerio.Common.Shared
         public static void DateTime1900ToData(DateTime? value, ref byte[] data, ref int offset, bool firstHigh)
         {
             CheckBufferSize(ref data, offset + 8);
-            if (value.HasValue)
+            // дата вне диапазона формата (например, DateTime.MinValue) записывается как null
+            if (value.HasValue && value.Value.Year >= 1900 && value.Value.Year <= 1900 + 255)
             {
                 data[offset + 0] = Convert.ToByte(value.Value.Day - 1);
                 data[offset + 1] = Convert.ToByte(value.Value.Month - 1);
@@ -675,7 +676,8 @@ namespace Quarerio.Common.Shared
         public static void DateTime2000ToData(DateTime? value, ref byte[] data, ref int offset, bool firstHigh)
         {
             CheckBufferSize(ref data, offset + 8);
-            if (value.HasValue)
+            // дата вне диапазона формата (DateTime.MinValue, MaxValue) записывается как null
+            if (value.HasValue && value.Value.Year >= 2000 && value.Value.Year <= 2000 + 255)
             {
                 data[offset + 0] = Convert.ToByte(value.Value.Day);
                 data[offset + 1] = Convert.ToByte(value.Value.Month);
