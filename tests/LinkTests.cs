@@ -155,9 +155,9 @@ namespace ClientTK16L.Tests
 
         #region Helpers
 
-        private static ModemParams RadioModem(int tcpPort)
+        private static Radiokanal.Client.ModemParams RadioModem(int tcpPort)
         {
-            return new ModemParams
+            return new Radiokanal.Client.ModemParams
             {
                 ModemType = RK_Modem_Support.eRK_Modem_Type.IP,
                 NetNumber = 3,
