@@ -29,12 +29,37 @@ namespace StandInController
             var state = new State(stateFolder);
             var tk16l = new TK16LService(address, portTK16L, state);
             var remoteAdmin = new RemoteAdminService(address, portRemoteAdmin, state);
+            AddModules(tk16l, state);
             tk16l.Start();
             remoteAdmin.Start();
             Console.WriteLine("Stand-in controller on {0}: TK16L {1}, RemoteAdmin {2}, state {3}",
                 address, portTK16L, portRemoteAdmin, stateFolder);
             Thread.Sleep(Timeout.Infinite);
             return 0;
+        }
+
+        /// <summary>
+        /// The device modules of the stand-in kernel: those answered from the state folder, and
+        /// those whose own controller-side implementation runs here.
+        /// </summary>
+        public static void AddModules(TK16LService tk16l, State state)
+        {
+            tk16l.AddModule(new KernelAccountModule(state));
+            tk16l.AddModule(new EnergyModule(state));
+            tk16l.AddModule(new PLCModule(state));
+            tk16l.AddModule(new TMDAModule(state));
+            tk16l.AddModule(new PIKA16Module(state));
+            tk16l.AddModule(new UKModule(state));
+            tk16l.AddModule(new DiscoveryModule(state));
+            foreach (HostedModule module in new[]
+            {
+                new HostedModule(state, new Quarerio.DM.RadioPort.ModuleTK16L(), Quarerio.DM.RadioPort.Common.SettingsFileName),
+                new HostedModule(state, new Quarerio.DM.ModbusUniversal.ModuleTK16L(), Quarerio.DM.ModbusUniversal.Common.SettingsFileName)
+            })
+            {
+                module.Start();
+                tk16l.AddModule(module);
+            }
         }
     }
 }
