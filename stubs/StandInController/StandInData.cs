@@ -4,32 +4,34 @@
 // StandInData below, with the project's own types inside:
 //
 // <StandInData>
-//   <Kernel>                                      the kernel account (null module, type 0)
-//     <Journal><EventJournal .../></Journal>       controller journal (TK_16L.Kernel.EventJournal and subclasses,
-//                                                  xsi:type names the subclass)
+//   <Kernel>                                   the kernel account (null module, type 0)
+//     <Journal><EventJournal .../></Journal>    controller journal (TK_16L.Kernel.EventJournal; a subclass
+//                                               is named by xsi:type, e.g. EventJournalCorrectTimeDevice)
 //     <TimeSource SourceType= LinkState= LastSet= LastClockOffset= />   time-source state
 //   </Kernel>
-//   <EnergyMeters><EnergyMeter Serial="...">      Energy module (0x0C0A), per meter factory number
-//     <Profiles><Profile Period="1800" Start="...">  load profile from Start, one value per Period seconds
-//        <Channels><ProfileChannelValues/>...     (1800 = main 30-minute profile, others = Nmin profiles)
-//     <Drums><Energy_Meter_Drums_Container/>...   month and day registers (DrumType)
-//     <Events/>                                   Energy_Meter_Profile_Events_State: the meter's event journal
-//     <Sessions><EnergyMeterSessionEvent/>...     the link history (session journal)
-//   </EnergyMeter></EnergyMeters>
-//   <EnergyPowerStores/> <EnergyTariffStores/> <EnergyCommandStores/>   Mercury stores, per MeterSerial
-//   <Plc>                                         PLC module (0x0C14), per meter serial / concentrator id
+//   <EnergyMeters>                             Energy module (0x0C0A), per meter factory number
+//     <EnergyMeter Serial="12345678">
+//       <Profiles><Profile Period="1800" Start="...">   load profile: one value per Period seconds from
+//         <Channels><ProfileChannelValues/>...       Start (1800 = the main 30-minute profile)
+//       <Drums><Energy_Meter_Drums_Container/>...   month and day registers (DrumType)
+//       <Events/>                               the meter's event journal (Energy_Meter_Profile_Events_State)
+//       <Sessions><EnergyMeterSessionEvent/>... the link history (session journal)
+//   <EnergyPowerStores/> <EnergyTariffStores/> <EnergyCommandStores/>   Mercury stores, by MeterSerial
+//   <Plc>                                      PLC module (0x0C14), by MeterSerial (WorkStores by M225ID)
 //     <MeterStates/> <PowerStores/> <Drums/> <TariffStores/> <WorkStores/> <Profiles/> <Events/> <CommandStores/>
-//   </Plc>
-//   <TMDA><DeviceState DeviceID="..."><TMDA .../></DeviceState></TMDA>       poll state per device
-//   <PIKA16><DeviceState DeviceID="..."><PIKA16 .../></DeviceState></PIKA16>
-//   <UK .../>                                     poll state of the UK (one device)
+//   <TMDA><DeviceState DeviceID="..."><State/></DeviceState></TMDA>     poll state per device (StateTMDA)
+//   <PIKA16><DeviceState DeviceID="..."><State/></DeviceState></PIKA16> (StatePIKA16)
+//   <UK/>                                      poll state of the UK, one device (StateUK)
 // </StandInData>
+// Where two of these types share a name, the later one's list items are written under its full
+// name (e.g. DM_PIKA16_Protocol_ValueTS). sample-state/ holds a filled example.
 //
 // The PLC topology is the file plc-topology.xml beside it, served as it stands.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Xml.Serialization;
 using Quarerio.Common.Shared;
 using Quarerio.Energy.Common;
@@ -83,10 +85,48 @@ namespace StandInController
                     Type[] bases = { typeof(ConsumerMeterCommand), typeof(Quarerio.TK_16L.Kernel.EventJournal), typeof(Event_struct), typeof(ConsumerMeterEventRecord) };
                     Type[] extraTypes = bases.SelectMany(b => b.Assembly.GetTypes().Where(t => t != b && b.IsAssignableFrom(t) && !t.IsAbstract && t.IsPublic))
                         .ToArray();
-                    _serializer = new XmlSerializer(typeof(StandInData), extraTypes);
+                    // the modules' types share names (StateLink, ValueTS, ProfileFlags...): the first
+                    // met keeps its name, the others are written under their full names
+                    XmlAttributeOverrides overrides = new XmlAttributeOverrides();
+                    List<Type> types = new List<Type>();
+                    CollectTypes(typeof(StandInData), types);
+                    foreach (Type type in extraTypes)
+                        CollectTypes(type, types);
+                    foreach (IGrouping<string, Type> same in types.GroupBy(t => t.Name).Where(g => g.Count() > 1))
+                        foreach (Type type in same.Skip(1))
+                            overrides.Add(type, new XmlAttributes { XmlType = new XmlTypeAttribute(type.FullName.Replace("Quarerio.", "").Replace('.', '_').Replace('+', '_')) });
+                    _serializer = new XmlSerializer(typeof(StandInData), overrides, extraTypes, null, null);
                 }
                 return _serializer;
             }
+        }
+
+        private static void CollectTypes(Type type, List<Type> types)
+        {
+            if (type.IsArray)
+            {
+                CollectTypes(type.GetElementType(), types);
+                return;
+            }
+            if (type.IsGenericType)
+            {
+                foreach (Type argument in type.GetGenericArguments())
+                    CollectTypes(argument, types);
+                if (type.GetGenericTypeDefinition() == typeof(Nullable<>) || type.GetGenericTypeDefinition() == typeof(List<>))
+                    return;
+            }
+            if (type.IsPrimitive || type == typeof(string) || type == typeof(DateTime) || type == typeof(decimal) || types.Contains(type))
+                return;
+            types.Add(type);
+            if (type.IsEnum)
+                return;
+            if (type.BaseType != null)
+                CollectTypes(type.BaseType, types);
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.Instance))
+                CollectTypes(field.FieldType, types);
+            foreach (PropertyInfo property in type.GetProperties(BindingFlags.Public | BindingFlags.Instance))
+                if (property.CanRead && property.CanWrite && property.GetIndexParameters().Length == 0)
+                    CollectTypes(property.PropertyType, types);
         }
 
         public static StandInData Load(State state)
