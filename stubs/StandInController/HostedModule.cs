@@ -3,13 +3,15 @@
 // ModbusUniversal). The stand-in hosts it as the kernel does, through the kernel interfaces of
 // Quarerio.Public.TK_16L: Init with the stand-in as kernel and server callback, DoWork on a
 // thread, and the description sync and device transactions handed to the module's
-// ITK16_L_KDSM_Server_Protocol_Support. The stand-in has no serial lines, so every port
-// subscription is refused; data pushed by the module is dropped (no client takes pushed data).
+// ITK16_L_KDSM_Server_Protocol_Support. The stand-in has no serial lines: a port subscription is
+// taken, and its handler is called as the kernel calls it for a line that is not connected (no
+// port, connected false); data pushed by the module is dropped (no client takes pushed data).
 // The module keeps its settings file in modules/<moduleType>/ (its initialization folder) and
 // its logs in archive/<moduleType>/; the settings file is copied to modules/<moduleType>.xml,
 // the file a description read serves, whenever it changes, and copied back in when that one is
 // the newer (set by a user or a test).
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Ports;
 using System.Threading;
@@ -31,6 +33,8 @@ namespace StandInController
         private readonly WatchDog _watchdog = new WatchDog();
         private readonly object _lock = new object();
         private ITK16_L_KDSM_Server_Protocol_Support _protocol;
+        private readonly List<KeyValuePair<ITK16_L_KDSM_Serial_Port_Thread_Support, object>> _subscriptions =
+            new List<KeyValuePair<ITK16_L_KDSM_Serial_Port_Thread_Support, object>>();
 
         public HostedModule(State state, TK16_L_Kernel_Device_Support_Module module, string settingsFileName)
         {
@@ -81,6 +85,7 @@ namespace StandInController
                         CopySettings();
                         _module.DoWork(_watchdog);
                     }
+                    WorkPorts();
                 }
                 catch (Exception ex)
                 {
@@ -88,6 +93,30 @@ namespace StandInController
                 }
                 Thread.Sleep(WorkPeriod);
             }
+        }
+
+        /// <summary>
+        /// Calls each port subscription's handler as for a line that is not connected.
+        /// </summary>
+        private void WorkPorts()
+        {
+            KeyValuePair<ITK16_L_KDSM_Serial_Port_Thread_Support, object>[] subscriptions;
+            lock (_subscriptions)
+                subscriptions = _subscriptions.ToArray();
+            foreach (KeyValuePair<ITK16_L_KDSM_Serial_Port_Thread_Support, object> subscription in subscriptions)
+            {
+                bool unSubscribe;
+                subscription.Key.Work(null, subscription.Value, false, _watchdog, out unSubscribe);
+                if (unSubscribe)
+                    UnSubscribe_From_Serial_Port_Access(subscription.Key, subscription.Value);
+            }
+        }
+
+        private bool Subscribe(ITK16_L_KDSM_Serial_Port_Thread_Support handler, object id)
+        {
+            lock (_subscriptions)
+                _subscriptions.Add(new KeyValuePair<ITK16_L_KDSM_Serial_Port_Thread_Support, object>(handler, id));
+            return true;
         }
 
         /// <summary>
@@ -159,17 +188,18 @@ namespace StandInController
 
         public bool Subscribe_Local_Serial_Port_Access(ITK16_L_KDSM_Serial_Port_Thread_Support handler, object id, int WatchDogRefreshPeriod, eTK16L_Serial_Line_Type line, int number, int Bound, int DataBits, StopBits stopB, Parity port_parity)
         {
-            return false;
+            return Subscribe(handler, id);
         }
 
         public bool Subscribe_Remote_Serial_Port_Access(ITK16_L_KDSM_Serial_Port_Thread_Support handler, object id, int WatchDogRefreshPeriod, string IP_address, int tcp_Port, byte line_number, int Bound, int DataBits, StopBits stopB, Parity port_parity)
         {
-            return false;
+            return Subscribe(handler, id);
         }
 
         public bool UnSubscribe_From_Serial_Port_Access(ITK16_L_KDSM_Serial_Port_Thread_Support handler, object id)
         {
-            return false;
+            lock (_subscriptions)
+                return _subscriptions.RemoveAll(s => s.Key == handler && Equals(s.Value, id)) > 0;
         }
 
         public ISynchronizeSerialPort Access_Local_Serial_Port_Interface(eTK16L_Serial_Line_Type line, int number)
@@ -179,7 +209,7 @@ namespace StandInController
 
         public bool Subscribe_Remote_Serial_Port_Access2(ITK16_L_KDSM_Serial_Port_Thread_Support handler, object id, int WatchDogRefreshPeriod, eTK16L_Serial_Line_Type line, string IP_address, int tcp_Port, byte line_number, int Bound, int DataBits, StopBits stopB, Parity port_parity)
         {
-            return false;
+            return Subscribe(handler, id);
         }
 
         #endregion

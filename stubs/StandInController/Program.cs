@@ -5,6 +5,13 @@
 //
 // usage: mono StandInController.exe [address] [tk16lPort] [remoteAdminPort] [stateFolder]
 //        defaults: 127.0.0.1 4660 3100 ./standin-state
+//
+// The state folder: kernel/ and registry/ (TK16LService, RemoteAdminService); fs/, the controller's
+// file system (RemoteAdminService; fs/NANDFLASH/TK16L holds the installed module files);
+// modules/<moduleType>.xml, each module's configuration as a description read serves it;
+// modules/<moduleType>/ and archive/<moduleType>/, the folders of the hosted modules (HostedModule);
+// data.xml, the readings, journals and device states (StandInData); plc-topology.xml (PLCModule).
+// sample-state/ is a filled state folder, which stubs/start.sh copies on its first start.
 using System;
 using System.IO;
 using System.Net;
