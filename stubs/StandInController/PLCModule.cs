@@ -11,9 +11,11 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
+using Quarerio.Energy.Common;
 using Quarerio.Energy.PLC.ConsumerData;
 using Quarerio.Energy.PLC.DM.Protocol;
 using Quarerio.Energy.PLC.M225;
+using Quarerio.Energy.PLC.PlcMeter.Commands;
 using Quarerio.Protocols.TK16L;
 using Quarerio.Public;
 using ServerCommand = Quarerio.Energy.PLC.DM.Protocol.ServerCommand;
@@ -103,6 +105,12 @@ namespace StandInController
                         PlcData plc = StandInData.Load(_state).Plc;
                         ConsumerMeterCurrentState[] states = meters.Select(m => plc.MeterStates.FirstOrDefault(s => s.MeterSerial == m.MeterID))
                             .Where(s => s != null).ToArray();
+                        // the state's lists go with a count that a missing list would lack
+                        foreach (ConsumerMeterCurrentState state in states)
+                        {
+                            state.CurrTariffsValues = state.CurrTariffsValues ?? new PlcMeterValue[0];
+                            state.QualityParams = state.QualityParams ?? new InstantaneousParameter[0];
+                        }
                         return sc.CommandReadMeterState(compress, states);
                     }
                 case CommandClient.ReadConsumerPower:
