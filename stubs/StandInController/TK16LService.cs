@@ -8,6 +8,8 @@
 //   kernel/clock-offset  seconds the controller clock runs ahead of this machine (SetDateTime)
 //   kernel/time-zone     the time zone set with the time, e.g. +05-00
 //   kernel/info          the info string of the registration answer
+//   kernel/protocol-version  the protocol version announced, high.low byte, e.g. 1.4 (absent =
+//                        ProtocolVersion)
 //   modules/<moduleType>.xml  a module's description, read by ModuleRequestDescription
 // Description sync and device transactions go to the module named in the frame (IStandInModule,
 // added with AddModule); an unknown module gets the kernel's ModuleNotExist answer code.
@@ -233,7 +235,7 @@ namespace StandInController
                 case CommandTransmit.ProtocolVersion:
                     if (!sc.DecodeProtocolVersion(frame))
                         return KernelError(command, ErrorCode.ProtocolError);
-                    return sc.CommandProtocolVersion(ProtocolVersion);
+                    return sc.CommandProtocolVersion(AnnouncedVersion());
                 case CommandTransmit.KeepAlive:
                     if (!sc.DecodeKeepAlive(frame))
                         return KernelError(command, ErrorCode.ProtocolError);
@@ -365,13 +367,25 @@ namespace StandInController
             if (!CheckPassword(password))
             {
                 session.Registered = false;
-                return sc.CommandServerRegister2(ErrorCode.PasswordFail, ProtocolVersion, null);
+                return sc.CommandServerRegister2(ErrorCode.PasswordFail, AnnouncedVersion(), null);
             }
             session.Registered = true;
             session.ClientName = serverName;
-            byte[] answer = sc.CommandServerRegister2(ErrorCode.OK, ProtocolVersion, ReadState("kernel/info", "BSP(APP_StandIn)"));
+            byte[] answer = sc.CommandServerRegister2(ErrorCode.OK, AnnouncedVersion(), ReadState("kernel/info", "BSP(APP_StandIn)"));
             sc.PowerCrc = powerCrc;
             return answer;
+        }
+
+        /// <summary>
+        /// The protocol version of the state (kernel/protocol-version, "high.low"), else ProtocolVersion.
+        /// </summary>
+        private ushort AnnouncedVersion()
+        {
+            string[] parts = ReadState("kernel/protocol-version", string.Empty).Split('.');
+            byte high, low;
+            if (parts.Length == 2 && byte.TryParse(parts[0], out high) && byte.TryParse(parts[1], out low))
+                return (ushort)((high << 8) | low);
+            return ProtocolVersion;
         }
 
         /// <summary>

@@ -1,0 +1,134 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using Xunit;
+
+namespace ClientTK16L.Tests
+{
+    /// <summary>
+    /// The controller panel's jobs (ControllerControl) and the connection's error paths, against the
+    /// stand-in controller on 127.0.0.1.
+    /// </summary>
+    public class JobsControllerTests : IDisposable
+    {
+        private readonly JobsStandIn _standIn = new JobsStandIn();
+
+        public void Dispose()
+        {
+            _standIn.Dispose();
+        }
+
+        private static string Text(Control panel, string field)
+        {
+            return JobsStandIn.Field<Control>(panel, field).Text;
+        }
+
+        // P1: a port change drops the link, a header change re-sorts the tree, seconds are kept as ms
+        [Fact]
+        public void Edited_connection_parameters_drop_the_link_and_resort_the_tree()
+        {
+            Common.AddController(Config.Params.RootItem, ItemType.Controller, new ControllerParams { IPAddress = "127.0.0.2", Header = "Б" });
+            ControllerControl panel = JobsStandIn.Show<ControllerControl>(_standIn.Controller);
+            Assert.True(_standIn.Controller.Connect(false));
+
+            JobsStandIn.Field<NumericUpDown>(panel, "numPortTK16L").Value = JobsStandIn.FreePort();
+            JobsStandIn.Raise(panel, "numPort_Validated");
+            JobsStandIn.Field<NumericUpDown>(panel, "numTimeout").Value = 2.5m;
+            JobsStandIn.Raise(panel, "numTimeout_Validated");
+            JobsStandIn.Field<TextBox>(panel, "tbxHeader").Text = "А";
+            JobsStandIn.Raise(panel, "tbxHeader_Validated");
+
+            Assert.True(JobsStandIn.WaitFor(() => !_standIn.Controller.Connected));
+            Assert.NotEqual(_standIn.Kernel.Port, _standIn.Controller.PortTK16L);
+            Assert.Equal(2500, _standIn.Controller.AnswerTimeout);
+            Assert.Same(_standIn.ControllerItem, Config.Params.RootItem.Items[0]);
+        }
+
+        // P2: versions from the kernel's registration, serial number, name and comment from device.xml
+        [Fact]
+        public void Reading_device_info_shows_the_kernel_versions_and_the_device_file()
+        {
+            ControllerControl panel = JobsStandIn.Show<ControllerControl>(_standIn.Controller);
+            JobsStandIn.Raise(panel, "btnReadDeviceInfo_Click");
+
+            Assert.Equal("APP_2.0.0.0", Text(panel, "tbxOSVersion"));
+            Assert.Equal("1.0", Text(panel, "tbxMetrologyVersion"));
+            Assert.Equal("00000001", Text(panel, "tbxSerialNumber"));
+            Assert.Equal("TK16L", Text(panel, "tbxHeader"));
+            Assert.Equal("TK16L", _standIn.Controller.Header);
+        }
+
+        // P3: what the SetDeviceInfo dialog returns goes to the controller's device.xml
+        [Fact]
+        public void Writing_device_info_stores_it_in_the_device_file()
+        {
+            ControllerControl panel = JobsStandIn.Show<ControllerControl>(_standIn.Controller);
+            Assert.True((bool)JobsStandIn.Call(panel, "WriteDeviceParams", "12345678", "Подстанция 5", "Ввод 1"));
+
+            string file = Directory.GetFiles(_standIn.StateFolder, "device.xml", SearchOption.AllDirectories).Single();
+            XElement info = XDocument.Load(file).Root;
+            Assert.Equal("12345678", (string)info.Element("SerialNumber"));
+            Assert.Equal("Подстанция 5", (string)info.Element("DeviceName"));
+            Assert.Equal("Ввод 1", (string)info.Element("DeviceDescription"));
+        }
+
+        // P4: a phone-number address shows the DIALUP button, which gets the controller's OK
+        // through the GSM modem
+        [Fact]
+        public void Go_dialup_gets_the_controllers_OK_through_the_GSM_modem()
+        {
+            string modemPort = Path.Combine(_standIn.StateFolder, "ttyGSM");
+            var modem = new StandInController.GsmModemService(modemPort, System.Net.IPAddress.Loopback, _standIn.Kernel.Port);
+            modem.Start();
+            string savedPort = Config.Params.ModemPort;
+            Config.Params.ModemPort = modemPort;
+            try
+            {
+                _standIn.Controller.IPAddress = "+79001234567";
+                ControllerControl panel = JobsStandIn.Show<ControllerControl>(_standIn.Controller);
+                Assert.True(JobsStandIn.Field<Button>(panel, "buttonGoDialup").Visible);
+
+                JobsStandIn.Raise(panel, "buttonGoDialup_Click");
+                Assert.True(_standIn.Logged("Успешно. Контроллер доступен в режиме DIALUP"));
+            }
+            finally
+            {
+                Config.Params.ModemPort = savedPort;
+                ControllerParams.GSMTranster = null;
+                modem.Stop();
+            }
+        }
+
+        // Error path: the kernel refuses a wrong password with 7007, which the program names
+        [Fact]
+        public void A_wrong_password_is_refused_with_its_own_message()
+        {
+            Config.Params.Password = "wrong";
+            Assert.False(_standIn.Controller.Connect(false));
+            Assert.Equal("Некорректный пароль", Common.LastErrorMessage);
+            Assert.False(_standIn.Controller.Connected);
+        }
+
+        // Error path: nothing listens on the controller's port
+        [Fact]
+        public void A_controller_that_does_not_answer_fails_the_connection()
+        {
+            _standIn.Controller.PortTK16L = JobsStandIn.FreePort();
+            Assert.False(_standIn.Controller.Connect(false));
+            Assert.False(_standIn.Controller.Connected);
+            Assert.True(_standIn.Logged("Подключение, IP=127.0.0.1") || _standIn.Logged("подключении, IP=127.0.0.1"));
+        }
+
+        // Error path: a kernel announcing protocol 1.4 is below the 1.5 the program needs
+        [Fact]
+        public void A_protocol_version_below_1_5_is_refused()
+        {
+            File.WriteAllText(Path.Combine(_standIn.StateFolder, "kernel", "protocol-version"), "1.4");
+            Assert.False(_standIn.Controller.Connect(false));
+            Assert.StartsWith("Не поддерживается работа с версией протокола ниже", Common.LastErrorMessage);
+            Assert.False(_standIn.Controller.Connected);
+        }
+    }
+}
