@@ -26,6 +26,7 @@ namespace ClientTK16L.Tests
         public readonly Item ControllerItem;
         public readonly List<string> Log = new List<string>();
 
+        private bool _resultShown;
         private readonly System.Windows.Forms.Timer _closeMessageBoxes = new System.Windows.Forms.Timer { Interval = 50 };
         private readonly UserType _userType = Config.Params.UserType;
         private readonly string _password = Config.Params.Password;
@@ -50,15 +51,26 @@ namespace ClientTK16L.Tests
             Common.LogEvent += OnLog;
             _closeMessageBoxes.Tick += delegate
             {
-                foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.GetType().FullName.Contains("MessageBox")).ToArray())
+                Form[] forms = Application.OpenForms.Cast<Form>().ToArray();
+                // the window of a long request waits to be closed once its result has been shown
+                if (_resultShown)
+                    foreach (Button close in forms.Where(f => f is Quarerio.Common.Server.FrmProgramInfo).Select(f => f.Controls.Find("btnCancel", true).Single()))
+                    {
+                        close.PerformClick();
+                        _resultShown = false;
+                    }
+                foreach (Form form in forms.Where(f => f.GetType().FullName.Contains("MessageBox")))
+                {
+                    _resultShown |= form.Text == "Выполнение";
                     form.DialogResult = DialogResult.OK;
+                }
             };
             _closeMessageBoxes.Start();
         }
 
         public void Dispose()
         {
-            _closeMessageBoxes.Dispose(); foreach (var l in Log) Console.WriteLine("LOG: " + l);
+            _closeMessageBoxes.Dispose();
             Common.LogEvent -= OnLog;
             Controller.Dispose();
             Kernel.Stop();
