@@ -74,6 +74,7 @@ namespace Quarerio.Common.Shared
       {
         comboBox.Items.Add(item);
       }
+      comboBox.FormattingEnabled = true;
       comboBox.Format += delegate(object sender, ListControlConvertEventArgs e)
         {
           string text = SettingsAttribute.EnumToStr(e.ListItem);

@@ -76,6 +76,7 @@ namespace ClientTK16L
       {
         comboBox.Items.Add(item);
       }
+      comboBox.FormattingEnabled = true;
       comboBox.Format += delegate(object sender, ListControlConvertEventArgs e)
         {
           string text = SettingsAttribute.EnumToStr(e.ListItem);

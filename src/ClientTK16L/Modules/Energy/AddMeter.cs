@@ -65,6 +65,7 @@ namespace ClientTK16L.Modules.Energy
       {
         comboBox.Items.Add(item);
       }
+      comboBox.FormattingEnabled = true;
       comboBox.Format += delegate(object sender, ListControlConvertEventArgs e)
         {
           string text = SettingsAttribute.EnumToStr(e.ListItem);
