@@ -255,11 +255,15 @@ namespace ClientTK16L
         /// </summary>
         private void ResetErrorDisabled(Control owner)
         {
-            for (int i = 0; i < owner.Controls.Count; i++)
+            // The children are walked from a copy: under Mono SetError adds its error icon as a
+            // child of the same parent, so the live collection grows while it is walked.
+            Control[] controls = new Control[owner.Controls.Count];
+            owner.Controls.CopyTo(controls, 0);
+            for (int i = 0; i < controls.Length; i++)
             {
-                if (!owner.Controls[i].Enabled)
-                    this.errorProvider.SetError(owner.Controls[i], string.Empty);
-                ResetErrorDisabled(owner.Controls[i]);
+                if (!controls[i].Enabled)
+                    this.errorProvider.SetError(controls[i], string.Empty);
+                ResetErrorDisabled(controls[i]);
             }
         }
 

@@ -1620,16 +1620,20 @@ namespace ClientTK16L.Modules.Energy
         /// <param name="owner">Контейнер элементов</param>
         private void ResetErrorDisabled(Control owner)
         {
-            for (int i = 0; i < owner.Controls.Count; i++)
+            // The children are walked from a copy: under Mono SetError adds its error icon as a
+            // child of the same parent, so the live collection grows while it is walked.
+            Control[] controls = new Control[owner.Controls.Count];
+            owner.Controls.CopyTo(controls, 0);
+            for (int i = 0; i < controls.Length; i++)
             {
                 // In Windows Forms a control reports Enabled false when any parent is disabled.
                 // Clearing a disabled group box therefore also clears every field inside it, so
                 // hidden inputs never make IsCorrect fail.
-                if (!owner.Controls[i].Enabled)
+                if (!controls[i].Enabled)
                 {
-                    errorProvider.SetError(owner.Controls[i],string.Empty);
+                    errorProvider.SetError(controls[i],string.Empty);
                 }
-                ResetErrorDisabled(owner.Controls[i]);
+                ResetErrorDisabled(controls[i]);
             }
         }
 
