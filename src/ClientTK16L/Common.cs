@@ -1097,12 +1097,17 @@ namespace ClientTK16L
         /// <param name="errorProvider"></param>
         public static bool IsCorrect(Control owner, ErrorProvider errorProvider)
         {
-            for (int i = 0; i < owner.Controls.Count; i++)
+            // The children are walked from a copy: under Mono GetError adds an error window beside
+            // the control, so the live collection grows while it is walked. A TabControl refuses
+            // such a window, and no error is ever set on a tab page, so tab pages are not asked.
+            Control[] controls = new Control[owner.Controls.Count];
+            owner.Controls.CopyTo(controls, 0);
+            for (int i = 0; i < controls.Length; i++)
             {
                 // A control reported as disabled is not judged by its own error text, but its
                 // children are still visited. The first error found ends the scan.
-                if (owner.Controls[i].Enabled && errorProvider.GetError(owner.Controls[i]) != String.Empty) return false;
-                if (!IsCorrect(owner.Controls[i], errorProvider)) return false;
+                if (controls[i].Enabled && !(controls[i] is TabPage) && errorProvider.GetError(controls[i]) != String.Empty) return false;
+                if (!IsCorrect(controls[i], errorProvider)) return false;
             }
             return true;
         }
