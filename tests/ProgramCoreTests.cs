@@ -143,6 +143,26 @@ namespace ClientTK16L.Tests
             Assert.Equal("555", ((MeterEnergyParams)meter.ItemParams).SerialNumber);
         }
 
+        // S4: -rtc sets ProgramMode.TestRtc, which shows the time panel's RTC read button.
+        [Fact]
+        public void RtcModeShowsTheRtcReadButton()
+        {
+            ProgramMode saved = Common.ProgramMode;
+            try
+            {
+                Common.ProgramMode = ProgramMode.None;
+                using (TimeControl plain = new TimeControl())
+                    Assert.False(((Button)Field(plain, "btnReadTimeRtc")).Visible);
+                Common.ProgramMode |= ProgramMode.TestRtc;
+                using (TimeControl rtc = new TimeControl())
+                    Assert.True(((Button)Field(rtc, "btnReadTimeRtc")).Visible);
+            }
+            finally
+            {
+                Common.ProgramMode = saved;
+            }
+        }
+
         private static object Field(object owner, string name)
         {
             return owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
