@@ -39,6 +39,20 @@ namespace ClientTK16L.Tests
         [Fact]
         public void SavedConfigurationOpensAgain()
         {
+            string password = Config.Params.Password;
+            try
+            {
+                SaveAndOpen();
+            }
+            finally
+            {
+                // Controllers connect with the configured password, so other tests get it back.
+                Config.Params.Password = password;
+            }
+        }
+
+        private static void SaveAndOpen()
+        {
             Config.Params.RootItem.Items.Clear();
             Item energy;
             AddEnergyController(Config.Params.RootItem, "ПС-1", out energy);
