@@ -1,24 +1,24 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
-using System.IO.Ports;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
+using System.Reflection;
+using ClientTK16L.Modules.TMDA;
 using Quarerio.Common.Shared;
-using Quarerio.Common.SerialPort_IP485;
 using Quarerio.Energy.TkClient;
 using Quarerio.TK_16L.RK;
 using Radiokanal.Client;
-using RemoteAdmin.Shared;
 using StandInController;
 using Xunit;
 
 namespace ClientTK16L.Tests
 {
     /// <summary>
-    /// The links other than TCP against their stand-ins on 127.0.0.1 and a pseudo-terminal: the
-    /// GSM modem, the radio modem with a virtual port, the IP485 port.
+    /// The links other than TCP against their stand-ins on 127.0.0.1 and a pseudo-terminal: a
+    /// controller with a phone number through the GSM modem (GSMTransfer), the radio modem
+    /// (RK_Modem_Support) with a virtual port and a ControllerModem item, ConfigTMDA through the
+    /// IP485 port (Remote_IP485_Port).
     /// </summary>
     public class LinkTests : IDisposable
     {
@@ -37,44 +37,44 @@ namespace ClientTK16L.Tests
 
         public void Dispose()
         {
+            // the modem is static: the next controller with an IP address must not find it
+            ControllerParams.GSMTranster = null;
+            Config.Params.ModemPort = string.Empty;
             _controller.Stop();
             Directory.Delete(_stateFolder, true);
         }
 
         [Fact]
-        public void GSMTransfer_dials_the_modem_and_a_TK_connect_runs_through_the_call()
+        public void A_controller_with_a_phone_number_connects_through_the_GSM_modem()
         {
             GsmModemService modem = StartModem();
+            ControllerParams controller = PhoneController();
             try
             {
-                ConnectTK(NewGSMTransfer());
+                Assert.True(controller.Connect(false));
+                Assert.True(controller.Connected);
+                Assert.Equal("+79001234567", controller.LineInfoTK16L);
             }
             finally
             {
+                controller.Dispose();
                 modem.Stop();
             }
         }
 
         [Fact]
-        public void GO_DIALUP180_gets_the_controllers_OK_past_the_TK16L_packet_check()
+        public void GoToDialUp_gets_the_controllers_OK_to_GO_DIALUP180()
         {
             GsmModemService modem = StartModem();
+            ControllerParams controller = PhoneController();
             try
             {
-                // as in ControllerParams.GoToDialUp, where the manager has put its packet check
-                // on the transfer
-                GSMTransfer transfer = NewGSMTransfer();
-                new Quarerio.Protocols.TK16L.ClientSocket(transfer);
-                transfer.Connect();
-                byte[] command = Encoding.ASCII.GetBytes("GO DIALUP180");
-                transfer.Write(command, 0, command.Length);
-                byte[] answer = transfer.Read(7000);
-                transfer.Disconnect();
-                Assert.NotNull(answer);
-                Assert.True(Encoding.ASCII.GetString(answer).IndexOf("OK", StringComparison.Ordinal) > 0);
+                string errMsg;
+                Assert.True(controller.GoToDialUp(out errMsg), errMsg);
             }
             finally
             {
+                controller.Dispose();
                 modem.Stop();
             }
         }
@@ -111,45 +111,53 @@ namespace ClientTK16L.Tests
         [Fact]
         public void ConfigTMDA_reads_and_writes_the_device_settings_through_the_IP485_port()
         {
-            IP485DeviceService line = new IP485DeviceService(IPAddress.Loopback, 0, ModbusDevice.TMDA(_stateFolder), ModbusDevice.PIKA16(_stateFolder));
+            ConfigTMDA dialog = NewConfigTMDA();
+            ConfigTMDA.EditLinkParams linkParams = TMDALine();
+            IP485DeviceService line = new IP485DeviceService(IPAddress.Loopback, TcpPort(dialog, linkParams), ModbusDevice.TMDA(_stateFolder), ModbusDevice.PIKA16(_stateFolder));
             line.Start();
-            Remote_IP485_Port port = OpenPort(line.Port, Parity.Even);
             try
             {
-                // ConfigTMDA.ReadConfig: presence test (17), then registers 0x100-0x132 (3)
-                Assert.True(IsAnswer(SendCommand(port, Modbus(48, 17)), 48, 17));
-                byte[] readConfig = Modbus(48, 3, 0x01, 0x00, 0x00, 51);
-                byte[] config = SendCommand(port, readConfig);
-                Assert.True(IsAnswer(config, 48, 3));
-                Assert.Equal(3 + 102 + 2, config.Length);
-                Assert.Equal(new byte[] { 48, 0xC3, 40, 40, 0 }, Slice(config, 99, 5));
+                ConfigTMDA.EditConfig config;
+                Assert.Equal("OK", ReadConfig(dialog, linkParams, out config));
+                Assert.Equal(48, config.BaseAddress);
+                Assert.Equal(500, config.TimeSetTS);
+                Assert.Equal(1000, config.KoeffKalibrTIT);
 
-                // ConfigTMDA.WriteConfig, second block: 3 registers at 0x130 (16), read back
-                byte[] answer = SendCommand(port, Modbus(48, 16, 0x01, 0x30, 0x00, 0x03, 6, 49, 0xC3, 20, 30, 1, 0));
-                Assert.True(IsAnswer(answer, 48, 16));
-                Assert.Equal(new byte[] { 49, 0xC3, 20, 30, 1 }, Slice(SendCommand(port, readConfig), 99, 5));
+                config.LinkParams = linkParams;
+                config.BaseAddress = 49;
+                config.TimeSetTS = 300;
+                object[] write = { config, null };
+                Invoke(dialog, "WriteConfig", write);
+                Assert.Equal("OK", write[1].ToString());
+
+                Assert.Equal("OK", ReadConfig(dialog, linkParams, out config));
+                Assert.Equal(49, config.BaseAddress);
+                Assert.Equal(300, config.TimeSetTS);
             }
             finally
             {
-                port.Close();
                 line.Stop();
+                dialog.Dispose();
             }
         }
 
         [Fact]
         public void The_IP485_port_carries_the_line_settings_so_another_parity_gets_no_answer()
         {
-            IP485DeviceService line = new IP485DeviceService(IPAddress.Loopback, 0, ModbusDevice.TMDA(_stateFolder));
+            ConfigTMDA dialog = NewConfigTMDA();
+            ConfigTMDA.EditLinkParams linkParams = TMDALine();
+            linkParams.Parity = ConfigTMDA.LinkParity.None;
+            IP485DeviceService line = new IP485DeviceService(IPAddress.Loopback, TcpPort(dialog, linkParams), ModbusDevice.TMDA(_stateFolder));
             line.Start();
-            Remote_IP485_Port port = OpenPort(line.Port, Parity.None);
             try
             {
-                Assert.Empty(SendCommand(port, Modbus(48, 17)));
+                ConfigTMDA.EditConfig config;
+                Assert.Equal("NotAnswer", ReadConfig(dialog, linkParams, out config));
             }
             finally
             {
-                port.Close();
                 line.Stop();
+                dialog.Dispose();
             }
         }
 
@@ -198,55 +206,45 @@ namespace ClientTK16L.Tests
         }
 
         /// <summary>
-        /// The port as ConfigTMDA.OpenPort sets it up
+        /// The dialog as ConfigTMDA.ShowConfig makes it for the controller at 127.0.0.1
         /// </summary>
-        private static Remote_IP485_Port OpenPort(int tcpPort, Parity parity)
+        private static ConfigTMDA NewConfigTMDA()
         {
-            Remote_IP485_Port port = new Remote_IP485_Port("127.0.0.1", (ushort)tcpPort, 1, true);
-            port.Open();
-            port.SetReadPortSettings(9600, 8, StopBits.One, parity, true, true, true);
-            port.SetPortTimeouts(50, 0, 3000, 0, UInt32.MaxValue);
-            return port;
+            ConfigTMDA dialog = new ConfigTMDA();
+            Invoke(dialog, "Init", new object[] { "127.0.0.1" });
+            return dialog;
         }
 
         /// <summary>
-        /// ConfigTMDA.SendCommand: one write, one read
+        /// Line 4 of a controller with the TMDA at its default address, speed and parity
         /// </summary>
-        private static byte[] SendCommand(Remote_IP485_Port port, byte[] command)
+        private static ConfigTMDA.EditLinkParams TMDALine()
         {
-            byte[] buffer = new byte[300];
-            port.Write(command, 0, command.Length);
-            int count = port.Read(ref buffer, 0, buffer.Length);
-            return Slice(buffer, 0, count);
+            ConfigTMDA.EditLinkParams linkParams = new ConfigTMDA.EditConfig().LinkParams;
+            linkParams.DeviceType = DeviceType.TK16L;
+            linkParams.LineNumber = ConfigTMDA.LineNumber.Line4;
+            return linkParams;
+        }
+
+        private static int TcpPort(ConfigTMDA dialog, ConfigTMDA.EditLinkParams linkParams)
+        {
+            return (ushort)Invoke(dialog, "GetTcpPort", new object[] { linkParams.LineType, linkParams.LineNumber, linkParams.DeviceType });
+        }
+
+        private static string ReadConfig(ConfigTMDA dialog, ConfigTMDA.EditLinkParams linkParams, out ConfigTMDA.EditConfig config)
+        {
+            object[] read = { linkParams, null, null };
+            Invoke(dialog, "ReadConfig", read);
+            config = (ConfigTMDA.EditConfig)read[2];
+            return read[1].ToString();
         }
 
         /// <summary>
-        /// A Modbus RTU frame with its CRC, low byte first
+        /// A method of the dialog that its buttons call
         /// </summary>
-        private static byte[] Modbus(params byte[] frame)
+        private static object Invoke(object target, string method, object[] args)
         {
-            ushort crc = frame.CRC16(0, frame.Length);
-            byte[] result = new byte[frame.Length + 2];
-            Buffer.BlockCopy(frame, 0, result, 0, frame.Length);
-            result[frame.Length] = (byte)crc;
-            result[frame.Length + 1] = (byte)(crc >> 8);
-            return result;
-        }
-
-        /// <summary>
-        /// ConfigTMDA.CheckAnswer
-        /// </summary>
-        private static bool IsAnswer(byte[] answer, byte address, byte function)
-        {
-            return answer.Length > 4 && answer[0] == address && answer[1] == function &&
-                answer.CRC16(0, answer.Length - 2) == (answer[answer.Length - 2] | (answer[answer.Length - 1] << 8));
-        }
-
-        private static byte[] Slice(byte[] data, int offset, int count)
-        {
-            byte[] result = new byte[count];
-            Buffer.BlockCopy(data, offset, result, 0, count);
-            return result;
+            return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
         }
 
         private GsmModemService StartModem()
@@ -257,11 +255,12 @@ namespace ClientTK16L.Tests
         }
 
         /// <summary>
-        /// The modem port name as ControllerParams.InitManager hands it on
+        /// A controller whose address is a phone number, with the modem port in the settings
         /// </summary>
-        private GSMTransfer NewGSMTransfer()
+        private ControllerParams PhoneController()
         {
-            return new GSMTransfer("+79001234567", @"\\.\" + Path.Combine(_stateFolder, "ttyGSM"), 115200);
+            Config.Params.ModemPort = Path.Combine(_stateFolder, "ttyGSM");
+            return new ControllerParams { IPAddress = "+79001234567" };
         }
 
         private static int FreePort()
