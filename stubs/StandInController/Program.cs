@@ -7,6 +7,13 @@
 //
 // usage: mono StandInController.exe [address] [tk16lPort] [remoteAdminPort] [stateFolder]
 //        defaults: 127.0.0.1 4660 3100 ./standin-state
+//
+// The state folder: kernel/ and registry/ (TK16LService, RemoteAdminService); fs/, the controller's
+// file system (RemoteAdminService; fs/NANDFLASH/TK16L holds the installed module files);
+// modules/<moduleType>.xml, each module's configuration as a description read serves it;
+// modules/<moduleType>/ and archive/<moduleType>/, the folders of the hosted modules (HostedModule);
+// data.xml, the readings, journals and device states (StandInData); plc-topology.xml (PLCModule).
+// sample-state/ is a filled state folder, which stubs/start.sh copies on its first start.
 using System;
 using System.IO;
 using System.Net;
@@ -31,6 +38,7 @@ namespace StandInController
             var state = new State(stateFolder);
             var tk16l = new TK16LService(address, portTK16L, state);
             var remoteAdmin = new RemoteAdminService(address, portRemoteAdmin, state);
+            AddModules(tk16l, state);
             tk16l.Start();
             remoteAdmin.Start();
             // the links other than TCP: GSM modem on a pseudo-terminal, radio modem on TCP 4661,
@@ -42,6 +50,30 @@ namespace StandInController
                 address, portTK16L, portRemoteAdmin, stateFolder);
             Thread.Sleep(Timeout.Infinite);
             return 0;
+        }
+
+        /// <summary>
+        /// The device modules of the stand-in kernel: those answered from the state folder, and
+        /// those whose own controller-side implementation runs here.
+        /// </summary>
+        public static void AddModules(TK16LService tk16l, State state)
+        {
+            tk16l.AddModule(new KernelAccountModule(state));
+            tk16l.AddModule(new EnergyModule(state));
+            tk16l.AddModule(new PLCModule(state));
+            tk16l.AddModule(new TMDAModule(state));
+            tk16l.AddModule(new PIKA16Module(state));
+            tk16l.AddModule(new UKModule(state));
+            tk16l.AddModule(new DiscoveryModule(state));
+            foreach (HostedModule module in new[]
+            {
+                new HostedModule(state, new Quarerio.DM.RadioPort.ModuleTK16L(), Quarerio.DM.RadioPort.Common.SettingsFileName),
+                new HostedModule(state, new Quarerio.DM.ModbusUniversal.ModuleTK16L(), Quarerio.DM.ModbusUniversal.Common.SettingsFileName)
+            })
+            {
+                module.Start();
+                tk16l.AddModule(module);
+            }
         }
     }
 }
