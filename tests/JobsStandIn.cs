@@ -27,6 +27,12 @@ namespace ClientTK16L.Tests
         public readonly List<string> Log = new List<string>();
 
         private bool _resultShown;
+        private readonly HashSet<Form> _answered = new HashSet<Form>();
+
+        /// <summary>
+        /// Answers the dialog a panel's button opens (fills it and presses its OK)
+        /// </summary>
+        public Action<Form> Dialog;
         private readonly System.Windows.Forms.Timer _closeMessageBoxes = new System.Windows.Forms.Timer { Interval = 50 };
         private readonly UserType _userType = Config.Params.UserType;
         private readonly string _password = Config.Params.Password;
@@ -64,6 +70,9 @@ namespace ClientTK16L.Tests
                     _resultShown |= form.Text == "Выполнение";
                     form.DialogResult = DialogResult.OK;
                 }
+                foreach (Form form in forms.Where(f => f.Modal && Dialog != null && _answered.Add(f) && !f.GetType().FullName.Contains("MessageBox")
+                    && !(f is Quarerio.Common.Server.FrmProgramInfo) && !(f is RemoteAdmin.Client.FrmProcessSplash)))
+                    Dialog(form);
             };
             _closeMessageBoxes.Start();
         }

@@ -1,0 +1,136 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace ClientTK16L.Tests
+{
+    /// <summary>
+    /// The jobs of the panels under a controller (time, network, GSM modem, modules), through each
+    /// button's handler against the stand-in controller on 127.0.0.1.
+    /// </summary>
+    public class JobsControllerItemsTests : IDisposable
+    {
+        private readonly JobsStandIn _standIn = new JobsStandIn();
+
+        public void Dispose()
+        {
+            _standIn.Dispose();
+        }
+
+        private static string Text(Control panel, string field)
+        {
+            return JobsStandIn.Field<Control>(panel, field).Text;
+        }
+
+        private static DateTime ShownTime(Control panel, string field)
+        {
+            return DateTime.ParseExact(Text(panel, field), "dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+        }
+
+        // P19: the controller's UTC time, its zone and sync state
+        [Fact]
+        public void Reading_the_time_shows_the_controllers_clock()
+        {
+            TimeControl panel = JobsStandIn.Show<TimeControl>(_standIn.Child<TimeParams>(ItemType.Time));
+            JobsStandIn.Raise(panel, "btnReadTime_Click");
+
+            Assert.True(JobsStandIn.WaitFor(() => Text(panel, "tbxDateTimeUTC").Length > 0));
+            Assert.InRange(ShownTime(panel, "tbxDateTimeUTC"), DateTime.UtcNow.AddSeconds(-10), DateTime.UtcNow.AddSeconds(10));
+            Assert.NotEqual(string.Empty, Text(panel, "tbxTimeZone"));
+            Assert.NotEqual(string.Empty, Text(panel, "tbxTimeSyncType"));
+        }
+
+        // P20: the SetTime dialog's limits and password, then the controller clock follows the PC's
+        [Fact]
+        public void Setting_the_time_brings_the_controller_clock_to_the_PC()
+        {
+            File.WriteAllText(Path.Combine(_standIn.StateFolder, "kernel", "clock-offset"), "100");
+            _standIn.Dialog = form =>
+            {
+                JobsStandIn.Field<NumericUpDown>(form, "numMaxDeltaDT").Value = 1000;
+                JobsStandIn.Field<NumericUpDown>(form, "numMinDeltaDT").Value = 0;
+                JobsStandIn.Field<TextBox>(form, "tbxPassword").Text = Config.Params.Password;
+                JobsStandIn.Raise(form, "btnOK_Click");
+            };
+            TimeControl panel = JobsStandIn.Show<TimeControl>(_standIn.Child<TimeParams>(ItemType.Time));
+            JobsStandIn.Raise(panel, "btnSetTime_Click");
+
+            Assert.True(JobsStandIn.WaitFor(() => _standIn.Logged("Установка времени - OK")));
+            double offset = double.Parse(File.ReadAllText(Path.Combine(_standIn.StateFolder, "kernel", "clock-offset")), CultureInfo.InvariantCulture);
+            Assert.InRange(offset, -5, 5);
+        }
+
+        // P21: getrtc.exe runs on the controller, then the time is read
+        [Fact]
+        public void Reading_the_RTC_runs_getrtc_then_reads_the_time()
+        {
+            TimeControl panel = JobsStandIn.Show<TimeControl>(_standIn.Child<TimeParams>(ItemType.Time));
+            JobsStandIn.Raise(panel, "btnReadTimeRtc_Click");
+            Assert.True(JobsStandIn.WaitFor(() => Text(panel, "tbxDateTimeUTC").Length > 0));
+        }
+
+        // P22: the controller name and one entry per network interface
+        [Fact]
+        public void Reading_network_settings_lists_the_interfaces()
+        {
+            NetworkControl panel = JobsStandIn.Show<NetworkControl>(_standIn.Child<NetworkParams>(ItemType.Network));
+            JobsStandIn.Raise(panel, "btnReadNetwork_Click");
+
+            Assert.NotEqual(string.Empty, Text(panel, "tbxControllerName"));
+            Assert.NotEmpty(JobsStandIn.Field<ListBox>(panel, "lbxListInterfaces").Items);
+        }
+
+        // P23: a static address written with a restart becomes the controller's address in the tree
+        [Fact]
+        public void Writing_a_static_address_with_a_restart_moves_the_controller_to_it()
+        {
+            NetworkParams networkParams = _standIn.Child<NetworkParams>(ItemType.Network);
+            NetworkControl panel = JobsStandIn.Show<NetworkControl>(networkParams);
+            JobsStandIn.Raise(panel, "btnReadNetwork_Click");
+            networkParams.NetworkSettings[0].EnableDHCP = false;
+            networkParams.NetworkSettings[0].IpAddress = "127.0.0.7";
+            _standIn.Dialog = form =>
+            {
+                JobsStandIn.Field<CheckBox>(form, "chbxShutdown").Checked = true;
+                JobsStandIn.Raise(form, "btnOK_Click");
+            };
+            JobsStandIn.Raise(panel, "btnWriteNetwork_Click");
+
+            Assert.Equal("127.0.0.7", _standIn.Controller.IPAddress);
+            Assert.True(_standIn.Logged("Установка сетевых настроек - OK"));
+        }
+
+        // P25: the modem and VPN connection state from the controller's registry
+        [Fact]
+        public void Reading_the_modem_state_fills_the_state_grid()
+        {
+            ModemControl panel = JobsStandIn.Show<ModemControl>(_standIn.Child<ModemParams>(ItemType.Modem));
+            JobsStandIn.Raise(panel, "btnReadState_Click");
+            Assert.NotNull(JobsStandIn.Field<System.Windows.Forms.PropertyGrid>(panel, "propsStateModem").SelectedObject);
+        }
+
+        // P26: after the warning is confirmed, the level the controller measures on the event
+        [Fact]
+        public void Reading_the_signal_level_fills_the_level_grid()
+        {
+            ModemControl panel = JobsStandIn.Show<ModemControl>(_standIn.Child<ModemParams>(ItemType.Modem));
+            JobsStandIn.Raise(panel, "btnReadLevel_Click");
+            Assert.NotNull(JobsStandIn.Field<System.Windows.Forms.PropertyGrid>(panel, "propsSignalLevel").SelectedObject);
+        }
+
+        // P27: one Modules child per module DLL in the controller's startup folder
+        [Fact]
+        public void Reading_modules_adds_one_item_per_installed_module()
+        {
+            ModulesControl panel = JobsStandIn.Show<ModulesControl>(_standIn.Child<ModulesParams>(ItemType.Modules));
+            JobsStandIn.Raise(panel, "btnRead_Click");
+
+            Item modules = _standIn.ControllerItem.Items.First(i => i.ItemType == ItemType.Modules);
+            Assert.Equal(new[] { ItemType.Energy, ItemType.UK, ItemType.RadioPort, ItemType.TMDA, ItemType.Modbus, ItemType.PIKA16, ItemType.PLC, ItemType.Discovery }.OrderBy(t => t),
+                modules.Items.Select(i => i.ItemType).OrderBy(t => t));
+        }
+    }
+}
