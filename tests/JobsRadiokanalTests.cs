@@ -1,0 +1,102 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Windows.Forms;
+using Quarerio.Common.Shared;
+using Quarerio.TK_16L.RK;
+using StandInController;
+using Xunit;
+
+namespace ClientTK16L.Tests
+{
+    /// <summary>
+    /// The radio-modem and virtual-port panels' jobs: a radio modem item (the stand-in radio modem
+    /// on 127.0.0.1, net 3) holding a controller item (TK number 5) with its virtual ports, as the
+    /// menus "Добавить радиомодем" and "Добавить контроллер" leave them.
+    /// </summary>
+    public class JobsRadiokanalTests : IDisposable
+    {
+        private readonly JobsStandIn _standIn = new JobsStandIn();
+        private readonly RadioModemService _radio;
+        private readonly RadioModemParams _modemParams;
+        private readonly VirtualPortsParams _portsParams;
+
+        public JobsRadiokanalTests()
+        {
+            _radio = new RadioModemService(IPAddress.Loopback, 0, 3, 5, _standIn.Kernel.Port, 0);
+            _radio.Start();
+            _modemParams = new RadioModemParams { ModemType = RK_Modem_Support.eRK_Modem_Type.IP, NetNumber = 3, IpAddress = "127.0.0.1", TcpPort = _radio.Port, RsSwitchTime = 0 };
+            Item modemItem = Common.AddItem(Config.Params.RootItem, ItemType.RadioModem, _modemParams);
+            Item controllerItem = Common.AddController(modemItem, ItemType.ControllerModem, new ControllerModemParams { NumberTK = 5 });
+            _portsParams = (VirtualPortsParams)controllerItem.Items.Find(i => i.ItemType == ItemType.VirtualPorts).ItemParams;
+        }
+
+        public void Dispose()
+        {
+            _portsParams.Dispose();
+            _modemParams.Dispose();
+            _radio.Stop();
+            _standIn.Dispose();
+        }
+
+        // P28: the panel's entries become the modem the radio link is built from
+        [Fact]
+        public void Edited_radio_modem_parameters_build_the_modem()
+        {
+            RadioModemControl panel = JobsStandIn.Show<RadioModemControl>(_modemParams);
+            JobsStandIn.Field<NumericUpDown>(panel, "numNetNumber").Value = 7;
+            JobsStandIn.Raise(panel, "numNetNumber_Validated");
+            JobsStandIn.Field<NumericUpDown>(panel, "numAnswerTimeout").Value = 2500;
+            JobsStandIn.Raise(panel, "numAnswerTimeout_Validated");
+
+            Radiokanal.Client.ModemParams modem = _modemParams.Modem.ModemParams;
+            Assert.Equal(7, modem.NetNumber);
+            Assert.Equal(2500, modem.AnswerTimeout);
+            Assert.Equal(_radio.Port, modem.TcpPort);
+        }
+
+        // P29: a port from the AddVirtualPort dialog is listed, and deleted again
+        [Fact]
+        public void A_virtual_port_is_added_and_deleted()
+        {
+            _standIn.Dialog = form =>
+            {
+                JobsStandIn.Field<ComboBox>(form, "cbxPortType").SelectedItem = PortType.RemoteAdmin;
+                JobsStandIn.Field<NumericUpDown>(form, "numTcpPort").Value = 40001;
+                JobsStandIn.Raise(form, "btnOK_Click");
+            };
+            VirtualPortsControl panel = JobsStandIn.Show<VirtualPortsControl>(_portsParams);
+            JobsStandIn.Raise(panel, "btnAddPort_Click");
+
+            Assert.Equal(PortType.RemoteAdmin, _portsParams.PortsParams[0].PortType);
+            Assert.Equal(40001, _portsParams.PortsParams[0].TcpPort);
+            ListView ports = JobsStandIn.Field<ListView>(panel, "lvPorts");
+            Assert.Equal(1, ports.Items.Count);
+
+            ports.Items[0].Selected = true;
+            JobsStandIn.Raise(panel, "btnDeletePort_Click");
+            Assert.Empty(_portsParams.PortsParams);
+            Assert.Equal(0, ports.Items.Count);
+        }
+
+        // P30 and P31: a started TK16L port carries the controller's connection through the radio
+        // modem; once stopped, nothing listens on it
+        [Fact]
+        public void Started_virtual_port_carries_a_connection_until_stopped()
+        {
+            int localPort = JobsStandIn.FreePort();
+            _portsParams.PortsParams.Add(new VirtualPortParams { PortType = PortType.TK16L, TcpPort = (ushort)localPort });
+            VirtualPortsControl panel = JobsStandIn.Show<VirtualPortsControl>(_portsParams);
+            JobsStandIn.Raise(panel, "btnStart_Click");
+            Assert.True(_portsParams.Started);
+
+            _standIn.Controller.PortTK16L = localPort;
+            Assert.True(_standIn.Controller.Connect(false));
+            _standIn.Controller.Disconnect();
+
+            JobsStandIn.Raise(panel, "btnStop_Click");
+            Assert.False(_portsParams.Started);
+            Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", localPort));
+        }
+    }
+}
