@@ -48,6 +48,10 @@ namespace ClientTK16L.Tests
         public void Setting_the_time_brings_the_controller_clock_to_the_PC()
         {
             File.WriteAllText(Path.Combine(_standIn.StateFolder, "kernel", "clock-offset"), "100");
+            XmlAppParams saved = Settings.AppParams;
+            uint maxDelta = saved.SetTimeMaxDeltaDT;
+            ushort minDelta = saved.SetTimeMinDeltaDT;
+            string password = saved.SetTimePassword;
             _standIn.Dialog = form =>
             {
                 JobsStandIn.Field<NumericUpDown>(form, "numMaxDeltaDT").Value = 1000;
@@ -56,9 +60,17 @@ namespace ClientTK16L.Tests
                 JobsStandIn.Raise(form, "btnOK_Click");
             };
             TimeControl panel = JobsStandIn.Show<TimeControl>(_standIn.Child<TimeParams>(ItemType.Time));
-            JobsStandIn.Raise(panel, "btnSetTime_Click");
-
-            Assert.True(JobsStandIn.WaitFor(() => _standIn.Logged("Установка времени - OK")));
+            try
+            {
+                JobsStandIn.Raise(panel, "btnSetTime_Click");
+                Assert.True(JobsStandIn.WaitFor(() => _standIn.Logged("Установка времени - OK")));
+            }
+            finally
+            {
+                saved.SetTimeMaxDeltaDT = maxDelta;
+                saved.SetTimeMinDeltaDT = minDelta;
+                saved.SetTimePassword = password;
+            }
             double offset = double.Parse(File.ReadAllText(Path.Combine(_standIn.StateFolder, "kernel", "clock-offset")), CultureInfo.InvariantCulture);
             Assert.InRange(offset, -5, 5);
         }
@@ -101,6 +113,22 @@ namespace ClientTK16L.Tests
 
             Assert.Equal("127.0.0.7", _standIn.Controller.IPAddress);
             Assert.True(_standIn.Logged("Установка сетевых настроек - OK"));
+        }
+
+        // P24: an edited address is stored in the selected interface, the MAC following it in
+        // "MAC from IP" mode
+        [Fact]
+        public void An_edited_interface_address_is_stored_with_its_MAC()
+        {
+            NetworkParams networkParams = _standIn.Child<NetworkParams>(ItemType.Network);
+            NetworkControl panel = JobsStandIn.Show<NetworkControl>(networkParams);
+            JobsStandIn.Raise(panel, "btnReadNetwork_Click");
+            JobsStandIn.Field<RadioButton>(panel, "rbtnMACFromIP").Checked = true;
+            JobsStandIn.Field<TextBox>(panel, "tbxIpAddress").Text = "10.1.2.3";
+            JobsStandIn.Raise(panel, "tbxIpAddress_Validated");
+
+            Assert.Equal("10.1.2.3", networkParams.NetworkSettings[0].IpAddress);
+            Assert.EndsWith("0A010203", networkParams.NetworkSettings[0].MACAddress);
         }
 
         // P25: the modem and VPN connection state from the controller's registry
