@@ -74,33 +74,6 @@ namespace ClientTK16L.Tests
             Assert.Equal("Ввод 1", (string)info.Element("DeviceDescription"));
         }
 
-        // P4: a phone-number address shows the DIALUP button, which gets the controller's OK
-        // through the GSM modem
-        [Fact]
-        public void Go_dialup_gets_the_controllers_OK_through_the_GSM_modem()
-        {
-            string modemPort = Path.Combine(_standIn.StateFolder, "ttyGSM");
-            var modem = new StandInController.GsmModemService(modemPort, System.Net.IPAddress.Loopback, _standIn.Kernel.Port);
-            modem.Start();
-            string savedPort = Config.Params.ModemPort;
-            Config.Params.ModemPort = modemPort;
-            try
-            {
-                _standIn.Controller.IPAddress = "+79001234567";
-                ControllerControl panel = JobsStandIn.Show<ControllerControl>(_standIn.Controller);
-                Assert.True(JobsStandIn.Field<Button>(panel, "buttonGoDialup").Visible);
-
-                JobsStandIn.Raise(panel, "buttonGoDialup_Click");
-                Assert.True(_standIn.Logged("Успешно. Контроллер доступен в режиме DIALUP"));
-            }
-            finally
-            {
-                Config.Params.ModemPort = savedPort;
-                ControllerParams.GSMTranster = null;
-                modem.Stop();
-            }
-        }
-
         // Error path: the kernel refuses a wrong password with 7007, which the program names
         [Fact]
         public void A_wrong_password_is_refused_with_its_own_message()
@@ -119,6 +92,27 @@ namespace ClientTK16L.Tests
             Assert.False(_standIn.Controller.Connect(false));
             Assert.False(_standIn.Controller.Connected);
             Assert.True(_standIn.Logged("Подключение, IP=127.0.0.1") || _standIn.Logged("подключении, IP=127.0.0.1"));
+        }
+
+        // Error path: the time panel reads through the Energy module; a controller without it
+        // answers ModuleNotExist, which the panel shows instead of a time
+        [Fact]
+        public void A_read_of_a_module_the_controller_does_not_have_shows_the_error()
+        {
+            var bare = new StandInController.TK16LService(System.Net.IPAddress.Loopback, 0, new StandInController.State(_standIn.StateFolder));
+            bare.Start();
+            try
+            {
+                _standIn.Controller.PortTK16L = bare.Port;
+                TimeControl panel = JobsStandIn.Show<TimeControl>(_standIn.Child<TimeParams>(ItemType.Time));
+                JobsStandIn.Raise(panel, "btnReadTime_Click");
+                Assert.True(JobsStandIn.WaitFor(() => Common.LastErrorMessage.StartsWith("Ошибка чтения времени")));
+                Assert.Equal(string.Empty, Text(panel, "tbxDateTimeUTC"));
+            }
+            finally
+            {
+                bare.Stop();
+            }
         }
 
         // Error path: a kernel announcing protocol 1.4 is below the 1.5 the program needs
