@@ -94,8 +94,8 @@ namespace ClientTK16L.Tests
             Assert.True(_standIn.Logged("Подключение, IP=127.0.0.1") || _standIn.Logged("подключении, IP=127.0.0.1"));
         }
 
-        // Error path: the time panel reads through the Energy module; a controller without it
-        // answers ModuleNotExist, which the panel shows instead of a time
+        // Error path: the time panel reads through the kernel's account module; a controller
+        // without it answers ModuleNotExist, which the panel shows instead of a time
         [Fact]
         public void A_read_of_a_module_the_controller_does_not_have_shows_the_error()
         {

@@ -13,7 +13,7 @@ using StandInController;
 namespace ClientTK16L.Tests
 {
     /// <summary>
-    /// The stand-in controller (kernel with its account and Energy modules, and RemoteAdmin) on 127.0.0.1 with a copy of
+    /// The stand-in controller (kernel with its account module, and RemoteAdmin) on 127.0.0.1 with a copy of
     /// the sample state, and one controller in the program's configuration tree pointing at it, as
     /// the menu "Добавить контроллер" leaves it. Message boxes the panels show are closed with OK
     /// as they open; the texts shown and logged are collected.
@@ -43,9 +43,8 @@ namespace ClientTK16L.Tests
             CopyFolder(Path.Combine(SolutionFolder(), "stubs", "StandInController", "sample-state"), StateFolder);
             var state = new State(StateFolder);
             Kernel = new TK16LService(IPAddress.Loopback, 0, state);
-            // the kernel's own modules; the hosted ones (radio port, Modbus) keep static state
+            // the kernel's account module (time); the hosted modules keep static state other tests use
             Kernel.AddModule(new KernelAccountModule(state));
-            Kernel.AddModule(new EnergyModule(state));
             Kernel.Start();
             int portRemoteAdmin = FreePort();
             new RemoteAdminService(IPAddress.Loopback, portRemoteAdmin, state).Start();
