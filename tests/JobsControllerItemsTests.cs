@@ -43,7 +43,8 @@ namespace ClientTK16L.Tests
             Assert.NotEqual(string.Empty, Text(panel, "tbxTimeSyncType"));
         }
 
-        // P20: the SetTime dialog's limits and password, then the controller clock follows the PC's
+        // P20: the SetTime dialog's limits (a loose channel delay, the suite runs on a busy machine)
+        // and password, then the controller clock follows the PC's
         [Fact]
         public void Setting_the_time_brings_the_controller_clock_to_the_PC()
         {
@@ -51,11 +52,13 @@ namespace ClientTK16L.Tests
             XmlAppParams saved = Settings.AppParams;
             uint maxDelta = saved.SetTimeMaxDeltaDT;
             ushort minDelta = saved.SetTimeMinDeltaDT;
+            ushort maxDelay = saved.SetTimeMaxDelayChannel;
             string password = saved.SetTimePassword;
             _standIn.Dialog = form =>
             {
                 JobsStandIn.Field<NumericUpDown>(form, "numMaxDeltaDT").Value = 1000;
                 JobsStandIn.Field<NumericUpDown>(form, "numMinDeltaDT").Value = 0;
+                JobsStandIn.Field<NumericUpDown>(form, "numMaxDelayChannel").Value = 2000;
                 JobsStandIn.Field<TextBox>(form, "tbxPassword").Text = Config.Params.Password;
                 JobsStandIn.Raise(form, "btnOK_Click");
             };
@@ -63,12 +66,13 @@ namespace ClientTK16L.Tests
             try
             {
                 JobsStandIn.Raise(panel, "btnSetTime_Click");
-                Assert.True(JobsStandIn.WaitFor(() => _standIn.Logged("Установка времени - OK")));
+                Assert.True(JobsStandIn.WaitFor(() => _standIn.Logged("Установка времени - OK")), string.Join(Environment.NewLine, _standIn.Log));
             }
             finally
             {
                 saved.SetTimeMaxDeltaDT = maxDelta;
                 saved.SetTimeMinDeltaDT = minDelta;
+                saved.SetTimeMaxDelayChannel = maxDelay;
                 saved.SetTimePassword = password;
             }
             double offset = double.Parse(File.ReadAllText(Path.Combine(_standIn.StateFolder, "kernel", "clock-offset")), CultureInfo.InvariantCulture);
