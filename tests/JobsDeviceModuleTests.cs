@@ -1,0 +1,227 @@
+using System;
+using System.Linq;
+using Quarerio.Common.Shared;
+using Xunit;
+using RP = Quarerio.DM.RadioPort;
+using UK = Quarerio.DM.UK;
+using TMDA = Quarerio.DM.TMDA;
+using PIKA16 = Quarerio.DM.PIKA16;
+using Modbus = Quarerio.DM.ModbusUniversal;
+using Discovery = Quarerio.DM.Discovery;
+
+namespace ClientTK16L.Tests
+{
+    /// <summary>
+    /// Jobs of the device-module panels (RadioPort, Modbus, TMDA, PIKA16, UK, Discovery): the
+    /// ControllerBase client and handler each panel sets, against the stand-in controller, and
+    /// the module's devices the panel puts in the tree.
+    /// </summary>
+    [Collection("Jobs")]
+    public class JobsDeviceModuleTests
+    {
+        private readonly JobsStandIn _standIn;
+        private readonly ControllerParams _controller;
+
+        public JobsDeviceModuleTests(JobsStandIn standIn)
+        {
+            _standIn = standIn;
+            _controller = standIn.Controller;
+        }
+
+        private static string[] DeviceIDs(Item module)
+        {
+            return module.Items.Select(i => i.Name).ToArray();
+        }
+
+        // RadioPortControl "Сохранить" then "Считать" (≥ 1.30): the written devices replace the
+        // module's and FillDevicesRP rebuilds the tree from them
+        [Fact]
+        public void RadioPort_config_written_is_read_back_into_the_tree()
+        {
+            Assert.True(Common.CheckProtocolVersion(_controller.ProtocolVersion, "1.30"));
+            Item module = _standIn.AddModule(ItemType.RadioPort, new RadioPortParams());
+            RP.DeviceParams device = new RP.DeviceParams
+            {
+                DeviceID = "RP7", IpAddress = "127.0.0.1", TcpPort = 10007, PeriodPollTS = 5, PeriodPollTIR = 60,
+                ParamsTS = new[] { new RP.ParamsTS { Number = 3 } }, ParamsTIR = new RP.ParamsTIR[0], ParamsTU = new RP.ParamsTU[0], ParamsTIT = new RP.ParamsTIT[0]
+            };
+
+            var written = new Answer<RP.InitResult[]>();
+            _controller.OnWriteConfigRPHnd = written.Done;
+            Assert.True(_controller.ClientRP.WriteConfig(new[] { device }));
+            Assert.All(written.Wait(), r => Assert.Equal(RP.InitResult.OK, r));
+            var session = new Answer<object>();
+            _controller.OnUpdateSessionIDRPHnd = (exc, err) => session.Done(exc, err, null);
+            Assert.True(_controller.ClientRP.UpdateSessionID("ConfigTK16L, test"));
+            session.Wait();
+
+            var read = new Answer<RP.DeviceParams[]>();
+            _controller.OnReadConfigRPHnd = read.Done;
+            Assert.True(_controller.ClientRP.ReadConfig(Common.GetMaxPortionSize(_controller), null));
+            RadioPortControl.FillDevicesRP(read.Wait(), _controller);
+            Assert.Equal(new[] { "РП-422 (127.0.0.1:10007)" }, DeviceIDs(module));
+            Assert.Equal("RP7", ((DeviceRPParams)module.Items[0].ItemParams).DeviceParams.DeviceID);
+        }
+
+        // DeviceRPControl "Считать" (≥ 1.30): the state of a device of the module's configuration;
+        // the stand-in has no radio line, so the device is not linked
+        [Fact]
+        public void RadioPort_device_state_is_polled()
+        {
+            var read = new Answer<RP.DeviceParams[]>();
+            _controller.OnReadConfigRPHnd = read.Done;
+            Assert.True(_controller.ClientRP.ReadConfig(Common.GetMaxPortionSize(_controller), null));
+            RP.DeviceParams device = read.Wait()[0];
+
+            var state = new Answer<RP.StateRP>();
+            DateTime? time = null;
+            _controller.OnPollStateRPHnd = (exc, err, dt, st) => { time = dt; state.Done(exc, err, st); };
+            Assert.True(_controller.ClientRP.PollStateRP(device.DeviceID));
+            Assert.NotEqual(RP.StateDeviceRP.Connected, state.Wait().StateDeviceRP);
+            Assert.NotNull(time);
+        }
+
+        // ModbusControl "Считать": FillDevicesModbus rebuilds the tree from the module's devices
+        [Fact]
+        public void Modbus_config_is_read_into_the_tree()
+        {
+            Item module = _standIn.AddModule(ItemType.Modbus, new ModbusParams());
+            var read = new Answer<Modbus.DeviceParams[]>();
+            _controller.OnReadConfigModbusHnd = read.Done;
+            Assert.True(_controller.ClientModbus.ReadConfig(Common.GetMaxPortionSize(_controller), null));
+            Modbus.DeviceParams[] devices = read.Wait();
+            ModbusControl.FillDevicesModbus(devices, _controller);
+            Assert.NotEmpty(devices);
+            Assert.Equal(devices.Select(d => "Modbus (" + d.DeviceID + ")"), DeviceIDs(module));
+        }
+
+        // ModbusControl "Сохранить" (config, one AddCommand per command, session id), then
+        // DeviceModbusControl "Считать" (≥ 1.35) on the written device: one state per command.
+        // (The module saves its settings file 3 s after a change, as on the controller.)
+        [Fact]
+        public void Modbus_config_written_with_its_commands_is_polled()
+        {
+            Modbus.DeviceParams device = new Modbus.DeviceParams { DeviceID = "MB7" };
+            device.Commands.Add(new Modbus.CommandParams { CmndID = 1, CmndModbus = new byte[] { 1, 3, 0, 0, 0, 1 }, PollPeriod = 10, AnswerTimeout = 500 });
+
+            var written = new Answer<Modbus.InitResultCode[]>();
+            _controller.OnWriteConfigModbusHnd = written.Done;
+            Assert.True(_controller.ClientModbus.WriteConfig(new[] { device }));
+            Assert.All(written.Wait(), r => Assert.Equal(Modbus.InitResultCode.OK, r));
+            var added = new Answer<object>();
+            _controller.OnAddCommandModbusHnd = (exc, err) => added.Done(exc, err, null);
+            Assert.True(_controller.ClientModbus.AddCommand(device.DeviceID, Modbus.Common.CommandParamsToCmndParams(device.Commands[0])));
+            added.Wait();
+            var session = new Answer<object>();
+            _controller.OnUpdateSessionIDModbusHnd = (exc, err) => session.Done(exc, err, null);
+            Assert.True(_controller.ClientModbus.UpdateSessionID("ConfigTK16L, test"));
+            session.Wait();
+
+            var state = new Answer<Modbus.StateModbus[]>();
+            _controller.OnPollStateModbusHnd = (exc, err, dt, st) => state.Done(exc, err, st);
+            Assert.True(_controller.ClientModbus.PollStateModbus("MB7"));
+            Assert.Equal(new byte[] { 1, 3, 0, 0, 0, 1 }, Assert.Single(state.Wait()).CmndParams.CmndModbus);
+        }
+
+        // DeviceTMDAControl "Считать": the TS/TIT/TIR values of the device
+        [Fact]
+        public void TMDA_device_state_is_polled()
+        {
+            var state = new Answer<TMDA.Protocol.StateTMDA>();
+            _controller.OnPollStateTMDAHnd = (exc, err, dt, st) => state.Done(exc, err, st);
+            Assert.True(_controller.ClientTMDA.PollStateTMDA("TMDA1"));
+            TMDA.Protocol.StateTMDA read = state.Wait();
+            Assert.True(Assert.Single(read.ValuesTS).Value);
+            Assert.Equal(512, Assert.Single(read.ValuesTIT).Value);
+            Assert.Equal(42u, Assert.Single(read.ValuesTIR).Value);
+        }
+
+        // PIKA16 module (its panel has "Считать"/"Сохранить"): written devices are read back and
+        // FillDevicesPIKA16 puts them in the tree
+        [Fact]
+        public void PIKA16_config_written_is_read_back_into_the_tree()
+        {
+            Item module = _standIn.AddModule(ItemType.PIKA16, new ClientTK16L.Modules.PIKA16.PIKA16Params());
+            var read = new Answer<PIKA16.DeviceParams[]>();
+            _controller.OnReadConfigPIKA16Hnd = read.Done;
+            Assert.True(_controller.ClientPIKA16.ReadConfig(Common.GetMaxPortionSize(_controller), null));
+            PIKA16.DeviceParams device = read.Wait()[0];
+            device.BaseAddress = 9;
+
+            var written = new Answer<int>();
+            _controller.OnWriteConfigPIKA16Hnd = written.Done;
+            Assert.True(_controller.ClientPIKA16.WriteConfig(new[] { device }));
+            Assert.Equal(1, written.Wait());
+            var session = new Answer<object>();
+            _controller.OnUpdateSessionIDPIKA16Hnd = (exc, err) => session.Done(exc, err, null);
+            Assert.True(_controller.ClientPIKA16.UpdateSessionID("ConfigTK16L, test"));
+            session.Wait();
+
+            read = new Answer<PIKA16.DeviceParams[]>();
+            _controller.OnReadConfigPIKA16Hnd = read.Done;
+            Assert.True(_controller.ClientPIKA16.ReadConfig(Common.GetMaxPortionSize(_controller), null));
+            ClientTK16L.Modules.PIKA16.PIKA16Control.FillDevicesPIKA16(read.Wait(), _controller);
+            Assert.Equal(new[] { "ПИКА16 (9)" }, DeviceIDs(module));
+        }
+
+        // DevicePIKA16Control "Считать"
+        [Fact]
+        public void PIKA16_device_state_is_polled()
+        {
+            var state = new Answer<PIKA16.Protocol.StatePIKA16>();
+            _controller.OnPollStatePIKA16Hnd = (exc, err, dt, st) => state.Done(exc, err, st);
+            Assert.True(_controller.ClientPIKA16.PollStatePIKA16("PIKA1"));
+            Assert.True(Assert.Single(state.Wait().ValuesTS).Value);
+        }
+
+        // UKControl: "Сохранить" the signals, "Считать" them back, and the state of the board
+        [Fact]
+        public void UK_config_written_is_read_back_and_its_state_polled()
+        {
+            var read = new Answer<UK.DeviceParams>();
+            _controller.OnReadConfigUKHnd = read.Done;
+            Assert.True(_controller.ClientUK.ReadConfig(Common.GetMaxPortionSize(_controller)));
+            UK.DeviceParams device = read.Wait();
+            device.ParamsTS = new[] { new UK.ParamsTS { Number = 5 } };
+
+            var written = new Answer<UK.InitResultCode>();
+            _controller.OnWriteConfigUKHnd = written.Done;
+            Assert.True(_controller.ClientUK.WriteConfig(device));
+            Assert.Equal(UK.InitResultCode.OK, written.Wait());
+            read = new Answer<UK.DeviceParams>();
+            _controller.OnReadConfigUKHnd = read.Done;
+            Assert.True(_controller.ClientUK.ReadConfig(Common.GetMaxPortionSize(_controller)));
+            Assert.Equal(5, Assert.Single(read.Wait().ParamsTS).Number);
+
+            var state = new Answer<UK.StateUK>();
+            _controller.OnPollStateUKHnd = (exc, err, dt, st) => state.Done(exc, err, st);
+            Assert.True(_controller.ClientUK.PollStateUK());
+            Assert.Equal(2, state.Wait().ValuesTS.Length);
+        }
+
+        // DiscoveryControl "Сохранить" then "Считать": the server port shown in its grid
+        [Fact]
+        public void Discovery_config_written_is_read_back()
+        {
+            var read = new Answer<Discovery.DeviceParams>();
+            _controller.OnReadConfigDiscoveryHnd = read.Done;
+            Assert.True(_controller.ClientDiscovery.ReadConfig(Common.GetMaxPortionSize(_controller)));
+            Discovery.DeviceParams device = read.Wait();
+            device.ServerParams.TcpPort = 4949;
+
+            var written = new Answer<Discovery.Protocol.InitResult>();
+            _controller.OnWriteConfigDiscoveryHnd = written.Done;
+            Assert.True(_controller.ClientDiscovery.WriteConfig(device));
+            Assert.Equal(Discovery.Protocol.InitResult.OK, written.Wait());
+            var session = new Answer<object>();
+            _controller.OnUpdateSessionIDHnd = (exc, err) => session.Done(exc, err, null);
+            Assert.True(_controller.ClientDiscovery.UpdateSessionID("ConfigTK16L, test"));
+            session.Wait();
+
+            read = new Answer<Discovery.DeviceParams>();
+            _controller.OnReadConfigDiscoveryHnd = read.Done;
+            Assert.True(_controller.ClientDiscovery.ReadConfig(Common.GetMaxPortionSize(_controller)));
+            Assert.Equal(4949, read.Wait().ServerParams.TcpPort);
+        }
+    }
+}
