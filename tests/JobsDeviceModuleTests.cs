@@ -25,7 +25,7 @@ namespace ClientTK16L.Tests
         public JobsDeviceModuleTests(JobsStandIn standIn)
         {
             _standIn = standIn;
-            _controller = standIn.Controller;
+            _controller = standIn.Connected();
         }
 
         private static string[] DeviceIDs(Item module)

@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Windows.Forms;
 using ClientTK16L.Modules.Energy;
 using ClientTK16L.Modules.PLC;
+using Quarerio.Energy.IO;
 using Quarerio.Energy.PLC.ConsumerData;
 using Quarerio.Energy.PLC.DM.Protocol;
 using Quarerio.Energy.TkClient;
@@ -24,17 +26,24 @@ namespace ClientTK16L.Tests
     {
         private const string Point = "TI1";
         private const string Serial = "12345678";
+        private readonly JobsStandIn _standIn;
         private readonly ControllerParams _controller;
         private readonly DateTime _start;
         private readonly DateTime _end;
 
         public JobsEnergyTests(JobsStandIn standIn)
         {
-            _controller = standIn.Controller;
+            _standIn = standIn;
+            _controller = standIn.Connected();
             // the panels' date pickers, as Common.SetDateRange widens them to whole days
             _start = new DateTime(2026, 12, 1, 12, 0, 0);
             _end = new DateTime(2026, 12, 3, 12, 0, 0);
             Common.SetDateRange(ref _start, ref _end);
+        }
+
+        private static string[] Column(DataGridView grid, string column)
+        {
+            return grid.Rows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow).Select(r => Convert.ToString(r.Cells[column].Value)).ToArray();
         }
 
         /// <summary>The store MeterEnergyControl builds from its command grid (a private method).</summary>
@@ -115,63 +124,86 @@ namespace ClientTK16L.Tests
             Assert.Equal(2, command.TariffsCount);
         }
 
-        // ProfileEnergyControl "Считать", main profile, one request for one day
-        [Fact]
-        public void Load_profile_of_a_day_is_read()
+        /// <summary>
+        /// The meter of the controller's Energy module, as EnergyControl "Считать" puts the
+        /// description read (GetModuleDescription) in the tree with FillEnergyItems.
+        /// </summary>
+        private Item MeterItem()
         {
-            var answer = new Answer<ProfileLoadData>();
-            _controller.OnProfileEnergyHnd = (data, res, cmd, err, exc) => answer.Done(exc, err, data);
-            DateTime start = _start, end = _start;
-            Common.SetDateRange(ref start, ref end);
-            Assert.True(_controller.ClientEnergy.GetMainProfileLoad(Serial, Point, start, end));
-            ProfileLoadData profile = answer.Wait();
-            Assert.Equal(Serial, profile.MeterSerial);
-            Assert.Equal(48, Assert.Single(profile.DataByChannels).CountValues);
+            Item energy = _standIn.AddModule(ItemType.Energy, new EnergyParams());
+            var description = new Answer<ENERGY_STRUCTURE>();
+            _controller.OnReadInitHnd = (desc, err, exc) => description.Done(exc, err, desc);
+            Assert.True(_controller.ClientEnergy.GetModuleDescription(Common.GetMaxPortionSize(_controller)));
+            EnergyControl.FillEnergyItems(description.Wait(), _controller);
+            Item point = Assert.Single(energy.Items, i => i.ItemType == ItemType.PointEnergy);
+            Assert.Equal(Point, ((PointEnergyParams)point.ItemParams).ID);
+            Item meter = Assert.Single(point.Items, i => i.ItemType == ItemType.MeterEnergy);
+            Assert.Equal(Serial, ((MeterEnergyParams)meter.ItemParams).SerialNumber);
+            return meter;
         }
 
-        // DrumsEnergyControl "Считать", month and day registers
-        [Fact]
-        public void Month_and_day_registers_are_read()
+        private DataGridView ReadMeterPanel(ItemType panel, DateTime start, DateTime end)
         {
-            foreach (bool month in new[] { true, false })
-            {
-                var answer = new Answer<DrumsData>();
-                _controller.OnDrumsHnd = (data, res, cmd, err, exc) => answer.Done(exc, err, data);
-                Assert.True(month ? _controller.ClientEnergy.GetMonthDrums(Serial, Point, _start, _end)
-                                  : _controller.ClientEnergy.GetDayDrums(Serial, Point, _start, _end));
-                List<double> values = answer.Wait().DrumsContainer.Drums_Array.Select(d => d.DataByChannels.Single().Drum_value).ToList();
-                Assert.Equal(new[] { 1000.0, 1024.0 }, values);
-            }
+            return JobsStandIn.ReadPanel(JobsStandIn.ShowPanel(Common.GetChildItem(MeterItem(), panel)), start, end);
         }
 
-        // JournalMeterControl "Считать"
+        // ProfileEnergyControl "Считать" (main profile, a request a day)
         [Fact]
-        public void Meter_event_journal_is_read()
+        public void Load_profile_is_shown()
         {
-            var answer = new Answer<EventLogData>();
-            _controller.OnJournalMeterHnd = (data, res, cmd, err, exc) => answer.Done(exc, err, data);
-            Assert.True(_controller.ClientEnergy.GetLogBook(Serial, Point, _start, _end, ushort.MaxValue));
-            Assert.Equal(2, answer.Wait().EventLogContainer.Event_array.Count);
+            DataGridView grid = ReadMeterPanel(ItemType.ProfileEnergy, _start, _start);
+            string[] times = Column(grid, "colDate");
+            Assert.Equal(48, times.Length);
+            Assert.Equal("01.12.2026 23:30:00", times[47]);
+            Assert.Equal("0.5", Column(grid, "colChannel1")[0]);
+        }
+
+        // DrumsEnergyControl "Считать": month and day registers
+        [Fact]
+        public void Registers_are_shown()
+        {
+            DataGridView grid = ReadMeterPanel(ItemType.DrumsEnergy, _start, _end);
+            Assert.Equal(new[] { "1000", "1024", "1000", "1024" }, Column(grid, "colChannel1"));
+        }
+
+        // JournalMeterControl "Считать" and its export under the point's and meter's heading
+        [Fact]
+        public void Meter_event_journal_is_shown_and_exported()
+        {
+            Item meter = MeterItem();
+            Item journal = Common.GetChildItem(meter, ItemType.JournalMeterEnergy);
+            DataGridView grid = JobsStandIn.ReadPanel(JobsStandIn.ShowPanel(journal), _start, _end);
+            Assert.Equal(new[] { "01.12.2026 05:00:00", "01.12.2026 06:00:00" }, Column(grid, "colData"));
+
+            IParams journalParams = (IParams)journal.ItemParams;
+            string html = JobsStandIn.Export(journalParams, journalParams.Tooltip, grid, _start, _end);
+            Assert.Contains("[TI1 КТ=1 КН=1]", html);
+            Assert.Contains("[12345678 связной ] с 01-12-2026 по 03-12-2026", html);
+            Assert.Contains("<td>01.12.2026 06:00:00</td>", html);
         }
 
         // JournalWorkControl "Считать": the meter's session journal
         [Fact]
-        public void Meter_work_journal_is_read()
+        public void Meter_work_journal_is_shown()
         {
-            var answer = new Answer<MeterSessionLogData>();
-            _controller.OnJournalWorkHnd = (data, res, cmd, err, exc) => answer.Done(exc, err, data);
-            Assert.True(_controller.ClientEnergy.GetMeterSessionLogBook(Serial, Point, _start, _end, ushort.MaxValue));
-            Assert.Equal(new DateTime(2026, 12, 1, 7, 0, 0), Assert.Single(answer.Wait().SessionLogContainer).evt_dt);
+            DataGridView grid = ReadMeterPanel(ItemType.JournalWorkEnergy, _start, _end);
+            Assert.Equal(new[] { "01.12.2026 07:00:00" }, Column(grid, "colData"));
         }
 
-        // JournalUspdControl "Считать": the controller's own event journal
+        // JournalUspdControl "Считать" and its export: the controller's own event journal in the
+        // grid, and the grid in the file under the journal's heading
         [Fact]
-        public void Controller_event_journal_is_read()
+        public void Controller_event_journal_is_shown_and_exported()
         {
-            var answer = new Answer<List<EventJournal>>();
-            _controller.OnJournalUspdHnd = (events, notFull, res, err, exc) => answer.Done(exc, err, events);
-            Assert.True(_controller.ClientEnergy.GetUspdLogBook(_start, _end, ushort.MaxValue));
-            Assert.Equal(new[] { EventJournalType.ProgramReset, EventJournalType.CorrectTimeDevice }, answer.Wait().Select(e => e.EventType).ToArray());
+            Item journal = Common.GetChildItem(_standIn.ControllerItem, ItemType.JournalUSPD);
+            Control panel = JobsStandIn.ShowPanel(journal);
+            DataGridView grid = JobsStandIn.ReadPanel(panel, _start, _end);
+            Assert.Equal(new[] { "01.12.2026 01:00:00", "01.12.2026 02:00:00" }, Column(grid, "colData"));
+
+            IParams journalParams = (IParams)journal.ItemParams;
+            string html = JobsStandIn.Export(journalParams, journalParams.Tooltip, grid, _start, _end);
+            Assert.Contains("Экспорт " + journalParams.Tooltip + " с 01-12-2026 по 03-12-2026", html);
+            Assert.Contains("01.12.2026 02:00:00", html);
         }
     }
 }

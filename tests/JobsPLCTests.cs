@@ -29,7 +29,7 @@ namespace ClientTK16L.Tests
 
         public JobsPLCTests(JobsStandIn standIn)
         {
-            _controller = standIn.Controller;
+            _controller = standIn.Connected();
             // the panels' date pickers, as Common.SetDateRange widens them to whole days
             _start = new DateTime(2026, 12, 1, 12, 0, 0);
             _end = new DateTime(2026, 12, 3, 12, 0, 0);

@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Reflection;
 using System.Threading;
+using System.Windows.Forms;
 using Quarerio.Common.Shared;
 using Quarerio.Public;
 using Quarerio.Public.Exceptions;
@@ -50,6 +51,79 @@ namespace ClientTK16L.Tests
             if (item != null)
                 modules.Items.Remove(item);
             return Common.AddItem(modules, type, moduleParams);
+        }
+
+        /// <summary>
+        /// The controller, connected again where a panel's Complete closed the link.
+        /// </summary>
+        public ControllerParams Connected()
+        {
+            if (!Controller.Connected)
+                Assert.True(Controller.Connect(false));
+            return Controller;
+        }
+
+        /// <summary>The item's panel as Main shows it on selection (IParams.Show), in a window of its own.</summary>
+        public static Control ShowPanel(Item item)
+        {
+            Form form = new Form();
+            Panel owner = new Panel();
+            form.Controls.Add(owner);
+            ((IParams)item.ItemParams).Show(owner, null);
+            Control panel = owner.Controls[0];
+            // the answers are marshalled to the panel's thread (Invoke) once it has its window
+            form.CreateControl();
+            Assert.NotEqual(IntPtr.Zero, panel.Handle);
+            return panel;
+        }
+
+        /// <summary>
+        /// A journal panel's "Считать" as the button does it, with the dates set in its pickers;
+        /// the window messages are pumped until the panel's Complete enables the button again
+        /// (and has closed the link).
+        /// Returns the panel's grid.
+        /// </summary>
+        public static DataGridView ReadPanel(Control panel, DateTime start, DateTime end)
+        {
+            const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            Func<string, object> field = name => panel.GetType().GetField(name, flags).GetValue(panel);
+            ((DateTimePicker)field("dtpDateStart")).Value = start;
+            ((DateTimePicker)field("dtpDateEnd")).Value = end;
+            Button read = (Button)field("btnRead");
+            panel.GetType().GetMethod("btnRead_Click", flags).Invoke(panel, new object[] { read, EventArgs.Empty });
+            // well before the panel's own timeout (AnswerTimeout + 1 s), which shows a message box
+            DateTime until = DateTime.Now.AddMilliseconds(2500);
+            while (!read.Enabled && DateTime.Now < until)
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+            Assert.True(read.Enabled, "no answer");
+            // Complete closes the link; the next job connects again
+            ControllerBase controller = (ControllerBase)field("_controller");
+            until = DateTime.Now.AddMilliseconds(1000);
+            while (controller.ClientManager.Connected && DateTime.Now < until)
+                Thread.Sleep(10);
+            return (DataGridView)field("dataGridView");
+        }
+
+        /// <summary>
+        /// A panel's export (HtmlTableExporter.MakeReport) past its save dialog: the heading that
+        /// MakeReport makes for the panel's item, and the file CreateHtmpDoc writes of the grid.
+        /// Returns the file's text.
+        /// </summary>
+        public static string Export(IParams itemParams, string info, DataGridView grid, DateTime from, DateTime to)
+        {
+            const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Static;
+            Type exporter = typeof(Main).Assembly.GetType("ClientTK16L.HtmlTableExporter", true);
+            object[] args = { itemParams, info, from, to, null, null };
+            Assert.True((bool)exporter.GetMethod("CreateExportInfoEnergy", flags).Invoke(null, args)
+                || (bool)exporter.GetMethod("CreateExportInfoEnergyPLC", flags).Invoke(null, args));
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".html");
+            Assert.True((bool)exporter.GetMethod("CreateHtmpDoc").Invoke(null, new object[] { (string)args[4], file, grid }));
+            string text = File.ReadAllText(file);
+            File.Delete(file);
+            return text;
         }
 
         public void Dispose()
