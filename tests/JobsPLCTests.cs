@@ -23,12 +23,14 @@ namespace ClientTK16L.Tests
     {
         private const string Concentrator = "1";
         private const int Meter = 1001;
+        private readonly JobsStandIn _standIn;
         private readonly ControllerParams _controller;
         private readonly DateTime _start;
         private readonly DateTime _end;
 
         public JobsPLCTests(JobsStandIn standIn)
         {
+            _standIn = standIn;
             _controller = standIn.Connected();
             // the panels' date pickers, as Common.SetDateRange widens them to whole days
             _start = new DateTime(2026, 12, 1, 12, 0, 0);
@@ -120,65 +122,117 @@ namespace ClientTK16L.Tests
             Assert.Contains(journal.Wait().Single().CommandsStore, c => c.outData.SequenceEqual(new byte[] { 0x0A, 0x0B }));
         }
 
-        // DrumsPLCControl "Считать", and with "только автоопрос" (ReadAllDrums)
-        [Fact]
-        public void Registers_are_read()
+        /// <summary>
+        /// The concentrator of the controller's PLC module, as PLCControl "Считать" (≥ 1.30) puts
+        /// the configuration read in the tree with FillDevicesPLC.
+        /// </summary>
+        private Item ConcentratorItem()
         {
-            foreach (bool all in new[] { false, true })
+            Assert.True(Common.CheckProtocolVersion(_controller.ProtocolVersion, "1.30"));
+            Item plc = _standIn.AddModule(ItemType.PLC, new PLCParams());
+            var config = new Answer<Quarerio.Energy.PLC.IO.PLC_DESC>();
+            _controller.OnReadConfigPLCHnd = config.Done;
+            Assert.True(_controller.ClientPLC.ReadConfig(Common.GetMaxPortionSize(_controller), null));
+            PLCControl.FillDevicesPLC(config.Wait(), _controller);
+            return Assert.Single(plc.Items, i => i.ItemType == ItemType.DevicePLC);
+        }
+
+        private Item MeterItem(ItemType panel)
+        {
+            Item meter = Assert.Single(ConcentratorItem().Items, i => i.ItemType == ItemType.MeterPLC);
+            Assert.Equal(Meter, ((MeterPLCParams)meter.ItemParams).DeviceParams.Serial);
+            return Common.GetChildItem(meter, panel);
+        }
+
+        private DataGridView ReadMeterPanel(ItemType panel)
+        {
+            return JobsStandIn.ReadPanel(JobsStandIn.ShowPanel(MeterItem(panel)), _start, _end);
+        }
+
+        private static string[] Column(DataGridView grid, int column)
+        {
+            return grid.Rows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow).Select(r => Convert.ToString(r.Cells[column].Value)).ToArray();
+        }
+
+        private static string Cells(DataGridView grid)
+        {
+            return string.Join("|", grid.Rows.Cast<DataGridViewRow>().SelectMany(r => r.Cells.Cast<DataGridViewCell>()).Select(c => Convert.ToString(c.Value)));
+        }
+
+        // DrumsPLCControl "Считать": all registers (ReadAllDrums), and with "auto-reads only"
+        // checked (ReadDrums)
+        [Fact]
+        public void Registers_are_shown()
+        {
+            Control panel = JobsStandIn.ShowPanel(MeterItem(ItemType.DrumsPLC));
+            foreach (bool autoReadOnly in new[] { false, true })
             {
-                var answer = new Answer<ConsumerMeterDrumsContainer[]>();
-                _controller.OnReadDrumsPLCHnd = (exc, err, overflow, list) => answer.Done(exc, err, list);
-                Assert.True(all ? _controller.ClientPLC.ReadAllDrums(Concentrator, true, 0, Meters())
-                                : _controller.ClientPLC.ReadDrums(Concentrator, true, 0, Meters()));
-                ConsumerMeterDrum drum = Assert.Single(Assert.Single(answer.Wait()).DrumsArray);
-                Assert.Equal(321.5, Assert.Single(drum.DataByChannels).DrumValue);
+                ((CheckBox)panel.Controls.Find("checkBoxAutoReadOnly", true).Single()).Checked = autoReadOnly;
+                Assert.Equal("1|01.12.2026 00:00:00|321.5", Cells(JobsStandIn.ReadPanel(panel, _start, _end)));
+                _standIn.Connected();
             }
+        }
+
+        // PowerStorePLCControl "Считать": the load-management journal
+        [Fact]
+        public void Power_journal_is_shown()
+        {
+            DataGridView grid = ReadMeterPanel(ItemType.PowerStorePLC);
+            Assert.Contains("Лимит мощности=3000; Режим лимита=Отключить потребителя", Column(grid, 6));
         }
 
         // TariffStorePLCControl "Считать"
         [Fact]
-        public void Tariff_journal_is_read()
+        public void Tariff_journal_is_shown()
         {
-            var answer = new Answer<ConsumerMeterTariffStore[]>();
-            _controller.OnReadTariffStorePLCHnd = (exc, err, overflow, list) => answer.Done(exc, err, list);
-            Assert.True(_controller.ClientPLC.ReadTariffStore(Concentrator, true, 0, Meters()));
-            var command = Assert.IsType<ConsumerMeterTariffCommandSetTariffsCount>(Assert.Single(Assert.Single(answer.Wait()).CommandsStore));
-            Assert.Equal(1, command.TariffsCount);
+            DataGridView grid = ReadMeterPanel(ItemType.TariffStorePLC);
+            Assert.Contains("Кол-во тарифов=1", Column(grid, 5));
         }
 
-        // WorkStorePLCControl "Считать": the concentrator's work journal for the dates
+        // WorkStorePLCControl "Считать" and its export under the concentrator's heading
         [Fact]
-        public void Concentrator_work_journal_is_read()
+        public void Concentrator_work_journal_is_shown_and_exported()
         {
-            var answer = new Answer<M225JournalWork>();
-            _controller.OnReadWorkStorePLCHnd = (exc, err, overflow, journal) => answer.Done(exc, err, journal);
-            Assert.True(_controller.ClientPLC.ReadWorkStore(Concentrator, true, 0, _start, _end));
-            M225JournalWork read = answer.Wait();
-            Assert.Equal(1, read.M225ID);
-            Assert.Equal(new DateTime(2026, 12, 1, 9, 0, 0), Assert.Single(read.EventsList).EvtDt);
+            Item journal = Common.GetChildItem(ConcentratorItem(), ItemType.WorkStorePLC);
+            DataGridView grid = JobsStandIn.ReadPanel(JobsStandIn.ShowPanel(journal), _start, _end);
+            Assert.Equal("1|01.12.2026 09:00:00|Обработка|Ошибок нет", Cells(grid));
+
+            IParams journalParams = (IParams)journal.ItemParams;
+            string html = JobsStandIn.Export(journalParams, journalParams.Tooltip, grid, _start, _end);
+            Assert.Contains("концентратор Концентратор 1[1] с 01-12-2026 по 03-12-2026", html);
+            Assert.Contains("<td>Обработка</td>", html);
         }
 
-        // ProfileStorePLCControl "Считать": the half-hour values of each day
+        // ProfileStorePLCControl "Считать"
         [Fact]
-        public void Load_profile_is_read()
+        public void Load_profile_is_shown()
         {
-            var answer = new Answer<ConsumerMeterProfile[]>();
-            _controller.OnReadProfileStorePLCHnd = answer.Done;
-            var request = new[] { new MeterProfileStoreParams { MeterID = Meter, StartDT = _start, EndDT = _end, MaskChannels = 0 } };
-            Assert.True(_controller.ClientPLC.ReadProfileStore(Concentrator, true, request));
-            ConsumerMeterProfile profile = Assert.Single(answer.Wait());
-            Assert.Equal(1800, profile.PeriodIntegration_s);
-            Assert.Equal(48, Assert.Single(Assert.Single(profile.ArrayDayValues).ChannelsValues).DayValuesDouble.Length);
+            DataGridView grid = ReadMeterPanel(ItemType.ProfileStorePLC);
+            string[] values = Column(grid, 2);
+            Assert.Equal(48, values.Length);
+            Assert.Equal("4.7", values[47]);
         }
 
-        // MeterStorePLCControl "Считать"
+        // MeterStorePLCControl "Считать" and its export under the meter's heading
         [Fact]
-        public void Meter_event_journal_is_read()
+        public void Meter_event_journal_is_shown_and_exported()
         {
-            var answer = new Answer<ConsumerMeterEventBook[]>();
-            _controller.OnReadConsumerEventPLCHnd = (exc, err, overflow, list) => answer.Done(exc, err, list);
-            Assert.True(_controller.ClientPLC.ReadConsumerEvent(Concentrator, true, 0, Meters()));
-            Assert.Equal(new DateTime(2026, 12, 1, 10, 0, 0), Assert.Single(Assert.Single(answer.Wait()).Event_array).eventDt);
+            Item journal = MeterItem(ItemType.MeterStorePLC);
+            DataGridView grid = JobsStandIn.ReadPanel(JobsStandIn.ShowPanel(journal), _start, _end);
+            Assert.Equal(new[] { "Пропадание питания" }, Column(grid, 2));
+
+            IParams journalParams = (IParams)journal.ItemParams;
+            string html = JobsStandIn.Export(journalParams, journalParams.Tooltip, grid, _start, _end);
+            Assert.Contains("Концентратор 1[1] Меркурий [1001] с 01-12-2026 по 03-12-2026", html);
+            Assert.Contains("<td>Пропадание питания</td>", html);
+        }
+
+        // CommandStorePLCControl "Считать": the meter's command journal
+        [Fact]
+        public void Command_journal_is_shown()
+        {
+            DataGridView grid = ReadMeterPanel(ItemType.CommandStorePLC);
+            Assert.Contains("03", Column(grid, 6));
         }
 
         // TopologyPLCControl "Считать": the concentrator's meters shown in the panel's tree

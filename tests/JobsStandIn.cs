@@ -99,10 +99,10 @@ namespace ClientTK16L.Tests
                 Thread.Sleep(10);
             }
             Assert.True(read.Enabled, "no answer");
-            // Complete closes the link; the next job connects again
+            // where Complete closes the link, the next job connects again once it is closed
             ControllerBase controller = (ControllerBase)field("_controller");
             until = DateTime.Now.AddMilliseconds(1000);
-            while (controller.ClientManager.Connected && DateTime.Now < until)
+            while (controller.ClientManager.Connected && controller.ClientManager.IsAnyWorkInProcess && DateTime.Now < until)
                 Thread.Sleep(10);
             return (DataGridView)field("dataGridView");
         }
