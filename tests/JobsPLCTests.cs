@@ -7,6 +7,7 @@ using Quarerio.Common.Shared;
 using Quarerio.Energy.PLC.ConsumerData;
 using Quarerio.Energy.PLC.DM;
 using Quarerio.Energy.PLC.DM.Protocol;
+using Quarerio.Energy.PLC.IO;
 using Quarerio.Energy.PLC.M225;
 using ClientTK16L.Modules.PLC;
 using Xunit;
@@ -38,12 +39,14 @@ namespace ClientTK16L.Tests
             Common.SetDateRange(ref _start, ref _end);
         }
 
-        /// <summary>A private method of a panel, where its job has no public path.</summary>
+        /// <summary>A private member of a panel, where its job has no public path.</summary>
         private static object Call(Control panel, string field, object value, string method, params object[] args)
         {
             const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
-            panel.GetType().GetField(field, flags).SetValue(panel, value);
-            return panel.GetType().GetMethod(method, flags).Invoke(panel, args);
+            if (value != null)
+                panel.GetType().GetField(field, flags).SetValue(panel, value);
+            return method == null ? panel.GetType().GetField(field, flags).GetValue(panel)
+                                  : panel.GetType().GetMethod(method, flags).Invoke(panel, args);
         }
 
         private MeterParams[] Meters()
@@ -157,6 +160,26 @@ namespace ClientTK16L.Tests
         private static string Cells(DataGridView grid)
         {
             return string.Join("|", grid.Rows.Cast<DataGridViewRow>().SelectMany(r => r.Cells.Cast<DataGridViewCell>()).Select(c => Convert.ToString(c.Value)));
+        }
+
+        // MeterPLCControl, offline edit of the meter's parameters: the meter takes the values of
+        // the grid and the PLC module is marked changed, for "Сохранить" to write
+        [Fact]
+        public void Meter_parameters_edited_offline_mark_the_module_changed()
+        {
+            Item meterItem = Common.GetParentItem(MeterItem(ItemType.DrumsPLC), ItemType.MeterPLC);
+            Item module = Common.GetParentItem(meterItem, ItemType.PLC);
+            Control panel = JobsStandIn.ShowPanel(meterItem);
+            EditMeterPLCParams edit = (EditMeterPLCParams)Call(panel, "_editMeterPLCParams", null, null);
+            edit.Desc = "Счетчик 1001, подъезд 2";
+            edit.MeterType = EPLCIIMeterType.M23X;
+            // the grid's PropertyValueChanged, as after an edit in it
+            Call(panel, "_editMeterPLCParams", null, "PropertyValueChanged", panel.Controls.Find("propsDeviceParams", true).Single(), null);
+
+            PLC_DESC.M225.METER meter = ((MeterPLCParams)meterItem.ItemParams).DeviceParams;
+            Assert.Equal("Счетчик 1001, подъезд 2", meter.Desc);
+            Assert.Equal((int)EPLCIIMeterType.M23X, meter.mType);
+            Assert.True(((IParams)module.ItemParams).IsParamsChange);
         }
 
         // DrumsPLCControl "Считать": all registers (ReadAllDrums), and with "auto-reads only"

@@ -556,7 +556,6 @@ namespace ClientTK16L.Modules.PLC
             meterPLCParams.DeviceParams.Desc = editMeterPLCParams.Desc;
             meterPLCParams.DeviceParams.mType = (int)editMeterPLCParams.MeterType;
             meterPLCParams.DeviceParams.Password = editMeterPLCParams.Password;
-            meterPLCParams.DeviceParams.mType = 0;
             meterPLCParams.DeviceParams.Serial = editMeterPLCParams.Serial;
             meterPLCParams.DeviceParams.InDt = editMeterPLCParams.InDt;
             meterPLCParams.DeviceParams.OutDt = editMeterPLCParams.OutDt;
