@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using ClientTK16L.Modules.Energy;
 using ClientTK16L.Modules.PLC;
+using Quarerio.AsuTp.ClientTK16L;
 using Quarerio.Energy.IO;
 using Quarerio.Energy.PLC.ConsumerData;
 using Quarerio.Energy.PLC.DM.Protocol;
@@ -46,20 +47,50 @@ namespace ClientTK16L.Tests
             return grid.Rows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow).Select(r => Convert.ToString(r.Cells[column].Value)).ToArray();
         }
 
-        /// <summary>The store MeterEnergyControl builds from its command grid (a private method).</summary>
-        private static T PanelCommands<T>(string method, MeterEnergyParams meter)
+        /// <summary>A private member of a panel or dialog, where its job has no public path.</summary>
+        private static object Call(Control target, string field, object value, string method)
         {
             const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            if (field != null)
+                target.GetType().GetField(field, flags).SetValue(target, value);
+            return target.GetType().GetMethod(method, flags).Invoke(target, method.EndsWith("_Click") ? new object[] { null, EventArgs.Empty } : null);
+        }
+
+        /// <summary>The store MeterEnergyControl builds from its command grid.</summary>
+        private static T PanelCommands<T>(string method, MeterEnergyParams meter)
+        {
             using (MeterEnergyControl panel = new MeterEnergyControl())
-            {
-                typeof(MeterEnergyControl).GetField("_meterEnergyParams", flags).SetValue(panel, meter);
-                return (T)typeof(MeterEnergyControl).GetMethod(method, flags).Invoke(panel, null);
-            }
+                return (T)Call(panel, "_meterEnergyParams", meter, method);
         }
 
         private MeterCommandParams[] CommandMeters()
         {
             return new[] { new MeterCommandParams { MeterID = int.Parse(Serial), StartDT = _start, EndDT = DateTime.Now.AddDays(1) } };
+        }
+
+        // MeterEnergyControl "Применить к счетчикам": the dialog refuses no meter checked, then
+        // copies the poll settings to the meters checked and marks the Energy module changed
+        [Fact]
+        public void Poll_settings_are_copied_to_the_meters_checked()
+        {
+            Item energy = _standIn.AddModule(ItemType.Energy, new EnergyParams());
+            Item point, source, target;
+            Assert.True(Common.AddPoint(energy, new PointEnergyParams { ID = "TI9" }, false, out point));
+            Assert.True(Common.AddMeter(point, new MeterEnergyParams { SerialNumber = "1", ReadDataPeriodMin = 5, ReadDataTryCount = 7 }, false, out source));
+            Assert.True(Common.AddMeter(point, new MeterEnergyParams { SerialNumber = "2" }, false, out target));
+
+            using (var dialog = new SelectMeterCopyEnergyParams(point.Items, source))
+            {
+                Call(dialog, null, null, "btnOK_Click");
+                Assert.NotEqual(DialogResult.OK, dialog.DialogResult);
+                ((CheckBox)dialog.Controls.Find("chbxAll", true).Single()).Checked = true;
+                Call(dialog, null, null, "btnOK_Click");
+                Assert.Equal(DialogResult.OK, dialog.DialogResult);
+            }
+            MeterEnergyParams copied = (MeterEnergyParams)target.ItemParams;
+            Assert.Equal(5, copied.ReadDataPeriodMin);
+            Assert.Equal(7, copied.ReadDataTryCount);
+            Assert.True(((IParams)energy.ItemParams).IsParamsChange);
         }
 
         // MeterEnergyControl "Опросить сейчас"
