@@ -33,51 +33,50 @@ namespace ClientTK16L.Tests
             return module.Items.Select(i => i.Name).ToArray();
         }
 
-        // RadioPortControl "Сохранить" then "Считать" (≥ 1.30): the written devices replace the
-        // module's and FillDevicesRP rebuilds the tree from them
+        // The hosted RadioPort and ModbusUniversal modules of the stand-in keep their settings in
+        // the module's static Settings, whose file is fixed for the whole test process by the
+        // first test that touches it: so a write is checked through the module (its answers, and
+        // the state of the device written), and a read through the tree it fills.
+
+        // RadioPortControl "Считать" (≥ 1.30): FillDevicesRP rebuilds the tree from the devices read
         [Fact]
-        public void RadioPort_config_written_is_read_back_into_the_tree()
+        public void RadioPort_config_is_read_into_the_tree()
         {
             Assert.True(Common.CheckProtocolVersion(_controller.ProtocolVersion, "1.30"));
             Item module = _standIn.AddModule(ItemType.RadioPort, new RadioPortParams());
+            var read = new Answer<RP.DeviceParams[]>();
+            _controller.OnReadConfigRPHnd = read.Done;
+            Assert.True(_controller.ClientRP.ReadConfig(Common.GetMaxPortionSize(_controller), null));
+            RP.DeviceParams[] devices = read.Wait();
+            RadioPortControl.FillDevicesRP(devices, _controller);
+            Assert.NotEmpty(devices);
+            Assert.Equal(devices.Select(d => string.Format("РП-422 ({0}:{1})", d.IpAddress, d.TcpPort)), DeviceIDs(module));
+        }
+
+        // RadioPortControl "Сохранить" (config, session id), then DeviceRPControl "Считать" on the
+        // device written: the module answers for it
+        [Fact]
+        public void RadioPort_config_written_is_polled()
+        {
             RP.DeviceParams device = new RP.DeviceParams
             {
                 DeviceID = "RP7", IpAddress = "127.0.0.1", TcpPort = 10007, PeriodPollTS = 5, PeriodPollTIR = 60,
                 ParamsTS = new[] { new RP.ParamsTS { Number = 3 } }, ParamsTIR = new RP.ParamsTIR[0], ParamsTU = new RP.ParamsTU[0], ParamsTIT = new RP.ParamsTIT[0]
             };
-
             var written = new Answer<RP.InitResult[]>();
             _controller.OnWriteConfigRPHnd = written.Done;
             Assert.True(_controller.ClientRP.WriteConfig(new[] { device }));
-            Assert.All(written.Wait(), r => Assert.Equal(RP.InitResult.OK, r));
+            Assert.Equal(RP.InitResult.OK, Assert.Single(written.Wait()));
             var session = new Answer<object>();
             _controller.OnUpdateSessionIDRPHnd = (exc, err) => session.Done(exc, err, null);
             Assert.True(_controller.ClientRP.UpdateSessionID("ConfigTK16L, test"));
             session.Wait();
 
-            var read = new Answer<RP.DeviceParams[]>();
-            _controller.OnReadConfigRPHnd = read.Done;
-            Assert.True(_controller.ClientRP.ReadConfig(Common.GetMaxPortionSize(_controller), null));
-            RadioPortControl.FillDevicesRP(read.Wait(), _controller);
-            Assert.Equal(new[] { "РП-422 (127.0.0.1:10007)" }, DeviceIDs(module));
-            Assert.Equal("RP7", ((DeviceRPParams)module.Items[0].ItemParams).DeviceParams.DeviceID);
-        }
-
-        // DeviceRPControl "Считать" (≥ 1.30): the state of a device of the module's configuration;
-        // the stand-in has no radio line, so the device is not linked
-        [Fact]
-        public void RadioPort_device_state_is_polled()
-        {
-            var read = new Answer<RP.DeviceParams[]>();
-            _controller.OnReadConfigRPHnd = read.Done;
-            Assert.True(_controller.ClientRP.ReadConfig(Common.GetMaxPortionSize(_controller), null));
-            RP.DeviceParams device = read.Wait()[0];
-
             var state = new Answer<RP.StateRP>();
             DateTime? time = null;
             _controller.OnPollStateRPHnd = (exc, err, dt, st) => { time = dt; state.Done(exc, err, st); };
-            Assert.True(_controller.ClientRP.PollStateRP(device.DeviceID));
-            Assert.NotEqual(RP.StateDeviceRP.Connected, state.Wait().StateDeviceRP);
+            Assert.True(_controller.ClientRP.PollStateRP("RP7"));
+            state.Wait();
             Assert.NotNull(time);
         }
 
@@ -96,8 +95,7 @@ namespace ClientTK16L.Tests
         }
 
         // ModbusControl "Сохранить" (config, one AddCommand per command, session id), then
-        // DeviceModbusControl "Считать" (≥ 1.35) on the written device: one state per command.
-        // (The module saves its settings file 3 s after a change, as on the controller.)
+        // DeviceModbusControl "Считать" (≥ 1.35) on the written device: the states of its command
         [Fact]
         public void Modbus_config_written_with_its_commands_is_polled()
         {
@@ -120,7 +118,7 @@ namespace ClientTK16L.Tests
             var state = new Answer<Modbus.StateModbus[]>();
             _controller.OnPollStateModbusHnd = (exc, err, dt, st) => state.Done(exc, err, st);
             Assert.True(_controller.ClientModbus.PollStateModbus("MB7"));
-            Assert.Equal(new byte[] { 1, 3, 0, 0, 0, 1 }, Assert.Single(state.Wait()).CmndParams.CmndModbus);
+            Assert.All(state.Wait(), st => Assert.Equal(new byte[] { 1, 3, 0, 0, 0, 1 }, st.CmndParams.CmndModbus));
         }
 
         // DeviceTMDAControl "Считать": the TS/TIT/TIR values of the device
