@@ -411,7 +411,7 @@ namespace ClientTK16L.Tests
                 Assert.Equal(new byte[] { 1 }, Array.ConvertAll(state.ValuesTIT, v => v.Number));
 
                 // The device was saved in the module's settings file.
-                Assert.Contains("RP-1", File.ReadAllText(Path.Combine(RP.Common.InitDir, RP.Common.SettingsFileName)));
+                Assert.Contains("RP-1", File.ReadAllText(RP.Settings.FileName));
             }
             finally
             {

@@ -23,14 +23,13 @@ namespace ClientTK16L.Tests
         public readonly ControllerParams Controller;
         public readonly Item ControllerItem;
         public readonly Main MainWindow;
-        private readonly string _stateFolder;
         private readonly TK16LService _service;
 
         public JobsStandIn()
         {
-            _stateFolder = Path.Combine(Path.GetTempPath(), "jobs-" + Guid.NewGuid().ToString("N"));
-            CopyFolder(SampleState(), _stateFolder);
-            State state = new State(_stateFolder);
+            string stateFolder = Path.Combine(Path.GetTempPath(), "jobs-" + Guid.NewGuid().ToString("N"));
+            CopyFolder(SampleState(), stateFolder);
+            State state = new State(stateFolder);
             _service = new TK16LService(IPAddress.Loopback, 0, state);
             StandInController.Program.AddModules(_service, state);
             _service.Start();
@@ -131,7 +130,9 @@ namespace ClientTK16L.Tests
             Controller.Dispose();
             Config.Params.RootItem.Items.Remove(ControllerItem);
             _service.Stop();
-            try { Directory.Delete(_stateFolder, true); } catch (IOException) { }
+            // The hosted RadioPort and ModbusUniversal modules live on for the whole test process
+            // (their settings and trace are static): their folders stay, their trace listener goes.
+            BelrilixTrace.RemoveFileListener();
         }
 
         private static string SampleState()
