@@ -1,5 +1,10 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Reflection;
+using ClientTK16L.Modules.PIKA16;
+using StandInController;
 using Quarerio.Common.Shared;
 using Xunit;
 using RP = Quarerio.DM.RadioPort;
@@ -160,6 +165,53 @@ namespace ClientTK16L.Tests
             Assert.True(_controller.ClientPIKA16.ReadConfig(Common.GetMaxPortionSize(_controller), null));
             ClientTK16L.Modules.PIKA16.PIKA16Control.FillDevicesPIKA16(read.Wait(), _controller);
             Assert.Equal(new[] { "ПИКА16 (9)" }, DeviceIDs(module));
+        }
+
+        /// <summary>A method of a dialog that its buttons call.</summary>
+        private static object Invoke(object target, string method, params object[] args)
+        {
+            return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
+        }
+
+        // ConfigPIKA16 (ShowConfig of the controller at 127.0.0.1), "Считать" and "Сохранить" on
+        // line 3 of the controller: the PIKA16's registers through the IP485 port of the line
+        [Fact]
+        public void PIKA16_hardware_settings_are_read_and_written_through_the_IP485_port()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "pika16-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            using (ConfigPIKA16 dialog = new ConfigPIKA16())
+            {
+                Invoke(dialog, "Init", "127.0.0.1");
+                ConfigPIKA16.EditLinkParams line = new ConfigPIKA16.EditConfig().LinkParams;
+                line.DeviceType = DeviceType.TK16L;
+                line.LineNumber = ConfigPIKA16.LineNumber.Line3;
+                IP485DeviceService port = new IP485DeviceService(IPAddress.Loopback, (ushort)Invoke(dialog, "GetTcpPort", line.LineType, line.LineNumber, line.DeviceType), ModbusDevice.PIKA16(folder));
+                port.Start();
+                try
+                {
+                    object[] read = { line, null, null };
+                    Invoke(dialog, "ReadConfig", read);
+                    Assert.Equal("OK", read[1].ToString());
+                    ConfigPIKA16.EditConfig config = (ConfigPIKA16.EditConfig)read[2];
+                    Assert.Equal(0x20, config.BaseAddress);
+                    Assert.Equal(4.0, config.ReceiveDelay);
+
+                    config.LinkParams = line;
+                    config.ReceiveDelay = 2.5;
+                    object[] write = { config, null };
+                    Invoke(dialog, "WriteConfig", write);
+                    Assert.Equal("OK", write[1].ToString());
+                    read = new object[] { line, null, null };
+                    Invoke(dialog, "ReadConfig", read);
+                    Assert.Equal(2.5, ((ConfigPIKA16.EditConfig)read[2]).ReceiveDelay);
+                }
+                finally
+                {
+                    port.Stop();
+                    Directory.Delete(folder, true);
+                }
+            }
         }
 
         // DevicePIKA16Control "Считать"
