@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using ClientTK16L.Modules.Energy;
 using ClientTK16L.Modules.PLC;
 using Quarerio.AsuTp.ClientTK16L;
+using Quarerio.Energy.Common;
 using Quarerio.Energy.IO;
 using Quarerio.Energy.PLC.ConsumerData;
 using Quarerio.Energy.PLC.DM.Protocol;
@@ -143,18 +144,6 @@ namespace ClientTK16L.Tests
             Assert.Contains(store.Wait().Single().CommandsStore, c => c.outData.SequenceEqual(new byte[] { 0x0C, 0x0D }));
         }
 
-        // The tariff store panel "Считать"
-        [Fact]
-        public void Tariff_store_is_read()
-        {
-            var store = new Answer<ConsumerMeterTariffStore[]>();
-            _controller.OnReadTariffStoreHnd = (exc, err, overflow, list) => store.Done(exc, err, list);
-            var meters = new[] { new MeterParams { MeterID = int.Parse(Serial), StartDT = _start, EndDT = _end } };
-            Assert.True(_controller.ClientEnergy.ReadTariffStore(Point, true, 0, meters));
-            var command = Assert.IsType<ConsumerMeterTariffCommandSetTariffsCount>(Assert.Single(store.Wait().Single().CommandsStore));
-            Assert.Equal(2, command.TariffsCount);
-        }
-
         /// <summary>
         /// The meter of the controller's Energy module, as EnergyControl "Считать" puts the
         /// description read (GetModuleDescription) in the tree with FillEnergyItems.
@@ -219,6 +208,29 @@ namespace ClientTK16L.Tests
         {
             DataGridView grid = ReadMeterPanel(ItemType.JournalWorkEnergy, _start, _end);
             Assert.Equal(new[] { "01.12.2026 07:00:00" }, Column(grid, "colData"));
+        }
+
+        // The power, tariff and command store panels of a Mercury meter (SetMeterState adds them
+        // when the meter's type is Mercury), "Считать" in each
+        [Fact]
+        public void Stores_of_a_Mercury_meter_are_shown()
+        {
+            Item meter = MeterItem();
+            MeterEnergyParams meterParams = (MeterEnergyParams)meter.ItemParams;
+            meterParams.MeterType = enum_Energy_Meter_Type.Mercury;
+            Assert.True(Common.SetMeterState(meter, meterParams));
+            var shown = new Dictionary<ItemType, string>
+            {
+                { ItemType.PowerStore, "Лимит мощности=5000; Режим лимита=Отключить потребителя" },
+                { ItemType.TariffStore, "Кол-во тарифов=2" },
+                { ItemType.CommandStore, "01 02" }
+            };
+            foreach (KeyValuePair<ItemType, string> store in shown)
+            {
+                DataGridView grid = JobsStandIn.ReadPanel(JobsStandIn.ShowPanel(Common.GetChildItem(meter, store.Key)), _start, _end);
+                Assert.Contains(store.Value, grid.Rows.Cast<DataGridViewRow>().SelectMany(r => r.Cells.Cast<DataGridViewCell>()).Select(c => Convert.ToString(c.Value)));
+                _standIn.Connected();
+            }
         }
 
         // JournalUspdControl "Считать" and its export: the controller's own event journal in the
