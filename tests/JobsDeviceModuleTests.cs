@@ -4,8 +4,8 @@ using System.Linq;
 using System.Net;
 using System.Reflection;
 using ClientTK16L.Modules.PIKA16;
-using StandInController;
 using Quarerio.Common.Shared;
+using StandInController;
 using Xunit;
 using RP = Quarerio.DM.RadioPort;
 using UK = Quarerio.DM.UK;
@@ -33,7 +33,8 @@ namespace ClientTK16L.Tests
             _controller = standIn.Connected();
         }
 
-        private static string[] DeviceIDs(Item module)
+        /// <summary>The names the tree shows for the module's devices.</summary>
+        private static string[] Names(Item module)
         {
             return module.Items.Select(i => i.Name).ToArray();
         }
@@ -55,7 +56,7 @@ namespace ClientTK16L.Tests
             RP.DeviceParams[] devices = read.Wait();
             RadioPortControl.FillDevicesRP(devices, _controller);
             Assert.NotEmpty(devices);
-            Assert.Equal(devices.Select(d => string.Format("РП-422 ({0}:{1})", d.IpAddress, d.TcpPort)), DeviceIDs(module));
+            Assert.Equal(devices.Select(d => string.Format("РП-422 ({0}:{1})", d.IpAddress, d.TcpPort)), Names(module));
         }
 
         // RadioPortControl "Сохранить" (config, session id), then DeviceRPControl "Считать" on the
@@ -96,7 +97,7 @@ namespace ClientTK16L.Tests
             Modbus.DeviceParams[] devices = read.Wait();
             ModbusControl.FillDevicesModbus(devices, _controller);
             Assert.NotEmpty(devices);
-            Assert.Equal(devices.Select(d => "Modbus (" + d.DeviceID + ")"), DeviceIDs(module));
+            Assert.Equal(devices.Select(d => "Modbus (" + d.DeviceID + ")"), Names(module));
         }
 
         // ModbusControl "Сохранить" (config, one AddCommand per command, session id), then
@@ -144,7 +145,7 @@ namespace ClientTK16L.Tests
         [Fact]
         public void PIKA16_config_written_is_read_back_into_the_tree()
         {
-            Item module = _standIn.AddModule(ItemType.PIKA16, new ClientTK16L.Modules.PIKA16.PIKA16Params());
+            Item module = _standIn.AddModule(ItemType.PIKA16, new PIKA16Params());
             var read = new Answer<PIKA16.DeviceParams[]>();
             _controller.OnReadConfigPIKA16Hnd = read.Done;
             Assert.True(_controller.ClientPIKA16.ReadConfig(Common.GetMaxPortionSize(_controller), null));
@@ -163,8 +164,8 @@ namespace ClientTK16L.Tests
             read = new Answer<PIKA16.DeviceParams[]>();
             _controller.OnReadConfigPIKA16Hnd = read.Done;
             Assert.True(_controller.ClientPIKA16.ReadConfig(Common.GetMaxPortionSize(_controller), null));
-            ClientTK16L.Modules.PIKA16.PIKA16Control.FillDevicesPIKA16(read.Wait(), _controller);
-            Assert.Equal(new[] { "ПИКА16 (9)" }, DeviceIDs(module));
+            PIKA16Control.FillDevicesPIKA16(read.Wait(), _controller);
+            Assert.Equal(new[] { "ПИКА16 (9)" }, Names(module));
         }
 
         /// <summary>A method of a dialog that its buttons call.</summary>
