@@ -15,7 +15,7 @@ namespace ClientTK16L.Tests
     /// </summary>
     public class JobsAdminTests : IDisposable
     {
-        private readonly JobsStandIn _standIn = new JobsStandIn();
+        private readonly ControllerStandIn _standIn = new ControllerStandIn();
         private readonly string _localFolder = Path.Combine(Path.GetTempPath(), "jobs-local-" + Guid.NewGuid().ToString("N"));
 
         public JobsAdminTests()
@@ -48,15 +48,15 @@ namespace ClientTK16L.Tests
         {
             Config.Params.UserType = UserType.Support;
             AdminParams adminParams = _standIn.Child<AdminParams>(ItemType.Administration);
-            AdminControl panel = JobsStandIn.Show<AdminControl>(adminParams);
-            Assert.True(JobsStandIn.Field<Button>(panel, "btnUpdateSoft").Enabled);
-            Assert.True(JobsStandIn.Field<Button>(panel, "btnSettingsTK16L").Enabled);
-            Assert.False(JobsStandIn.Field<Button>(panel, "btnCommandBrowse").Enabled);
+            AdminControl panel = ControllerStandIn.Show<AdminControl>(adminParams);
+            Assert.True(ControllerStandIn.Field<Button>(panel, "btnUpdateSoft").Enabled);
+            Assert.True(ControllerStandIn.Field<Button>(panel, "btnSettingsTK16L").Enabled);
+            Assert.False(ControllerStandIn.Field<Button>(panel, "btnCommandBrowse").Enabled);
 
             Config.Params.UserType = UserType.User;
             panel.ShowData(ref adminParams);
-            Assert.False(JobsStandIn.Field<Button>(panel, "btnUpdateSoft").Enabled);
-            Assert.True(JobsStandIn.Field<Button>(panel, "btnSettingsTK16L").Enabled);
+            Assert.False(ControllerStandIn.Field<Button>(panel, "btnUpdateSoft").Enabled);
+            Assert.True(ControllerStandIn.Field<Button>(panel, "btnSettingsTK16L").Enabled);
         }
 
         // P6: the new version's files go up to the program folder, then the controller restarts
@@ -103,12 +103,12 @@ namespace ClientTK16L.Tests
         [Fact]
         public void Browsing_fills_the_file_tree()
         {
-            AdminControl panel = JobsStandIn.Show<AdminControl>(_standIn.Child<AdminParams>(ItemType.Administration));
+            AdminControl panel = ControllerStandIn.Show<AdminControl>(_standIn.Child<AdminParams>(ItemType.Administration));
             string xml;
             Assert.True(Protocol.Browse(@"\NANDFlash", true, 16384, false, false, out xml));
-            Assert.True((bool)JobsStandIn.Call(panel, "RefreshBrowseResult", @"\NANDFlash", xml));
+            Assert.True((bool)ControllerStandIn.Call(panel, "RefreshBrowseResult", @"\NANDFlash", xml));
 
-            TreeView tree = JobsStandIn.Field<TreeView>(panel, "tvFileTree");
+            TreeView tree = ControllerStandIn.Field<TreeView>(panel, "tvFileTree");
             TreeNode folder = tree.Nodes.Cast<TreeNode>().Single(n => n.Text == "TK16L");
             Assert.Contains("Quarerio.DM.Energy.dll", folder.Nodes.Cast<TreeNode>().Select(n => n.Text));
         }
@@ -117,11 +117,11 @@ namespace ClientTK16L.Tests
         [Fact]
         public void Copying_a_file_path()
         {
-            AdminControl panel = JobsStandIn.Show<AdminControl>(_standIn.Child<AdminParams>(ItemType.Administration));
-            JobsStandIn.Call(panel, "RefreshBrowseResult", @"\NANDFlash", "<browse><dir name=\"TK16L\"><file name=\"a.dll\" /></dir></browse>");
-            TreeView tree = JobsStandIn.Field<TreeView>(panel, "tvFileTree");
+            AdminControl panel = ControllerStandIn.Show<AdminControl>(_standIn.Child<AdminParams>(ItemType.Administration));
+            ControllerStandIn.Call(panel, "RefreshBrowseResult", @"\NANDFlash", "<browse><dir name=\"TK16L\"><file name=\"a.dll\" /></dir></browse>");
+            TreeView tree = ControllerStandIn.Field<TreeView>(panel, "tvFileTree");
             tree.SelectedNode = tree.Nodes[0].Nodes[0];
-            JobsStandIn.Raise(panel, "cmiCopy_Click");
+            ControllerStandIn.Raise(panel, "cmiCopy_Click");
             Assert.Equal(@"\NANDFlash\TK16L\a.dll", Clipboard.GetText());
         }
 
@@ -156,7 +156,7 @@ namespace ClientTK16L.Tests
                 RemoteAdmin.Client.Settings.AppParams.SetPasswordShutdownTimeout = shutdownTimeout;
             }
             Config.Params.Password = "secret1";
-            Assert.True(JobsStandIn.WaitFor(() => _standIn.Controller.Connect(false), 3000));
+            Assert.True(ControllerStandIn.WaitFor(() => _standIn.Controller.Connect(false), 3000));
         }
 
         // P18: the controller's clock is set

@@ -13,7 +13,7 @@ namespace ClientTK16L.Tests
     /// </summary>
     public class JobsControllerItemsTests : IDisposable
     {
-        private readonly JobsStandIn _standIn = new JobsStandIn();
+        private readonly ControllerStandIn _standIn = new ControllerStandIn();
 
         public void Dispose()
         {
@@ -22,7 +22,7 @@ namespace ClientTK16L.Tests
 
         private static string Text(Control panel, string field)
         {
-            return JobsStandIn.Field<Control>(panel, field).Text;
+            return ControllerStandIn.Field<Control>(panel, field).Text;
         }
 
         private static DateTime ShownTime(Control panel, string field)
@@ -34,10 +34,10 @@ namespace ClientTK16L.Tests
         [Fact]
         public void Reading_the_time_shows_the_controllers_clock()
         {
-            TimeControl panel = JobsStandIn.Show<TimeControl>(_standIn.Child<TimeParams>(ItemType.Time));
-            JobsStandIn.Raise(panel, "btnReadTime_Click");
+            TimeControl panel = ControllerStandIn.Show<TimeControl>(_standIn.Child<TimeParams>(ItemType.Time));
+            ControllerStandIn.Raise(panel, "btnReadTime_Click");
 
-            Assert.True(JobsStandIn.WaitFor(() => Text(panel, "tbxDateTimeUTC").Length > 0));
+            Assert.True(ControllerStandIn.WaitFor(() => Text(panel, "tbxDateTimeUTC").Length > 0));
             Assert.InRange(ShownTime(panel, "tbxDateTimeUTC"), DateTime.UtcNow.AddSeconds(-10), DateTime.UtcNow.AddSeconds(10));
             Assert.NotEqual(string.Empty, Text(panel, "tbxTimeZone"));
             Assert.NotEqual(string.Empty, Text(panel, "tbxTimeSyncType"));
@@ -56,17 +56,17 @@ namespace ClientTK16L.Tests
             string password = saved.SetTimePassword;
             _standIn.Dialog = form =>
             {
-                JobsStandIn.Field<NumericUpDown>(form, "numMaxDeltaDT").Value = 1000;
-                JobsStandIn.Field<NumericUpDown>(form, "numMinDeltaDT").Value = 0;
-                JobsStandIn.Field<NumericUpDown>(form, "numMaxDelayChannel").Value = 2000;
-                JobsStandIn.Field<TextBox>(form, "tbxPassword").Text = Config.Params.Password;
-                JobsStandIn.Raise(form, "btnOK_Click");
+                ControllerStandIn.Field<NumericUpDown>(form, "numMaxDeltaDT").Value = 1000;
+                ControllerStandIn.Field<NumericUpDown>(form, "numMinDeltaDT").Value = 0;
+                ControllerStandIn.Field<NumericUpDown>(form, "numMaxDelayChannel").Value = 2000;
+                ControllerStandIn.Field<TextBox>(form, "tbxPassword").Text = Config.Params.Password;
+                ControllerStandIn.Raise(form, "btnOK_Click");
             };
-            TimeControl panel = JobsStandIn.Show<TimeControl>(_standIn.Child<TimeParams>(ItemType.Time));
+            TimeControl panel = ControllerStandIn.Show<TimeControl>(_standIn.Child<TimeParams>(ItemType.Time));
             try
             {
-                JobsStandIn.Raise(panel, "btnSetTime_Click");
-                Assert.True(JobsStandIn.WaitFor(() => _standIn.Logged("Установка времени - OK")), string.Join(Environment.NewLine, _standIn.Log));
+                ControllerStandIn.Raise(panel, "btnSetTime_Click");
+                Assert.True(ControllerStandIn.WaitFor(() => _standIn.Logged("Установка времени - OK")), string.Join(Environment.NewLine, _standIn.Log));
             }
             finally
             {
@@ -83,20 +83,20 @@ namespace ClientTK16L.Tests
         [Fact]
         public void Reading_the_RTC_runs_getrtc_then_reads_the_time()
         {
-            TimeControl panel = JobsStandIn.Show<TimeControl>(_standIn.Child<TimeParams>(ItemType.Time));
-            JobsStandIn.Raise(panel, "btnReadTimeRtc_Click");
-            Assert.True(JobsStandIn.WaitFor(() => Text(panel, "tbxDateTimeUTC").Length > 0));
+            TimeControl panel = ControllerStandIn.Show<TimeControl>(_standIn.Child<TimeParams>(ItemType.Time));
+            ControllerStandIn.Raise(panel, "btnReadTimeRtc_Click");
+            Assert.True(ControllerStandIn.WaitFor(() => Text(panel, "tbxDateTimeUTC").Length > 0));
         }
 
         // P22: the controller name and one entry per network interface
         [Fact]
         public void Reading_network_settings_lists_the_interfaces()
         {
-            NetworkControl panel = JobsStandIn.Show<NetworkControl>(_standIn.Child<NetworkParams>(ItemType.Network));
-            JobsStandIn.Raise(panel, "btnReadNetwork_Click");
+            NetworkControl panel = ControllerStandIn.Show<NetworkControl>(_standIn.Child<NetworkParams>(ItemType.Network));
+            ControllerStandIn.Raise(panel, "btnReadNetwork_Click");
 
             Assert.NotEqual(string.Empty, Text(panel, "tbxControllerName"));
-            Assert.NotEmpty(JobsStandIn.Field<ListBox>(panel, "lbxListInterfaces").Items);
+            Assert.NotEmpty(ControllerStandIn.Field<ListBox>(panel, "lbxListInterfaces").Items);
         }
 
         // P23: a static address written with a restart becomes the controller's address in the tree
@@ -104,16 +104,16 @@ namespace ClientTK16L.Tests
         public void Writing_a_static_address_with_a_restart_moves_the_controller_to_it()
         {
             NetworkParams networkParams = _standIn.Child<NetworkParams>(ItemType.Network);
-            NetworkControl panel = JobsStandIn.Show<NetworkControl>(networkParams);
-            JobsStandIn.Raise(panel, "btnReadNetwork_Click");
+            NetworkControl panel = ControllerStandIn.Show<NetworkControl>(networkParams);
+            ControllerStandIn.Raise(panel, "btnReadNetwork_Click");
             networkParams.NetworkSettings[0].EnableDHCP = false;
             networkParams.NetworkSettings[0].IpAddress = "127.0.0.7";
             _standIn.Dialog = form =>
             {
-                JobsStandIn.Field<CheckBox>(form, "chbxShutdown").Checked = true;
-                JobsStandIn.Raise(form, "btnOK_Click");
+                ControllerStandIn.Field<CheckBox>(form, "chbxShutdown").Checked = true;
+                ControllerStandIn.Raise(form, "btnOK_Click");
             };
-            JobsStandIn.Raise(panel, "btnWriteNetwork_Click");
+            ControllerStandIn.Raise(panel, "btnWriteNetwork_Click");
 
             Assert.Equal("127.0.0.7", _standIn.Controller.IPAddress);
             Assert.True(_standIn.Logged("Установка сетевых настроек - OK"));
@@ -125,11 +125,11 @@ namespace ClientTK16L.Tests
         public void An_edited_interface_address_is_stored_with_its_MAC()
         {
             NetworkParams networkParams = _standIn.Child<NetworkParams>(ItemType.Network);
-            NetworkControl panel = JobsStandIn.Show<NetworkControl>(networkParams);
-            JobsStandIn.Raise(panel, "btnReadNetwork_Click");
-            JobsStandIn.Field<RadioButton>(panel, "rbtnMACFromIP").Checked = true;
-            JobsStandIn.Field<TextBox>(panel, "tbxIpAddress").Text = "10.1.2.3";
-            JobsStandIn.Raise(panel, "tbxIpAddress_Validated");
+            NetworkControl panel = ControllerStandIn.Show<NetworkControl>(networkParams);
+            ControllerStandIn.Raise(panel, "btnReadNetwork_Click");
+            ControllerStandIn.Field<RadioButton>(panel, "rbtnMACFromIP").Checked = true;
+            ControllerStandIn.Field<TextBox>(panel, "tbxIpAddress").Text = "10.1.2.3";
+            ControllerStandIn.Raise(panel, "tbxIpAddress_Validated");
 
             Assert.Equal("10.1.2.3", networkParams.NetworkSettings[0].IpAddress);
             Assert.EndsWith("0A010203", networkParams.NetworkSettings[0].MACAddress);
@@ -139,26 +139,26 @@ namespace ClientTK16L.Tests
         [Fact]
         public void Reading_the_modem_state_fills_the_state_grid()
         {
-            ModemControl panel = JobsStandIn.Show<ModemControl>(_standIn.Child<ModemParams>(ItemType.Modem));
-            JobsStandIn.Raise(panel, "btnReadState_Click");
-            Assert.NotNull(JobsStandIn.Field<System.Windows.Forms.PropertyGrid>(panel, "propsStateModem").SelectedObject);
+            ModemControl panel = ControllerStandIn.Show<ModemControl>(_standIn.Child<ModemParams>(ItemType.Modem));
+            ControllerStandIn.Raise(panel, "btnReadState_Click");
+            Assert.NotNull(ControllerStandIn.Field<System.Windows.Forms.PropertyGrid>(panel, "propsStateModem").SelectedObject);
         }
 
         // P26: after the warning is confirmed, the level the controller measures on the event
         [Fact]
         public void Reading_the_signal_level_fills_the_level_grid()
         {
-            ModemControl panel = JobsStandIn.Show<ModemControl>(_standIn.Child<ModemParams>(ItemType.Modem));
-            JobsStandIn.Raise(panel, "btnReadLevel_Click");
-            Assert.NotNull(JobsStandIn.Field<System.Windows.Forms.PropertyGrid>(panel, "propsSignalLevel").SelectedObject);
+            ModemControl panel = ControllerStandIn.Show<ModemControl>(_standIn.Child<ModemParams>(ItemType.Modem));
+            ControllerStandIn.Raise(panel, "btnReadLevel_Click");
+            Assert.NotNull(ControllerStandIn.Field<System.Windows.Forms.PropertyGrid>(panel, "propsSignalLevel").SelectedObject);
         }
 
         // P27: one Modules child per module DLL in the controller's startup folder
         [Fact]
         public void Reading_modules_adds_one_item_per_installed_module()
         {
-            ModulesControl panel = JobsStandIn.Show<ModulesControl>(_standIn.Child<ModulesParams>(ItemType.Modules));
-            JobsStandIn.Raise(panel, "btnRead_Click");
+            ModulesControl panel = ControllerStandIn.Show<ModulesControl>(_standIn.Child<ModulesParams>(ItemType.Modules));
+            ControllerStandIn.Raise(panel, "btnRead_Click");
 
             Item modules = _standIn.ControllerItem.Items.First(i => i.ItemType == ItemType.Modules);
             Assert.Equal(new[] { ItemType.Energy, ItemType.UK, ItemType.RadioPort, ItemType.TMDA, ItemType.Modbus, ItemType.PIKA16, ItemType.PLC, ItemType.Discovery }.OrderBy(t => t),

@@ -13,7 +13,7 @@ namespace ClientTK16L.Tests
     /// </summary>
     public class JobsControllerTests : IDisposable
     {
-        private readonly JobsStandIn _standIn = new JobsStandIn();
+        private readonly ControllerStandIn _standIn = new ControllerStandIn();
 
         public void Dispose()
         {
@@ -22,7 +22,7 @@ namespace ClientTK16L.Tests
 
         private static string Text(Control panel, string field)
         {
-            return JobsStandIn.Field<Control>(panel, field).Text;
+            return ControllerStandIn.Field<Control>(panel, field).Text;
         }
 
         // P1: a port change drops the link, a header change re-sorts the tree, seconds are kept as ms
@@ -30,17 +30,17 @@ namespace ClientTK16L.Tests
         public void Edited_connection_parameters_drop_the_link_and_resort_the_tree()
         {
             Common.AddController(Config.Params.RootItem, ItemType.Controller, new ControllerParams { IPAddress = "127.0.0.2", Header = "Б" });
-            ControllerControl panel = JobsStandIn.Show<ControllerControl>(_standIn.Controller);
+            ControllerControl panel = ControllerStandIn.Show<ControllerControl>(_standIn.Controller);
             Assert.True(_standIn.Controller.Connect(false));
 
-            JobsStandIn.Field<NumericUpDown>(panel, "numPortTK16L").Value = JobsStandIn.FreePort();
-            JobsStandIn.Raise(panel, "numPort_Validated");
-            JobsStandIn.Field<NumericUpDown>(panel, "numTimeout").Value = 2.5m;
-            JobsStandIn.Raise(panel, "numTimeout_Validated");
-            JobsStandIn.Field<TextBox>(panel, "tbxHeader").Text = "А";
-            JobsStandIn.Raise(panel, "tbxHeader_Validated");
+            ControllerStandIn.Field<NumericUpDown>(panel, "numPortTK16L").Value = ControllerStandIn.FreePort();
+            ControllerStandIn.Raise(panel, "numPort_Validated");
+            ControllerStandIn.Field<NumericUpDown>(panel, "numTimeout").Value = 2.5m;
+            ControllerStandIn.Raise(panel, "numTimeout_Validated");
+            ControllerStandIn.Field<TextBox>(panel, "tbxHeader").Text = "А";
+            ControllerStandIn.Raise(panel, "tbxHeader_Validated");
 
-            Assert.True(JobsStandIn.WaitFor(() => !_standIn.Controller.Connected));
+            Assert.True(ControllerStandIn.WaitFor(() => !_standIn.Controller.Connected));
             Assert.NotEqual(_standIn.Kernel.Port, _standIn.Controller.PortTK16L);
             Assert.Equal(2500, _standIn.Controller.AnswerTimeout);
             Assert.Same(_standIn.ControllerItem, Config.Params.RootItem.Items[0]);
@@ -50,8 +50,8 @@ namespace ClientTK16L.Tests
         [Fact]
         public void Reading_device_info_shows_the_kernel_versions_and_the_device_file()
         {
-            ControllerControl panel = JobsStandIn.Show<ControllerControl>(_standIn.Controller);
-            JobsStandIn.Raise(panel, "btnReadDeviceInfo_Click");
+            ControllerControl panel = ControllerStandIn.Show<ControllerControl>(_standIn.Controller);
+            ControllerStandIn.Raise(panel, "btnReadDeviceInfo_Click");
 
             Assert.Equal("APP_2.0.0.0", Text(panel, "tbxOSVersion"));
             Assert.Equal("1.0", Text(panel, "tbxMetrologyVersion"));
@@ -64,8 +64,8 @@ namespace ClientTK16L.Tests
         [Fact]
         public void Writing_device_info_stores_it_in_the_device_file()
         {
-            ControllerControl panel = JobsStandIn.Show<ControllerControl>(_standIn.Controller);
-            Assert.True((bool)JobsStandIn.Call(panel, "WriteDeviceParams", "12345678", "Подстанция 5", "Ввод 1"));
+            ControllerControl panel = ControllerStandIn.Show<ControllerControl>(_standIn.Controller);
+            Assert.True((bool)ControllerStandIn.Call(panel, "WriteDeviceParams", "12345678", "Подстанция 5", "Ввод 1"));
 
             string file = Directory.GetFiles(_standIn.StateFolder, "device.xml", SearchOption.AllDirectories).Single();
             XElement info = XDocument.Load(file).Root;
@@ -88,7 +88,7 @@ namespace ClientTK16L.Tests
         [Fact]
         public void A_controller_that_does_not_answer_fails_the_connection()
         {
-            _standIn.Controller.PortTK16L = JobsStandIn.FreePort();
+            _standIn.Controller.PortTK16L = ControllerStandIn.FreePort();
             Assert.False(_standIn.Controller.Connect(false));
             Assert.False(_standIn.Controller.Connected);
             Assert.True(_standIn.Logged("Подключение, IP=127.0.0.1") || _standIn.Logged("подключении, IP=127.0.0.1"));
@@ -104,9 +104,9 @@ namespace ClientTK16L.Tests
             try
             {
                 _standIn.Controller.PortTK16L = bare.Port;
-                TimeControl panel = JobsStandIn.Show<TimeControl>(_standIn.Child<TimeParams>(ItemType.Time));
-                JobsStandIn.Raise(panel, "btnReadTime_Click");
-                Assert.True(JobsStandIn.WaitFor(() => Common.LastErrorMessage.StartsWith("Ошибка чтения времени")));
+                TimeControl panel = ControllerStandIn.Show<TimeControl>(_standIn.Child<TimeParams>(ItemType.Time));
+                ControllerStandIn.Raise(panel, "btnReadTime_Click");
+                Assert.True(ControllerStandIn.WaitFor(() => Common.LastErrorMessage.StartsWith("Ошибка чтения времени")));
                 Assert.Equal(string.Empty, Text(panel, "tbxDateTimeUTC"));
             }
             finally

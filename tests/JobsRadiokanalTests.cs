@@ -16,7 +16,7 @@ namespace ClientTK16L.Tests
     /// </summary>
     public class JobsRadiokanalTests : IDisposable
     {
-        private readonly JobsStandIn _standIn = new JobsStandIn();
+        private readonly ControllerStandIn _standIn = new ControllerStandIn();
         private readonly RadioModemService _radio;
         private readonly RadioModemParams _modemParams;
         private readonly VirtualPortsParams _portsParams;
@@ -43,11 +43,11 @@ namespace ClientTK16L.Tests
         [Fact]
         public void Edited_radio_modem_parameters_build_the_modem()
         {
-            RadioModemControl panel = JobsStandIn.Show<RadioModemControl>(_modemParams);
-            JobsStandIn.Field<NumericUpDown>(panel, "numNetNumber").Value = 7;
-            JobsStandIn.Raise(panel, "numNetNumber_Validated");
-            JobsStandIn.Field<NumericUpDown>(panel, "numAnswerTimeout").Value = 2500;
-            JobsStandIn.Raise(panel, "numAnswerTimeout_Validated");
+            RadioModemControl panel = ControllerStandIn.Show<RadioModemControl>(_modemParams);
+            ControllerStandIn.Field<NumericUpDown>(panel, "numNetNumber").Value = 7;
+            ControllerStandIn.Raise(panel, "numNetNumber_Validated");
+            ControllerStandIn.Field<NumericUpDown>(panel, "numAnswerTimeout").Value = 2500;
+            ControllerStandIn.Raise(panel, "numAnswerTimeout_Validated");
 
             Radiokanal.Client.ModemParams modem = _modemParams.Modem.ModemParams;
             Assert.Equal(7, modem.NetNumber);
@@ -61,20 +61,20 @@ namespace ClientTK16L.Tests
         {
             _standIn.Dialog = form =>
             {
-                JobsStandIn.Field<ComboBox>(form, "cbxPortType").SelectedItem = PortType.RemoteAdmin;
-                JobsStandIn.Field<NumericUpDown>(form, "numTcpPort").Value = 40001;
-                JobsStandIn.Raise(form, "btnOK_Click");
+                ControllerStandIn.Field<ComboBox>(form, "cbxPortType").SelectedItem = PortType.RemoteAdmin;
+                ControllerStandIn.Field<NumericUpDown>(form, "numTcpPort").Value = 40001;
+                ControllerStandIn.Raise(form, "btnOK_Click");
             };
-            VirtualPortsControl panel = JobsStandIn.Show<VirtualPortsControl>(_portsParams);
-            JobsStandIn.Raise(panel, "btnAddPort_Click");
+            VirtualPortsControl panel = ControllerStandIn.Show<VirtualPortsControl>(_portsParams);
+            ControllerStandIn.Raise(panel, "btnAddPort_Click");
 
             Assert.Equal(PortType.RemoteAdmin, _portsParams.PortsParams[0].PortType);
             Assert.Equal(40001, _portsParams.PortsParams[0].TcpPort);
-            ListView ports = JobsStandIn.Field<ListView>(panel, "lvPorts");
+            ListView ports = ControllerStandIn.Field<ListView>(panel, "lvPorts");
             Assert.Equal(1, ports.Items.Count);
 
             ports.Items[0].Selected = true;
-            JobsStandIn.Raise(panel, "btnDeletePort_Click");
+            ControllerStandIn.Raise(panel, "btnDeletePort_Click");
             Assert.Empty(_portsParams.PortsParams);
             Assert.Equal(0, ports.Items.Count);
         }
@@ -84,17 +84,17 @@ namespace ClientTK16L.Tests
         [Fact]
         public void Started_virtual_port_carries_a_connection_until_stopped()
         {
-            int localPort = JobsStandIn.FreePort();
+            int localPort = ControllerStandIn.FreePort();
             _portsParams.PortsParams.Add(new VirtualPortParams { PortType = PortType.TK16L, TcpPort = (ushort)localPort });
-            VirtualPortsControl panel = JobsStandIn.Show<VirtualPortsControl>(_portsParams);
-            JobsStandIn.Raise(panel, "btnStart_Click");
+            VirtualPortsControl panel = ControllerStandIn.Show<VirtualPortsControl>(_portsParams);
+            ControllerStandIn.Raise(panel, "btnStart_Click");
             Assert.True(_portsParams.Started);
 
             _standIn.Controller.PortTK16L = localPort;
             Assert.True(_standIn.Controller.Connect(false));
             _standIn.Controller.Disconnect();
 
-            JobsStandIn.Raise(panel, "btnStop_Click");
+            ControllerStandIn.Raise(panel, "btnStop_Click");
             Assert.False(_portsParams.Started);
             Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", localPort));
         }

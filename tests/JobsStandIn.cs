@@ -1,186 +1,188 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Quarerio.Common.Shared;
+using Quarerio.Public;
+using Quarerio.Public.Exceptions;
 using StandInController;
+using Xunit;
 
 namespace ClientTK16L.Tests
 {
     /// <summary>
-    /// The stand-in controller (kernel with its account module, and RemoteAdmin) on 127.0.0.1 with a copy of
-    /// the sample state, and one controller in the program's configuration tree pointing at it, as
-    /// the menu "Добавить контроллер" leaves it. Message boxes the panels show are closed with OK
-    /// as they open; the texts shown and logged are collected.
+    /// The stand-in controller with its sample state on 127.0.0.1 (all its modules, as its Program
+    /// registers them), a controller of the program's configuration pointing at it and connected
+    /// as ControllerParams.Connect does it, and the main window the panels refresh their tree in.
+    /// Shared by the job tests of the module panels.
     /// </summary>
-    internal sealed class JobsStandIn : IDisposable
+    public sealed class JobsStandIn : IDisposable
     {
-        public readonly string StateFolder;
-        public readonly TK16LService Kernel;
         public readonly ControllerParams Controller;
         public readonly Item ControllerItem;
-        public readonly List<string> Log = new List<string>();
-
-        private bool _resultShown;
-        private readonly HashSet<Form> _answered = new HashSet<Form>();
-
-        /// <summary>
-        /// Answers the dialog a panel's button opens (fills it and presses its OK)
-        /// </summary>
-        public Action<Form> Dialog;
-        private readonly System.Windows.Forms.Timer _closeMessageBoxes = new System.Windows.Forms.Timer { Interval = 50 };
-        private readonly UserType _userType = Config.Params.UserType;
-        private readonly string _password = Config.Params.Password;
+        public readonly Main MainWindow;
+        private readonly TK16LService _service;
 
         public JobsStandIn()
         {
-            StateFolder = Path.Combine(Path.GetTempPath(), "jobs-" + Guid.NewGuid().ToString("N"));
-            CopyFolder(Path.Combine(SolutionFolder(), "stubs", "StandInController", "sample-state"), StateFolder);
-            var state = new State(StateFolder);
-            Kernel = new TK16LService(IPAddress.Loopback, 0, state);
-            // the kernel's account module (time); the hosted modules keep static state other tests use
-            Kernel.AddModule(new KernelAccountModule(state));
-            Kernel.Start();
-            int portRemoteAdmin = FreePort();
-            new RemoteAdminService(IPAddress.Loopback, portRemoteAdmin, state).Start();
+            string stateFolder = Path.Combine(Path.GetTempPath(), "jobs-" + Guid.NewGuid().ToString("N"));
+            CopyFolder(SampleState(), stateFolder);
+            State state = new State(stateFolder);
+            _service = new TK16LService(IPAddress.Loopback, 0, state);
+            StandInController.Program.AddModules(_service, state);
+            _service.Start();
 
-            Config.Params.RootItem = new Item();
-            Config.Params.UserType = UserType.Admin;
-            Config.Params.Password = Quarerio.TK16L.Common.Password.GetPasswordDefault(UserType.Admin);
-            Controller = new ControllerParams { IPAddress = "127.0.0.1", PortTK16L = Kernel.Port, PortRemoteAdmin = portRemoteAdmin, AnswerTimeout = 3000 };
+            // Main.This is set by Main_Load; the panels' Fill* methods refresh its tree.
+            MainWindow = new Main();
+            typeof(Main).GetField("_main", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, MainWindow);
+            Controller = new ControllerParams { IPAddress = "127.0.0.1", PortTK16L = _service.Port, AnswerTimeout = 3000 };
             ControllerItem = Common.AddController(Config.Params.RootItem, ItemType.Controller, Controller);
-
-            Common.LogEvent += OnLog;
-            _closeMessageBoxes.Tick += delegate
-            {
-                Form[] forms = Application.OpenForms.Cast<Form>().ToArray();
-                // the window of a long request waits to be closed once its result has been shown
-                if (_resultShown)
-                    foreach (Button close in forms.Where(f => f is Quarerio.Common.Server.FrmProgramInfo).Select(f => f.Controls.Find("btnCancel", true).Single()))
-                    {
-                        close.PerformClick();
-                        _resultShown = false;
-                    }
-                foreach (Form form in forms.Where(f => f.GetType().FullName.Contains("MessageBox")))
-                {
-                    _resultShown |= form.Text == "Выполнение";
-                    form.DialogResult = DialogResult.OK;
-                }
-                foreach (Form form in forms.Where(f => f.Modal && Dialog != null && _answered.Add(f) && !f.GetType().FullName.Contains("MessageBox")
-                    && !(f is Quarerio.Common.Server.FrmProgramInfo) && !(f is RemoteAdmin.Client.FrmProcessSplash)))
-                    Dialog(form);
-            };
-            _closeMessageBoxes.Start();
+            Assert.True(Controller.Connect(false));
         }
 
-        public void Dispose()
+        /// <summary>A module item under the controller's Modules, as Main's module detection adds it.</summary>
+        public Item AddModule(ItemType type, IParams moduleParams)
         {
-            _closeMessageBoxes.Dispose();
-            Common.LogEvent -= OnLog;
-            Controller.Dispose();
-            Kernel.Stop();
-            Config.Params.RootItem = new Item();
-            Config.Params.UserType = _userType;
-            Config.Params.Password = _password;
-            Directory.Delete(StateFolder, true);
+            Item modules = Common.GetChildItem(ControllerItem, ItemType.Modules);
+            Item item = Common.GetChildItem(modules, type);
+            if (item != null)
+                modules.Items.Remove(item);
+            return Common.AddItem(modules, type, moduleParams);
         }
 
         /// <summary>
-        /// The params of the controller's child of the given type
+        /// The controller, connected again where a panel's Complete closed the link.
         /// </summary>
-        public T Child<T>(ItemType itemType)
+        public ControllerParams Connected()
         {
-            return (T)ControllerItem.Items.First(i => i.ItemType == itemType).ItemParams;
+            if (!Controller.Connected)
+                Assert.True(Controller.Connect(false));
+            return Controller;
         }
 
-        /// <summary>
-        /// A panel as IParams.Show puts it on the main window's right side
-        /// </summary>
-        public static T Show<T>(IParams itemParams) where T : Control
+        /// <summary>The item's panel as Main shows it on selection (IParams.Show), in a window of its own.</summary>
+        public static Control ShowPanel(Item item)
         {
-            var owner = new Panel();
-            owner.CreateControl();
-            itemParams.Show(owner, null);
-            T panel = (T)owner.Controls[0];
-            panel.CreateControl();
+            Form form = new Form();
+            Panel owner = new Panel();
+            form.Controls.Add(owner);
+            ((IParams)item.ItemParams).Show(owner, null);
+            Control panel = owner.Controls[0];
+            // the answers are marshalled to the panel's thread (Invoke) once it has its window
+            form.CreateControl();
+            Assert.NotEqual(IntPtr.Zero, panel.Handle);
             return panel;
         }
 
         /// <summary>
-        /// Runs the panel's private handler (a button's Click, a field's Validated)
+        /// A journal panel's "Считать" as the button does it, with the dates set in its pickers;
+        /// the window messages are pumped until the panel's Complete enables the button again
+        /// (and has closed the link).
+        /// Returns the panel's grid.
         /// </summary>
-        public static void Raise(Control panel, string handler)
+        public static DataGridView ReadPanel(Control panel, DateTime start, DateTime end)
         {
-            panel.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(panel, new object[] { null, EventArgs.Empty });
-        }
-
-        public static object Call(object target, string method, params object[] args)
-        {
-            return target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
-        }
-
-        public static T Field<T>(object target, string name)
-        {
-            return (T)target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
-        }
-
-        /// <summary>
-        /// Lets the panel's callbacks through (they come back on the UI thread) until done holds
-        /// </summary>
-        public static bool WaitFor(Func<bool> done, int milliseconds = 5000)
-        {
-            DateTime end = DateTime.UtcNow.AddMilliseconds(milliseconds);
-            while (!done())
+            const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            Func<string, object> field = name => panel.GetType().GetField(name, flags).GetValue(panel);
+            ((DateTimePicker)field("dtpDateStart")).Value = start;
+            ((DateTimePicker)field("dtpDateEnd")).Value = end;
+            Button read = (Button)field("btnRead");
+            panel.GetType().GetMethod("btnRead_Click", flags).Invoke(panel, new object[] { read, EventArgs.Empty });
+            // well before the panel's own timeout (AnswerTimeout + 1 s), which shows a message box
+            DateTime until = DateTime.Now.AddMilliseconds(2500);
+            while (!read.Enabled && DateTime.Now < until)
             {
-                if (DateTime.UtcNow > end)
-                    return false;
                 Application.DoEvents();
                 Thread.Sleep(10);
             }
-            return true;
+            Assert.True(read.Enabled, "no answer");
+            // where Complete closes the link, the next job connects again once it is closed
+            ControllerBase controller = (ControllerBase)field("_controller");
+            until = DateTime.Now.AddMilliseconds(1000);
+            while (controller.ClientManager.Connected && controller.ClientManager.IsAnyWorkInProcess && DateTime.Now < until)
+                Thread.Sleep(10);
+            return (DataGridView)field("dataGridView");
         }
 
-        public bool Logged(string text)
+        /// <summary>
+        /// A panel's export (HtmlTableExporter.MakeReport) past its save dialog: the heading that
+        /// MakeReport makes for the panel's item, and the file CreateHtmpDoc writes of the grid.
+        /// Returns the file's text.
+        /// </summary>
+        public static string Export(IParams itemParams, string info, DataGridView grid, DateTime from, DateTime to)
         {
-            lock (Log)
-                return Log.Any(line => line.Contains(text));
+            const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Static;
+            Type exporter = typeof(Main).Assembly.GetType("ClientTK16L.HtmlTableExporter", true);
+            object[] args = { itemParams, info, from, to, null, null };
+            Assert.True((bool)exporter.GetMethod("CreateExportInfoEnergy", flags).Invoke(null, args)
+                || (bool)exporter.GetMethod("CreateExportInfoEnergyPLC", flags).Invoke(null, args));
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".html");
+            Assert.True((bool)exporter.GetMethod("CreateHtmpDoc").Invoke(null, new object[] { (string)args[4], file, grid }));
+            string text = File.ReadAllText(file);
+            File.Delete(file);
+            return text;
         }
 
-        public static int FreePort()
+        public void Dispose()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
+            Controller.Dispose();
+            Config.Params.RootItem.Items.Remove(ControllerItem);
+            _service.Stop();
+            // The hosted RadioPort and ModbusUniversal modules live on for the whole test process
+            // (their settings and trace are static): their folders stay, their trace listener goes.
+            BelrilixTrace.RemoveFileListener();
         }
 
-        private void OnLog(string message)
+        private static string SampleState()
         {
-            lock (Log)
-                Log.Add(message);
+            DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!Directory.Exists(Path.Combine(dir.FullName, "stubs")))
+                dir = dir.Parent;
+            return Path.Combine(dir.FullName, "stubs", "StandInController", "sample-state");
         }
 
-        private static string SolutionFolder()
+        private static void CopyFolder(string from, string to)
         {
-            string folder = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(folder, "ClientTK16L.csproj")))
-                folder = Path.GetDirectoryName(folder.TrimEnd(Path.DirectorySeparatorChar));
-            return folder;
+            Directory.CreateDirectory(to);
+            foreach (string file in Directory.GetFiles(from))
+                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+            foreach (string dir in Directory.GetDirectories(from))
+                CopyFolder(dir, Path.Combine(to, Path.GetFileName(dir)));
+        }
+    }
+
+    [CollectionDefinition("Jobs")]
+    public class JobsCollection : ICollectionFixture<JobsStandIn>
+    {
+    }
+
+    /// <summary>
+    /// One answer of the controller, as the handler a panel sets on ControllerBase receives it.
+    /// </summary>
+    public sealed class Answer<T>
+    {
+        private readonly ManualResetEvent _done = new ManualResetEvent(false);
+        private TMy_Exception _exception;
+        private ErrorCode _errorCode;
+        private T _value;
+
+        public void Done(TMy_Exception exc, ErrorCode errorCode, T value)
+        {
+            _exception = exc;
+            _errorCode = errorCode;
+            _value = value;
+            _done.Set();
         }
 
-        private static void CopyFolder(string source, string target)
+        /// <summary>The answer's value, once it came without an exception and with ErrorCode OK.</summary>
+        public T Wait()
         {
-            Directory.CreateDirectory(target);
-            foreach (string file in Directory.GetFiles(source))
-                File.Copy(file, Path.Combine(target, Path.GetFileName(file)));
-            foreach (string folder in Directory.GetDirectories(source))
-                CopyFolder(folder, Path.Combine(target, Path.GetFileName(folder)));
+            Assert.True(_done.WaitOne(5000), "no answer");
+            Assert.Null(_exception);
+            Assert.Equal(ErrorCode.OK, _errorCode);
+            return _value;
         }
     }
 }
