@@ -22,6 +22,7 @@ namespace ClientTK16L.Tests
     {
         public readonly string StateFolder;
         public readonly TK16LService Kernel;
+        private readonly RemoteAdminService _remoteAdmin;
         public readonly ControllerParams Controller;
         public readonly Item ControllerItem;
         public readonly List<string> Log = new List<string>();
@@ -47,7 +48,8 @@ namespace ClientTK16L.Tests
             Kernel.AddModule(new KernelAccountModule(state));
             Kernel.Start();
             int portRemoteAdmin = FreePort();
-            new RemoteAdminService(IPAddress.Loopback, portRemoteAdmin, state).Start();
+            _remoteAdmin = new RemoteAdminService(IPAddress.Loopback, portRemoteAdmin, state);
+            _remoteAdmin.Start();
 
             Config.Params.RootItem = new Item();
             Config.Params.UserType = UserType.Admin;
@@ -58,7 +60,15 @@ namespace ClientTK16L.Tests
             Common.LogEvent += OnLog;
             _closeMessageBoxes.Tick += delegate
             {
-                Form[] forms = Application.OpenForms.Cast<Form>().ToArray();
+                Form[] forms;
+                try
+                {
+                    forms = Application.OpenForms.Cast<Form>().ToArray();
+                }
+                catch (InvalidOperationException)
+                {
+                    return; // a request's thread opened or closed a window meanwhile: next tick
+                }
                 // the window of a long request waits to be closed once its result has been shown
                 if (_resultShown)
                     foreach (Button close in forms.Where(f => f is Quarerio.Common.Server.FrmProgramInfo).Select(f => f.Controls.Find("btnCancel", true).Single()))
@@ -66,10 +76,15 @@ namespace ClientTK16L.Tests
                         close.PerformClick();
                         _resultShown = false;
                     }
-                foreach (Form form in forms.Where(f => f.GetType().FullName.Contains("MessageBox")))
+                // a request's result box runs on the request's thread: closed on that thread
+                foreach (Form form in forms.Where(f => f.GetType().FullName.Contains("MessageBox") && _answered.Add(f)))
                 {
-                    _resultShown |= form.Text == "Выполнение";
-                    form.DialogResult = DialogResult.OK;
+                    Form box = form;
+                    _resultShown |= box.Text == "Выполнение";
+                    if (box.InvokeRequired)
+                        box.BeginInvoke((MethodInvoker)delegate { box.DialogResult = DialogResult.OK; });
+                    else
+                        box.DialogResult = DialogResult.OK;
                 }
                 foreach (Form form in forms.Where(f => f.Modal && Dialog != null && _answered.Add(f) && !f.GetType().FullName.Contains("MessageBox")
                     && !(f is Quarerio.Common.Server.FrmProgramInfo) && !(f is RemoteAdmin.Client.FrmProcessSplash)))
@@ -84,6 +99,7 @@ namespace ClientTK16L.Tests
             Common.LogEvent -= OnLog;
             Controller.Dispose();
             Kernel.Stop();
+            _remoteAdmin.Stop();
             Config.Params.RootItem = new Item();
             Config.Params.UserType = _userType;
             Config.Params.Password = _password;

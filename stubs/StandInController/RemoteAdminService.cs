@@ -62,6 +62,15 @@ namespace StandInController
             thread.Start();
         }
 
+        /// <summary>
+        /// Stops listening; connections already open end with their clients.
+        /// </summary>
+        public void Stop()
+        {
+            if (_listener != null)
+                _listener.Stop();
+        }
+
         #region Connections
 
         private void AcceptLoop()
