@@ -13,10 +13,11 @@ using StandInController;
 namespace ClientTK16L.Tests
 {
     /// <summary>
-    /// The stand-in controller (kernel with its account module, and RemoteAdmin) on 127.0.0.1 with a copy of
-    /// the sample state, and one controller in the program's configuration tree pointing at it, as
-    /// the menu "Добавить контроллер" leaves it. Message boxes the panels show are closed with OK
-    /// as they open; the texts shown and logged are collected.
+    /// The stand-in controller (kernel with its account module, and RemoteAdmin) on 127.0.0.1 with a
+    /// copy of the sample state, and one controller in the program's configuration tree pointing at
+    /// it, as the menu "Добавить TK16L" leaves it. While it lives, the message boxes the panels show
+    /// are closed with OK, the window of a long RemoteAdmin request is closed once it has shown its
+    /// result, and any other dialog goes to Dialog; the lines the program logs are collected.
     /// </summary>
     internal sealed class ControllerStandIn : IDisposable
     {
@@ -35,6 +36,7 @@ namespace ClientTK16L.Tests
         /// </summary>
         public Action<Form> Dialog;
         private readonly System.Windows.Forms.Timer _closeMessageBoxes = new System.Windows.Forms.Timer { Interval = 50 };
+        private readonly Item _rootItem = Config.Params.RootItem;
         private readonly UserType _userType = Config.Params.UserType;
         private readonly string _password = Config.Params.Password;
 
@@ -100,7 +102,7 @@ namespace ClientTK16L.Tests
             Controller.Dispose();
             Kernel.Stop();
             _remoteAdmin.Stop();
-            Config.Params.RootItem = new Item();
+            Config.Params.RootItem = _rootItem;
             Config.Params.UserType = _userType;
             Config.Params.Password = _password;
             Directory.Delete(StateFolder, true);
