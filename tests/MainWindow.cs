@@ -6,9 +6,9 @@ namespace ClientTK16L.Tests
 {
     /// <summary>
     /// The main window as the program opens it (its Load event runs Main.Init), with no
-    /// configuration file named, so nothing asks. It is not shown: under Mono closing a shown
-    /// window validates the meter panel, whose ErrorProvider walk then never ends. Reflection on
-    /// Main stays here.
+    /// configuration file named, so nothing asks. It is shown only on request: under Mono closing a
+    /// shown window validates the meter panel, whose ErrorProvider walk then never ends.
+    /// Reflection on Main stays here.
     /// </summary>
     internal sealed class MainWindow : IDisposable
     {
@@ -17,13 +17,17 @@ namespace ClientTK16L.Tests
         public readonly Main Form;
 
         /// <param name="configFileName">the configuration Main.Init reopens (S2); none when empty</param>
-        public MainWindow(string configFileName = "")
+        /// <param name="show">shown as the program shows it (only with no meter panel in it)</param>
+        public MainWindow(string configFileName = "", bool show = false)
         {
             Settings.AppParams.ConfigFileName = configFileName;
             Config.Params.RootItem.Items.Clear();
             Config.SaveEnabled = false;
             Form = new Main();
-            typeof(Form).GetMethod("OnLoad", Private).Invoke(Form, new object[] { EventArgs.Empty });
+            if (show)
+                Form.Show();
+            else
+                typeof(Form).GetMethod("OnLoad", Private).Invoke(Form, new object[] { EventArgs.Empty });
         }
 
         public TreeView Tree
@@ -99,6 +103,8 @@ namespace ClientTK16L.Tests
         public void Dispose()
         {
             Config.SaveEnabled = false;
+            if (Form.Visible)
+                Form.Close();
             // Main.Init hooked the static logs and the SaveEnabled event
             Common.LogEvent -= (LogEventHandler) Delegate.CreateDelegate(typeof(LogEventHandler), Form, "OnLog");
             RemoteAdmin.Client.Common.LogEvent = null;
