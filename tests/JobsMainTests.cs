@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Windows.Forms;
 using Quarerio.Common.Shared;
 using RemoteAdmin.Shared;
@@ -11,7 +13,7 @@ using Xunit;
 namespace ClientTK16L.Tests
 {
     /// <summary>
-    /// The start (S1, S2) and the main window's own jobs (M4, M16, M19-M21), run through Main's
+    /// The start (S1, S2) and the main window's own jobs (M4, M5, M16, M19-M21), run through Main's
     /// handlers. The settings file in Logs is put back after each test.
     /// </summary>
     public class JobsMainTests : IDisposable
@@ -83,6 +85,43 @@ namespace ClientTK16L.Tests
             {
                 main.Form.Close();
                 Assert.True(main.Form.IsDisposed);
+            }
+        }
+
+        // M5: a controller found on the network is added with the modules installed on it
+        [Fact]
+        public void M5_search_adds_the_controller_found_with_its_modules()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "m5-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            var state = new State(folder);
+            var controller = new TK16LService(IPAddress.Loopback, 0, state);
+            controller.AddModule(new EnergyModule(state));
+            controller.Start();
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int portRemoteAdmin = ((IPEndPoint) listener.LocalEndpoint).Port;
+            listener.Stop();
+            new RemoteAdminService(IPAddress.Loopback, portRemoteAdmin, state).Start();
+            File.WriteAllText(Path.Combine(folder, "fs", "NANDFLASH", "TK16L", "Quarerio.DM.Energy.dll"), "x");
+            try
+            {
+                using (var main = new MainWindow())
+                {
+                    // menuSearchControllers_Click past the search dialog
+                    List<SearchControllerResult> result;
+                    main.Get<ProcessController>("_processController").SearchControllers(main.Form, "127.0.0.1", "127.0.0.1",
+                        controller.Port, portRemoteAdmin, Config.Params.Password, 3000, 1000, false, out result);
+                    main.Call("ShowSearchResult", result);
+
+                    Item found = Common.GetItem("127.0.0.1", Config.Params.RootItem);
+                    Assert.NotNull(Common.GetChildItem(found, ItemType.Energy));
+                }
+            }
+            finally
+            {
+                controller.Stop();
+                Directory.Delete(folder, true);
             }
         }
 

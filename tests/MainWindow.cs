@@ -58,7 +58,12 @@ namespace ClientTK16L.Tests
         /// </summary>
         public void Click(string handler)
         {
-            typeof(Main).GetMethod(handler, Private).Invoke(Form, new object[] { Form, EventArgs.Empty });
+            Call(handler, Form, EventArgs.Empty);
+        }
+
+        public void Call(string method, params object[] args)
+        {
+            typeof(Main).GetMethod(method, Private).Invoke(Form, args);
         }
 
         /// <summary>
@@ -68,7 +73,7 @@ namespace ClientTK16L.Tests
         public void Select(TreeNode node)
         {
             Tree.SelectedNode = node;
-            typeof(Main).GetMethod("tvItems_AfterSelect", Private).Invoke(Form, new object[] { Tree, new TreeViewEventArgs(node) });
+            Call("tvItems_AfterSelect", Tree, new TreeViewEventArgs(node));
         }
 
         /// <summary>

@@ -183,6 +183,7 @@ namespace ClientTK16L
                         _controllerParams.Disconnect();
                         _controllerParams.IPAddress = IpAddress;
                         _controllerParams.PortTK16L = arguments.PortTK16L;
+                        _controllerParams.PortRemoteAdmin = arguments.PortRemoteAdmin;
                         if (!(_controllerParams.Connect(false)))
                         {
                             Common.LogWarning(String.Format("Подключение - Fail, {0}", commandInfoDevice));
