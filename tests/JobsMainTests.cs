@@ -157,6 +157,25 @@ namespace ClientTK16L.Tests
             }
         }
 
+        // M18: a right click selects the node under the cursor, which shows its panel
+        [Fact]
+        public void M18_right_click_selects_the_node_under_the_cursor()
+        {
+            using (var main = new MainWindow(string.Empty, true))
+            {
+                Common.AddController(Config.Params.RootItem, ItemType.Controller, new ControllerParams { IPAddress = "127.0.0.1" });
+                main.Form.ShowConfig();
+                TreeNode node = main.Node(ItemType.Controller);
+                Application.DoEvents();
+                Cursor.Position = main.Tree.PointToScreen(new System.Drawing.Point(node.Bounds.X + 5, node.Bounds.Y + node.Bounds.Height / 2));
+
+                main.Call("tvItems_MouseClick", main.Tree, new MouseEventArgs(MouseButtons.Right, 1, 0, 0, 0));
+
+                Assert.Same(node, main.Tree.SelectedNode);
+                Assert.Equal("ControllerControl", main.Info.Controls[0].GetType().Name);
+            }
+        }
+
         // M19: expand all opens the whole subtree of the selected node, collapse closes it
         [Fact]
         public void M19_expand_and_collapse_the_selected_subtree()

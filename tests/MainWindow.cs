@@ -108,6 +108,8 @@ namespace ClientTK16L.Tests
         public void Dispose()
         {
             Config.SaveEnabled = false;
+            // the panels are single shared instances: taken out so that they outlive this window
+            Info.Controls.Clear();
             if (Form.Visible)
                 Form.Close();
             // Main.Init hooked the static logs and the SaveEnabled event
