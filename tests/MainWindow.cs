@@ -6,9 +6,9 @@ namespace ClientTK16L.Tests
 {
     /// <summary>
     /// The main window as the program opens it (its Load event runs Main.Init), with no
-    /// configuration file named, so nothing asks. It is shown only on request: under Mono closing a
-    /// shown window validates the meter panel, whose ErrorProvider walk then never ends.
-    /// Reflection on Main stays here.
+    /// configuration file named, so nothing asks. It is shown only where a test needs it on screen:
+    /// under Mono closing a shown window validates the panel in it, and the meter panel's
+    /// ErrorProvider walk then never ends. Reflection on Main stays here.
     /// </summary>
     internal sealed class MainWindow : IDisposable
     {
@@ -17,7 +17,7 @@ namespace ClientTK16L.Tests
         public readonly Main Form;
 
         /// <param name="configFileName">the configuration Main.Init reopens (S2); none when empty</param>
-        /// <param name="show">shown as the program shows it (only with no meter panel in it)</param>
+        /// <param name="show">shown as the program shows it</param>
         public MainWindow(string configFileName = "", bool show = false)
         {
             Settings.AppParams.ConfigFileName = configFileName;
