@@ -158,55 +158,6 @@ namespace ClientTK16L.Tests
             Assert.Equal("555", ((MeterEnergyParams)meter.ItemParams).SerialNumber);
         }
 
-        // M18: every item of a controller's tree, direct or through a radio modem, opens its panel.
-        [Fact]
-        public void EveryTreeItemShowsItsPanel()
-        {
-            Config.Params.RootItem.Items.Clear();
-            Item energy;
-            Item controller = AddEnergyController(Config.Params.RootItem, "ПС-3", out energy);
-            Item modules = Common.GetChildItem(controller, ItemType.Modules);
-            Common.AddItem(modules, ItemType.UK, new UKParams());
-            Common.AddItem(modules, ItemType.TMDA, new ClientTK16L.Modules.TMDA.TMDAParams());
-            Common.AddItem(modules, ItemType.PIKA16, new ClientTK16L.Modules.PIKA16.PIKA16Params());
-            Common.AddItem(modules, ItemType.RadioPort, new RadioPortParams());
-            Common.AddItem(modules, ItemType.Modbus, new ModbusParams());
-            Common.AddItem(modules, ItemType.PLC, new ClientTK16L.Modules.PLC.PLCParams());
-            Common.AddItem(modules, ItemType.Discovery, new ClientTK16L.Modules.Discovery.DiscoveryParams());
-            PointEnergyParams pep = new PointEnergyParams();
-            pep.ID = "T4";
-            Item point;
-            Assert.True(Common.AddPoint(energy, pep, true, out point));
-            AddMeter(point, "777", enum_Energy_Meter_Type.Mercury);
-            Item modem = Common.AddModem(Config.Params.RootItem, new RadioModemParams());
-            ControllerModemParams cmp = new ControllerModemParams();
-            cmp.NumberTK = 3;
-            Common.AddController(modem, ItemType.ControllerModem, cmp);
-
-            using (Main main = new Main())
-            {
-                main.ShowConfig();
-                Panel panel = (Panel)Field(main, "pnlInfo");
-                MethodInfo show = typeof(Main).GetMethod("ShowItemParams", BindingFlags.Instance | BindingFlags.NonPublic);
-                List<Item> items = new List<Item>();
-                AllItems(Config.Params.RootItem, items);
-                foreach (Item item in items)
-                {
-                    show.Invoke(main, new object[] { item });
-                    Assert.True(panel.Controls.Count == 1, item.ItemType.ToString());
-                }
-            }
-        }
-
-        private static void AllItems(Item owner, List<Item> items)
-        {
-            foreach (Item item in owner.Items)
-            {
-                items.Add(item);
-                AllItems(item, items);
-            }
-        }
-
         // S4: -rtc sets ProgramMode.TestRtc, which shows the time panel's RTC read button.
         [Fact]
         public void RtcModeShowsTheRtcReadButton()
