@@ -36,6 +36,8 @@ namespace ClientTK16L.Tests
         /// </summary>
         public Action<Form> Dialog;
         private readonly System.Windows.Forms.Timer _closeMessageBoxes = new System.Windows.Forms.Timer { Interval = 50 };
+        private static readonly FieldInfo MainThis = typeof(Main).GetField("_main", BindingFlags.NonPublic | BindingFlags.Static);
+        private readonly object _mainWindow = MainThis.GetValue(null);
         private readonly Item _rootItem = Config.Params.RootItem;
         private readonly UserType _userType = Config.Params.UserType;
         private readonly string _password = Config.Params.Password;
@@ -53,6 +55,8 @@ namespace ClientTK16L.Tests
             _remoteAdmin = new RemoteAdminService(IPAddress.Loopback, portRemoteAdmin, state);
             _remoteAdmin.Start();
 
+            // no main window: the panels' message boxes have no owner (another test's may be closed)
+            MainThis.SetValue(null, null);
             Config.Params.RootItem = new Item();
             Config.Params.UserType = UserType.Admin;
             Config.Params.Password = Quarerio.TK16L.Common.Password.GetPasswordDefault(UserType.Admin);
@@ -102,6 +106,7 @@ namespace ClientTK16L.Tests
             Controller.Dispose();
             Kernel.Stop();
             _remoteAdmin.Stop();
+            MainThis.SetValue(null, _mainWindow);
             Config.Params.RootItem = _rootItem;
             Config.Params.UserType = _userType;
             Config.Params.Password = _password;
