@@ -63,11 +63,6 @@ namespace ClientTK16L.Modules.Energy
             _commandStoreControl.Init(ref commandStoreParams);
         }
 
-        public void ShowData(ref CommandStoreParams commandStoreParams)
-        {
-            Init(ref commandStoreParams);
-        }
-
         private void btnRead_Click(object sender, EventArgs e)
         {
             if (_controller == null)

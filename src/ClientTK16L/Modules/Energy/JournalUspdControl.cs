@@ -58,11 +58,6 @@ namespace ClientTK16L.Modules.Energy
             _journalUspdControl.Init(ref journalUspdParams);
         }
 
-        public void ShowData(ref JournalUspdParams journalUspdParams)
-        {
-            Init(ref journalUspdParams);
-        }
-      
         #endregion Методы
 
         #region Обработка нажатия кнопок  - методы ***************************

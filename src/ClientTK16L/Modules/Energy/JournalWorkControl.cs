@@ -59,11 +59,6 @@ namespace ClientTK16L.Modules.Energy
             _journalWorkControl.Init(ref journalWorkParams);
         }
 
-        public void ShowData(ref JournalWorkParams journalWorkParams)
-        {
-            Init(ref journalWorkParams);
-        }
-      
         #endregion Методы
 
         #region Обработка нажатия кнопок  - методы ***************************

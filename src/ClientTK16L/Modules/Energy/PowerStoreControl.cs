@@ -40,11 +40,6 @@ namespace ClientTK16L.Modules.Energy
             _powerStoreControl.Init(ref powerStoreParams);
         }
 
-        public void ShowData(ref PowerStoreParams powerStoreParams)
-        {
-            Init(ref powerStoreParams);
-        }
-
         private void btnRead_Click(object sender, EventArgs e)
         {
             if (_controller == null)

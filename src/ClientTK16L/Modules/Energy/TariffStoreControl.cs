@@ -55,11 +55,6 @@ namespace ClientTK16L.Modules.Energy
             _tariffStoreControl.Init(ref tariffStoreParams);
         }
 
-        public void ShowData(ref TariffStoreParams tariffStoreParams)
-        {
-            Init(ref tariffStoreParams);
-        }
-
         /// <summary>
         /// The read is asynchronous. Success only means the request was sent; the buttons are
         /// re-enabled later by the reply handler or the timeout. Any early return or exception

@@ -58,11 +58,6 @@ namespace ClientTK16L.Modules.PIKA16
 			_pika16Control.Init(ref pika16Params, updateParams);
 		}
 
-		public void ShowData(ref PIKA16Params pika16Params, IUpdateParams updateParams)
-		{
-			Init(ref pika16Params, updateParams);
-		}
-
 		/// <summary>
 		/// The flag is set only once the request is sent. Until then, any early return or exception
 		/// falls through to Complete, which restores the buttons and disconnects. After that,
