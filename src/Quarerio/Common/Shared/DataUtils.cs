@@ -419,11 +419,6 @@ namespace Quarerio.Common.Shared
             return value;
         }
 
-        public static void Int16ToData(short value, ref byte[] data, ref int offset, bool firstHigh)
-        {
-            UIntToData((ushort)value, 2, ref data, ref offset, firstHigh);
-        }
-
         public static bool DataToInt16(this byte[] data, ref int offset, bool firstHigh, out short value)
         {
             ulong v;
@@ -615,11 +610,6 @@ namespace Quarerio.Common.Shared
         /// DateTime1900 (8 байт): день-1, месяц-1, год-1900, час, минута, секунда, миллисекунды UInt16.
         /// null записывается нулями (читается как 01.01.1900 00:00:00).
         /// </summary>
-        public static void DateTime1900ToData(DateTime? value, ref byte[] data, ref int offset)
-        {
-            DateTime1900ToData(value, ref data, ref offset, DefaultFirstHigh);
-        }
-
         public static void DateTime1900ToData(DateTime? value, ref byte[] data, ref int offset, bool firstHigh)
         {
             CheckBufferSize(ref data, offset + 8);

@@ -69,11 +69,6 @@ namespace Quarerio.DM.RadioPort
                 Common.LogException(string.Format("Загрузка конфигурации, FileName={0}", _fileName), ex, null);
             }
         }
-
-        public static string FileName
-        {
-            get { return _fileName; }
-        }
     }
 
     #endregion

@@ -24,7 +24,6 @@ namespace Quarerio.DM.RadioPort.Protocol
         /// </summary>
         public enum TaskType
         {
-            None = 0,
             ReadConfig = 1,
             WriteConfig = 2,
             PollStateRP = 3,
