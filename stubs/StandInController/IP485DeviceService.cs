@@ -93,11 +93,6 @@ namespace StandInController
 
         public nParity Parity { get; private set; }
 
-        public ushort this[int register]
-        {
-            get { lock (_registers) return _registers[register]; }
-        }
-
         /// <summary>
         /// Answer to one request frame addressed to this device (CRC already checked)
         /// </summary>
@@ -198,11 +193,6 @@ namespace StandInController
             _address = address;
             _port = port;
             _devices.AddRange(devices);
-        }
-
-        public int Port
-        {
-            get { return ((IPEndPoint)_listener.LocalEndpoint).Port; }
         }
 
         public void Start()
