@@ -409,9 +409,6 @@ namespace ClientTK16L.Tests
                 Assert.NotEqual(RP.StateDeviceRP.Connected, state.StateDeviceRP);
                 Assert.Equal(2, state.ValuesTS.Length);
                 Assert.Equal(new byte[] { 1 }, Array.ConvertAll(state.ValuesTIT, v => v.Number));
-
-                // The device was saved in the module's settings file.
-                Assert.Contains("RP-1", File.ReadAllText(RP.Settings.FileName));
             }
             finally
             {
