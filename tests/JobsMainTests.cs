@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Windows.Forms;
 using Quarerio.Common.Shared;
 using RemoteAdmin.Shared;
@@ -13,7 +14,7 @@ using Xunit;
 namespace ClientTK16L.Tests
 {
     /// <summary>
-    /// The start (S1, S2) and the main window's own jobs (M4, M5, M16, M19-M21), run through Main's
+    /// The start (S1-S3, S5, S6) and the main window's own jobs (M4, M5, M13-M21), run through Main's
     /// handlers. The settings file in Logs is put back after each test.
     /// </summary>
     public class JobsMainTests : IDisposable
@@ -85,6 +86,170 @@ namespace ClientTK16L.Tests
             {
                 main.Form.Close();
                 Assert.True(main.Form.IsDisposed);
+            }
+        }
+
+        // S3, S5, S6: Program.Main takes the switches before it opens the window (closed here once shown)
+        [Fact]
+        public void S3_S5_S6_the_switches_set_the_program_modes()
+        {
+            Type program = typeof(Main).Assembly.GetType("ClientTK16L.Program");
+            Settings.AppParams.ConfigFileName = string.Empty;
+            Settings.Save();
+            var close = new Timer { Interval = 50 };
+            close.Tick += delegate
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().ToArray().Where(f => f.Visible && (f is Main || f is Splash)))
+                    form.Close();
+            };
+            close.Start();
+            try
+            {
+                program.GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static)
+                    .Invoke(null, new object[] { new[] { "-TEL4", "-factory", "-ignore_ver_on_autoreads" } });
+
+                Assert.Equal(ProgramMode.Factory, Common.ProgramMode);
+                Assert.True(Common.IgnoreVersionOnReadOnlyAutoReads);
+                Assert.Equal("MAINSERVER", Common.TkClientServerId);
+            }
+            finally
+            {
+                close.Dispose();
+                MainWindow.Unhook(Main.This);
+                Application.ThreadException -= (System.Threading.ThreadExceptionEventHandler) Delegate.CreateDelegate(
+                    typeof(System.Threading.ThreadExceptionEventHandler), program, "ApplicationThreadException");
+                AppDomain.CurrentDomain.UnhandledException -= (UnhandledExceptionEventHandler) Delegate.CreateDelegate(
+                    typeof(UnhandledExceptionEventHandler), program, "ApplicationException");
+                Common.ProgramMode = ProgramMode.None;
+                Common.IgnoreVersionOnReadOnlyAutoReads = false;
+                Common.TkClientServerId = "Config16L";
+            }
+        }
+
+        // M4: with changes, Yes saves the configuration before the window closes
+        [Fact]
+        public void M4_closing_with_changes_Yes_saves_them()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "m4-" + Guid.NewGuid().ToString("N") + ".cfg");
+            try
+            {
+                using (var main = new MainWindow(string.Empty, true))
+                using (new ModalDialogs(box => box.DialogResult = DialogResult.Yes))
+                {
+                    Assert.True(Config.Save(file));
+                    Common.AddController(Config.Params.RootItem, ItemType.Controller, new ControllerParams { IPAddress = "127.0.0.1", Header = "ПС-4" });
+                    Config.SaveEnabled = true;
+
+                    main.Form.Close();
+
+                    Assert.True(main.Form.IsDisposed);
+                }
+                Config.Params.RootItem.Items.Clear();
+                Assert.True(Config.Load(file));
+                Assert.Equal("ПС-4", ((ControllerParams) Common.GetChildItem(Config.Params.RootItem, ItemType.Controller).ItemParams).Header);
+            }
+            finally
+            {
+                Config.Params.RootItem.Items.Clear();
+                File.Delete(file);
+            }
+        }
+
+        // M13: the modem entered in the dialog is added to the tree and selected
+        [Fact]
+        public void M13_add_radio_modem_through_its_dialog()
+        {
+            using (var main = new MainWindow())
+            using (new ModalDialogs(dialog =>
+                {
+                    ModalDialogs.Control<TextBox>(dialog, "tbxIPAddress").Text = "127.0.0.1";
+                    ModalDialogs.Control<NumericUpDown>(dialog, "numTcpPort").Value = 4661;
+                    ModalDialogs.Control<NumericUpDown>(dialog, "numNetNumber").Value = 5;
+                    ModalDialogs.Control<Button>(dialog, "btnOK").PerformClick();
+                }))
+            {
+                main.Click("menuAddModem_Click");
+
+                TreeNode node = main.Node(ItemType.RadioModem);
+                Assert.Same(node, main.Tree.SelectedNode);
+                var modem = (RadioModemParams) ((Item) node.Tag).ItemParams;
+                Assert.Equal("РМ 127.0.0.1:4661", modem.Name);
+                Assert.Equal(5, modem.NetNumber);
+                Assert.True(Config.SaveEnabled);
+            }
+        }
+
+        // M14: once confirmed, the modem goes with the controllers under it
+        [Fact]
+        public void M14_delete_radio_modem_after_its_confirmation()
+        {
+            using (var main = new MainWindow())
+            using (new ModalDialogs(box => box.DialogResult = DialogResult.OK))
+            {
+                Item modem = Common.AddModem(Config.Params.RootItem, new RadioModemParams());
+                Common.AddController(modem, ItemType.ControllerModem, new ControllerParams { IPAddress = "127.0.0.1" });
+                main.Form.ShowConfig();
+                main.Select(main.Node(ItemType.RadioModem));
+
+                main.Click("menuDeleteModem_Click");
+
+                Assert.Null(Common.GetChildItem(Config.Params.RootItem, ItemType.RadioModem));
+                Assert.Null(main.Node(ItemType.ControllerModem));
+            }
+        }
+
+        // M15: what the preferences dialog takes is what the program reads from Config.Params
+        [Fact]
+        public void M15_preferences_dialog_sets_the_configuration_params()
+        {
+            UserType userType = Config.Params.UserType;
+            string password = Config.Params.Password, modemPort = Config.Params.ModemPort;
+            int modemSpeed = Config.Params.ModemSpeed;
+            try
+            {
+                using (var main = new MainWindow())
+                using (new ModalDialogs(dialog =>
+                    {
+                        ModalDialogs.Control<ComboBox>(dialog, "cbxUserType").SelectedItem = UserType.Admin;
+                        ModalDialogs.Control<TextBox>(dialog, "tbxPassword").Text = "m15";
+                        ModalDialogs.Control<ComboBox>(dialog, "cbxModemPort").Text = "COM7";
+                        ModalDialogs.Control<ComboBox>(dialog, "cbxModemSpeed").Text = "19200";
+                        ModalDialogs.Control<Button>(dialog, "btnOK").PerformClick();
+                    }))
+                {
+                    main.Click("menuPreference_Click");
+
+                    Assert.Equal(UserType.Admin, Config.Params.UserType);
+                    Assert.Equal("m15", Config.Params.Password);
+                    Assert.Equal("COM7", Config.Params.ModemPort);
+                    Assert.Equal(19200, Config.Params.ModemSpeed);
+                    Assert.True(Config.SaveEnabled);
+                }
+            }
+            finally
+            {
+                Config.Params.UserType = userType;
+                Config.Params.Password = password;
+                Config.Params.ModemPort = modemPort;
+                Config.Params.ModemSpeed = modemSpeed;
+            }
+        }
+
+        // M17: About shows the program's name and version
+        [Fact]
+        public void M17_about_shows_the_program_version()
+        {
+            string version = null;
+            using (var main = new MainWindow())
+            using (new ModalDialogs(dialog =>
+                {
+                    version = ModalDialogs.Control<Label>(dialog, "lblVersion").Text;
+                    ModalDialogs.Control<Button>(dialog, "btnOK").PerformClick();
+                }))
+            {
+                main.Click("menuAboutProgram_Click");
+
+                Assert.Equal("Версия " + typeof(Main).Assembly.GetName().Version, version);
             }
         }
 

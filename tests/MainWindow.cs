@@ -112,11 +112,18 @@ namespace ClientTK16L.Tests
             Info.Controls.Clear();
             if (Form.Visible)
                 Form.Close();
-            // Main.Init hooked the static logs and the SaveEnabled event
-            Common.LogEvent -= (LogEventHandler) Delegate.CreateDelegate(typeof(LogEventHandler), Form, "OnLog");
-            RemoteAdmin.Client.Common.LogEvent = null;
-            Config.SaveEnabledEvent -= (SaveEnabledHandler) Delegate.CreateDelegate(typeof(SaveEnabledHandler), Form, "OnSaveEnabled");
+            Unhook(Form);
             Form.Dispose();
+        }
+
+        /// <summary>
+        /// Main.Init hooked the static logs and the SaveEnabled event
+        /// </summary>
+        public static void Unhook(Main form)
+        {
+            Common.LogEvent -= (LogEventHandler) Delegate.CreateDelegate(typeof(LogEventHandler), form, "OnLog");
+            RemoteAdmin.Client.Common.LogEvent = null;
+            Config.SaveEnabledEvent -= (SaveEnabledHandler) Delegate.CreateDelegate(typeof(SaveEnabledHandler), form, "OnSaveEnabled");
         }
     }
 }

@@ -1,0 +1,43 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+
+namespace ClientTK16L.Tests
+{
+    /// <summary>
+    /// Answers the modal dialogs a handler opens while it lives, as ControllerStandIn does for the
+    /// panels: each new modal window (message boxes too) goes once to Answer, which fills it and
+    /// presses its button or sets its DialogResult.
+    /// </summary>
+    internal sealed class ModalDialogs : IDisposable
+    {
+        private readonly Action<Form> _answer;
+        private readonly HashSet<Form> _answered = new HashSet<Form>();
+        private readonly Timer _timer = new Timer { Interval = 50 };
+
+        public ModalDialogs(Action<Form> answer)
+        {
+            _answer = answer;
+            _timer.Tick += delegate
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().ToArray().Where(f => f.Modal && _answered.Add(f)))
+                    _answer(form);
+            };
+            _timer.Start();
+        }
+
+        /// <summary>
+        /// A dialog's private control, e.g. its "btnOK"
+        /// </summary>
+        public static T Control<T>(Form form, string name) where T : Control
+        {
+            return (T) form.Controls.Find(name, true).Single();
+        }
+
+        public void Dispose()
+        {
+            _timer.Dispose();
+        }
+    }
+}
