@@ -3,6 +3,10 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using System.Xml.Linq;
+using NPOI.HSSF.UserModel;
+using NPOI.SS.UserModel;
+using Quarerio.Energy.IO;
+using Quarerio.Protocols.TK16LEnergy;
 using Xunit;
 
 namespace ClientTK16L.Tests
@@ -23,6 +27,45 @@ namespace ClientTK16L.Tests
         private static string Text(Control panel, string field)
         {
             return ControllerStandIn.Field<Control>(panel, field).Text;
+        }
+
+        // P5: "Экспорт в Excel" writes one row per meter of the selected controller's Energy item to
+        // the file named in its dialog
+        [Fact]
+        public void P5_excel_export_writes_a_row_per_meter()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "p5-" + Guid.NewGuid().ToString("N") + ".xls");
+            var energy = new ENERGY_STRUCTURE();
+            var ti = new ENERGY_STRUCTURE.ENERGY_TI { A_N = "1", ACT = 1 };
+            foreach (string serial in new[] { "5001", "5002" })
+            {
+                var meter = new ENERGY_STRUCTURE.ENERGY_TI.ENERGY_METER { A_N = serial, ACT = 1, ParentTI = ti };
+                meter.PROP_.OTHER.METER_FACTORY_NUMBER_3082 = serial;
+                var link = new ENERGY_STRUCTURE.ENERGY_TI.ENERGY_METER.METER_LINK_TO_TK.TK { ACT = 1 };
+                link.PROP_.TK.METER_COMMERCIAL_COMMON_CHANNEL_3168 = new LineAddress { LineType = LineType.TCPIP, IP = "127.0.0.1", TcpPort = 4001 };
+                meter.LINK_TO_TK.LIST_TK.Add(link);
+                ti.LIST_METERS.Add(meter);
+            }
+            energy.LIST_TI.Add(ti);
+            Common.AddItem(Common.GetChildItem(_standIn.ControllerItem, ItemType.Modules), ItemType.Energy,
+                new ClientTK16L.Modules.Energy.EnergyParams { InitEnergy = energy });
+            _standIn.Dialog = dialog => ModalDialogs.SaveAs(dialog, file);
+
+            using (var main = new MainWindow())
+            {
+                Config.Params.RootItem.Items.Add(_standIn.ControllerItem);
+                main.Form.ShowConfig();
+                main.Select(main.Node(ItemType.Controller));
+                ControllerStandIn.Raise(main.Info.Controls[0], "buttonExcel_Click");
+            }
+
+            ISheet sheet;
+            using (var stream = File.OpenRead(file))
+                sheet = new HSSFWorkbook(stream).GetSheetAt(0);
+            File.Delete(file);
+            Assert.Equal(2, sheet.LastRowNum);
+            Assert.Equal("5001", sheet.GetRow(1).GetCell(10).StringCellValue);
+            Assert.Equal("5002", sheet.GetRow(2).GetCell(10).StringCellValue);
         }
 
         // P1: a port change drops the link, a header change re-sorts the tree, seconds are kept as ms

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -258,22 +259,37 @@ namespace ClientTK16L.Tests
             Assert.Contains("03", Column(grid, 6));
         }
 
-        // TopologyPLCControl "Считать": the concentrator's meters shown in the panel's tree
+        // P72: TopologyPLCControl "Считать": the concentrator's meters shown in the panel's tree, which
+        // the export writes to the html file named in its dialog
         [Fact]
-        public void Topology_is_read_into_the_panel_tree()
+        public void Topology_is_read_into_the_panel_tree_and_exported()
         {
+            Item topology = Assert.Single(ConcentratorItem().Items, i => i.ItemType == ItemType.TopologyPLC);
             var answer = new Answer<List<PlcTreeM225>>();
             _controller.OnReadTopologyPLCHnd = (exc, err, dateRead, list) => answer.Done(exc, err, list);
             Assert.True(_controller.ClientPLC.ReadTopology());
             PlcTreeM225 concentrator = Assert.Single(answer.Wait());
             Assert.Equal(1, concentrator.Id);
+            string file = Path.Combine(Path.GetTempPath(), "p72-" + Guid.NewGuid().ToString("N") + ".html");
 
             using (TopologyPLCControl panel = new TopologyPLCControl())
+            using (new ModalDialogs(dialog =>
+                {
+                    if (ModalDialogs.IsMessageBox(dialog))
+                        dialog.DialogResult = DialogResult.No; // "Открыть файл?"
+                    else
+                        ModalDialogs.SaveAs(dialog, file);
+                }))
             {
+                Call(panel, "_topologyPLCParams", topology.ItemParams, null);
                 Call(panel, "_controller", _controller, "ShowTopology", concentrator.MetersList);
                 TreeView tree = panel.Controls.Find("tvTopology", true).OfType<TreeView>().Single();
                 Assert.Contains(Nodes(tree.Nodes), n => n.Text.Contains(Meter.ToString()));
+
+                Call(panel, "btnExportHtml", null, "btnExportHtml_Click", null, EventArgs.Empty);
             }
+            Assert.Contains("<td>" + Meter + "</td>", File.ReadAllText(file));
+            File.Delete(file);
         }
 
         private static IEnumerable<TreeNode> Nodes(TreeNodeCollection nodes)

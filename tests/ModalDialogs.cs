@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 
 namespace ClientTK16L.Tests
@@ -33,6 +34,23 @@ namespace ClientTK16L.Tests
         public static T Control<T>(Form form, string name) where T : Control
         {
             return (T) form.Controls.Find(name, true).Single();
+        }
+
+        public static bool IsMessageBox(Form form)
+        {
+            return form.GetType().FullName.Contains("MessageBox");
+        }
+
+        /// <summary>
+        /// Types the file name into a file dialog and presses its Save/Open button (Mono's own file
+        /// dialog: a form whose owner is the SaveFileDialog)
+        /// </summary>
+        public static void SaveAs(Form dialog, string file)
+        {
+            const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+            object fileDialog = typeof(CommonDialog).GetNestedType("DialogForm", BindingFlags.NonPublic).GetField("owner", Private).GetValue(dialog);
+            ((ComboBox) typeof(FileDialog).GetField("fileNameComboBox", Private).GetValue(fileDialog)).Text = file;
+            ((Button) typeof(FileDialog).GetField("openSaveButton", Private).GetValue(fileDialog)).PerformClick();
         }
 
         public void Dispose()
