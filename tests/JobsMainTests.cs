@@ -120,6 +120,8 @@ namespace ClientTK16L.Tests
                     typeof(System.Threading.ThreadExceptionEventHandler), program, "ApplicationThreadException");
                 AppDomain.CurrentDomain.UnhandledException -= (UnhandledExceptionEventHandler) Delegate.CreateDelegate(
                     typeof(UnhandledExceptionEventHandler), program, "ApplicationException");
+                AppDomain.CurrentDomain.AssemblyResolve -= (ResolveEventHandler) Delegate.CreateDelegate(
+                    typeof(ResolveEventHandler), program, "CurrentDomain_AssemblyResolve");
                 Common.ProgramMode = ProgramMode.None;
                 Common.IgnoreVersionOnReadOnlyAutoReads = false;
                 Common.TkClientServerId = "Config16L";
