@@ -125,6 +125,7 @@ namespace ClientTK16L.Tests
                 Common.ProgramMode = ProgramMode.None;
                 Common.IgnoreVersionOnReadOnlyAutoReads = false;
                 Common.TkClientServerId = "Config16L";
+                BelrilixTrace.RemoveFileListener();
             }
         }
 
