@@ -89,6 +89,29 @@ namespace ClientTK16L.Tests
             Assert.Same(_standIn.ControllerItem, Config.Params.RootItem.Items[0]);
         }
 
+        // P1: a typed address drops the link and is the one the next connection and the saved
+        // configuration use
+        [Fact]
+        public void Edited_address_is_used_by_the_next_connection()
+        {
+            ControllerControl panel = ControllerStandIn.Show<ControllerControl>(_standIn.Controller);
+            Assert.True(_standIn.Controller.Connect(false));
+            Config.SaveEnabled = false;
+
+            // the field's own Validated event, raised when Enter moves the focus on
+            TextBox address = ControllerStandIn.Field<TextBox>(panel, "tbxIPAddress");
+            Action validate = () => typeof(Control).GetMethod("OnValidated", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(address, new object[] { EventArgs.Empty });
+            address.Text = "127.0.0.3";
+            validate();
+            Assert.True(ControllerStandIn.WaitFor(() => !_standIn.Controller.Connected));
+            Assert.True(Config.SaveEnabled);
+            Assert.False(_standIn.Controller.Connect(false));
+
+            address.Text = "127.0.0.1";
+            validate();
+            Assert.True(_standIn.Controller.Connect(false));
+        }
+
         // P2: versions from the kernel's registration, serial number, name and comment from device.xml
         [Fact]
         public void Reading_device_info_shows_the_kernel_versions_and_the_device_file()

@@ -175,6 +175,7 @@ namespace ClientTK16L
 			this.tbxIPAddress.Name = "tbxIPAddress";
 			this.tbxIPAddress.Size = new System.Drawing.Size(98, 20);
 			this.tbxIPAddress.TabIndex = 0;
+			this.tbxIPAddress.Validated += new System.EventHandler(this.tbxIPAddress_Validated);
 			this.tbxIPAddress.KeyDown += new System.Windows.Forms.KeyEventHandler(this.Control_KeyDown);
 			// 
 			// errorProvider

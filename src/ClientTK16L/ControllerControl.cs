@@ -63,6 +63,20 @@ namespace ClientTK16L
 			return Common.IsCorrect(this, errorProvider);
 		}
 
+		private void tbxIPAddress_Validated(object sender, System.EventArgs e)
+		{
+			// A changed address drops the open connection, so the next connection uses the new address.
+			if (_controllerParams.IPAddress != tbxIPAddress.Text)
+			{
+                Config.SaveEnabled = true;
+				if (_controllerParams.Connected )
+				{
+					_controllerParams.Disconnect();
+				}
+			}
+			_controllerParams.IPAddress = tbxIPAddress.Text;
+		}
+
 		private void numPort_Validated(object sender, System.EventArgs e)
 		{
 			// A changed port drops the open connection, so the next connection uses the new port.
