@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -18,8 +19,9 @@ using EnergyResultCode = Quarerio.Protocols.TK16LEnergy.ResultCode;
 namespace ClientTK16L.Tests
 {
     /// <summary>
-    /// Jobs of the Energy meter panels: poll now, commands into their stores, profile,
-    /// registers, the meter's and the controller's journals, read through
+    /// Jobs of the Energy panels: the module's description written and read again, poll now,
+    /// commands into their stores, profile, registers, the meter's and the controller's journals,
+    /// read through
     /// ControllerBase.ClientEnergy with the handler each panel sets, from the stand-in controller
     /// (point TI1, meter 12345678 of its sample state).
     /// </summary>
@@ -142,6 +144,72 @@ namespace ClientTK16L.Tests
             _controller.OnReadMeterDirectCommandsStoreHnd = (exc, err, overflow, list) => store.Done(exc, err, list);
             Assert.True(_controller.ClientEnergy.ReadDirectCommandsStore(Point, true, 0, CommandMeters()));
             Assert.Contains(store.Wait().Single().CommandsStore, c => c.outData.SequenceEqual(new byte[] { 0x0C, 0x0D }));
+        }
+
+        /// <summary>
+        /// An EnergyControl button as its click runs it; the window messages are pumped until the
+        /// panel's Complete enables "Считать" again and has closed the link.
+        /// </summary>
+        private void Press(Control panel, string handler)
+        {
+            Call(panel, null, null, handler);
+            Assert.True(ControllerStandIn.WaitFor(() => panel.Controls.Find("btnRead", true).Single().Enabled), "no answer");
+            ControllerStandIn.WaitFor(() => !(_controller.ClientManager.Connected && _controller.ClientManager.IsAnyWorkInProcess), 1000);
+        }
+
+        // P46: EnergyControl "Считать", a meter deleted and one added in the tree (Изменить >
+        // Удалить устройство, Добавить устройство), then "Сохранить": the module's description
+        // (the stand-in's modules/3082.xml) holds the tree's meters, the write reports OK and a
+        // fresh "Считать" shows them
+        [Fact]
+        public void Description_edited_in_the_tree_is_written_and_read_again()
+        {
+            string file = Path.Combine(_standIn.StateFolder, "modules", "3082.xml");
+            byte[] sample = File.ReadAllBytes(file);
+            MethodInfo select = typeof(Main).GetMethod("SelectItem", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(Item) }, null);
+            Item energy = _standIn.AddModule(ItemType.Energy, new EnergyParams());
+            Control panel = JobsStandIn.ShowPanel(energy);
+            var log = new List<string>();
+            LogEventHandler onLog = line => { lock (log) log.Add(line); };
+            Common.LogEvent += onLog;
+            try
+            {
+                using (new ModalDialogs(dialog =>
+                    {
+                        if (ModalDialogs.IsMessageBox(dialog))
+                            dialog.DialogResult = DialogResult.OK;
+                        else
+                        {
+                            ModalDialogs.Control<TextBox>(dialog, "tbxSerialNumber").Text = "87654321";
+                            ModalDialogs.Control<Button>(dialog, "btnOK").PerformClick();
+                        }
+                    }))
+                {
+                    Press(panel, "btnRead_Click");
+                    Item point = Assert.Single(energy.Items, i => i.ItemType == ItemType.PointEnergy);
+                    select.Invoke(_standIn.MainWindow, new object[] { Assert.Single(point.Items, i => i.ItemType == ItemType.MeterEnergy) });
+                    Call(_standIn.MainWindow, null, null, "menuDeleteDevice_Click");
+                    select.Invoke(_standIn.MainWindow, new object[] { point });
+                    Call(_standIn.MainWindow, null, null, "menuAddDevice_Click");
+                    Press(panel, "btnWrite_Click");
+
+                    lock (log)
+                        Assert.Contains(log, line => line.Contains("Запись описания модуля энергоучета - OK"));
+                    string written = File.ReadAllText(file);
+                    Assert.DoesNotContain("METER_FACTORY_NUMBER_3082=\"" + Serial + "\"", written);
+                    Assert.Contains("METER_FACTORY_NUMBER_3082=\"87654321\"", written);
+
+                    Press(panel, "btnRead_Click");
+                    point = Assert.Single(energy.Items, i => i.ItemType == ItemType.PointEnergy);
+                    Item meter = Assert.Single(point.Items, i => i.ItemType == ItemType.MeterEnergy);
+                    Assert.Equal("87654321", ((MeterEnergyParams)meter.ItemParams).SerialNumber);
+                }
+            }
+            finally
+            {
+                Common.LogEvent -= onLog;
+                File.WriteAllBytes(file, sample);
+            }
         }
 
         /// <summary>

@@ -23,13 +23,14 @@ namespace ClientTK16L.Tests
         public readonly ControllerParams Controller;
         public readonly Item ControllerItem;
         public readonly Main MainWindow;
+        public readonly string StateFolder;
         private readonly TK16LService _service;
 
         public JobsStandIn()
         {
-            string stateFolder = Path.Combine(Path.GetTempPath(), "jobs-" + Guid.NewGuid().ToString("N"));
-            CopyFolder(SampleState(), stateFolder);
-            State state = new State(stateFolder);
+            StateFolder = Path.Combine(Path.GetTempPath(), "jobs-" + Guid.NewGuid().ToString("N"));
+            CopyFolder(SampleState(), StateFolder);
+            State state = new State(StateFolder);
             _service = new TK16LService(IPAddress.Loopback, 0, state);
             StandInController.Program.AddModules(_service, state);
             _service.Start();

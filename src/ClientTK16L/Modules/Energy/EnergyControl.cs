@@ -170,6 +170,8 @@ namespace ClientTK16L.Modules.Energy
 					if (meter == null)
 					{
 						meter = new ENERGY_STRUCTURE.ENERGY_TI.ENERGY_METER();
+						// a meter with no link to the TK is dropped when the description is read
+						meter.LINK_TO_TK.LIST_TK.Add(new ENERGY_STRUCTURE.ENERGY_TI.ENERGY_METER.METER_LINK_TO_TK.TK { ACT = 1 });
 					}
 					meter.ParentTI = ti;
 					meter.PROP_.OTHER.METER_TYPE_3082 = (int) meterParams.MeterType;
@@ -231,13 +233,14 @@ namespace ClientTK16L.Modules.Energy
 			{
 				Common.Log(string.Format("Сохранение описания модуля энергоучета, LineInfoTK16L={0}, AnswerTimeout={1}", _controller.LineInfoTK16L, _controller.AnswerTimeout));
 				SetButtons(false);
-				List<ENERGY_STRUCTURE.ENERGY_TI> listTI = GetListTI();
+				ENERGY_STRUCTURE energy = _energyParams.InitEnergy ?? new ENERGY_STRUCTURE();
+				energy.LIST_TI = GetListTI();
 				if (!_controller.Connected && !_controller.Connect(true))
 				{
 					return;
 				}
 				_controller.OnWriteInitHnd = OnWriteInit;
-				if (!_controller.ClientEnergy.SyncDescription(listTI))
+				if (!_controller.ClientEnergy.SyncDescriptionDirectXml(energy))
 				{
 					Common.LogError("Ошибка сохранения описания модуля энергоучета");
 				}
