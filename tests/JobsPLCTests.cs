@@ -183,6 +183,30 @@ namespace ClientTK16L.Tests
             Assert.True(((IParams)module.ItemParams).IsParamsChange);
         }
 
+        // DevicePLCControl, offline edit in the concentrator's grid: "Описание" typed in the shown
+        // PropertyGrid and Enter pressed; the concentrator takes it and the PLC module is marked
+        // changed, for "Сохранить" to write
+        [Fact]
+        public void Concentrator_description_edited_in_its_grid_marks_the_module_changed()
+        {
+            Item concentrator = ConcentratorItem();
+            Control panel = JobsStandIn.ShowPanel(concentrator);
+            var grid = (System.Windows.Forms.PropertyGrid)panel.Controls.Find("propsDeviceParams", true).Single();
+            panel.FindForm().Show();
+            GridItem item = grid.SelectedGridItem;
+            while (item.Parent != null) item = item.Parent;
+            grid.SelectedGridItem = item.GridItems.Cast<GridItem>().SelectMany(c => c.GridItems.Cast<GridItem>()).Single(i => i.Label == "Описание");
+            Func<Control, IEnumerable<Control>> all = null;
+            all = c => c.Controls.Cast<Control>().SelectMany(i => new[] { i }.Concat(all(i)));
+            TextBox text = all(grid).OfType<TextBox>().Single(t => t.Visible);
+            text.Text = "Концентратор 1, подвал";
+            typeof(Control).GetMethod("ProcessDialogKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(text, new object[] { Keys.Enter });
+            panel.FindForm().Hide();
+
+            Assert.Equal("Концентратор 1, подвал", ((DevicePLCParams)concentrator.ItemParams).DeviceParams.Desc);
+            Assert.True(((IParams)Common.GetParentItem(concentrator, ItemType.PLC).ItemParams).IsParamsChange);
+        }
+
         // DrumsPLCControl "Считать": all registers (ReadAllDrums), and with "auto-reads only"
         // checked (ReadDrums)
         [Fact]

@@ -1113,6 +1113,16 @@ namespace ClientTK16L
         }
 
         /// <summary>
+        /// Изменено ли значение в PropertyGrid
+        /// </summary>
+        public static bool IsValueChanged(PropertyValueChangedEventArgs e)
+        {
+            // Under Mono the grid raises PropertyValueChanged only for a value that changed, and
+            // passes the new value as OldValue, so there each such event is a change.
+            return API.IsUnix() || e == null || e.OldValue == null || e.ChangedItem == null || !e.OldValue.Equals(e.ChangedItem.Value);
+        }
+
+        /// <summary>
         /// Проверить версию протокола
         /// </summary>
         /// <param name="version">Инит. версия</param>

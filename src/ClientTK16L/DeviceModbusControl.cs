@@ -186,7 +186,7 @@ namespace ClientTK16L
 		{
 			// A change is applied unless its old value equals the new one. A missing e, old value
 			// or changed item still counts as a change.
-			if ((e == null) || (e.OldValue == null) || (e.ChangedItem == null) || (!e.OldValue.Equals(e.ChangedItem.Value)))
+			if (Common.IsValueChanged(e))
 			{
 				EditToParams(_editModbusParams, ref _deviceModbusParams);
 				SetChangeParams(true);

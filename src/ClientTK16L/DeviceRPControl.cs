@@ -227,10 +227,7 @@ namespace ClientTK16L
 		{
 			// A null event or old value counts as a change. Otherwise, only a value that actually
 			// differs from the old one marks the configuration changed.
-			if ((e == null)
-				|| (e.OldValue == null)
-				|| (e.ChangedItem == null)
-				|| (e.OldValue.Equals(e.ChangedItem.Value) == false))
+			if (Common.IsValueChanged(e))
 			{
 				EditToParams(_editRPParams, ref _deviceRPParams);
 				SetChangeParams(true);

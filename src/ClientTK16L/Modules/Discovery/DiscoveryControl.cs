@@ -383,7 +383,7 @@ namespace ClientTK16L.Modules.Discovery
         {
             // Any missing argument or old value counts as a change. A value equal to the old one
             // is ignored, but the grid is still refreshed.
-            if (e == null || e.OldValue == null || e.ChangedItem == null || !e.OldValue.Equals(e.ChangedItem.Value))
+            if (Common.IsValueChanged(e))
             {
                 // The whole edit object is copied back, not just the changed property.
                 EditToParams(_editDiscoveryParams, ref _discoveryParams);

@@ -1880,7 +1880,7 @@ namespace ClientTK16L.Modules.Energy
         {
             // The save flag is raised when the value changed or when the event gives no old value
             // to compare with.
-            if (e == null || e.OldValue == null || e.ChangedItem == null || !e.OldValue.Equals(e.ChangedItem.Value))
+            if (Common.IsValueChanged(e))
             {
                 Config.SaveEnabled = true;
             }

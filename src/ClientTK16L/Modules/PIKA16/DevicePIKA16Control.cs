@@ -200,7 +200,7 @@ namespace ClientTK16L.Modules.PIKA16
         {
             // Applies the grid into the params when the value differs, or when no old value is
             // available to compare.
-            if (e == null || e.OldValue == null || e.ChangedItem == null || !e.OldValue.Equals(e.ChangedItem.Value))
+            if (Common.IsValueChanged(e))
             {
                 EditToParams(_editPIKA16Params, ref _devicePIKA16Params);
                 SetChangeParams(true);

@@ -82,7 +82,7 @@ namespace ClientTK16L.Modules.PLC
 
       // A change is assumed when the arguments, old value or item are missing. The whole edit
       // model is copied back, not only the changed item.
-      if (e == null || e.OldValue == null || e.ChangedItem == null || !e.OldValue.Equals(e.ChangedItem.Value))
+      if (Common.IsValueChanged(e))
       {
         //Значение было изменено
         EditToParams(_editPLCParams, ref _devicePLCParams);

@@ -91,7 +91,7 @@ namespace ClientTK16L.Modules.PLC
             // A missing old value or item counts as a real change. Re-entering the same value
             // marks nothing. Only the device parameter grid is written back to the meter and
             // flagged as changed; edits in the command grids only enable saving.
-            if (e == null || e.OldValue == null || e.ChangedItem == null || !e.OldValue.Equals(e.ChangedItem.Value))
+            if (Common.IsValueChanged(e))
             {
                 if (s == propsDeviceParams)
                 {

@@ -497,7 +497,7 @@ namespace ClientTK16L.Modules.PLC
         {
             // Counts as a change unless the old value equals the new one. Missing event data is
             // treated as a change.
-            if (e == null || e.OldValue == null || e.ChangedItem == null || !e.OldValue.Equals(e.ChangedItem.Value))
+            if (Common.IsValueChanged(e))
             {
                 // The edit model is copied back into the configuration on every change, so a later
                 // write sends what the grid shows.

@@ -198,7 +198,7 @@ namespace ClientTK16L.Modules.TMDA
         {
             // A missing event, old value or item counts as a change. Only an equal old and new
             // value skips copying back and marking the configuration changed.
-            if (e == null || e.OldValue == null || e.ChangedItem == null || !e.OldValue.Equals(e.ChangedItem.Value))
+            if (Common.IsValueChanged(e))
             {
                 // Значение поля изменилось - перенос в параметры устройства
                 EditToParams(_editTMDAParams, ref _deviceTMDAParams);
