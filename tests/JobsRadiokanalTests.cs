@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Windows.Forms;
@@ -23,7 +24,7 @@ namespace ClientTK16L.Tests
 
         public JobsRadiokanalTests()
         {
-            _radio = new RadioModemService(IPAddress.Loopback, 0, 3, 5, _standIn.Kernel.Port, 0);
+            _radio = new RadioModemService(IPAddress.Loopback, 0, 3, 5, _standIn.Kernel.Port, _standIn.Controller.PortRemoteAdmin);
             _radio.Start();
             _modemParams = new RadioModemParams { ModemType = RK_Modem_Support.eRK_Modem_Type.IP, NetNumber = 3, IpAddress = "127.0.0.1", TcpPort = _radio.Port, RsSwitchTime = 0 };
             Item modemItem = Common.AddItem(Config.Params.RootItem, ItemType.RadioModem, _modemParams);
@@ -39,11 +40,20 @@ namespace ClientTK16L.Tests
             _standIn.Dispose();
         }
 
-        // P28: the panel's entries become the modem the radio link is built from
+        // P28: the panel's entries (the type from its list) become the modem the radio link is
+        // built from
         [Fact]
         public void Edited_radio_modem_parameters_build_the_modem()
         {
             RadioModemControl panel = ControllerStandIn.Show<RadioModemControl>(_modemParams);
+            ComboBox modemType = ControllerStandIn.Field<ComboBox>(panel, "cbxModemType");
+            modemType.SelectedItem = "RS232";
+            ControllerStandIn.Raise(panel, "cbxModemType_Validated");
+            Assert.Equal(RK_Modem_Support.eRK_Modem_Type.RS232, _modemParams.ModemType);
+            Assert.Equal("1200", ControllerStandIn.Field<ComboBox>(panel, "cbxBaudRate").Text);
+            modemType.SelectedItem = "IP";
+            ControllerStandIn.Raise(panel, "cbxModemType_Validated");
+            Assert.Equal(RK_Modem_Support.eRK_Modem_Type.IP, _modemParams.ModemType);
             ControllerStandIn.Field<NumericUpDown>(panel, "numNetNumber").Value = 7;
             ControllerStandIn.Raise(panel, "numNetNumber_Validated");
             ControllerStandIn.Field<NumericUpDown>(panel, "numAnswerTimeout").Value = 2500;
@@ -97,6 +107,43 @@ namespace ClientTK16L.Tests
             ControllerStandIn.Raise(panel, "btnStop_Click");
             Assert.False(_portsParams.Started);
             Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", localPort));
+        }
+
+        // P30: through started TK16L and RemoteAdmin ports the controller item reads its versions
+        // and serial and browses \NANDFlash on the first try; each frame is quittanced, not resent
+        [Fact]
+        public void Started_ports_carry_a_read_and_a_browse_once()
+        {
+            int portTK16L = ControllerStandIn.FreePort();
+            int portRemoteAdmin = ControllerStandIn.FreePort();
+            _portsParams.PortsParams.Add(new VirtualPortParams { PortType = PortType.TK16L, TcpPort = (ushort)portTK16L });
+            _portsParams.PortsParams.Add(new VirtualPortParams { PortType = PortType.RemoteAdmin, TcpPort = (ushort)portRemoteAdmin });
+            ControllerStandIn.Raise(ControllerStandIn.Show<VirtualPortsControl>(_portsParams), "btnStart_Click");
+            _standIn.Controller.PortTK16L = portTK16L;
+            _standIn.Controller.PortRemoteAdmin = portRemoteAdmin;
+            string trace = Path.Combine(Path.GetTempPath(), "radio-trace-" + Guid.NewGuid().ToString("N") + ".txt");
+            BelrilixTrace.AddFileListener(trace);
+            try
+            {
+                ControllerControl panel = ControllerStandIn.Show<ControllerControl>(_standIn.Controller);
+                ControllerStandIn.Raise(panel, "btnReadDeviceInfo_Click");
+                Assert.Equal("APP_2.0.0.0", ControllerStandIn.Field<Control>(panel, "tbxOSVersion").Text);
+                Assert.Equal("00000001", ControllerStandIn.Field<Control>(panel, "tbxSerialNumber").Text);
+                string xml;
+                Assert.True(_standIn.Controller.ProcessProtocol.Browse(@"\NANDFlash", true, 16384, false, false, out xml));
+                Assert.Contains("TK16L", xml);
+                BelrilixTrace.Flush();
+            }
+            finally
+            {
+                BelrilixTrace.RemoveFileListener();
+            }
+            string text;
+            using (var stream = new FileStream(trace, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                text = new StreamReader(stream).ReadToEnd();
+            File.Delete(trace);
+            Assert.Contains("Modem.ReceiveData - OK", text);
+            Assert.DoesNotContain("Packet not quittanced", text);
         }
     }
 }

@@ -3,8 +3,8 @@
 // radio frames of the project's own Quarerio.TK_16L.RK.RK_Frame_Terminal (FCA.cs, RK_CRC16); the
 // controller side unpacks the Radiokanal packets in them with the project's own
 // Radiokanal.Protocol.ServerCommand, sends each tunnelled command to the stand-in controller's
-// TK16L or RemoteAdmin port over 127.0.0.1, and answers every marker of the terminal with the
-// quittances, the controller's answers packed the same way, and its own marker.
+// TK16L or RemoteAdmin port over 127.0.0.1, and answers every marker of the terminal with one
+// message of the quittances and the controller's answers packed the same way, and its own marker.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -23,6 +23,10 @@ namespace StandInController
     public class RadioModemService
     {
         private const int MaxCommandSize = 200;
+        /// <summary>
+        /// The terminal takes radio messages of up to 255 bytes (FCA.cs GetMessageFromTK)
+        /// </summary>
+        private const int MaxMessageSize = 255;
         private const int AnswerWait = 50;
 
         private readonly IPAddress _address;
@@ -125,12 +129,15 @@ namespace StandInController
                             ByteString answerPath = new ByteString(path);
                             frames.Rotate_Path(ref answerPath);
                             ByteString answer = new ByteString();
+                            // the terminal awaits the quittances of its frame in one message:
+                            // all the answer packets go in one
+                            ByteString message = new ByteString();
                             foreach (byte[] packet in link.Answer())
                             {
-                                ByteString message = new ByteString();
                                 message.Add(packet);
-                                answer.Add(frames.GetMessageFor(false, answerPath, message));
                             }
+                            if (message.Length > 0)
+                                answer.Add(frames.GetMessageFor(false, answerPath, message));
                             answer.Add(frames.GetMarkerFor(false, answerPath, null));
                             byte[] data = answer.ToArray();
                             socket.Send(data, 0, data.Length, SocketFlags.None);
@@ -189,7 +196,10 @@ namespace StandInController
                     Line line = GetLine(protocolType, version);
                     _current = line;
                     if ((commandParam & CommandParam.ClearBuffers) == CommandParam.ClearBuffers)
+                    {
                         line.Data = null;
+                        line.Packets.Clear();
+                    }
                     if ((commandParam & CommandParam.CloseSocket) == CommandParam.CloseSocket)
                         line.Close();
                     if ((commandParam & CommandParam.Quittance) != CommandParam.Quittance)
@@ -208,7 +218,8 @@ namespace StandInController
             }
 
             /// <summary>
-            /// Packets answering the terminal's marker: quittances and what the controller sent
+            /// Packets answering the terminal's marker: quittances and what the controller sent,
+            /// as much as fits one radio message (the rest waits for the next marker)
             /// </summary>
             public List<byte[]> Answer()
             {
@@ -220,7 +231,18 @@ namespace StandInController
                 {
                     List<byte[]> packets = _command.CommandSendData(_current.ProtocolType, _current.Version, CommandParam.None, _numberPacket, 0, data, MaxCommandSize);
                     _numberPacket += (byte)packets.Count;
-                    answers.AddRange(packets);
+                    _current.Packets.AddRange(packets);
+                }
+                int size = 0;
+                foreach (byte[] answer in answers)
+                {
+                    size += answer.Length;
+                }
+                while (_current != null && _current.Packets.Count > 0 && size + _current.Packets[0].Length <= MaxMessageSize)
+                {
+                    size += _current.Packets[0].Length;
+                    answers.Add(_current.Packets[0]);
+                    _current.Packets.RemoveAt(0);
                 }
                 return answers;
             }
@@ -256,6 +278,10 @@ namespace StandInController
             public readonly ProtocolType ProtocolType;
             public byte Version;
             public byte[] Data;
+            /// <summary>
+            /// The controller's packets not yet sent to the terminal
+            /// </summary>
+            public readonly List<byte[]> Packets = new List<byte[]>();
             private readonly IPEndPoint _target;
             private Socket _socket;
 

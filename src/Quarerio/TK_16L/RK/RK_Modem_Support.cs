@@ -2,6 +2,7 @@ using System;
 using System.IO.Ports;
 using System.Net.Sockets;
 using System.Threading;
+using Quarerio.Common.Shared;
 using Quarerio.Public.Routines;
 
 namespace Quarerio.TK_16L.RK
@@ -18,9 +19,11 @@ namespace Quarerio.TK_16L.RK
         public enum eRK_Modem_Type
         {
             COM,
+            [Settings("IP")]
             IP,
             ISA,
             Classic,
+            [Settings("RS232")]
             RS232
         }
 
@@ -29,6 +32,7 @@ namespace Quarerio.TK_16L.RK
         /// </summary>
         public enum ModemBaudRate
         {
+            [Settings("1200")]
             br1200 = 1200
         }
 
