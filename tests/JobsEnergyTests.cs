@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -160,6 +161,25 @@ namespace ClientTK16L.Tests
             Item meter = Assert.Single(point.Items, i => i.ItemType == ItemType.MeterEnergy);
             Assert.Equal(Serial, ((MeterEnergyParams)meter.ItemParams).SerialNumber);
             return meter;
+        }
+
+        // EnergyControl "Считать", then Конфигурация > Сохранить (M2): the configuration is
+        // written with the meter read
+        [Fact]
+        public void Energy_read_is_saved_with_the_configuration()
+        {
+            MeterItem();
+            string file = Path.Combine(Path.GetTempPath(), "p46-" + Guid.NewGuid().ToString("N") + ".cfg");
+            try
+            {
+                using (new ModalDialogs(box => box.DialogResult = DialogResult.OK))
+                    Assert.True(Config.Save(file));
+                Assert.Contains(Serial, File.ReadAllText(file));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
         }
 
         private DataGridView ReadMeterPanel(ItemType panel, DateTime start, DateTime end)

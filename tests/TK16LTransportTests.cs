@@ -134,6 +134,25 @@ namespace ClientTK16L.Tests
             Assert.Null(missing.InData);
         }
 
+        // a description file read empty is answered OK with size 0: no progress is reported, as
+        // the panels' progress handlers divide by the size
+        [Fact]
+        public void Empty_module_description_reports_no_progress()
+        {
+            Directory.CreateDirectory(Path.Combine(_stateFolder, "modules"));
+            File.WriteAllBytes(Path.Combine(_stateFolder, "modules", "403.xml"), new byte[0]);
+            Connect("16l");
+
+            List<int> progress = new List<int>();
+            TkClientTask task = new TkClientTask { getModuleDescProgressDlgt = (read, total) => progress.Add(read * 100 / total) };
+            Assert.True(_manager.GetModuleDescription(task, 2000, TMDA));
+            _module.Wait();
+
+            Assert.Null(task.TaskExc);
+            Assert.Empty(task.InData);
+            Assert.Empty(progress);
+        }
+
         [Fact]
         public void Device_transaction_reaches_the_module_named_in_the_frame()
         {

@@ -143,7 +143,7 @@ namespace ConfigTK16L
       this.label2.AutoSize = true;
       this.label2.Location = new System.Drawing.Point(17, 68);
       this.label2.Name = "label2";
-      this.label2.Text = "Минимальное расхождение, с";
+      this.label2.Text = "Минимальное расхождение, мс";
       // 
       // numMinDeltaDT
       // 
@@ -158,7 +158,7 @@ namespace ConfigTK16L
       this.label3.AutoSize = true;
       this.label3.Location = new System.Drawing.Point(17, 112);
       this.label3.Name = "label3";
-      this.label3.Text = "Максимальная задержка канала, с";
+      this.label3.Text = "Максимальная задержка канала, мс";
       // 
       // numMaxDelayChannel
       // 

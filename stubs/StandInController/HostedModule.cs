@@ -121,7 +121,9 @@ namespace StandInController
 
         /// <summary>
         /// Copies the newer of the module's settings file and modules/<moduleType>.xml over the
-        /// other.
+        /// other. File.Copy keeps the write time, so the two are then equal (a time set again with
+        /// File.SetLastWriteTimeUtc is cut to the microsecond under Mono, and the two files were
+        /// copied over each other on every turn).
         /// </summary>
         private void CopySettings()
         {
@@ -130,12 +132,10 @@ namespace StandInController
             if (outside && (!inside || File.GetLastWriteTimeUtc(DescriptionPath) > File.GetLastWriteTimeUtc(ModuleSettingsPath)))
             {
                 File.Copy(DescriptionPath, ModuleSettingsPath, true);
-                File.SetLastWriteTimeUtc(DescriptionPath, File.GetLastWriteTimeUtc(ModuleSettingsPath));
             }
             else if (inside && (!outside || File.GetLastWriteTimeUtc(ModuleSettingsPath) > File.GetLastWriteTimeUtc(DescriptionPath)))
             {
                 File.Copy(ModuleSettingsPath, DescriptionPath, true);
-                File.SetLastWriteTimeUtc(ModuleSettingsPath, File.GetLastWriteTimeUtc(DescriptionPath));
             }
         }
 

@@ -625,7 +625,7 @@ namespace Quarerio.Energy.TkClient
                 int length = portion == null ? 0 : portion.Length;
                 description.Write(portion ?? new byte[0], 0, length);
                 position += (UInt32)length;
-                if (task.getModuleDescProgressDlgt != null)
+                if (task.getModuleDescProgressDlgt != null && size != 0)
                     task.getModuleDescProgressDlgt((int)position, (int)size);
                 if (position >= size || length == 0)
                     break;
