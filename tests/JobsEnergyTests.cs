@@ -230,6 +230,25 @@ namespace ClientTK16L.Tests
             return meter;
         }
 
+        // EnergyControl "Считать", then Конфигурация > Сохранить (M2): the configuration is
+        // written with the meter read
+        [Fact]
+        public void Energy_read_is_saved_with_the_configuration()
+        {
+            MeterItem();
+            string file = Path.Combine(Path.GetTempPath(), "p46-" + Guid.NewGuid().ToString("N") + ".cfg");
+            try
+            {
+                using (new ModalDialogs(box => box.DialogResult = DialogResult.OK))
+                    Assert.True(Config.Save(file));
+                Assert.Contains(Serial, File.ReadAllText(file));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
         private DataGridView ReadMeterPanel(ItemType panel, DateTime start, DateTime end)
         {
             return JobsStandIn.ReadPanel(JobsStandIn.ShowPanel(Common.GetChildItem(MeterItem(), panel)), start, end);
