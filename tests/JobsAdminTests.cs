@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Quarerio.Common.Shared;
 using RemoteAdmin.Client;
@@ -68,20 +69,54 @@ namespace ClientTK16L.Tests
             Assert.Equal("new version", File.ReadAllText(ControllerFile(@"TK16L/TK16L.exe")));
         }
 
-        // P7: the edited settings file goes to the folder the controller names for its kind
-        [Fact]
-        public void Updating_settings_uploads_the_file_to_the_settings_folder()
+        // P7: the list shows the controller's own file after the download, and a value changed
+        // there is in the controller's file after "Сохранить" (TK16L kind and a module kind)
+        [Theory]
+        [InlineData(SettingsType.TK16L, @"TK16L/settings.xml", "JournalMaxCountDays", "<configuration><appSettings><param key=\"JournalMaxCountDays\" value=\"{0}\" /></appSettings></configuration>", "key=\"JournalMaxCountDays\" value=\"{0}\"")]
+        [InlineData(SettingsType.TMDA, @"TK16L/init/403/settings403.xml", "AnswerTimeout", "<XmlAppParams><AnswerTimeout>{0}</AnswerTimeout></XmlAppParams>", "<AnswerTimeout>{0}</AnswerTimeout>")]
+        public void Edited_settings_reach_the_controller_file(SettingsType kind, string path, string member, string content, string saved)
         {
-            string pathSettings;
-            Assert.True(Protocol.ReadSettingsPath(SettingsType.TK16L, out pathSettings, false));
-            string file = Path.Combine(_localFolder, "settings.xml");
-            File.WriteAllText(file, "<settings />");
-            Assert.True(Protocol.UpdateSettings(file, SettingsType.TK16L, false, false));
-
-            string target = Path.Combine(pathSettings, "settings.xml");
-            Directory.CreateDirectory(Path.Combine(_localFolder, "back"));
-            Assert.True(Protocol.DownloadFile(target, Path.Combine(_localFolder, "back"), 30000, 1, false, true));
-            Assert.Equal("<settings />", File.ReadAllText(Path.Combine(_localFolder, "back", "settings.xml")));
+            string controllerFile = ControllerFile(path);
+            Directory.CreateDirectory(Path.GetDirectoryName(controllerFile));
+            File.WriteAllText(controllerFile, string.Format(content, 47));
+            // the program's own copy of the kind (under Unix the kernel's lies in the shared /user_app/TK16L)
+            string local = kind == SettingsType.TK16L ? Quarerio.TK_16L.Kernel.Settings.FileName : Quarerio.DM.TMDA.Settings.FileName;
+            byte[] localBefore = File.Exists(local) ? File.ReadAllBytes(local) : null;
+            string shown = null;
+            _standIn.Dialog = form =>
+            {
+                if (form is FrmModifyDecimal)
+                {
+                    ModalDialogs.Control<NumericUpDown>(form, "numValue").Value = 48;
+                    ControllerStandIn.Raise(form, "btnOK_Click");
+                    return;
+                }
+                // run from the dialog's own loop, so the boxes and the editor it opens get answered
+                form.BeginInvoke((MethodInvoker)delegate
+                {
+                    ComboBox kinds = ModalDialogs.Control<ComboBox>(form, "cbxTypeSettings");
+                    kinds.SelectedIndex = kinds.Items.IndexOf(SettingsAttribute.EnumToStr(kind));
+                    ControllerStandIn.Raise(form, "btnDownload_Click");
+                    ListViewItem row = ModalDialogs.Control<ListView>(form, "lvSettings").Items.Cast<ListViewItem>().Single(i => ((MemberInfo)i.Tag).Name == member);
+                    shown = row.SubItems[1].Text;
+                    row.Selected = true;
+                    ControllerStandIn.Raise(form, "btnModifySettings_Click");
+                    ControllerStandIn.Raise(form, "btnUpdate_Click");
+                });
+            };
+            try
+            {
+                ControllerStandIn.Raise(ControllerStandIn.Show<AdminControl>(_standIn.Child<AdminParams>(ItemType.Administration)), "btnSettingsTK16L_Click");
+                Assert.Equal("47", shown);
+                Assert.True(ControllerStandIn.WaitFor(() => File.ReadAllText(controllerFile).Contains(string.Format(saved, 48))), File.ReadAllText(controllerFile));
+            }
+            finally
+            {
+                if (localBefore == null)
+                    File.Delete(local);
+                else
+                    File.WriteAllBytes(local, localBefore);
+            }
         }
 
         // P8: the tests of a folder run; a folder that is not there fails

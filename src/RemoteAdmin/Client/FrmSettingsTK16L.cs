@@ -23,8 +23,8 @@ namespace RemoteAdmin.Client
 		}
 		/// <summary>
 		/// Returns false when the dialog is cancelled, leaving the outs at an empty file name,
-		/// TK16L and false. On OK, settingsFile is a full path in the executable's directory, and
-		/// the upload itself is left to the caller.
+		/// TK16L and false. On OK, settingsFile is the settings object's own file, and the upload
+		/// itself is left to the caller.
 		/// </summary>
 		public bool ShowSettings(Control owner, ProcessProtocol processProtocol, out string settingsFile, out SettingsType settingsType, out bool shutdownAfterUpdate)
 		{
@@ -232,9 +232,9 @@ namespace RemoteAdmin.Client
 
 		private String GetSettingsFileName(SettingsType settingsType)
 		{
-			// Every kernel-backed type shares the kernel file. Only the file name is kept and
-			// placed beside the executing assembly: "cfg\a.xml" with the assembly in "D:\RA" gives
-			// "D:\RA\a.xml".
+			// Every kernel-backed type shares the kernel file. The settings object's own file is
+			// used, so download, list and upload meet on one file (beside the executable on
+			// Windows, in the kernel's settings folder under Unix).
 			String settingsFile = Quarerio.TK_16L.Kernel.Settings.FileName;
 			if (settingsType == SettingsType.Energy)
 				settingsFile = Quarerio.DM.Energy.Settings.FileName;
@@ -246,7 +246,6 @@ namespace RemoteAdmin.Client
 				settingsFile = RemoteAdmin.Settings.FileName;
 			else if (settingsType == SettingsType.TMDA)
 				settingsFile = Quarerio.DM.TMDA.Settings.FileName;
-			settingsFile = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName), Path.GetFileName(settingsFile));
 			return settingsFile;
 		}
 		private bool SettingsReadAccessGranded(SettingsType settingsType)
