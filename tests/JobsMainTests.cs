@@ -293,7 +293,8 @@ namespace ClientTK16L.Tests
             }
         }
 
-        // M16: hanging up ends the call of the shared GSM link
+        // M16: hanging up after a GSM job ends the call, also while the controller link reads: the
+        // modem gets ATH, the call to the TK16L port closes, and the next job calls again
         [Fact]
         public void M16_hang_up_ends_the_GSM_call()
         {
@@ -303,22 +304,42 @@ namespace ClientTK16L.Tests
             controller.Start();
             var modem = new GsmModemService(Path.Combine(folder, "ttyGSM"), IPAddress.Loopback, controller.Port);
             modem.Start();
+            Config.Params.ModemPort = Path.Combine(folder, "ttyGSM");
+            var phone = new ControllerParams { IPAddress = "+79001234567" };
             try
             {
                 using (var main = new MainWindow())
                 {
-                    ControllerParams.GSMTranster = new GSMTransfer("+79001234567", @"\\.\" + Path.Combine(folder, "ttyGSM"), 115200);
-                    ControllerParams.GSMTranster.Connect();
-                    Assert.True(ControllerParams.GSMTranster.Connected);
+                    for (int job = 0; job < 3; job++)
+                    {
+                        Assert.True(phone.Connect(false));
+                        // the controller link reads at the moment of the hang-up
+                        var reader = new System.Threading.Thread(() =>
+                        {
+                            try
+                            {
+                                ControllerParams.GSMTranster.Read(10000);
+                            }
+                            catch (IOException)
+                            {
+                            }
+                        });
+                        reader.Start();
 
-                    main.Click("menuHangup_Click");
+                        main.Click("menuHangup_Click");
 
-                    Assert.False(ControllerParams.GSMTranster.Connected);
+                        Assert.False(ControllerParams.GSMTranster.Connected);
+                        Assert.Equal("ATH", modem.Commands.Last());
+                        Assert.True(ControllerStandIn.WaitFor(() => ControllerStandIn.Field<List<Socket>>(controller, "_clients").Count == 0));
+                        reader.Join();
+                    }
                 }
             }
             finally
             {
+                phone.Dispose();
                 ControllerParams.GSMTranster = null;
+                Config.Params.ModemPort = string.Empty;
                 modem.Stop();
                 controller.Stop();
                 Directory.Delete(folder, true);

@@ -7,6 +7,7 @@
 // the controller does before it switches to dial-up; when the controller closes the connection
 // the modem reports NO CARRIER.
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -28,6 +29,11 @@ namespace StandInController
         private TcpListener _listener;
         private Process _socat;
         private volatile bool _stopped;
+
+        /// <summary>
+        /// The commands the modem got, in order (ATE0, ATD..., ATH)
+        /// </summary>
+        public readonly ConcurrentQueue<string> Commands = new ConcurrentQueue<string>();
 
         /// <param name="ttyLink">the name of the modem port (a link socat makes to the pseudo-terminal)</param>
         /// <param name="address">loopback address of the stand-in controller</param>
@@ -115,6 +121,7 @@ namespace StandInController
                             string command = ReadCommand(terminal, echo);
                             if (command == null)
                                 break;
+                            Commands.Enqueue(command);
                             // ATH (or any other command) ends the call
                             held.Close();
                             Reply(terminal, "OK");
@@ -146,6 +153,7 @@ namespace StandInController
                         line.Length = 0;
                         if (command.Length == 0)
                             continue;
+                        Commands.Enqueue(command);
                         if (command.StartsWith("ATD", StringComparison.Ordinal))
                         {
                             call = Dial();

@@ -96,14 +96,28 @@ namespace RemoteAdmin.Shared
             Stream stream = _stream;
             if (stream == null)
                 return;
+            bool callUp;
+            lock (_sync)
+            {
+                // трубка кладется: ответы модема на +++ и ATH достаются этим командам, а не Read
+                callUp = _callUp;
+                _callUp = false;
+            }
             try
             {
-                if (_callUp)
+                if (callUp)
                 {
                     // переход в командный режим: пауза, +++, пауза
                     Thread.Sleep(GuardTime);
                     Send("+++");
-                    WaitAnswer(GuardTime + CommandTimeout);
+                    try
+                    {
+                        WaitAnswer(GuardTime + CommandTimeout);
+                    }
+                    catch (IOException)
+                    {
+                        // ответ на +++ потерян: ATH все равно кладет трубку
+                    }
                 }
                 lock (_sync)
                 {
@@ -159,7 +173,7 @@ namespace RemoteAdmin.Shared
             {
                 while (true)
                 {
-                    byte[] packet = TakePacket(true);
+                    byte[] packet = _callUp ? TakePacket(true) : null;
                     if (packet != null)
                         return packet;
                     if (_stream == null)
