@@ -30,6 +30,10 @@ namespace RemoteAdmin.Shared
         private SerialPort _serialPort;
         private Stream _stream;
         /// <summary>
+        /// Поток записи: у порта, открытого как файл, свой, отдельный от потока чтения
+        /// </summary>
+        private Stream _writeStream;
+        /// <summary>
         /// Поток, чтение которого заканчивается после следующего принятого блока (положить трубку)
         /// </summary>
         private Stream _lastReadStream;
@@ -154,7 +158,7 @@ namespace RemoteAdmin.Shared
         /// </summary>
         public void Write(byte[] data, int offset, int length)
         {
-            Stream stream = _stream;
+            Stream stream = _writeStream;
             if (stream == null || !_callUp)
                 throw new IOException(string.Format("Нет соединения с {0}", LineInfo));
             stream.Write(data, offset, length);
@@ -210,29 +214,35 @@ namespace RemoteAdmin.Shared
 
         /// <summary>
         /// Открыть COM порт. Mono при открытии выставляет сигналы DTR и RTS, которых у
-        /// псевдотерминала нет; такое устройство открывается как файл.
+        /// псевдотерминала нет; такое устройство открывается как файл, для чтения и для записи
+        /// отдельно: FileStream Mono буферизует запись, и чтение из другого потока отправило бы
+        /// тот же буфер второй раз.
         /// </summary>
         private void OpenPort()
         {
             Stream stream;
+            Stream writeStream;
             SerialPort serialPort = new SerialPort(_portName, _baudRate, Parity.None, 8, StopBits.One);
             try
             {
                 serialPort.Open();
                 serialPort.ReadTimeout = 100;
                 stream = serialPort.BaseStream;
+                writeStream = stream;
             }
             catch (IOException)
             {
                 if (Environment.OSVersion.Platform != PlatformID.Unix)
                     throw;
                 serialPort = null;
-                stream = new FileStream(_portName, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1);
+                stream = new FileStream(_portName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1);
+                writeStream = new FileStream(_portName, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1);
             }
             lock (_sync)
             {
                 _serialPort = serialPort;
                 _stream = stream;
+                _writeStream = writeStream;
                 _lastReadStream = null;
                 _receivedCount = 0;
                 _callUp = false;
@@ -245,12 +255,15 @@ namespace RemoteAdmin.Shared
         private void ClosePort()
         {
             Stream stream;
+            Stream writeStream;
             SerialPort serialPort;
             lock (_sync)
             {
                 stream = _stream;
+                writeStream = _writeStream;
                 serialPort = _serialPort;
                 _stream = null;
+                _writeStream = null;
                 _serialPort = null;
                 _callUp = false;
                 _receivedCount = 0;
@@ -261,7 +274,10 @@ namespace RemoteAdmin.Shared
                 if (serialPort != null)
                     serialPort.Close();
                 else if (stream != null)
+                {
                     stream.Close();
+                    writeStream.Close();
+                }
             }
             catch (IOException)
             {
@@ -384,7 +400,7 @@ namespace RemoteAdmin.Shared
 
         private void Send(string text)
         {
-            Stream stream = _stream;
+            Stream stream = _writeStream;
             if (stream == null)
                 throw new IOException(string.Format("Нет соединения с {0}", LineInfo));
             byte[] data = Encoding.ASCII.GetBytes(text);
