@@ -194,7 +194,7 @@ namespace ClientTK16L.Tests
                     Press(panel, "btnWrite_Click");
 
                     lock (log)
-                        Assert.Contains(log, line => line.Contains("Запись описания модуля энергоучета - OK"));
+                        Assert.Contains(log, line => line.Contains("Запись описания модуля энергоучета - OK") && line.Contains("Кол-во точек учета=1"));
                     string written = File.ReadAllText(file);
                     Assert.DoesNotContain("METER_FACTORY_NUMBER_3082=\"" + Serial + "\"", written);
                     Assert.Contains("METER_FACTORY_NUMBER_3082=\"87654321\"", written);

@@ -41,6 +41,9 @@ namespace ClientTK16L.Modules.Energy
 
 		private bool _isCancel;
 
+		// The points btnWrite_Click wrote; the XML write reports no list to count them by.
+		private int _countWritten;
+
 		public EnergyControl()
 		{
 			InitializeComponent();
@@ -235,6 +238,7 @@ namespace ClientTK16L.Modules.Energy
 				SetButtons(false);
 				ENERGY_STRUCTURE energy = _energyParams.InitEnergy ?? new ENERGY_STRUCTURE();
 				energy.LIST_TI = GetListTI();
+				_countWritten = energy.LIST_TI.Count;
 				if (!_controller.Connected && !_controller.Connect(true))
 				{
 					return;
@@ -380,7 +384,7 @@ namespace ClientTK16L.Modules.Energy
 					_updateParams.UpdateParams();
 				}
 				flag = true;
-				SessionIdUpdate(string.Format("Запись описания модуля энергоучета - OK.\r\nКол-во точек учета={0}", tiSyncRes != null ? tiSyncRes.Count : 0));
+				SessionIdUpdate(string.Format("Запись описания модуля энергоучета - OK.\r\nКол-во точек учета={0}", tiSyncRes != null ? tiSyncRes.Count : _countWritten));
 			}
 			catch (Exception ex)
 			{
