@@ -181,16 +181,23 @@ namespace ClientTK16L.Tests
                         else
                         {
                             ModalDialogs.Control<TextBox>(dialog, "tbxSerialNumber").Text = "87654321";
+                            ModalDialogs.Control<TextBox>(dialog, "tbxPhoneNumber").Text = "+79001234567";
                             ModalDialogs.Control<Button>(dialog, "btnOK").PerformClick();
                         }
                     }))
                 {
                     Press(panel, "btnRead_Click");
                     Item point = Assert.Single(energy.Items, i => i.ItemType == ItemType.PointEnergy);
-                    select.Invoke(_standIn.MainWindow, new object[] { Assert.Single(point.Items, i => i.ItemType == ItemType.MeterEnergy) });
+                    Item meter = Assert.Single(point.Items, i => i.ItemType == ItemType.MeterEnergy);
+                    MeterEnergyParams meterParams = (MeterEnergyParams)meter.ItemParams;
+                    // the description's DO_TIME_SYNC, MAX/MIN_DT_DELTA and drums/journal periods (21600 s, 1800 s)
+                    Assert.True(meterParams.CorrectTime);
+                    Assert.Equal(new[] { 15, 4, 360, 30 }, new[] { meterParams.MaxDeltaDT, meterParams.MinDeltaDT, meterParams.ReadDrumsPeriodMin, meterParams.ReadEventsPeriodMin });
+                    select.Invoke(_standIn.MainWindow, new object[] { meter });
                     Call(_standIn.MainWindow, null, null, "menuDeleteDevice_Click");
                     select.Invoke(_standIn.MainWindow, new object[] { point });
                     Call(_standIn.MainWindow, null, null, "menuAddDevice_Click");
+                    ((MeterEnergyParams)Assert.Single(point.Items, i => i.ItemType == ItemType.MeterEnergy).ItemParams).ReadDataPeriodMin = 60;
                     Press(panel, "btnWrite_Click");
 
                     lock (log)
@@ -198,11 +205,15 @@ namespace ClientTK16L.Tests
                     string written = File.ReadAllText(file);
                     Assert.DoesNotContain("METER_FACTORY_NUMBER_3082=\"" + Serial + "\"", written);
                     Assert.Contains("METER_FACTORY_NUMBER_3082=\"87654321\"", written);
+                    Assert.Contains("TK_PHONENUMBER=\"+79001234567\"", written);
+                    Assert.Contains("READ_COMMERCIAL_DATA_PERIOD_MIN=\"60\"", written);
 
                     Press(panel, "btnRead_Click");
                     point = Assert.Single(energy.Items, i => i.ItemType == ItemType.PointEnergy);
-                    Item meter = Assert.Single(point.Items, i => i.ItemType == ItemType.MeterEnergy);
-                    Assert.Equal("87654321", ((MeterEnergyParams)meter.ItemParams).SerialNumber);
+                    meterParams = (MeterEnergyParams)Assert.Single(point.Items, i => i.ItemType == ItemType.MeterEnergy).ItemParams;
+                    Assert.Equal("87654321", meterParams.SerialNumber);
+                    Assert.Equal("+79001234567", meterParams.PhoneNumber);
+                    Assert.Equal(60, meterParams.ReadDataPeriodMin);
                 }
             }
             finally

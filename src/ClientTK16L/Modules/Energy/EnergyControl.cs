@@ -111,7 +111,20 @@ namespace ClientTK16L.Modules.Energy
 					meterParams.OutputDateTime = meter.PROP_.OTHER.OUT_DT_3082;
 					if (meter.LINK_TO_TK != null && meter.LINK_TO_TK.LIST_TK != null && meter.LINK_TO_TK.LIST_TK.Count > 0)
 					{
-						meterParams.PhoneNumber = meter.LINK_TO_TK.LIST_TK[0].PROP_.TK.TK_PHONENUMBER;
+						ENERGY_STRUCTURE.ENERGY_TI.ENERGY_METER.METER_LINK_TO_TK.TK.TK_PROP.TK_TK tk = meter.LINK_TO_TK.LIST_TK[0].PROP_.TK;
+						meterParams.PhoneNumber = tk.TK_PHONENUMBER;
+						meterParams.CorrectTime = tk.DO_TIME_SYNC_3168 > 0;
+						meterParams.MaxDeltaDT = tk.MAX_DT_DELTA_3168;
+						meterParams.MinDeltaDT = tk.MIN_DT_DELTA_3168;
+						meterParams.DelayReadLastHalfHour = tk.SUBHOUR_READ_DELAY_3168;
+						meterParams.DataLivePeriodCommon = tk.DATA_LIVE_PERIOD_COMMON_3168;
+						meterParams.ReadNminProfile = meter.CHANELS_VARIABLE != null;
+						meterParams.DataLiveNminProfile = tk.DATA_LIVE_PERIOD_VARIABLE_3168;
+						meterParams.ReadDataPeriodMin = tk.READ_COMMERCIAL_DATA_PERIOD_MIN;
+						meterParams.ReadDataTryCount = tk.READ_COMMERCIAL_DATA_TRY_COUNT;
+						// the description holds the drums' and journal's periods in seconds, the panel in minutes
+						meterParams.ReadDrumsPeriodMin = tk.REFRESH_RATE_DRUMS_3168 / 60;
+						meterParams.ReadEventsPeriodMin = tk.REFRESH_RATE_JOURNAL_3168 / 60;
 					}
 					Item itemMeter;
 					Common.AddMeter(itemPoint, meterParams, false, out itemMeter);
@@ -180,6 +193,20 @@ namespace ClientTK16L.Modules.Energy
 					meter.PROP_.OTHER.OUT_DT_3082 = meterParams.OutputDateTime;
 					meter.PROP_.LINK_PARAM.METER_LINK_NUMBER_3082 = meterParams.LinkNumber;
 					meter.PROP_.LINK_PARAM.METER_PASSWORD_3082 = meterParams.Password;
+					ENERGY_STRUCTURE.ENERGY_TI.ENERGY_METER.METER_LINK_TO_TK.TK.TK_PROP.TK_TK tk = meter.LINK_TO_TK.LIST_TK[0].PROP_.TK;
+					tk.TK_PHONENUMBER = meterParams.PhoneNumber;
+					tk.DO_TIME_SYNC_3168 = meterParams.CorrectTime ? 1 : 0;
+					tk.MAX_DT_DELTA_3168 = meterParams.MaxDeltaDT;
+					tk.MIN_DT_DELTA_3168 = meterParams.MinDeltaDT;
+					tk.SUBHOUR_READ_DELAY_3168 = meterParams.DelayReadLastHalfHour;
+					tk.DATA_LIVE_PERIOD_COMMON_3168 = meterParams.DataLivePeriodCommon;
+					// the panel gives no integration period for a new N-min profile: only the one read is kept
+					meter.CHANELS_VARIABLE = meterParams.ReadNminProfile ? meter.CHANELS_VARIABLE : null;
+					tk.DATA_LIVE_PERIOD_VARIABLE_3168 = meterParams.DataLiveNminProfile;
+					tk.READ_COMMERCIAL_DATA_PERIOD_MIN = meterParams.ReadDataPeriodMin;
+					tk.READ_COMMERCIAL_DATA_TRY_COUNT = meterParams.ReadDataTryCount;
+					tk.REFRESH_RATE_DRUMS_3168 = meterParams.ReadDrumsPeriodMin * 60;
+					tk.REFRESH_RATE_JOURNAL_3168 = meterParams.ReadEventsPeriodMin * 60;
 					ti.LIST_METERS.Add(meter);
 				}
 				list.Add(ti);
