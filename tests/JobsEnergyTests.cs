@@ -191,6 +191,9 @@ namespace ClientTK16L.Tests
                     Call(_standIn.MainWindow, null, null, "menuDeleteDevice_Click");
                     select.Invoke(_standIn.MainWindow, new object[] { point });
                     Call(_standIn.MainWindow, null, null, "menuAddDevice_Click");
+                    // the added meter's main line, as "Основные параметры" sets it
+                    ((MeterEnergyParams)Assert.Single(point.Items, i => i.ItemType == ItemType.MeterEnergy).ItemParams).LineAddressMain =
+                        new Quarerio.Protocols.TK16LEnergy.LineAddress { LineType = Quarerio.Protocols.TK16LEnergy.LineType.TCPIP, IP = "127.0.0.1", TcpPort = 10001 };
                     Press(panel, "btnWrite_Click");
 
                     lock (log)
@@ -198,11 +201,13 @@ namespace ClientTK16L.Tests
                     string written = File.ReadAllText(file);
                     Assert.DoesNotContain("METER_FACTORY_NUMBER_3082=\"" + Serial + "\"", written);
                     Assert.Contains("METER_FACTORY_NUMBER_3082=\"87654321\"", written);
+                    Assert.Contains("METER_COMMERCIAL_COMMON_CHANNEL_3168=\"4_127.0.0.1_10001_0_\"", written);
 
                     Press(panel, "btnRead_Click");
                     point = Assert.Single(energy.Items, i => i.ItemType == ItemType.PointEnergy);
                     Item meter = Assert.Single(point.Items, i => i.ItemType == ItemType.MeterEnergy);
                     Assert.Equal("87654321", ((MeterEnergyParams)meter.ItemParams).SerialNumber);
+                    Assert.Equal("4_127.0.0.1_10001_0_", Quarerio.Protocols.TK16LEnergy.LineAddress.Encode(((MeterEnergyParams)meter.ItemParams).LineAddressMain));
                 }
             }
             finally

@@ -107,11 +107,24 @@ namespace ClientTK16L.Modules.Energy
 					meterParams.SerialNumber = meter.PROP_.OTHER.METER_FACTORY_NUMBER_3082;
 					meterParams.LinkNumber = meter.PROP_.LINK_PARAM.METER_LINK_NUMBER_3082;
 					meterParams.Password = meter.PROP_.LINK_PARAM.METER_PASSWORD_3082;
+					meterParams.LinkParams = meter.PROP_.LINK_PARAM.METER_LINK_PARAMS_3082_PROTOCOL_FORMAT;
 					meterParams.InputDateTime = meter.PROP_.OTHER.IN_DT_3082;
 					meterParams.OutputDateTime = meter.PROP_.OTHER.OUT_DT_3082;
 					if (meter.LINK_TO_TK != null && meter.LINK_TO_TK.LIST_TK != null && meter.LINK_TO_TK.LIST_TK.Count > 0)
 					{
 						meterParams.PhoneNumber = meter.LINK_TO_TK.LIST_TK[0].PROP_.TK.TK_PHONENUMBER;
+						ENERGY_STRUCTURE.ENERGY_TI.ENERGY_METER.METER_LINK_TO_TK.TK.TK_PROP.TK_TK tk = meter.LINK_TO_TK.LIST_TK[0].PROP_.TK;
+						// a line that is absent ("" in the description) is "Нет" for a reserve line
+						meterParams.LineAddressMain = tk.METER_COMMERCIAL_COMMON_CHANNEL_3168 ?? new Quarerio.Protocols.TK16LEnergy.LineAddress();
+						meterParams.UseReserve = tk.METER_COMMERCIAL_RESERV_CHANNEL_3168 != null;
+						meterParams.LineAddressReserve = tk.METER_COMMERCIAL_RESERV_CHANNEL_3168 ?? new Quarerio.Protocols.TK16LEnergy.LineAddress();
+						meterParams.LineAddressMainCurrent = tk.METER_QUAL_COMMON_CHANNEL_3168 ?? new Quarerio.Protocols.TK16LEnergy.LineAddress();
+						meterParams.UseReserveCurrent = tk.METER_QUAL_RESERV_CHANNEL_3168 != null;
+						meterParams.LineAddressReserveCurrent = tk.METER_QUAL_RESERV_CHANNEL_3168 ?? new Quarerio.Protocols.TK16LEnergy.LineAddress();
+						// mode None (0) means no current values are sent
+						meterParams.SendCurrent = tk.QUAL_MODE_3168 != 0;
+						meterParams.ModeCurrent = (Quarerio.Protocols.TK16LEnergy.QualityRequestMode) tk.QUAL_MODE_3168;
+						meterParams.PeriodCurrent = tk.QUAL_REFRESH_TIME_3168;
 					}
 					Item itemMeter;
 					Common.AddMeter(itemPoint, meterParams, false, out itemMeter);
@@ -180,6 +193,15 @@ namespace ClientTK16L.Modules.Energy
 					meter.PROP_.OTHER.OUT_DT_3082 = meterParams.OutputDateTime;
 					meter.PROP_.LINK_PARAM.METER_LINK_NUMBER_3082 = meterParams.LinkNumber;
 					meter.PROP_.LINK_PARAM.METER_PASSWORD_3082 = meterParams.Password;
+					meter.PROP_.LINK_PARAM.METER_LINK_PARAMS_3082_PROTOCOL_FORMAT = meterParams.LinkParams;
+					// the TK_TK setters keep the string form written to the description in step
+					ENERGY_STRUCTURE.ENERGY_TI.ENERGY_METER.METER_LINK_TO_TK.TK.TK_PROP.TK_TK tk = meter.LINK_TO_TK.LIST_TK[0].PROP_.TK;
+					tk.METER_COMMERCIAL_COMMON_CHANNEL_3168 = meterParams.LineAddressMain;
+					tk.METER_COMMERCIAL_RESERV_CHANNEL_3168 = meterParams.UseReserve ? meterParams.LineAddressReserve : null;
+					tk.METER_QUAL_COMMON_CHANNEL_3168 = meterParams.LineAddressMainCurrent;
+					tk.METER_QUAL_RESERV_CHANNEL_3168 = meterParams.UseReserveCurrent ? meterParams.LineAddressReserveCurrent : null;
+					tk.QUAL_MODE_3168 = meterParams.SendCurrent ? (int) meterParams.ModeCurrent : 0;
+					tk.QUAL_REFRESH_TIME_3168 = meterParams.PeriodCurrent;
 					ti.LIST_METERS.Add(meter);
 				}
 				list.Add(ti);
