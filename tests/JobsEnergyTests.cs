@@ -197,7 +197,10 @@ namespace ClientTK16L.Tests
                     Call(_standIn.MainWindow, null, null, "menuDeleteDevice_Click");
                     select.Invoke(_standIn.MainWindow, new object[] { point });
                     Call(_standIn.MainWindow, null, null, "menuAddDevice_Click");
-                    ((MeterEnergyParams)Assert.Single(point.Items, i => i.ItemType == ItemType.MeterEnergy).ItemParams).ReadDataPeriodMin = 60;
+                    meterParams = (MeterEnergyParams)Assert.Single(point.Items, i => i.ItemType == ItemType.MeterEnergy).ItemParams;
+                    meterParams.ReadDataPeriodMin = 60;
+                    // the added meter's main line, as "Основные параметры" sets it
+                    meterParams.LineAddressMain = new Quarerio.Protocols.TK16LEnergy.LineAddress { LineType = Quarerio.Protocols.TK16LEnergy.LineType.TCPIP, IP = "127.0.0.1", TcpPort = 10001 };
                     Press(panel, "btnWrite_Click");
 
                     lock (log)
@@ -207,6 +210,7 @@ namespace ClientTK16L.Tests
                     Assert.Contains("METER_FACTORY_NUMBER_3082=\"87654321\"", written);
                     Assert.Contains("TK_PHONENUMBER=\"+79001234567\"", written);
                     Assert.Contains("READ_COMMERCIAL_DATA_PERIOD_MIN=\"60\"", written);
+                    Assert.Contains("METER_COMMERCIAL_COMMON_CHANNEL_3168=\"4_127.0.0.1_10001_0_\"", written);
 
                     Press(panel, "btnRead_Click");
                     point = Assert.Single(energy.Items, i => i.ItemType == ItemType.PointEnergy);
@@ -214,6 +218,7 @@ namespace ClientTK16L.Tests
                     Assert.Equal("87654321", meterParams.SerialNumber);
                     Assert.Equal("+79001234567", meterParams.PhoneNumber);
                     Assert.Equal(60, meterParams.ReadDataPeriodMin);
+                    Assert.Equal("4_127.0.0.1_10001_0_", Quarerio.Protocols.TK16LEnergy.LineAddress.Encode(meterParams.LineAddressMain));
                 }
             }
             finally
