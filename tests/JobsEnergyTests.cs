@@ -211,6 +211,8 @@ namespace ClientTK16L.Tests
                     Assert.Contains("TK_PHONENUMBER=\"+79001234567\"", written);
                     Assert.Contains("READ_COMMERCIAL_DATA_PERIOD_MIN=\"60\"", written);
                     Assert.Contains("METER_COMMERCIAL_COMMON_CHANNEL_3168=\"4_127.0.0.1_10001_0_\"", written);
+                    // no current values are sent, so no line for them
+                    Assert.Contains("METER_QUAL_COMMON_CHANNEL_3168=\"\"", written);
 
                     Press(panel, "btnRead_Click");
                     point = Assert.Single(energy.Items, i => i.ItemType == ItemType.PointEnergy);

@@ -226,8 +226,9 @@ namespace ClientTK16L.Modules.Energy
 					// the TK_TK setters keep the string form written to the description in step
 					tk.METER_COMMERCIAL_COMMON_CHANNEL_3168 = meterParams.LineAddressMain;
 					tk.METER_COMMERCIAL_RESERV_CHANNEL_3168 = meterParams.UseReserve ? meterParams.LineAddressReserve : null;
-					tk.METER_QUAL_COMMON_CHANNEL_3168 = meterParams.LineAddressMainCurrent;
-					tk.METER_QUAL_RESERV_CHANNEL_3168 = meterParams.UseReserveCurrent ? meterParams.LineAddressReserveCurrent : null;
+					// the current values' lines apply only while they are sent (the panel disables them otherwise)
+					tk.METER_QUAL_COMMON_CHANNEL_3168 = meterParams.SendCurrent ? meterParams.LineAddressMainCurrent : null;
+					tk.METER_QUAL_RESERV_CHANNEL_3168 = meterParams.SendCurrent && meterParams.UseReserveCurrent ? meterParams.LineAddressReserveCurrent : null;
 					tk.QUAL_MODE_3168 = meterParams.SendCurrent ? (int) meterParams.ModeCurrent : 0;
 					tk.QUAL_REFRESH_TIME_3168 = meterParams.PeriodCurrent;
 					ti.LIST_METERS.Add(meter);
