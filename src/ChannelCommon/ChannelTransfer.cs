@@ -85,6 +85,8 @@ namespace ChannelCommon
         }
 
         _channelClient.Init(_address, _tcpPort, false, out errorCode);
+        if (errorCode != ProtocolChannel.ErrorCode.OK)
+          throw new Exception(string.Format("ChannelTransfer.Connect, Error={0}", errorCode.EnumToStr()));
 
         // Registering with the client is what lets OnRead receive data for this address.
         _channelClient.AddTransfer(this);
