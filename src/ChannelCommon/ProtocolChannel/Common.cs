@@ -62,7 +62,7 @@ namespace ChannelCommon.ProtocolChannel
       readPosition = offset + 2;
       if (!DataUtils.DataToEnum(cmnd, ref readPosition, 1, out command)) return false;
       //
-      if (!DataUtils.DataToArray(cmnd, ref readPosition, ref data, 0, count - readPosition - 2)) return false;
+      if (!DataUtils.DataToArray(cmnd, ref readPosition, ref data, 0, offset + count - readPosition - 2)) return false;
       return true;
     }
     //
