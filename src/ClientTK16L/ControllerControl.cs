@@ -445,7 +445,7 @@ namespace ClientTK16L
 	                                    record = new ExcelExporter.Record
 	                                    {
 	                                        IpАдрес = _controllerParams.IPAddress,
-	                                        Заголовок = _controllerParams.Name,
+	                                        Заголовок = _controllerParams.Header,
 	                                        СерийныйНомер = _controllerParams.SerialNumber
 	                                    };
 	                                }
