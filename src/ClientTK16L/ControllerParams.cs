@@ -30,6 +30,11 @@ namespace ClientTK16L
 		[XmlIgnore]
 		public static GSMTransfer GSMTranster;
 
+		/// <summary>
+		/// The modem this controller's manager was built on, null for an IP address
+		/// </summary>
+		private GSMTransfer _gsmTransfer;
+
         /// <summary>
         /// Кеширование при записи не нужно
         /// </summary>
@@ -481,10 +486,11 @@ namespace ClientTK16L
 		/// <returns>Результат выполнения</returns>
 		protected override bool InitManager()
 		{
-			// Rebuilds the channel only when the address, port or timeout changed. It returns
+			// Rebuilds the channel only when the address, port or timeout changed, or another
+			// controller replaced or dropped the modem this one used. It returns
 			// false when nothing was rebuilt.
 			if (_clientManager == null ||
-				_transferTK16L == null || _transferTK16L.IpAddress != IPAddress || _transferTK16L.Port != PortTK16L || _clientManager.Timeout != AnswerTimeout)
+				_transferTK16L == null || _transferTK16L.IpAddress != IPAddress || _transferTK16L.Port != PortTK16L || _clientManager.Timeout != AnswerTimeout || (_gsmTransfer != null && _gsmTransfer != GSMTranster))
 			{
 				if (_clientManager != null)
 				{
@@ -498,6 +504,7 @@ namespace ClientTK16L
 				if (GSMTranster != null)
 				{
 					GSMTranster.Disconnect();
+					GSMTranster = null;
 				}
 				
 				_transferTK16L = new SocketTransfer(IPAddress, PortTK16L);
@@ -516,6 +523,7 @@ namespace ClientTK16L
 			    }
 			    else
 			        _clientManager = new TK16ClientModuleManager(_transferTK16L, (uint)AnswerTimeout);
+				_gsmTransfer = GSMTranster;
 				return base.InitManager();
 			}
 			return false;
