@@ -81,13 +81,16 @@ namespace ClientTK16L
 
     private void Main_FormClosing(object sender, FormClosingEventArgs e)
     {
-      // Yes saves and closes, No discards, and Cancel keeps the form open.
+      // Yes saves and closes unless the save fails, No discards, and Cancel keeps the form open.
       if (Config.SaveEnabled)
       {
         DialogResult result = MessageBox.Show(this, @"Сохранить конфигурацию ?",
                                               "Сохранение", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);
         if (result == DialogResult.Yes)
+        {
           menuSave_Click(this, null);
+          e.Cancel = Config.SaveEnabled;
+        }
         else if (result == DialogResult.Cancel)
           e.Cancel = true;
       }
@@ -152,16 +155,12 @@ namespace ClientTK16L
       if (i == null || i == Config.Params.RootItem)
         return;
 
-      // The font weight is refreshed only together with a name change. Bold marks items whose
-      // params report IsParamsChange.
+      // Bold marks items whose params report IsParamsChange.
+      bool bold = i.ItemParams is IParams && (i.ItemParams as IParams).IsParamsChange;
+      if (node.NodeFont == null || node.NodeFont.Bold != bold)
+        node.NodeFont = new Font(tvItems.Font, bold ? FontStyle.Bold : FontStyle.Regular);
       if (node.Text != i.Name)
-      {
-        if (i.ItemParams is IParams && (i.ItemParams as IParams).IsParamsChange)
-          node.NodeFont = new Font(tvItems.Font, FontStyle.Bold);
-        else
-          node.NodeFont = new Font(tvItems.Font, FontStyle.Regular);
         node.Text = i.Name;
-      }
 
       if (node.ToolTipText != i.Description)
         node.ToolTipText = i.Description;
