@@ -37,10 +37,10 @@ namespace ClientTK16L
         /// </summary>
         String _headerProcess = String.Empty;
         /// <summary>
-        /// One shared instance serves every ShowData call, and Init rebinds it to the given params
-        /// and their controller each time.
+        /// The control shown by ShowData; Init binds it to the given params and their controller.
+        /// While it waits for a reply a new one is made, so the reply reaches its own params.
         /// </summary>
-        private static readonly ModbusControl _modbusControl = new ModbusControl();
+        private static ModbusControl _modbusControl = null;
 
 
         /// <summary>
@@ -61,6 +61,8 @@ namespace ClientTK16L
 
             // Clearing first leaves this control as the owner's only child.
             ownerControl.Controls.Clear();
+            if (_modbusControl == null || _modbusControl.tmTimeout.Enabled)
+                _modbusControl = new ModbusControl();
             ownerControl.Controls.Add(_modbusControl);
             _modbusControl.Dock = DockStyle.Fill;
             _modbusControl.Init(ref modbusParams, updateParams);
