@@ -14,10 +14,10 @@ namespace ClientTK16L.Modules.Discovery
         private DiscoveryParams _discoveryParams = new DiscoveryParams();
         private EditDiscoveryParams _editDiscoveryParams = new EditDiscoveryParams();
         /// <summary>
-        /// A single shared instance serves every owner. Each ShowData call re-targets it through
-        /// Init, so its params, controller and update sink always belong to the last caller.
+        /// One shared instance serves every owner; each ShowData call re-targets it through Init.
+        /// While it waits for a reply a new one is made, so the reply reaches its own params.
         /// </summary>
-        private static readonly DiscoveryControl _discoveryControl = new DiscoveryControl();
+        private static DiscoveryControl _discoveryControl = new DiscoveryControl();
         private string _messageComplete = string.Empty;
         private IUpdateParams _updateParams;
 
@@ -42,6 +42,8 @@ namespace ClientTK16L.Modules.Discovery
                 return;
 
             ownerControl.Controls.Clear();
+            if (_discoveryControl.tmTimeout.Enabled)
+                _discoveryControl = new DiscoveryControl();
             ownerControl.Controls.Add(_discoveryControl);
             _discoveryControl.Dock = System.Windows.Forms.DockStyle.Fill;
             _discoveryControl.Init(ref discoveryParams, updateParams);
