@@ -341,9 +341,14 @@ namespace ClientTK16L.Modules.Energy
                 }
 
                 // Колонки каналов
-                for (int chIndex = 0; chIndex < drumsData.DrumsContainer.Drums_Array[0].DataByChannels.Count; chIndex++)
+                int firstIndex = 0;
+                while (firstIndex < drumsData.DrumsContainer.Drums_Array.Count - 1 && drumsData.DrumsContainer.Drums_Array[firstIndex].DataByChannels == null)
                 {
-                    Quarerio.Energy.Common.enum_Energy_Meter_ChannelType channelType = drumsData.DrumsContainer.Drums_Array[0].DataByChannels[chIndex].Drum_ChannelType;
+                    firstIndex++;
+                }
+                for (int chIndex = 0; drumsData.DrumsContainer.Drums_Array[firstIndex].DataByChannels != null && chIndex < drumsData.DrumsContainer.Drums_Array[firstIndex].DataByChannels.Count; chIndex++)
+                {
+                    Quarerio.Energy.Common.enum_Energy_Meter_ChannelType channelType = drumsData.DrumsContainer.Drums_Array[firstIndex].DataByChannels[chIndex].Drum_ChannelType;
                     // The column is keyed by the numeric channel type, so the same channel in
                     // month and day records shares one column. A column built for a name that
                     // already exists is dropped, and the divider of the first one stays.
