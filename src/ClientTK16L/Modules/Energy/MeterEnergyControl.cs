@@ -1505,6 +1505,16 @@ namespace ClientTK16L.Modules.Energy
         }
 
         /// <summary>
+        /// Истечение времени ожидания ответа контроллера
+        /// </summary>
+        private void tmTimeout_Tick(object sender, EventArgs e)
+        {
+            tmTimeout.Enabled = false;
+            Common.ShowError("Нет ответа");
+            Complete();
+        }
+
+        /// <summary>
         /// Завершения операции
         /// </summary>
         private void Complete()
@@ -3934,6 +3944,7 @@ namespace ClientTK16L.Modules.Energy
             // tmTimeout
             // 
             this.tmTimeout.Interval = 1000;
+            this.tmTimeout.Tick += new System.EventHandler(this.tmTimeout_Tick);
             // 
             // MeterEnergyControl
             // 
