@@ -384,7 +384,7 @@ namespace ClientTK16L.Modules.Energy
 						{
 							if (profileData.DataByChannels[j].ValuesInt64!=null && i < profileData.DataByChannels[j].ValuesInt64.Count)
 							{
-								long value = Convert.ToInt64(profileData.DataByChannels[j].ValuesInt64[i]/divider);
+								double value = Convert.ToDouble(profileData.DataByChannels[j].ValuesInt64[i])/divider;
 								row[colname] = value.ToString();
 							}
 						}
