@@ -293,6 +293,8 @@ namespace ClientTK16L.Modules.PLC
 
             foreach (ConsumerMeterDrum drum in drumsData.DrumsArray)
             {
+                if (drum.DataByChannels == null)
+                    continue;
                 for (int i = 0; i < drum.DataByChannels.Count; i++)
                 {
                     enum_Energy_Meter_ChannelType chType = drum.DataByChannels[i].DrumChType;
