@@ -161,6 +161,12 @@ namespace ClientTK16L
         /// </summary>
         private void OnProgress(int readed, int total)
         {
+            if (InvokeRequired)
+            {
+                Invoke(new GetModuleDescProgressDelegate(OnProgress), new object[] { readed, total });
+                return;
+            }
+
             RestartTimeout(false);
             int procent = (int)(readed * 100 / total);
             ProgressProcent(procent);
@@ -176,6 +182,8 @@ namespace ClientTK16L
             StopTimeout();
             if (_controller.ClientManager.Connected)
                 _controller.Disconnect();
+
+            Complete();
         }
 
         /// <summary>

@@ -340,6 +340,8 @@ namespace ClientTK16L.Modules.Energy
 			{
 				_controller.Disconnect();
 			}
+
+			Complete();
 		}
 
 		private void OnReadInit(ENERGY_STRUCTURE moduleDesc, ErrorCode processErr, TMy_Exception exc)

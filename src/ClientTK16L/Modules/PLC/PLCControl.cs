@@ -201,6 +201,12 @@ namespace ClientTK16L.Modules.PLC
         /// </summary>
         private void OnProgress(int readed, int total)
         {
+            if (InvokeRequired)
+            {
+                Invoke(new GetModuleDescProgressDelegate(OnProgress), new object[] { readed, total });
+                return;
+            }
+
             RestartTimeout(false);
 
             // Integer percentage, so 3 of 8 portions gives 37. total must be non-zero;
@@ -223,6 +229,8 @@ namespace ClientTK16L.Modules.PLC
             {
                 _controller.Disconnect();
             }
+
+            Complete();
         }
 
         /// <summary>
