@@ -261,7 +261,7 @@ namespace ClientTK16L.Modules.PLC
                 table.Columns.Add(Col);
 
 
-            for (int i = 0; i < profileData.ArrayDayValues[0].ChannelsValues.Count; i++)
+            for (int i = 0; profileData.ArrayDayValues[0].ChannelsValues != null && i < profileData.ArrayDayValues[0].ChannelsValues.Count; i++)
             {
                 Quarerio.Energy.Common.enum_Energy_Meter_ChannelType channel = profileData.ArrayDayValues[0].ChannelsValues[i].ChannelType;
 
