@@ -382,7 +382,7 @@ namespace ClientTK16L.Modules.TMDA
 			[System.ComponentModel.DisplayName("Время определения ТИР, мс")]
 			[Description("Минимальное время распознавания состояния для ТИР")]
             [TypeConverter(typeof(BorderConverter<UInt16Converter>))]
-			[Settings(MinValue = 1, MaxValue = 10000)]
+			[Settings(MinValue = 1, MaxValue = 255)]
 			public ushort TimeSetTIR
 			{
 				get { return _timeSetTIR; }
@@ -395,7 +395,7 @@ namespace ClientTK16L.Modules.TMDA
 			[System.ComponentModel.Category("2.Параметры ТМДА")]
 			[System.ComponentModel.DisplayName("Время определения ТС, мс")]
 			[Description("Минимальное время распознавания состояния для ТС")]
-			[Settings(MinValue = 1, MaxValue = 10000)]
+			[Settings(MinValue = 1, MaxValue = 2550)]
             [TypeConverter(typeof(BorderConverter<UInt16Converter>))]
 			public ushort TimeSetTS
 			{
