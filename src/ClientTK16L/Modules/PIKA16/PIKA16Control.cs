@@ -213,7 +213,7 @@ namespace ClientTK16L.Modules.PIKA16
 				// The stored array replaces the old list and is what the tree is rebuilt from.
 				// Null counts as zero devices.
 				_pika16Params.DevicesParams = devicesParams;
-				FillDevicesPIKA16(devicesParams, _controller);
+				FillDevicesPIKA16(devicesParams ?? new Quarerio.DM.PIKA16.DeviceParams[0], _controller);
 				Common.SetChangeParams(false, _pika16Params, ItemType.PIKA16);
 				if (_updateParams != null)
 				{

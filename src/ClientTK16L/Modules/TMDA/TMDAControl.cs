@@ -232,7 +232,7 @@ namespace ClientTK16L.Modules.TMDA
 				// The stored array replaces the old list and is what the tree is rebuilt from.
 				// Null counts as zero devices.
 				_tmdaParams.DevicesParams = devicesParams;
-				FillDevicesTMDA(devicesParams, _controller);
+				FillDevicesTMDA(devicesParams ?? new Quarerio.DM.TMDA.DeviceParams[0], _controller);
 				Common.SetChangeParams(value: false, _tmdaParams, ItemType.TMDA);
 				if (_updateParams != null)
 				{
