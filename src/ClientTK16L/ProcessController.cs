@@ -215,7 +215,7 @@ namespace ClientTK16L
                         if (!(_controllerParams.ProcessProtocol.Browse(folder, false, 1024, true, true, out files)))
                         {
                             Common.LogError(String.Format("Ошибка чтения списка модулей, {0}", commandInfoDevice));
-                            return;
+                            continue;
                         }
 
                         ICollection<String> compontents = Common.GetFiles(files);
