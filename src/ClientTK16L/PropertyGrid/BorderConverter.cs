@@ -63,13 +63,13 @@ namespace ClientTK16L.PropertyGrid
             // and T reports its own error.
             if (decimal.TryParse(Convert.ToString(value), out valueTmp))
             {
-                if (valueTmp < Convert.ToDecimal(min))
+                if (min != null && valueTmp < Convert.ToDecimal(min))
                 {
                     // The bound is converted back to the incoming type. For example, "300" with
                     // bounds 1–255 becomes "255" before T parses it.
                     value = Convert.ChangeType(min, value.GetType());
                 }
-                if (valueTmp > Convert.ToDecimal(max))
+                if (max != null && valueTmp > Convert.ToDecimal(max))
                 {
                     value = Convert.ChangeType(max, value.GetType());
                 }
