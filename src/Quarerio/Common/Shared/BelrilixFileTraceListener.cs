@@ -98,7 +98,7 @@ namespace Quarerio.Common.Shared
         /// </summary>
         public override void Flush()
         {
-            // The lock order is this, then _data inside FlushData. Write takes only _data, so
+            // The lock order is this, then _dataLock inside FlushData. Write takes only _dataLock, so
             // writers are not held up by the disk write.
             lock (this)
             {
@@ -136,7 +136,7 @@ namespace Quarerio.Common.Shared
         /// <param name="message">Запись сообщения.</param>
         public override void Write(string message)
         {
-            lock (_data)
+            lock (_dataLock)
             {
                 if (string.IsNullOrEmpty(message))
                     return;
@@ -183,7 +183,7 @@ namespace Quarerio.Common.Shared
         /// </summary>
         private void StartFlushTimer()
         {
-            lock (_data)
+            lock (_dataLock)
             {
                 if (_flushTimerEnabled)
                     return;
@@ -199,7 +199,7 @@ namespace Quarerio.Common.Shared
         /// <param name="state">Состояние.</param>
         private void OnTimerFlush(object state)
         {
-            lock (_data)
+            lock (_dataLock)
             {
                 _flushTimerEnabled = false;
             }
@@ -212,9 +212,9 @@ namespace Quarerio.Common.Shared
         /// </summary>
         private void FlushData()
         {
-            lock (_data)
+            lock (_dataLock)
             {
-                // The copy and reset happen under _data, so Write can refill _data while the disk
+                // The copy and reset happen under _dataLock, so Write can refill _data while the disk
                 // write proceeds.
                 ArrayToData(_data, 0, ref _dataWrite, 0, _dataLength);
                 _dataWriteLength = _dataLength;
@@ -356,6 +356,11 @@ namespace Quarerio.Common.Shared
         /// Накопленные данные.
         /// </summary>
         private byte[] _data = new byte[100];
+
+        /// <summary>
+        /// Объект синхронизации накопленных данных.
+        /// </summary>
+        private readonly object _dataLock = new object();
 
         /// <summary>
         /// Данные для записи.
