@@ -70,15 +70,18 @@ namespace Quarerio.Common.Shared
                 Socket socket = _listnerSocket.EndAccept(asyncResult);
 
                 BaseSocket dataSocket = new BaseSocket(socket);
-                _dataSockets.Add(dataSocket);
+                lock (this)
+                {
+                    _dataSockets.Add(dataSocket);
+                }
 
                 // Each accepted client starts the next accept, so connections keep being taken one
                 // after another.
                 _listnerSocket.BeginAccept(AcceptCallback, null);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                throw new BelrilixSocketException(ExceptMessSock.SocketError, ExceptCodeSock.SocketError, ex);
+                // The callback runs on a thread-pool thread, so accept errors are not propagated.
             }
         }
 
