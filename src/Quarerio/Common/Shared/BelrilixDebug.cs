@@ -148,6 +148,7 @@ namespace Quarerio.Common.Shared
                 return;
 
             System.Diagnostics.Debug.Listeners.Remove(_tcpListener);
+            _tcpListener.Close();
             _tcpListener = null;
         }
 

@@ -172,6 +172,7 @@ namespace Quarerio.Common.Shared
             }
 
             _listners.Remove(_tcpListener);
+            _tcpListener.Close();
             _tcpListener = null;
         }
 
