@@ -712,6 +712,12 @@ namespace Quarerio.Common.Shared
                 var result = false;
                 if (!_debug)
                     result = GetTIRValues(_hContactor, (byte)_bufferTIR.Length, _bufferTIR);
+                else
+                {
+                    for (int i = 0; i < _bufferTIR.Length; i++)
+                        _bufferTIR[i] = _debugTIRValue;
+                    result = true;
+                }
                 Log(String.Format(@"DriverUK.GetTIRValues - {0}, Result={1}, Values=({2})", ResultToStr(result), result, ValuesToStr(_bufferTIR)));
                 if (!result)
                     throw new BelrilixUKException("Failed get TIR value", ExceptCodeUK.FailedGetTIRValue);
@@ -762,6 +768,12 @@ namespace Quarerio.Common.Shared
                 var result = false;
                 if (!_debug)
                     result = GetTITValues(_hContactor, (byte)_bufferTIT.Length, _bufferTIT);
+                else
+                {
+                    for (int i = 0; i < _bufferTIT.Length; i++)
+                        _bufferTIT[i] = _debugTITValue;
+                    result = true;
+                }
                 Log(String.Format(@"DriverUK.GetTITValues - {0}, Result={1}, Values=({2})", ResultToStr(result), result, ValuesToStr(_bufferTIT)));
                 if (!result)
                     throw new BelrilixUKException("Failed get TIT value", ExceptCodeUK.FailedGetTITValue);
@@ -959,7 +971,7 @@ namespace Quarerio.Common.Shared
                 {
                     // Record i starts i * ptrSize bytes after the start of the block, so with a
                     // size s the third record (index 2) starts at base + 2s.
-                    var ptrElem = new IntPtr(_ptrEventsData.ToInt32() + index * ptrSize);
+                    var ptrElem = new IntPtr(_ptrEventsData.ToInt64() + index * ptrSize);
                     _eventsData[index] = (EventData)Marshal.PtrToStructure(ptrElem, typeof(EventData));
                 }
                 var eventTSData = new EventTSData[countEvents];
@@ -1000,7 +1012,7 @@ namespace Quarerio.Common.Shared
 
                 for (int index = 0; index < countEvents; index++)
                 {
-                    var ptrElem = new IntPtr(_ptrEventsData.ToInt32() + index * ptrSize);
+                    var ptrElem = new IntPtr(_ptrEventsData.ToInt64() + index * ptrSize);
                     _eventsData[index] = (EventData)Marshal.PtrToStructure(ptrElem, typeof(EventData));
                 }
                 var eventTUData = new EventTUData[countEvents];
@@ -1043,7 +1055,7 @@ namespace Quarerio.Common.Shared
 
                 for (int index = 0; index < countEvents; index++)
                 {
-                    var ptrElem = new IntPtr(_ptrEventsData.ToInt32() + index * ptrSize);
+                    var ptrElem = new IntPtr(_ptrEventsData.ToInt64() + index * ptrSize);
                     _eventsData[index] = (EventData)Marshal.PtrToStructure(ptrElem, typeof(EventData));
                 }
                 var eventTITData = new EventTITData[countEvents];
