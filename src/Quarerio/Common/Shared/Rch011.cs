@@ -93,10 +93,13 @@ namespace Quarerio.Common.Shared
                         }
                         else
                         {
-                            --nReceiveBytes;
                             ++index;
                         }
                     }
+
+                    // Moves the bytes not yet scanned to the start so the next read appends after them.
+                    Array.Copy(buffer, index, buffer, 0, nReceiveBytes - index);
+                    nReceiveBytes -= index;
 
                     if(ret.HasValue)
                         break;
