@@ -24,8 +24,8 @@ namespace Quarerio.Common.Shared
             _name = string.Empty;
             _handle = new SynchronizeHandle();
             _handle.Handle = IntPtr.Zero;
-            // This event is waited on by WaitOne only when API.IsUnix() is true. Otherwise the
-            // native handle is used.
+            // Unix has no native event handles, so there SetEvent, ResetEvent and WaitOne use this
+            // event. Otherwise the native handle is used.
             _handle.Event = new ManualResetEvent(false);
             _log = log;
         }
@@ -113,12 +113,12 @@ namespace Quarerio.Common.Shared
 			{
 				if (IsLog(TraceLevel.Debug))
 					Log("SynchronizeEvent.SetEvent, Name={0}", _name);
-				if (!IsOpen)
+				if (!IsOpen && !API.IsUnix())
 				{
 					LogWarning("SynchronizeEvent.SetEvent - Fail, Event not open", _name);
 					return false;
 				}
-                bool result = API.SetEvent(_handle.Handle);
+                bool result = API.IsUnix() ? _handle.Event.Set() : API.SetEvent(_handle.Handle);
 				if (IsLog(TraceLevel.Debug))
 					Log("SynchronizeEvent.SetEvent - OK, Result={0}", result);
 				return result;
@@ -135,12 +135,12 @@ namespace Quarerio.Common.Shared
 			{
 				if (IsLog(TraceLevel.Debug))
 					Log("SynchronizeEvent.ResetEvent, Name={0}", _name);
-				if (!IsOpen)
+				if (!IsOpen && !API.IsUnix())
 				{
 					LogWarning("SynchronizeEvent.ResetEvent - Fail, Event not open", _name);
 					return false;
 				}
-                bool result = API.ResetEvent(_handle.Handle);
+                bool result = API.IsUnix() ? _handle.Event.Reset() : API.ResetEvent(_handle.Handle);
 				if (IsLog(TraceLevel.Debug))
 					Log("SynchronizeEvent.ResetEvent - OK, Result={0}", result);
 				return result;
