@@ -415,11 +415,12 @@ namespace Quarerio.DM.Discovery.TkClientModule
         /// </summary> 
         private bool WriteConfigComplete(TkClientTask task)
         {
-            // Counts as a failure on an error code, an exception, a null DescSyncResult, or a
+            // Counts as a failure on an error code, an exception, a null or empty DescSyncResult, or a
             // kernel or module error in the first block. Each of these is reported as
             // InitResult.Fail with the task's own error values.
             if ((task.ErrCode != ErrorCode.OK) || (task.TaskExc != null) ||
                 (task.DescSyncResult == null) ||    //модуль не использует синхронизацию блока настроек
+                (task.DescSyncResult.Length == 0) ||
                 (task.DescSyncResult.Length > 0 && (task.DescSyncResult[0].KernelResult != ErrorCode.OK || task.DescSyncResult[0].ModuleResult != ErrorCode.OK)))
             {
                 _dataReceive.OnWriteConfig(task.TaskExc, task.ErrCode, InitResult.Fail);
