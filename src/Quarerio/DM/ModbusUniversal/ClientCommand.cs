@@ -110,10 +110,9 @@ namespace Quarerio.DM.ModbusUniversal
 				ProtocolCommon.PeriodToData(cmndParams, ref _buffer, ref offset);
 				
 				// The timeout is sent in units of 15; for example, 3000 becomes 200. Values of
-				// 5000 and above are sent as codes 252..255 instead of the quotient.
-				byte answerTimeout = (byte)(cmndParams.AnswerTimeout / 15);
-				if (answerTimeout > 255)
-					answerTimeout = 255;				
+				// 5000 and above are sent as codes 252..255 instead of the quotient; a quotient
+				// above 251 is sent as 252 (5000), the next timeout the module can read.
+				byte answerTimeout = (byte)Math.Min(cmndParams.AnswerTimeout / 15, 252);
 				if (cmndParams.AnswerTimeout >= 30000)
 					answerTimeout = 255;
 				else if (cmndParams.AnswerTimeout >= 20000)
