@@ -223,7 +223,7 @@ namespace Quarerio.DM.ModbusUniversal {
 		/// Подключен ли клиент
 		/// </summary>
 		public bool IsConnected {
-			get { return this._tkClientModule.Connected; }
+			get { return this._tkClientModule != null && this._tkClientModule.Connected; }
 		}
 
 		/// <summary>
@@ -314,6 +314,10 @@ namespace Quarerio.DM.ModbusUniversal {
 		/// </summary>
 		public bool SetTime(ITK16_L_WatchDog watchdog) {
 			Common.Log(string.Format("ClientModule.SetTime, LineInfo=({0})", this._lineInfo), watchdog);
+			if (this._tkClientModule == null) {
+				Common.LogError(string.Format("ClientModule.SetTime - Fail, Not exist TK client module, LineInfo=({0})", this._lineInfo), watchdog);
+				return false;
+			}
 			this._waitSetTime.Reset();
 			if (!this._tkClientModule.SetTime(_setTimeMaxDeviation, _setTimeMinDeviation, _setTimeMaxDelay, _setTimePassword)) {
 				Common.LogError(string.Format("ClientModule.SetTime - Fail, Error set time, LineInfo=({0})", this._lineInfo), watchdog);
