@@ -262,6 +262,9 @@ namespace Quarerio.DM.ModbusUniversal
                             {
                                 if (DataUtils.Length(commandParams.CmndModbusResult) > 0)
                                 {
+                                    commandParams.ProcessData.StateModbus.DateTime = DateTime.UtcNow;
+                                    commandParams.ProcessData.StateModbus.ResultCode = readLength == 0 ? AnswerResultCode.NotAnswer : AnswerResultCode.OK;
+                                    commandParams.ProcessData.StateModbus.СmndModbus = readLength == 0 ? null : answer2;
                                     commandParams = GetResultCommandParams(commandParams);
                                     completeTry = false;
                                     continue;
@@ -422,8 +425,8 @@ namespace Quarerio.DM.ModbusUniversal
             if (!Common.DecodeCommandTcp(cmnd, 0, DataUtils.Length(cmnd), out var cmndProtocolID, out byte[] cmndUnitID))
                 return false;
 
-            // Same scan as the RTU version. A frame matches only if its protocol id and first unit
-            // byte equal the request's.
+            // Same scan as the RTU version. A frame matches only if its transaction id (the first
+            // value DecodeCommandTcp reads) and first unit byte equal the request's.
             for (var offset = 0; offset < length; offset++)
             {
                 for (int l = length - offset; l > 0; l--)
@@ -1297,7 +1300,8 @@ namespace Quarerio.DM.ModbusUniversal
 
             var sate = commandParams.ProcessData.StateModbus;
 
-            if (commandParams.PermanentPoll)
+            // A probe's state holds its own read, not its follow-up's answer, so it is not resent.
+            if (commandParams.PermanentPoll && DataUtils.Length(commandParams.CmndModbusResult) == 0)
                 if (sate.ResultCode != AnswerResultCode.None)
                 {
                     if (DataUtils.Length(sate.СmndModbus) > 0)
