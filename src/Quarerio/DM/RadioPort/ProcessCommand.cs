@@ -199,7 +199,8 @@ namespace Quarerio.DM.RadioPort
                 }
 
                 InitResult resultInit = InitResult.OK;
-                if (InitDevice(devicesParams[iDevice], false, out resultInit, watchdog))
+                bool initOk = InitDevice(devicesParams[iDevice], false, out resultInit, watchdog);
+                if (initOk)
                 {
                     // The return value is true if at least one init or deinit succeeded, not only
                     // if all did.
@@ -216,7 +217,7 @@ namespace Quarerio.DM.RadioPort
                     deviceParamsResult.Operation = SychronizeDescriptionOperation2.Initialization;
 
                     deviceParamsResult.ErrorCode = ErrorCode.OK;
-                    if (resultInit != InitResult.OK)
+                    if (!initOk || resultInit != InitResult.OK)
                     {
                         deviceParamsResult.ErrorCode = ErrorCode.Fail;
                     }

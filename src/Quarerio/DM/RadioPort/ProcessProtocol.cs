@@ -102,7 +102,8 @@ namespace Quarerio.DM.RadioPort
                 InitResult initResult = InitResult.OK;
                 // A device that cannot be initialized is not reported through result, which stays
                 // OK. Its outcome travels to the server inside initializationAnswer.
-                _processCommand.InitDevice(deviceParams, false, out initResult, watchdog);
+                if (!_processCommand.InitDevice(deviceParams, false, out initResult, watchdog))
+                    initResult = InitResult.Fail;
 
                 /* запоминаем на будущее и готовим ответ */
                 initializationAnswer = _serverCommand.CommandInit(initResult);
