@@ -135,7 +135,7 @@ namespace Quarerio.DM.TMDA
 
 		public static StateTIR? GetStateTIR(DeviceParams deviceParams, Byte number)
 		{
-			if (deviceParams != null && deviceParams.Data.StateTIR != null)
+			if (deviceParams != null && deviceParams.Data != null && deviceParams.Data.StateTIR != null)
 				for (Int32 i = 0; i < deviceParams.Data.StateTIR.Length; i++)
 					if (deviceParams.Data.StateTIR[i].Number == number)
 						return deviceParams.Data.StateTIR[i];
