@@ -144,6 +144,8 @@ namespace Quarerio.DM.UK
             {
                 Common.LogException(string.Format("InitDevice, {0}", strDeviceParams), e, watchdog);
                 resultCode = InitResultCode.Fail;
+                Common.GetDeviceParams().State = DeviceState.Fail;
+                Settings.Save();
                 deviceParams.State = DeviceState.Fail;                 
             }
         }
