@@ -606,7 +606,7 @@ namespace Quarerio.DM.UK.TkClientModule
         /// <param name="utcDt">UTC дата/время сервера, на котором устанавливается завершенный признак переключения ТУ</param>
         private void ControlTUComplete(TMy_Exception except, ErrorCode errorCode, DateTime? utcDt, CompleteCodeControlTU completeCodeUk)
         {
-            _dataReceive.OnSetTuMask(null, errorCode, utcDt, completeCodeUk);
+            _dataReceive.OnSetTuMask(except, errorCode, utcDt, completeCodeUk);
         }
         /// <summary>
         /// Notify about SetTuMask responce.
