@@ -336,11 +336,16 @@ namespace Quarerio.Energy.IO
                         {
                             // The meter gets this TI as ParentTI before any check. A meter that
                             // throws or fails TestMeter_Fullness is left out, and the TI is still
-                            // kept.
-                            ENERGY_METER temp = new ENERGY_METER(xml_reader, this);
-                            if (TestMeter_Fullness(temp, Usage))
+                            // kept. The meter is read from its own subtree, so the reader always
+                            // ends on the meter's end tag.
+                            using (XmlReader meter_reader = xml_reader.ReadSubtree())
                             {
-                                LIST_METERS.Add(temp);
+                                meter_reader.Read();
+                                ENERGY_METER temp = new ENERGY_METER(meter_reader, this);
+                                if (TestMeter_Fullness(temp, Usage))
+                                {
+                                    LIST_METERS.Add(temp);
+                                }
                             }
                         }
                         catch (Exception)
@@ -629,12 +634,12 @@ namespace Quarerio.Energy.IO
                     public void CollectToXml(XmlWriter xml_writer)
                     {
                         xml_writer.WriteStartElement("COEFF");
-                        // The "#" format rounds to a whole number, so fractions do not survive a
-                        // save and reload. For example, 1.6 is written as "2" and 1.4 as "1".
-                        xml_writer.WriteAttributeString("I_PRIMARY_3136", I_PRIMARY_3136.ToString("#"));
-                        xml_writer.WriteAttributeString("I_SECONDARY_3136", I_SECONDARY_3136.ToString("#"));
-                        xml_writer.WriteAttributeString("U_PRIMARY_3136", U_PRIMARY_3136.ToString("#"));
-                        xml_writer.WriteAttributeString("U_SECONDARY_3136", U_SECONDARY_3136.ToString("#"));
+                        // The "R" format keeps the full value, under the current culture that the
+                        // reader also parses with, so fractions survive a save and reload.
+                        xml_writer.WriteAttributeString("I_PRIMARY_3136", I_PRIMARY_3136.ToString("R"));
+                        xml_writer.WriteAttributeString("I_SECONDARY_3136", I_SECONDARY_3136.ToString("R"));
+                        xml_writer.WriteAttributeString("U_PRIMARY_3136", U_PRIMARY_3136.ToString("R"));
+                        xml_writer.WriteAttributeString("U_SECONDARY_3136", U_SECONDARY_3136.ToString("R"));
                         xml_writer.WriteEndElement();
                     }
                 }
@@ -886,12 +891,15 @@ namespace Quarerio.Energy.IO
                     xml_writer.WriteAttributeString("FINISH_DATETIME", FINISH_DATETIME.ToString("dd/MM/yyyy HH:mm:ss", rusCulture));
 
                     // The children are written in a fixed order, although the reader accepts them
-                    // in any order. PROP_, JOURNAL, LINK_TO_TK, DRUMS and CHANELS_30 must be
-                    // non-null.
+                    // in any order. PROP_, JOURNAL, LINK_TO_TK and CHANELS_30 must be non-null;
+                    // DRUMS is written only when the meter has it.
                     PROP_.CollectToXml(xml_writer);
                     JOURNAL.CollectToXml(xml_writer);
                     LINK_TO_TK.CollectToXml(xml_writer);
-                    DRUMS.CollectToXml(xml_writer, "DRUMS");
+                    if (DRUMS != null)
+                    {
+                        DRUMS.CollectToXml(xml_writer, "DRUMS");
+                    }
                     if (CHANELS_VARIABLE != null)
                     {
                         CHANELS_VARIABLE.CollectToXml(xml_writer);
@@ -1314,6 +1322,8 @@ namespace Quarerio.Energy.IO
                             // the same rules for missing or mismatched text.
                             IN_DT_3082 = DateTime.ParseExact(xml_reader.GetAttribute("IN_DT_3082"), "dd/MM/yyyy HH:mm:ss", rusCulture, System.Globalization.DateTimeStyles.NoCurrentDateDefault);
                             OUT_DT_3082 = DateTime.ParseExact(xml_reader.GetAttribute("OUT_DT_3082"), "dd/MM/yyyy HH:mm:ss", rusCulture, System.Globalization.DateTimeStyles.NoCurrentDateDefault);
+
+                            TIME_ZONE_3082 = xml_reader.GetAttribute("TIME_ZONE_3082") ?? "";
 
                             // TARIFF_ID and PUSH_PARAMS are optional and stay empty when absent.
                             if (xml_reader.GetAttribute("TARIFF_ID") != null) TARIFF_ID = xml_reader.GetAttribute("TARIFF_ID");
