@@ -48,7 +48,7 @@ namespace Quarerio.Energy.IO
             #endregion ParserXmlCreat
         }
 
-        public EnergyParserXml(EParserUsage ParserUsage)
+        public EnergyParserXml(EParserUsage ParserUsage) : this()
         {
             this.ParserUsage = ParserUsage;
         }
