@@ -700,7 +700,7 @@ namespace Quarerio.Energy.PLC.DM
 		{
 			// An empty list gives an empty string here rather than "[0] " as the other formatters
 			// do.
-			if (drumsValueList.Count == 0)
+			if ((drumsValueList == null) || (drumsValueList.Count == 0))
 				return String.Empty;
 
 			string res = String.Format("[{0}] ", drumsValueList.Count);
