@@ -212,7 +212,7 @@ namespace Quarerio.Energy.PLC.DM  {
                         int serial = 0;
                         try {
                             if ( IsHex( meter.InnerText ) == false ) {
-                                serial = Convert.ToInt32( meter.InnerText );
+                                serial = Convert.ToInt32( meter.InnerText, 16 );
                             }
                             else {
                                 serial = Convert.ToInt32( meter.InnerText, 16 );
@@ -240,7 +240,7 @@ namespace Quarerio.Energy.PLC.DM  {
                             parent = Convert.ToInt32( parentStr, 16 );
                         }
                         else {
-                            parent = Convert.ToInt32( parentStr );
+                            parent = Convert.ToInt32( parentStr, 16 );
                         }
 
                         uint? dserial = null;
