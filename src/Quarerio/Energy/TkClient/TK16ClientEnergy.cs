@@ -254,6 +254,12 @@ namespace Quarerio.Energy.TkClient
             _sessionStat = new Tk16LSessionStatistics();
             this.TkManager = TkManager;
             this.DataFeedBack = DataFeedBack;
+            TK16ClientModuleManager concreteManager = TkManager as TK16ClientModuleManager;
+            if (concreteManager != null)
+            {
+                concreteManager.OnSendTaskEvent += OnSendTask;
+                concreteManager.OnReceivedTaskEvent += OnReceivedTask;
+            }
             this.TK16L_Energy_client = new Protocols.TK16LEnergy.ClientCommand();
             ThreadTerminateEvent = new ManualResetEvent(false);
             GoWorkEvent = new ManualResetEvent(false);
@@ -2317,6 +2323,12 @@ namespace Quarerio.Energy.TkClient
                 this.DoClose();
             }
             catch { }
+            TK16ClientModuleManager manager = TkManager as TK16ClientModuleManager;
+            if (manager != null)
+            {
+                manager.OnSendTaskEvent -= OnSendTask;
+                manager.OnReceivedTaskEvent -= OnReceivedTask;
+            }
             TkManager.DEATTACH_MODULE(this);
         }
 

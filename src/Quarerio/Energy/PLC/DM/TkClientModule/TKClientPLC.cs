@@ -46,6 +46,12 @@ namespace Quarerio.Energy.PLC.DM.TkClientModule
             _sessionStat = new Tk16LSessionStatistics();
             _manager = manager;
             _dataReceive = dataReceive;
+            TK16ClientModuleManager concreteManager = _manager as TK16ClientModuleManager;
+            if (concreteManager != null)
+            {
+                concreteManager.OnSendTaskEvent += OnSendTask;
+                concreteManager.OnReceivedTaskEvent += OnReceivedTask;
+            }
 
             // Attaching comes last, after the manager and receiver fields are set, because the
             // manager holds this instance from here on.
