@@ -132,7 +132,10 @@ namespace Quarerio.Energy.PLC.IO
             ConsumerMeterCurrentState[] rv = Read(meterID, dateStart, dateEnd, true);
 
             ConsumerMeterCurrentState currentState = null;
-            if (_cashCurrentState.TryGetValue(meterID, out currentState))
+            bool found;
+            lock (this)
+                found = _cashCurrentState.TryGetValue(meterID, out currentState);
+            if (found)
             {
                 if (currentState != null && currentState.LastReadDt >= dateStart && currentState.LastReadDt <= dateEnd)
                 {
@@ -154,7 +157,10 @@ namespace Quarerio.Energy.PLC.IO
             ConsumerMeterCurrentState currentState = null;
             // The cache is checked before the file because it holds the most recent Write even
             // when writeFlash was false.
-            if (_cashCurrentState.TryGetValue(meterID, out currentState))
+            bool found;
+            lock (this)
+                found = _cashCurrentState.TryGetValue(meterID, out currentState);
+            if (found)
             {
                 if (currentState != null && currentState.LastReadDt >= dateStart && currentState.LastReadDt <= dateEnd)
                     return currentState;
@@ -383,13 +389,16 @@ namespace Quarerio.Energy.PLC.IO
         }
 
         /// <summary>
-        /// A null array writes nothing, not even a count, while the reader always expects a 2-byte
+        /// A null array writes a zero count, since the reader always expects a 2-byte
         /// count at this point.
         /// </summary>
         private static void MeterTariffListToData(PlcMeterValue[] value, ref byte[] data, ref int offset, bool firstHigh)
         {
             if (value == null)
+            {
+                DataUtils.UInt16ToData(0, ref data, ref offset, firstHigh);
                 return;
+            }
 
             ushort count = (ushort)DataUtils.Length(value);
 
@@ -423,7 +432,10 @@ namespace Quarerio.Energy.PLC.IO
         private static void InstantaneousParameterListToData(InstantaneousParameter[] value, ref byte[] data, ref int offset, bool firstHigh)
         {
             if (value == null)
+            {
+                DataUtils.UInt16ToData(0, ref data, ref offset, firstHigh);
                 return;
+            }
 
             ushort count = (ushort)DataUtils.Length(value);
 

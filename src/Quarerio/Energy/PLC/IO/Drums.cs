@@ -473,11 +473,6 @@ namespace Quarerio.Energy.PLC.IO
 
         private static void DrumsValueListToData(List<Quarerio.Energy.PLC.ConsumerData.ConsumerMeterDrumChannel> value, ref byte[] data, ref int offset, bool firstHigh)
         {
-            if (value == null)
-            {
-                return;
-            }
-
             UInt16 count = 0;
             if (value != null)
             {
