@@ -144,7 +144,7 @@ namespace Quarerio.Energy.PLC.M225
             } while (packetSize < 0 && ReadBytesCount(inindex, ref _count, _count - inindex + 1));
 
             if (packetSize < 0) return false;
-            if (!ReadBytesCount(inindex, ref _count, packetSize + 1)) return false;
+            if (!ReadBytesCount(inindex, ref _count, packetSize > 0 ? packetSize + 1 : 0)) return false;
             // A zero-length payload is accepted without a checksum comparison.
             if (packetSize == 0 || Chksum(_inBuffer, inindex, packetSize) == _inBuffer[inindex + packetSize])
             {
