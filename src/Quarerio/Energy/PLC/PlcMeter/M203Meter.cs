@@ -32,7 +32,7 @@ namespace Quarerio.Energy.PLC.PlcMeter
             Cache.Add((int)EPLCIIParamType.ReadReleMode, new byte[] { 109 });
             Cache.Add((int)EPLCIIParamType.Month, new byte[] { 50, 0x0f });
             Cache.Add((int)EPLCIIParamType.Day, new byte[] { 132 });
-            Cache.Add((int)EPLCIIParamType.DynamicCmdEventBook, me.CreateEventBookCmdOutData(0));
+            Cache.Add((int)EPLCIIParamType.DynamicCmdEventBook, InternalCreateEventBookCmdOutData(0));
             Cache.Add((int)EPLCIIParamType.DynamicCmdLowCycle, new byte[] { 33 });
 
             Cache.Add((int)EPLCIIParamType.SetMeterDtByConcentratorClock, new byte[4]);
@@ -555,7 +555,7 @@ namespace Quarerio.Energy.PLC.PlcMeter
                     {
                         PlcMeterCommandSetMeterDt tcmd = cmd as PlcMeterCommandSetMeterDt;
 
-                        outdata = new byte[10];
+                        outdata = new byte[8];
 
                         outdata[0] = (byte)EM203ParameterType.SetMeterDt;
                         outdata[1] = DataConverter.Byte2BCD((int)tcmd.newMeterDt.DayOfWeek);
@@ -599,7 +599,7 @@ namespace Quarerio.Energy.PLC.PlcMeter
                     {
                         PlcMeterCommandSetEnergyMonthLimit tcmd = cmd as PlcMeterCommandSetEnergyMonthLimit;
 
-                        int tval = DataConverter.Int2BCD(tcmd.EnergyLimit);
+                        int tval = DataConverter.Int2BCD(tcmd.EnergyLimit / 10);
 
                         outdata = new byte[3] { (byte)EM203ParameterType.SetEnergyMonthLimit, (byte)(tval >> 8), (byte)tval };
                     }
@@ -759,7 +759,7 @@ namespace Quarerio.Energy.PLC.PlcMeter
                         {
                             if (tcmd.LimitsMode == PlcMeterCommandSetEnergyTariffsLimits.ESetEnergyLimitMode.AddNewLimits)
                                 outdata[1 + 4 * i + 3] = 0x5a;
-                            else if (tcmd.LimitsMode == PlcMeterCommandSetEnergyTariffsLimits.ESetEnergyLimitMode.AddNewLimits)
+                            else if (tcmd.LimitsMode == PlcMeterCommandSetEnergyTariffsLimits.ESetEnergyLimitMode.SetNewLimits)
                                 outdata[1 + 4 * i + 3] = 0x55;
                             else
                                 outdata[1 + 4 * i + 3] = 0x5a;
@@ -1097,15 +1097,16 @@ namespace Quarerio.Energy.PLC.PlcMeter
                     // For two-frame commands, the result from the first frame is passed back in,
                     // and the second echo is ANDed into it. Both frames must succeed for a true
                     // result.
+                    bool releFirst = cmd is PlcMeterCommandSetPowerLimit && (cmd as PlcMeterCommandSetPowerLimit).PowerMode != ELimitMode.On;
                     if (cmdpart1 != null && cmdpart1 is PlcMeterDirectCommandAnswerResult)
                     {
-                        (cmdpart1 as PlcMeterDirectCommandAnswerResult).Result &=  answer[0] == (byte)EM203ParameterType.SetReleMode;
+                        (cmdpart1 as PlcMeterDirectCommandAnswerResult).Result &=  answer[0] == (byte)(releFirst ? EM203ParameterType.SetPowerLimit : EM203ParameterType.SetReleMode);
                         return cmdpart1 as PlcMeterDirectCommandAnswerResult;
                     }
                     else
                     {
                         ans = DataConverter.TryCastObjOrCreateNewInstance<PlcMeterDirectCommandAnswerResult>(cmdpart1);
-                        ans.Result = answer[0] == (byte)EM203ParameterType.SetPowerLimit;
+                        ans.Result = answer[0] == (byte)(releFirst ? EM203ParameterType.SetReleMode : EM203ParameterType.SetPowerLimit);
                     }
                     break;
 
@@ -1171,7 +1172,8 @@ namespace Quarerio.Energy.PLC.PlcMeter
                     // and replaced otherwise.
                     if (anscmd.indata == null || anscmd.indata.Length != answerlength)
                         anscmd.indata = new byte[answerlength];
-                    Buffer.BlockCopy(answer, 0, anscmd.indata, 0, anscmd.indata.Length);
+                    if (answer != null)
+                        Buffer.BlockCopy(answer, 0, anscmd.indata, 0, anscmd.indata.Length);
                     return anscmd;
 
                 default:
