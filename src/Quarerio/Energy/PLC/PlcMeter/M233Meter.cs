@@ -47,7 +47,7 @@ namespace Quarerio.Energy.PLC.PlcMeter {
             cache.Add((int)EPLCIIParamType.CurrQ, new byte[] { 0x08, 0x16, 0x04 });
             cache.Add((int)EPLCIIParamType.CurrS, new byte[] { 0x08, 0x16, 0x08 });
             cache.Add((int)EPLCIIParamType.ReadReleMode, new byte[] { 8, 0x18 });
-            cache.Add((int)EPLCIIParamType.DynamicCmdEventBook, meter.CreateEventBookCmdOutData(0));
+            cache.Add((int)EPLCIIParamType.DynamicCmdEventBook, internalCreateEventBookCmdOutData(0));
             // Same bytes as CurrMeterDt, so FromOutData maps a low-cycle request back to
             // CurrMeterDt and its answer is parsed as the meter clock.
             cache.Add((int)EPLCIIParamType.DynamicCmdLowCycle, new byte[] { 0x04, 0x00 });
