@@ -151,14 +151,15 @@ namespace Quarerio.Energy.PLC.PlcMeter
                 return EResultAddCommand.NotSupport4MeterType;
             }
             // Checks run in this order: unsupported, then duplicate (same tariff, phase and
-            // parameter), then the limit of five commands. A duplicate is therefore reported even
+            // parameter), then the limit of five segments. A duplicate is therefore reported even
             // when the list is full.
             foreach (CycleCommand c in _commands)
             {
                 if (c.Phase == phase && c.pType == ptype && c.Tarif == tarif) return EResultAddCommand.AlreadyExist;
             }
-            // Up to five commands are kept, matching the five periodic segments.
-            if (_commands.Count >= 5) return EResultAddCommand.TooMuchCommands;
+            // Commands may fill up to the five periodic segments, and a two-part command takes two.
+            int usedSegments = _commands.Sum(cc => cc.outdatapart2 != null ? 2 : 1);
+            if (usedSegments >= 5) return EResultAddCommand.TooMuchCommands;
             if (ptype == EPLCIIParamType.SetMeterDtByConcentratorClock)
             {
                 _commands.Add(new CycleCommand() { Tarif = tarif, Phase = phase, pType = ptype, outdata = new byte[4] { 0, 0, 0, 0 } });
@@ -166,7 +167,9 @@ namespace Quarerio.Energy.PLC.PlcMeter
             else
             {
                 byte[] outdatapart2;
-                _commands.Add(new CycleCommand() { Tarif = tarif, Phase = phase, pType = ptype, outdata = _meter.CreateOutData(tarif, phase, ptype, out outdatapart2), outdatapart2 = outdatapart2 });
+                byte[] outdata = _meter.CreateOutData(tarif, phase, ptype, out outdatapart2);
+                if (outdatapart2 != null && usedSegments >= 4) return EResultAddCommand.TooMuchCommands;
+                _commands.Add(new CycleCommand() { Tarif = tarif, Phase = phase, pType = ptype, outdata = outdata, outdatapart2 = outdatapart2 });
             }
             return EResultAddCommand.OK;
         }
@@ -194,7 +197,7 @@ namespace Quarerio.Energy.PLC.PlcMeter
                 c.Segment = segment;
                 // UpdateCommand finds the command by reference in the list, so Segment must be
                 // assigned before the call.
-                UpdateCommand(c);
+                if ((ec = UpdateCommand(c)) != EPLCIIErrorCode.OK) return ec;
                 if (c.outdatapart2 != null) segment++;
                 segment++;
             }
