@@ -1645,7 +1645,7 @@ namespace Quarerio.Protocols.TK16L
 			{
 				return false;
 			}
-			if (cmnd.Length < 19)
+			if (cmnd.Length < 9)
 			{
 				return false;
 			}
@@ -1659,6 +1659,10 @@ namespace Quarerio.Protocols.TK16L
 				{
 					// в случае ошибки другие данные передаваться не будут, соответственно мы прерываем читку
 					return true;
+				}
+				if (cmnd.Length < 19)
+				{
+					return false;
 				}
 				offset += sizeof(byte);
 				sizeDescription = DataUtils1.DataToUInt32(cmnd, offset); offset += sizeof(UInt32);
