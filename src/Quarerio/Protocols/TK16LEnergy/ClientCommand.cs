@@ -2146,6 +2146,7 @@ namespace Quarerio.Protocols.TK16LEnergy
             if (operationErrorCnt > 0 &&
                 !DataUtils.DataToWideString(data, ref offset, operationErrorCnt, out meterInitResult.OperationResultParams)
               ) return false;
+            if (initEndOffset > offset) offset = initEndOffset;
             return true;
           } else {
             // Признак, что изменены какие то параметры
