@@ -216,7 +216,7 @@ namespace Quarerio.Protocols.TK16LEnergy
         }
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Encode(this).GetHashCode();
         }
     }
 }
