@@ -398,6 +398,8 @@ namespace Quarerio.Public.Routines
                 Bit = 1;
             if (Bit > 0)
                 FArray[Byte_Number] = (byte) (FArray[Byte_Number] | (byte) (1 << (int) (Bit_Number%8)));
+            else
+                FArray[Byte_Number] = (byte) (FArray[Byte_Number] & (byte) ~(1 << (int) (Bit_Number%8)));
         }
 
         public static uint SizeOfByteStringList(List<ByteString> aList)
