@@ -422,11 +422,11 @@ namespace Quarerio.TK16L.Kernel
             // Produces the format that StrToTimeZoneInfo parses: name, hours:minutes:seconds, then
             // the daylight part with start and end rules. Bias 120 and StandardBias 0 give
             // "2:0:0".
-            sb.Append(string.Format("{0}{1}:{2}:{3}", new object[] { timeZoneInfo.StandardName, (timeZoneInfo.Bias + timeZoneInfo.StandardBias) / 60, (timeZoneInfo.Bias + timeZoneInfo.StandardBias) % 60, 0 }));
+            sb.Append(string.Format("{0}{1}:{2}:{3}", new object[] { timeZoneInfo.StandardName, (timeZoneInfo.Bias + timeZoneInfo.StandardBias) / 60, Math.Abs((timeZoneInfo.Bias + timeZoneInfo.StandardBias) % 60), 0 }));
             // The daylight part and its rules are written only when DaylightBias is non-zero.
             if (timeZoneInfo.DaylightBias != 0)
             {
-                sb.Append(string.Format("{0}{1}:{2}:{3}", new object[] { timeZoneInfo.DaylightName, (timeZoneInfo.Bias + timeZoneInfo.DaylightBias) / 60, (timeZoneInfo.Bias + timeZoneInfo.DaylightBias) % 60, 0 }));
+                sb.Append(string.Format("{0}{1}:{2}:{3}", new object[] { timeZoneInfo.DaylightName, (timeZoneInfo.Bias + timeZoneInfo.DaylightBias) / 60, Math.Abs((timeZoneInfo.Bias + timeZoneInfo.DaylightBias) % 60), 0 }));
                 sb.Append(string.Format(",M{0}.{1}.{2}/{3}:{4}:{5}", new object[] { timeZoneInfo.DaylightDate.Month, timeZoneInfo.DaylightDate.Day, timeZoneInfo.DaylightDate.DayOfWeek, timeZoneInfo.DaylightDate.Hour, timeZoneInfo.DaylightDate.Minute, timeZoneInfo.DaylightDate.Second }));
                 sb.Append(string.Format(",M{0}.{1}.{2}/{3}:{4}:{5}", new object[] { timeZoneInfo.StandardDate.Month, timeZoneInfo.StandardDate.Day, timeZoneInfo.StandardDate.DayOfWeek, timeZoneInfo.StandardDate.Hour, timeZoneInfo.StandardDate.Minute, timeZoneInfo.StandardDate.Second }));
             }
