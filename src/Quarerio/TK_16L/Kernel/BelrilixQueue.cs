@@ -260,9 +260,9 @@ namespace Quarerio.TK_16L.Kernel
             {
                 for (int i = 0; i < _tasks.Count; i++)
                 {
-                    // Only State is tested, not type, so the first Ready task is taken whatever it
-                    // is. If it is not a T, the cast throws.
-                    if (_tasks[i].State == BelrilixTaskState.Ready)
+                    // The first Ready task that is a T is taken; Ready tasks of other types are
+                    // left for their own consumers.
+                    if (_tasks[i].State == BelrilixTaskState.Ready && _tasks[i] is T)
                     {
                         // Marking it Running inside the lock keeps two consumers from getting the
                         // same task.
@@ -284,7 +284,7 @@ namespace Quarerio.TK_16L.Kernel
 
                 for (int i = 0; i < _tasks.Count; i++)
                 {
-                    if (_tasks[i].State == BelrilixTaskState.Ready)
+                    if (_tasks[i].State == BelrilixTaskState.Ready && _tasks[i] is T)
                     {
                         _tasks[i].State = BelrilixTaskState.Running;
 
@@ -305,7 +305,7 @@ namespace Quarerio.TK_16L.Kernel
                 {
                     // The task stays Completed; if it is not passed back to SetFreeTask, it is
                     // returned again on later calls.
-                    if (_tasks[i].State == BelrilixTaskState.Completed)
+                    if (_tasks[i].State == BelrilixTaskState.Completed && _tasks[i] is T)
                     {
                         return (T) _tasks[i];
                     }
@@ -323,7 +323,7 @@ namespace Quarerio.TK_16L.Kernel
 
                 for (int i = 0; i < _tasks.Count; i++)
                 {
-                    if (_tasks[i].State == BelrilixTaskState.Completed)
+                    if (_tasks[i].State == BelrilixTaskState.Completed && _tasks[i] is T)
                     {
                         tasks.Add((T) _tasks[i]);
                     }
