@@ -237,6 +237,7 @@ namespace Quarerio.TK_16L.RK
                 bool retran = false;
                 if (!this.Correct_Control_Code(AMessage[i - 1], ref Len_Path, ref flMarker, retran))
                 {
+                    retran = ((AMessage[i - 1] & 0xF0) == 0x20);
                     if ((retran) && (Len_Path >= 3) && (Len_Path <= 7))
                     {
                         if (!flMarker)
