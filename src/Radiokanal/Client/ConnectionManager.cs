@@ -75,6 +75,14 @@ namespace Radiokanal.Client
         /// </summary>
         public void Dispose()
         {
+            lock (this)
+            {
+                if (_timerListenSocket != null)
+                {
+                    _timerListenSocket.Dispose();
+                    _timerListenSocket = null;
+                }
+            }
             Close();
             _clientProcess.Dispose();
         }
@@ -224,6 +232,7 @@ namespace Radiokanal.Client
 
                     BelrilixDiagnose.WriteWarning(string.Format("ConnectionManager.AcceptCallback, Close socket, Already connected, {0}", localEndpoint));
                     Common.LogWarning(string.Format("Close socket, Already connected, TcpPort={0}", _lineParams.TcpPort));
+                    listnerSocket.BeginAccept(new AsyncCallback(AcceptCallback), listnerSocket);
                     return;
                 }
 
