@@ -168,12 +168,15 @@ namespace RemoteAdmin.Client
 
 				// The local copy is deleted first, so the file read afterwards can only be the one
 				// just fetched.
+				byte[] localCopy = File.Exists(settingsFile) ? File.ReadAllBytes(settingsFile) : null;
 				if (File.Exists(settingsFile))
 					File.Delete(settingsFile);
 				// The remote path keeps only the local file name. The target is the local
 				// directory, and the portion size comes from the application parameters.
 				if (!_processProtocol.DownloadFile(Path.Combine(remoteDirectory, Path.GetFileName(settingsFile)), Path.GetDirectoryName(settingsFile), (uint) Settings.AppParams.SettingsSizePortion, 1, true, false))
 				{
+					if (localCopy != null)
+						File.WriteAllBytes(settingsFile, localCopy);
 					MessageBox.Show("Ошибка при скачивании файла настроек", "Настройки", MessageBoxButtons.OK,
 									MessageBoxIcon.Error, MessageBoxDefaultButton.Button1,
 									MessageBoxOptions.ServiceNotification);
@@ -542,6 +545,9 @@ namespace RemoteAdmin.Client
 			// which returns before anything is written, so the restored value stays.
 			if (!CheckComPort(oldSettings, member))
 			{
+				foreach (ListViewItem row in lvSettings.Items)
+					if (row.Tag as MemberInfo == member)
+						item = row;
 				SetParamValue(item, strValue);
 				WriteLocalSettings();
 				ShowCurrentSettings();
