@@ -63,6 +63,7 @@ namespace RemoteAdmin.Client
             chbxAutoMode.Checked = Settings.AppParams.UpdateAutoMode;
             numCountTry.Value = Settings.AppParams.UpdateCountTry;
             chbxReplaceShutdown.Checked = Settings.AppParams.UpdateReplaceShutdown;
+            chbxReplaceShutdown_CheckedChanged(chbxReplaceShutdown, EventArgs.Empty);
             chbxCompress.Checked = Settings.AppParams.UpdateCompress;
             // A null saved list reads back as an empty array through the setter, so the endpoint
             // passed in also serves as the fallback then.
