@@ -158,6 +158,34 @@ namespace ClientTK16L.Tests
             }
         }
 
+        // M4: with changes, Yes whose save fails keeps the window open and the changes unsaved
+        [Fact]
+        public void M4_closing_with_changes_Yes_keeps_the_window_when_the_save_fails()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "m4-" + Guid.NewGuid().ToString("N") + ".cfg");
+            try
+            {
+                using (var main = new MainWindow(string.Empty, true))
+                using (new ModalDialogs(box => box.DialogResult = DialogResult.Yes))
+                {
+                    Assert.True(Config.Save(file));
+                    File.Delete(file);
+                    Directory.CreateDirectory(file);
+                    Config.SaveEnabled = true;
+
+                    main.Form.Close();
+
+                    Assert.False(main.Form.IsDisposed);
+                    Assert.True(Config.SaveEnabled);
+                    Config.SaveEnabled = false;
+                }
+            }
+            finally
+            {
+                Directory.Delete(file);
+            }
+        }
+
         // M13: the modem entered in the dialog is added to the tree and selected
         [Fact]
         public void M13_add_radio_modem_through_its_dialog()
