@@ -274,6 +274,21 @@ namespace ClientTK16L.Tests
         }
 
         [Fact]
+        public void PlcTopologyHexWithDigitsOnlyIsReadAsHex()
+        {
+            M225MetersTree.Clear();
+            M225MetersTree.SetMeterInfoBuffer(225, 0x10, null, EPLCIIMeterType.M20X, 0x20, null, EPlcMeterStatus.MeterOffline, 1500, null);
+            M225MetersTree.PurgeBuffer(225);
+            byte[] topology = M225MetersTree.CollectXml();
+            List<PlcTreeM225> devices;
+            DateTime? treeDt;
+            Assert.True(M225MetersTree.ParseXml(topology, 0, topology.Length, out devices, out treeDt));
+            PlcTreeM225Meter meter = Assert.Single(Assert.Single(devices).MetersList);
+            Assert.Equal(new[] { 0x10, 0x20 }, new[] { meter.Serial, meter.ParentId });
+            M225MetersTree.Clear();
+        }
+
+        [Fact]
         public void PlcAnswerWithAnotherCodeIsRejected()
         {
             ConsumerMeterCurrentState[] states;

@@ -103,6 +103,29 @@ namespace ClientTK16L.Tests
             AssertTariffs(read.TARIFF_LIST);
         }
 
+        [Fact]
+        public void EnergyTiRoundTripsWithFractionalCoefficientsTimeZoneAndNoDrums()
+        {
+            ENERGY_STRUCTURE energy = new ENERGY_STRUCTURE { SERVER_NAME = "srv" };
+            var ti = new ENERGY_STRUCTURE.ENERGY_TI { A_N = "1", ACT = 1 };
+            ti.PROP_.COEFF = new ENERGY_STRUCTURE.ENERGY_TI.TI_PROP.COEFF_TR(1, 1, 6.3f, 0.1f);
+            var meter = new ENERGY_STRUCTURE.ENERGY_TI.ENERGY_METER { A_N = "m", ACT = 1, ParentTI = ti, DRUMS = null };
+            meter.PROP_.OTHER.TIME_ZONE_3082 = "3";
+            ti.LIST_METERS.Add(meter);
+            energy.LIST_TI.Add(ti);
+            StringBuilder text = new StringBuilder();
+            using (XmlWriter writer = XmlWriter.Create(text))
+                energy.CollectToXml(writer);
+
+            ENERGY_STRUCTURE read;
+            using (XmlReader reader = XmlReader.Create(new StringReader(text.ToString())))
+                read = new ENERGY_STRUCTURE(reader, EnergyParserXml.EParserUsage.ArmPs);
+
+            ENERGY_STRUCTURE.ENERGY_TI readTi = Assert.Single(read.LIST_TI);
+            Assert.Equal(new[] { 6.3f, 0.1f }, new[] { readTi.PROP_.COEFF.U_PRIMARY_3136, readTi.PROP_.COEFF.U_SECONDARY_3136 });
+            Assert.Equal("3", Assert.Single(readTi.LIST_METERS).PROP_.OTHER.TIME_ZONE_3082);
+        }
+
         static void AssertTariffs(TARIFF_DESC tariffs)
         {
             TARIFF_DESC.TARIFF t = Assert.Single(tariffs.TariffsList);
