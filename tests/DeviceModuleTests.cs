@@ -235,6 +235,17 @@ namespace ClientTK16L.Tests
             Assert.False(readRemote.UseRemoteAddress);
         }
 
+        [Theory]
+        [InlineData(3000, 3000)]
+        [InlineData(4000, 5000)]
+        [InlineData(5000, 5000)]
+        public void Modbus_CommandTimeout_IsReadByModule(int timeout, int expected)
+        {
+            byte[] cmnd = new Modbus.ClientCommand().CommandModbus(new Modbus.CmndParams { CmndID = 5, CmndModbus = new byte[] { 1, 3, 0, 0, 0, 2 }, AnswerTimeout = (ushort)timeout, Baudrate = 9600, DataBits = 8 });
+            Assert.True(new Modbus.ServerCommand().DecodeCommandModbus(cmnd, out Modbus.CmndParams read));
+            Assert.Equal(expected, read.AnswerTimeout);
+        }
+
         [Fact]
         public void Modbus_PollStateAnswer_IsReadByClient()
         {
