@@ -109,6 +109,22 @@ namespace ClientTK16L.Tests
             Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", localPort));
         }
 
+        // P30: a second connection refused while a session is live leaves the port accepting
+        [Fact]
+        public void Virtual_port_accepts_again_after_refusing_a_second_connection()
+        {
+            int localPort = ControllerStandIn.FreePort();
+            _portsParams.PortsParams.Add(new VirtualPortParams { PortType = PortType.TK16L, TcpPort = (ushort)localPort });
+            ControllerStandIn.Raise(ControllerStandIn.Show<VirtualPortsControl>(_portsParams), "btnStart_Click");
+            using (var first = new TcpClient("127.0.0.1", localPort))
+            using (var second = new TcpClient("127.0.0.1", localPort))
+                Assert.Equal(0, second.GetStream().Read(new byte[1], 0, 1));
+
+            _standIn.Controller.PortTK16L = localPort;
+            Assert.True(_standIn.Controller.Connect(false));
+            _standIn.Controller.Disconnect();
+        }
+
         // P30: through started TK16L and RemoteAdmin ports the controller item reads its versions
         // and serial and browses \NANDFlash on the first try; each frame is quittanced, not resent
         [Fact]
