@@ -766,7 +766,7 @@ namespace ClientTK16L
 				// OnWriteInitHnd subscriber must accept a null tiSyncRes as well as the list
 				// delivered by _OnSyncDesc.
 				OnWriteInitHnd(null, processErr,
-					(int)cmndCode != 0 ?
+					cmndCode != 0 ?
 						new TMy_Exception("Ошибка команды:" + (int)cmndCode) : 
 						exc);
 			}

@@ -134,7 +134,7 @@ namespace ClientTK16L
                 Common.ShowError(Main.This, string.Format("Ошибка подключения, {0}", point), showMessage);
                 return false;
             }
-            if (!_waitConnect.WaitOne(checked((int)AnswerTimeout), false))
+            if (!_waitConnect.WaitOne(AnswerTimeout, false))
             {
                 Common.ShowError(Main.This, string.Format("Таймаут ответа при подключении, {0}", point), showMessage);
                 return false;

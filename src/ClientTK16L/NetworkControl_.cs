@@ -140,7 +140,7 @@ namespace ClientTK16L
         {
             e.Handled = true;
             // Allows digits, A–F in either case, and the listed codes.
-            if (char.IsDigit(e.KeyChar) || (char.ToUpper(e.KeyChar) >= (char)'A' && char.ToUpper(e.KeyChar) <= (char)'F') || e.KeyChar == (char)8 || e.KeyChar == (char)46 || e.KeyChar == (char)36 || e.KeyChar == (char)35) e.Handled = false;
+            if (char.IsDigit(e.KeyChar) || (char.ToUpper(e.KeyChar) >= 'A' && char.ToUpper(e.KeyChar) <= 'F') || e.KeyChar == (char)8 || e.KeyChar == (char)46 || e.KeyChar == (char)36 || e.KeyChar == (char)35) e.Handled = false;
         }
 
         private void rbtnMACFromIP_CheckedChanged(object sender, EventArgs e)

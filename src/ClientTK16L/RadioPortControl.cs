@@ -168,7 +168,7 @@ namespace ClientTK16L
             }
 
             RestartTimeout(false);
-            int procent = (int)(readed * 100 / total);
+            int procent = readed * 100 / total;
             ProgressProcent(procent);
         }
 

@@ -659,7 +659,7 @@ namespace DataCollect.Public
                 data[i] = (byte) (data[i] & 0x7F);
                 // Если нечетное количество бит, выставляем 8-й бит
                 if (setBitCount%2 == 1)
-                    data[i] = (byte) DataUtils.SetBit(data[i], 7);
+                    data[i] = DataUtils.SetBit(data[i], 7);
             }
         }
 

@@ -173,7 +173,7 @@ namespace RemoteAdmin.Client
 					File.Delete(settingsFile);
 				// The remote path keeps only the local file name. The target is the local
 				// directory, and the portion size comes from the application parameters.
-				if (!_processProtocol.DownloadFile(Path.Combine(remoteDirectory, Path.GetFileName(settingsFile)), Path.GetDirectoryName(settingsFile), (uint) Settings.AppParams.SettingsSizePortion, 1, true, false))
+				if (!_processProtocol.DownloadFile(Path.Combine(remoteDirectory, Path.GetFileName(settingsFile)), Path.GetDirectoryName(settingsFile), Settings.AppParams.SettingsSizePortion, 1, true, false))
 				{
 					if (localCopy != null)
 						File.WriteAllBytes(settingsFile, localCopy);

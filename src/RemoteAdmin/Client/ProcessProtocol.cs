@@ -2029,7 +2029,7 @@ namespace RemoteAdmin.Client
 
                         args.ShowInfo(headerLine, string.Format("Закачивание файла настройки {0} ...", Path.GetFileName(args._settingsFile)));
                         countTry = 0;
-                        while (!UploadFile(args._settingsFile, pathSettings, (uint)Settings.AppParams.SettingsSizePortion, true, 1, true, false))
+                        while (!UploadFile(args._settingsFile, pathSettings, Settings.AppParams.SettingsSizePortion, true, 1, true, false))
                         {
                             if (IsCancel(args))
                             {
@@ -3639,7 +3639,7 @@ namespace RemoteAdmin.Client
             if (readCount != size)
                 return false;
 
-            crc = (uint)RemoteAdmin.Public.CRC.GenerateChecksum(data);
+            crc = RemoteAdmin.Public.CRC.GenerateChecksum(data);
             return true;
         }
 

@@ -379,7 +379,7 @@ namespace ClientTK16L.Modules.Energy
             SetCorrect();
             if (Error != string.Empty) return;
 
-            if ((decimal)_meterEnergyParams.MaxDeltaDT != numMaxDeltaDT.Value && Common.ControlInMain(this))
+            if (_meterEnergyParams.MaxDeltaDT != numMaxDeltaDT.Value && Common.ControlInMain(this))
             {
                 Config.SaveEnabled = true;
                 Common.SetChangeParams(true, _meterEnergyParams, ItemType.Energy);
@@ -408,7 +408,7 @@ namespace ClientTK16L.Modules.Energy
             SetCorrect();
             if (Error != string.Empty) return;
 
-            if ((decimal)_meterEnergyParams.MinDeltaDT != numMinDeltaDT.Value && Common.ControlInMain(this))
+            if (_meterEnergyParams.MinDeltaDT != numMinDeltaDT.Value && Common.ControlInMain(this))
             {
                 Config.SaveEnabled = true;
                 Common.SetChangeParams(true, _meterEnergyParams, ItemType.Energy);
@@ -426,7 +426,7 @@ namespace ClientTK16L.Modules.Energy
         /// </summary>
         private void numDelayReadLastHalfHour_Validated(object sender, EventArgs e)
         {
-            if ((decimal)_meterEnergyParams.DelayReadLastHalfHour != numDelayReadLastHalfHour.Value &&
+            if (_meterEnergyParams.DelayReadLastHalfHour != numDelayReadLastHalfHour.Value &&
                 Common.ControlInMain(this))
             {
                 Config.SaveEnabled = true;
@@ -444,7 +444,7 @@ namespace ClientTK16L.Modules.Energy
         /// </summary>
         private void numDataLivePeriod_Validated(object sender, EventArgs e)
         {
-            if ((decimal)_meterEnergyParams.DataLivePeriodCommon != numDataLivePeriod.Value &&
+            if (_meterEnergyParams.DataLivePeriodCommon != numDataLivePeriod.Value &&
                 Common.ControlInMain(this))
             {
                 Config.SaveEnabled = true;
@@ -553,7 +553,7 @@ namespace ClientTK16L.Modules.Energy
         {
             // Reached only for TCPIP lines, since the port field is disabled otherwise.
             // Convert.ToUInt16 cannot overflow because the control maximum is 65535.
-            if ((decimal)_meterEnergyParams.LineAddressMain.TcpPort != numTcpPortMain.Value && Common.ControlInMain(this))
+            if (_meterEnergyParams.LineAddressMain.TcpPort != numTcpPortMain.Value && Common.ControlInMain(this))
             {
                 Config.SaveEnabled = true;
                 Common.SetChangeParams(true, _meterEnergyParams, ItemType.Energy);
@@ -667,7 +667,7 @@ namespace ClientTK16L.Modules.Energy
         /// </summary>
         private void numTcpPortReserve_Validated(object sender, EventArgs e)
         {
-            if ((decimal)_meterEnergyParams.LineAddressReserve.TcpPort != numTcpPortReserve.Value && Common.ControlInMain(this))
+            if (_meterEnergyParams.LineAddressReserve.TcpPort != numTcpPortReserve.Value && Common.ControlInMain(this))
             {
                 Config.SaveEnabled = true;
                 Common.SetChangeParams(true, _meterEnergyParams, ItemType.Energy);
@@ -902,7 +902,7 @@ namespace ClientTK16L.Modules.Energy
         /// </summary>
         private void numTcpPortMainCurrent_Validated(object sender, EventArgs e)
         {
-            if ((decimal)_meterEnergyParams.LineAddressMainCurrent.TcpPort != numTcpPortMainCurrent.Value && Common.ControlInMain(this))
+            if (_meterEnergyParams.LineAddressMainCurrent.TcpPort != numTcpPortMainCurrent.Value && Common.ControlInMain(this))
             {
                 Config.SaveEnabled = true;
                 Common.SetChangeParams(true, _meterEnergyParams, ItemType.Energy);
@@ -1011,7 +1011,7 @@ namespace ClientTK16L.Modules.Energy
         /// </summary>
         private void numTcpPortReserveCurrent_Validated(object sender, EventArgs e)
         {
-            if ((decimal)_meterEnergyParams.LineAddressReserveCurrent.TcpPort != numTcpPortReserveCurrent.Value && Common.ControlInMain(this))
+            if (_meterEnergyParams.LineAddressReserveCurrent.TcpPort != numTcpPortReserveCurrent.Value && Common.ControlInMain(this))
             {
                 Config.SaveEnabled = true;
                 Common.SetChangeParams(true, _meterEnergyParams, ItemType.Energy);
@@ -2257,7 +2257,7 @@ namespace ClientTK16L.Modules.Energy
 
         private void numNminStoreDays_Validated(object sender, EventArgs e)
         {
-            if ((decimal)_meterEnergyParams.DataLiveNminProfile != numNminStoreDays.Value && Common.ControlInMain(this))
+            if (_meterEnergyParams.DataLiveNminProfile != numNminStoreDays.Value && Common.ControlInMain(this))
             {
                 Config.SaveEnabled = true;
                 Common.SetChangeParams(true, _meterEnergyParams, ItemType.Energy);

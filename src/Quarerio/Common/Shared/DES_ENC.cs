@@ -134,7 +134,7 @@ namespace Quarerio.Common.Shared
                 {
                     int idx = size_src - table[i];
                     TRez.i[_off < 32 ? 1 : 0] <<= 1;
-                    TRez.i[_off < 32 ? 1 : 0] |= ((T1.i[idx >> 5] >> (idx & 31)) & (uint)1);
+                    TRez.i[_off < 32 ? 1 : 0] |= ((T1.i[idx >> 5] >> (idx & 31)) & 1);
                 }
             return TRez.l;
         }
@@ -201,7 +201,7 @@ namespace Quarerio.Common.Shared
 
             strull Rr = new strull();
 
-            T = permutate((ulong)R, bs_tab, 32, 64);
+            T = permutate(R, bs_tab, 32, 64);
             Rr.n =  T ^ K;
 
             for (i = 0; i < 4; i++)
@@ -215,7 +215,7 @@ namespace Quarerio.Common.Shared
                 rez |= (sbox[((i << 6) & 0xff) | Rr.str[(6 - (i << 1))]] & 0x0fu);
             }
 
-            return (uint)permutate((ulong)rez, fp_tab, 32, 32);
+            return (uint)permutate(rez, fp_tab, 32, 32);
         }
 
         private unsafe void des_crypt(byte* text, key_func_delegate key_func)

@@ -1121,7 +1121,7 @@ namespace Quarerio.Common.Shared
                 return OpenContactorCE(number);
             if (API.IsUnix())
                 return OpenContactorUX();
-            return (IntPtr)(int)1;
+            return (IntPtr)1;
         }
 
         static bool CloseContactor(IntPtr handle)
@@ -1465,7 +1465,7 @@ namespace Quarerio.Common.Shared
                 hPtr = _hContactor;
             }
             // Zero and -1 are both refused as handle values.
-            if (hPtr == IntPtr.Zero || (int)(IntPtr)hPtr == -1)
+            if (hPtr == IntPtr.Zero || (int)hPtr == -1)
             {
                 if (throwException)
                     throw new BelrilixUKException(@"Invalid handle contactor", ExceptCodeUK.InvalidHandle);

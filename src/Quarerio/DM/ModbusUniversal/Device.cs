@@ -1387,7 +1387,7 @@ namespace Quarerio.DM.ModbusUniversal
             // Циклический опрос, команда была отправлена, ответа нет
             if (commandParams.PermanentPoll &&
                 commandParams.ProcessData.SendTimeout.IsRunning &&
-                (long)commandParams.ProcessData.SendTimeout.ElapsedMilliseconds < Settings.AppParams.RestartPeriod &&    //Если была смена настроек, то AnswerTimeout могут быть увеличены
+                commandParams.ProcessData.SendTimeout.ElapsedMilliseconds < Settings.AppParams.RestartPeriod &&    //Если была смена настроек, то AnswerTimeout могут быть увеличены
                 commandParams.ProcessData.StateModbus.ResultCode == AnswerResultCode.NotAnswer)
                 return true;
             return false;

@@ -332,7 +332,7 @@ namespace Quarerio.DM.ModbusUniversal
 						}
 						// Widened to Int64 because UInt32 subtraction wraps. Example: 5 - 7 would
 						// give 4294967294 instead of -2.
-						if (Math.Abs((Int64)current - (Int64)answer) < delta)
+						if (Math.Abs(current - (Int64)answer) < delta)
 						{
 							return false; // Значение не поменялось
 						}
@@ -398,7 +398,7 @@ namespace Quarerio.DM.ModbusUniversal
 						}
 						// Decimal holds the difference of two UInt64 values, which can exceed
 						// Int64, and Math.Abs has no unsigned overload.
-						if (Math.Abs((Decimal)current - (Decimal)answer) < delta)
+						if (Math.Abs(current - (Decimal)answer) < delta)
 						{
 							return false; // Значение не поменялось
 						}

@@ -176,7 +176,7 @@ namespace Quarerio.DM.RadioPort
                 // The TS list is capped at 32 entries so it fits the 32-bit mask written below.
                 ProtocolCommon.SetArrayMaxSize(ref enabledTS, 32);
 
-                DataUtils.ByteToData((byte)((byte)Commands.StateTS | _responseFlag), ref _buffer, ref pos);
+                DataUtils.ByteToData((byte)Commands.StateTS | _responseFlag, ref _buffer, ref pos);
                 // Every encoded reply except the init result carries a timestamp right after the
                 // command byte.
                 DataUtils.DateTime2000ToData(dateTime, ref _buffer, ref pos, _firstHigh);
@@ -216,7 +216,7 @@ namespace Quarerio.DM.RadioPort
             {
                 int pos = 0;
 
-                DataUtils.ByteToData((byte)((byte)Commands.PollTIR | _responseFlag), ref _buffer, ref pos);
+                DataUtils.ByteToData((byte)Commands.PollTIR | _responseFlag, ref _buffer, ref pos);
                 DataUtils.DateTime2000ToData(dateTime, ref _buffer, ref pos, _firstHigh);
                 DataUtils.ByteToData(number, ref _buffer, ref pos);
                 // The measure time goes out before the counter value, so the receiver can tell
@@ -258,7 +258,7 @@ namespace Quarerio.DM.RadioPort
             {
                 int pos = 0;
 
-                DataUtils.ByteToData((byte)((byte)Commands.PollTIT | _responseFlag), ref _buffer, ref pos);
+                DataUtils.ByteToData((byte)Commands.PollTIT | _responseFlag, ref _buffer, ref pos);
                 DataUtils.DateTime2000ToData(dateTime, ref _buffer, ref pos, _firstHigh);
                 DataUtils.ByteToData(number, ref _buffer, ref pos);
                 DataUtils.UInt16ToData(titValue, ref _buffer, ref pos, _firstHigh);
@@ -278,7 +278,7 @@ namespace Quarerio.DM.RadioPort
                 // field.
                 ProtocolCommon.SetArrayMaxSize(ref enabledTU, 8);
 
-                DataUtils.ByteToData((byte)((byte)Commands.StateTU | _responseFlag), ref _buffer, ref pos);
+                DataUtils.ByteToData((byte)Commands.StateTU | _responseFlag, ref _buffer, ref pos);
                 DataUtils.DateTime2000ToData(dateTime, ref _buffer, ref pos, _firstHigh);
                 ushort tsMask = ProtocolCommon.GetMaskTU(enabledTU);
                 DataUtils.UInt16ToData(tsMask, ref _buffer, ref pos, _firstHigh);
@@ -331,7 +331,7 @@ namespace Quarerio.DM.RadioPort
             {
                 int pos = 0;
 
-                DataUtils.ByteToData((byte)((byte)Commands.SwitchTU | _responseFlag), ref _buffer, ref pos);
+                DataUtils.ByteToData((byte)Commands.SwitchTU | _responseFlag, ref _buffer, ref pos);
                 DataUtils.DateTime2000ToData(dateTime, ref _buffer, ref pos, _firstHigh);
 
                 DataUtils.ByteToData((byte)result, ref _buffer, ref pos);
@@ -365,7 +365,7 @@ namespace Quarerio.DM.RadioPort
             {
                 int pos = 0;
 
-                DataUtils.ByteToData((byte)((byte)Commands.StateRP | _responseFlag), ref _buffer, ref pos);
+                DataUtils.ByteToData((byte)Commands.StateRP | _responseFlag, ref _buffer, ref pos);
                 DataUtils.DateTime2000ToData(dateTime, ref _buffer, ref pos, _firstHigh);
 
                 DataUtils.ByteToData((byte)stateRP, ref _buffer, ref pos);
@@ -425,7 +425,7 @@ namespace Quarerio.DM.RadioPort
             {
                 int pos = 0;
 
-                DataUtils.ByteToData((byte)((byte)Commands.PollStateRP | _responseFlag), ref _buffer, ref pos);
+                DataUtils.ByteToData((byte)Commands.PollStateRP | _responseFlag, ref _buffer, ref pos);
                 DataUtils.DateTime2000ToData(dateTime, ref _buffer, ref pos, _firstHigh);
 
                 // Reply body order is: device state, TS count and 32-bit mask, TIT count and

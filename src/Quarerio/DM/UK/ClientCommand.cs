@@ -53,7 +53,7 @@ namespace Quarerio.DM.UK
                         // 0x0010 becomes 0x8010. An already set top bit is cleared instead,
                         // because the addition wraps in an unchecked context.
                         if (paramsTIR[i].UseAbsoluteTime) shiftTime += 0x8000;
-                        DataUtils.UInt16ToData((ushort)shiftTime, ref _buffer, ref index, _firstHigh);
+                        DataUtils.UInt16ToData(shiftTime, ref _buffer, ref index, _firstHigh);
                     }
                 }
                 // Маска ТУ.
@@ -75,7 +75,7 @@ namespace Quarerio.DM.UK
                         DataUtils.UInt16ToData(paramsTIT[i].MinADC, ref _buffer, ref index, _firstHigh);
                         ushort shiftTime = paramsTIT[i].ShiftTime;
                         if (paramsTIT[i].UseAbsoluteTime) shiftTime += 0x8000;
-                        DataUtils.UInt16ToData((ushort)shiftTime, ref _buffer, ref index, _firstHigh);
+                        DataUtils.UInt16ToData(shiftTime, ref _buffer, ref index, _firstHigh);
                     }
                 }
                 // Only the bytes written in this call are returned, not the whole buffer.

@@ -482,7 +482,7 @@ namespace Quarerio.DM.UK
                 // every 30 minutes between reports.
                 if (tirValue < stateTIR.LastValue)
                 {
-                    stateTIR.BufferValue += (uint) (UInt16.MaxValue + 1);
+                    stateTIR.BufferValue += UInt16.MaxValue + 1;
                 }
 
                 // LastValue keeps the raw 16-bit delta, without the carried part, for the next

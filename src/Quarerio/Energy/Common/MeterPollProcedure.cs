@@ -338,7 +338,7 @@ namespace Quarerio.Energy.Common
                         if (MeterDateTime != null)
                         {
                             //повторно перечитать дату и время с устройства
-                            Energy_Meter_Parameter TmpParam = (Energy_Meter_Parameter)MeterDateTime;
+                            Energy_Meter_Parameter TmpParam = MeterDateTime;
                             man_meter.ReReadParameter(ref TmpParam, false, port);
                         }
                         else

@@ -86,7 +86,7 @@ namespace Quarerio.Energy.Common
                 {
                 // Large Int64 values lose precision in the conversion to double once they are
                 // beyond 2^53, for example 9007199254740993 reads back as 9007199254740992.
-                return ((double)Value_Int64);
+                return Value_Int64;
                 }
             if (Values_Stored_Type ==
                  enum_Energy_Meter_Profile_Channel_Stored_Value_Type.value_Type_Double

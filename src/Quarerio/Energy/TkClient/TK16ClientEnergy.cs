@@ -1431,7 +1431,7 @@ namespace Quarerio.Energy.TkClient
                         // negative value leaves DataRead with no flags.
                         if (DescTI.LIST_METERS[i].LINK_TO_TK.LIST_TK[0].PROP_.TK.DO_TIME_SYNC_3168 > 0)
                             meterInitParams.MeterParams.CommonParams.DataRead = DataRead.SynchronizeClock;
-                        else meterInitParams.MeterParams.CommonParams.DataRead = (DataRead)(0x00);
+                        else meterInitParams.MeterParams.CommonParams.DataRead = 0x00;
                         meterInitParams.MeterParams.CommonParams.DelayLastProfileReadSec = (UInt16)(DescTI.LIST_METERS[i].LINK_TO_TK.LIST_TK[0].PROP_.TK.SUBHOUR_READ_DELAY_3168);
                         meterInitParams.MeterParams.CommonParams.DepthStorageDataDays = (UInt16)DescTI.LIST_METERS[i].LINK_TO_TK.LIST_TK[0].PROP_.TK.DATA_LIVE_PERIOD_COMMON_3168;
                         meterInitParams.MeterParams.CommonParams.DepthStorageLinkStateDays = (Byte)DescTI.LIST_METERS[i].LINK_TO_TK.LIST_TK[0].PROP_.TK.LINK_STATE_LIVE_PERIOD_3168;

@@ -85,7 +85,7 @@ namespace Quarerio.Protocols.TK16LEnergy
 
                         ret.ComNumber = Convert.ToByte(strs[1]);
                         // 255 is not accepted as a COM port number.
-                        if (ret.ComNumber == (byte)0XFF)
+                        if (ret.ComNumber == 0XFF)
                             throw (new Exception());
                         // A text without the flag, such as "1_3_", leaves an empty third piece and
                         // decodes with OptoHead false.
@@ -102,7 +102,7 @@ namespace Quarerio.Protocols.TK16LEnergy
                     {
                         ret.RsNumber = Convert.ToByte(strs[1]);
                         // 255 is not accepted as a device number on the line.
-                        if (ret.RsNumber == (byte)0XFF)
+                        if (ret.RsNumber == 0XFF)
                             throw (new Exception());
                     }
                     break;

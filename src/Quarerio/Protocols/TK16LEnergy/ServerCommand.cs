@@ -714,7 +714,7 @@ namespace Quarerio.Protocols.TK16LEnergy
                         // The support flag is written for every channel, and the consumption value
                         // follows it whether the flag is true or false.
                         DataUtils.BoolToData(supportConsumption, ref _buffer, ref offset);
-                        DataUtils.DoubleToData((double)drumValues.Drums_Array[i].DataByChannels[j].Interval_Consumption, ref _buffer, ref offset, false);
+                        DataUtils.DoubleToData(drumValues.Drums_Array[i].DataByChannels[j].Interval_Consumption, ref _buffer, ref offset, false);
 
                         // The watchdog is toggled once per channel value.
                         if (watchdog != null)
@@ -1273,7 +1273,7 @@ namespace Quarerio.Protocols.TK16LEnergy
                         // The TI drum answer always sends the support flag as false, but it still
                         // writes the consumption value after it.
                         DataUtils.BoolToData(false, ref _buffer, ref offset);
-                        DataUtils.DoubleToData((double)drumValues.Drums_Array[i].DataByChannels[j].Interval_Consumption, ref _buffer, ref offset, false);
+                        DataUtils.DoubleToData(drumValues.Drums_Array[i].DataByChannels[j].Interval_Consumption, ref _buffer, ref offset, false);
                     }
                 }
             }

@@ -381,7 +381,7 @@ namespace Quarerio.Public.Routines
 
         public byte GetBitValue(uint Bit_Number) // из bytestring получить значение бита
         {
-            uint Byte_Number = (uint) (Bit_Number/8);
+            uint Byte_Number = Bit_Number/8;
             if (Byte_Number >= FLength)
                 return 0;
             byte result = (byte) (FArray[Byte_Number] & (byte) (1 << (int) (Bit_Number%8)));
@@ -393,7 +393,7 @@ namespace Quarerio.Public.Routines
         public void SetBitValue(uint Bit_Number, byte Bit)
         {
             // в bytestring установить бит
-            uint Byte_Number = (uint) (Bit_Number/8);
+            uint Byte_Number = Bit_Number/8;
             if (Bit > 1)
                 Bit = 1;
             if (Bit > 0)

@@ -229,7 +229,7 @@ namespace Quarerio.TK16L.ProtocolModule
             byte l;
             if (!DataUtils.DataToByte(cmnd, ref dataOffset, out l))
                 return false;
-            if (!DataUtils.DataToString(cmnd, ref dataOffset, (int)l, out path))
+            if (!DataUtils.DataToString(cmnd, ref dataOffset, l, out path))
                 return false;
             if (!DataUtils.DataToInt32(cmnd, ref dataOffset, _firstHigh, out offset))
                 return false;            

@@ -51,7 +51,7 @@ namespace Quarerio.TK_16L.RK
             byte Control_Code = 0;
             // Appends the zero terminator to the caller's own path object, so it is one byte
             // longer after the call.
-            path_TK.Add((byte)0);
+            path_TK.Add(0);
             if (Market_DT != null)
                 Control_Code = (byte)((0x60 + path_TK.Length + 1) | 0x8);
             else
@@ -78,7 +78,7 @@ namespace Quarerio.TK_16L.RK
 
                 Path.Add(path_TK_without_Identification_Field);
                 Path.Add(ANumTK);
-                Path.Add((byte)0x00); //последний идентиф - символ
+                Path.Add(0x00); //последний идентиф - символ
                 Marker.Add(NumberOfNet);
                 Marker.Add(Control_Code);
                 Marker.Add(NumTK_Indetificator);
@@ -127,11 +127,11 @@ namespace Quarerio.TK_16L.RK
             ByteString path = new ByteString();
             path.Add(path_TK);
             path.Add(ANumTK);
-            path.Add((byte)0x00);
+            path.Add(0x00);
 
             // 0x08 stays clear, so this is a data frame. The low bits hold path_TK plus ANumTK
             // plus the zero. An empty path gives 0x22.
-            Control_Code = (byte)((byte)0x20 + (byte)path_TK.Length + 2);
+            Control_Code = (byte)(0x20 + (byte)path_TK.Length + 2);
 
             Result.Add(NumberOfNet);
             Result.Add(Control_Code);
@@ -598,7 +598,7 @@ namespace Quarerio.TK_16L.RK
             byte ControlCode = (byte)path.Length;
             if (Direction_To_Terminal) ControlCode = (byte)(ControlCode | 0x20);
             ByteString Result = new ByteString();
-            Result.Add((byte)0x16);
+            Result.Add(0x16);
             Result.Add(FrameBegin, 0, FrameBegin.Length);
             Result.Add(NumberOfNet);
             Result.Add(ControlCode);
@@ -630,7 +630,7 @@ namespace Quarerio.TK_16L.RK
             if (Market_DT != null) ControlCode = (byte)(ControlCode | 0x40);
 
             ByteString Result = new ByteString();
-            Result.Add((byte)0x16);
+            Result.Add(0x16);
             Result.Add(FrameBegin, 0, FrameBegin.Length);
             Result.Add(NumberOfNet);
             Result.Add(ControlCode);

@@ -106,7 +106,7 @@ namespace Quarerio.DM.ModbusUniversal.Old
             get
             {
                 // Stored as an int. With no entry the line type falls back to 2.
-                int lt = Convert.ToInt32(GetValue("LineType", typeof(Int32), (Int32)2));
+                int lt = Convert.ToInt32(GetValue("LineType", typeof(Int32), 2));
                 return (LineType)lt;
             }
             set

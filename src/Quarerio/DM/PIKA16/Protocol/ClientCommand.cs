@@ -588,22 +588,22 @@ namespace Quarerio.DM.PIKA16.Protocol
 			// 6, the same as 9600.
 			switch (baud)
 			{
-				case (UInt32)110: baudByte = 0; break;
-				case (UInt32)300: baudByte = 1; break;
-				case (UInt32)600: baudByte = 2; break;
-				case (UInt32)1200: baudByte = 3; break;
-				case (UInt32)2400: baudByte = 4; break;
-				case (UInt32)4800: baudByte = 5; break;
-				case (UInt32)9600: baudByte = 6; break;
-				case (UInt32)14400: baudByte = 7; break;
-				case (UInt32)19200: baudByte = 8; break;
-				case (UInt32)28800: baudByte = 9; break;
-				case (UInt32)38400: baudByte = 10; break;
-				case (UInt32)56000: baudByte = 11; break;
-				case (UInt32)57600: baudByte = 12; break;
-				case (UInt32)76800: baudByte = 13; break;
-				case (UInt32)115200: baudByte = 14; break;
-				case (UInt32)230400: baudByte = 15; break;
+				case 110: baudByte = 0; break;
+				case 300: baudByte = 1; break;
+				case 600: baudByte = 2; break;
+				case 1200: baudByte = 3; break;
+				case 2400: baudByte = 4; break;
+				case 4800: baudByte = 5; break;
+				case 9600: baudByte = 6; break;
+				case 14400: baudByte = 7; break;
+				case 19200: baudByte = 8; break;
+				case 28800: baudByte = 9; break;
+				case 38400: baudByte = 10; break;
+				case 56000: baudByte = 11; break;
+				case 57600: baudByte = 12; break;
+				case 76800: baudByte = 13; break;
+				case 115200: baudByte = 14; break;
+				case 230400: baudByte = 15; break;
 				default:
 					baudByte = 6; break;
 			}
@@ -677,7 +677,7 @@ namespace Quarerio.DM.PIKA16.Protocol
 			// four-part address gives 1 + 1 + 4 + 2 + 1 = 9.
 			data[lenghtOffset] = (byte)(offset - lenghtOffset);
 			//Line Link Params
-			LinkParamsToData(lineAddress.Baud, lineAddress.Parity, lineAddress.StopBits, (byte)lineAddress.DataBits,
+			LinkParamsToData(lineAddress.Baud, lineAddress.Parity, lineAddress.StopBits, lineAddress.DataBits,
 				ref data, ref offset);
 		}
 

@@ -217,8 +217,8 @@ namespace Quarerio.Energy.PLC.IO
                 return;
             }
             DataUtils.DateTime2000ToData(value.CmdDt, ref data, ref offset, firstHigh);
-            DataUtils.Int32ToData((Int32)value.ServerId, ref data, ref offset, firstHigh);
-            DataUtils.Int32ToData((Int32)value.Tag, ref data, ref offset, firstHigh);
+            DataUtils.Int32ToData(value.ServerId, ref data, ref offset, firstHigh);
+            DataUtils.Int32ToData(value.Tag, ref data, ref offset, firstHigh);
             DataUtils.DateTime2000ToData(value.LifeTimeDt, ref data, ref offset, firstHigh);
             DataUtils.Int32ToData((int)value.Status, ref data, ref offset, firstHigh);
             DataUtils.DateTime2000ToData(value.DoneDt, ref data, ref offset, firstHigh);

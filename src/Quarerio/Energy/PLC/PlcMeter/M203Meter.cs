@@ -821,7 +821,7 @@ namespace Quarerio.Energy.PLC.PlcMeter
                         {
                             cmd = new PlcMeterCommandSetMeterDt()
                             {
-                                newMeterDt = new DateTime(year > 50 ? 1900 + year : 2000 + year, (int)month, (int)day, (int)hour, (int)minute, (int)second)                        
+                                newMeterDt = new DateTime(year > 50 ? 1900 + year : 2000 + year, month, day, hour, minute, second)                        
                             };
                         }
                         catch
@@ -1248,7 +1248,7 @@ namespace Quarerio.Energy.PLC.PlcMeter
                 // The profile date comes from the request, not the answer. BCD day, month and year
                 // are read from bytes 2–4, and the year is taken as 2000 plus two digits. An
                 // impossible date makes the constructor throw, and the method returns null.
-                dt = new DateTime(DataConverter.BCD2Byte(outBytes[4]) + 2000, (int)DataConverter.BCD2Byte(outBytes[3]), (int)DataConverter.BCD2Byte(outBytes[2]));
+                dt = new DateTime(DataConverter.BCD2Byte(outBytes[4]) + 2000, DataConverter.BCD2Byte(outBytes[3]), DataConverter.BCD2Byte(outBytes[2]));
             }
             catch
             {
@@ -1511,7 +1511,7 @@ namespace Quarerio.Energy.PLC.PlcMeter
 
                 try
                 {
-                    evt.eventDt = new DateTime(year > 50 ? 1900 + year : 2000 + year, (int)month, (int)day);
+                    evt.eventDt = new DateTime(year > 50 ? 1900 + year : 2000 + year, month, day);
                 }
                 catch
                 {

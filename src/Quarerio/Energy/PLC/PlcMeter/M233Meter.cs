@@ -233,7 +233,7 @@ namespace Quarerio.Energy.PLC.PlcMeter {
         }
 
         public byte[] ЧтениеВариантаИсполнения() {
-            return new byte[] { 0x08/*параметрирование*/, (byte)0x12/*считать варианту исполнения*/}; 
+            return new byte[] { 0x08/*параметрирование*/, 0x12/*считать варианту исполнения*/}; 
         }
 
         public PlcMeterCommandAnswerMeterVariantData ОтветЧтениеВариантаИсполнения(byte[] вхДанные) {
@@ -526,9 +526,9 @@ namespace Quarerio.Energy.PLC.PlcMeter {
                 int mnog = 100;
                 if (ptype == EPLCIIParamType.CurrI)
                     mnog = 1000;
-                ans.ValueL1 = (float)((answer[0] << 16) | (answer[2] << 8) | (answer[1])) / (float)mnog;
-                ans.ValueL2 = (float)((answer[3] << 16) | (answer[5] << 8) | (answer[4])) / (float)mnog;
-                ans.ValueL3 = (float)((answer[6] << 16) | (answer[8] << 8) | (answer[7])) / (float)mnog;
+                ans.ValueL1 = ((answer[0] << 16) | (answer[2] << 8) | (answer[1])) / (float)mnog;
+                ans.ValueL2 = ((answer[3] << 16) | (answer[5] << 8) | (answer[4])) / (float)mnog;
+                ans.ValueL3 = ((answer[6] << 16) | (answer[8] << 8) | (answer[7])) / (float)mnog;
                 return ans;
             } if (tarif == EPLCIITarif.NoTariff && phase == EPLCIIPhase.All && (ptype == EPLCIIParamType.CurrP || ptype == EPLCIIParamType.CurrQ || 
                     ptype == EPLCIIParamType.CurrS)) {
@@ -688,7 +688,7 @@ namespace Quarerio.Energy.PLC.PlcMeter {
                 case EPlcMeterDirectCommandType.SetPowerLimit:
                     // The limit is sent in hundredths, truncated to 24 bits, high byte first. 12.5
                     // gives 1250, sent as 00 04 E2.
-                    int v0 = (int)((cmd as PlcMeterCommandSetPowerLimit).PowerLimit * 100) & 0xFFFFFF;
+                    int v0 = ((cmd as PlcMeterCommandSetPowerLimit).PowerLimit * 100) & 0xFFFFFF;
                     PlcMeterCommandSetPowerLimit ch = cmd as PlcMeterCommandSetPowerLimit;
                     // The order of the two writes depends on the mode. When enabling, the limit
                     // goes first and the mode second; when disabling, the mode goes first.

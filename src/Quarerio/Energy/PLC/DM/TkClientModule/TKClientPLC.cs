@@ -474,37 +474,37 @@ namespace Quarerio.Energy.PLC.DM.TkClientModule
                 case TKClientPLC.TaskType.Disconnect:
                     return DisconnectComplete(task);
                 case TKClientPLC.TaskType.ReadConfig:
-                    return ReadConfigComplete(task.TaskExc, (ErrorCode)task.ErrCode, task.InData);
+                    return ReadConfigComplete(task.TaskExc, task.ErrCode, task.InData);
                 case TKClientPLC.TaskType.WriteConfig:
-                    return WriteConfigComplete(task.TaskExc, (ErrorCode)task.ErrCode, task);
+                    return WriteConfigComplete(task.TaskExc, task.ErrCode, task);
                 case TKClientPLC.TaskType.UpdateSessionID:
-                    return UpdateSessionIDComplete(task.TaskExc, (ErrorCode)task.ErrCode);
+                    return UpdateSessionIDComplete(task.TaskExc, task.ErrCode);
                 case TKClientPLC.TaskType.ReadMeterState:
-                    return ReadMeterStateComplete(task.TaskExc, (ErrorCode)task.ErrCode, task.InData);
+                    return ReadMeterStateComplete(task.TaskExc, task.ErrCode, task.InData);
                 case TKClientPLC.TaskType.ReadConsumerPower:
-                    return ReadConsumerPowerComplete(task.TaskExc, (ErrorCode)task.ErrCode, task.InData);
+                    return ReadConsumerPowerComplete(task.TaskExc, task.ErrCode, task.InData);
                 case TKClientPLC.TaskType.AddCommands:
-                    return AddCommandsComplete(task.TaskExc, (ErrorCode)task.ErrCode, task.InData);
+                    return AddCommandsComplete(task.TaskExc, task.ErrCode, task.InData);
                 case TKClientPLC.TaskType.ReadDrums:
-                    return ReadDrumsComplete(task.TaskExc, (ErrorCode)task.ErrCode, task.InData);
+                    return ReadDrumsComplete(task.TaskExc, task.ErrCode, task.InData);
                 case TKClientPLC.TaskType.ReadAllDrums:
-                    return ReadAllDrumsComplete(task.TaskExc, (ErrorCode)task.ErrCode, task.InData);
+                    return ReadAllDrumsComplete(task.TaskExc, task.ErrCode, task.InData);
                 case TKClientPLC.TaskType.ReadTariffStore:
-                    return ReadTariffStoreComplete(task.TaskExc, (ErrorCode)task.ErrCode, task.InData);
+                    return ReadTariffStoreComplete(task.TaskExc, task.ErrCode, task.InData);
                 case TKClientPLC.TaskType.CheckConfigHash:
-                    return CheckConfigHashComplete(task.TaskExc, (ErrorCode)task.ErrCode, task.InData);
+                    return CheckConfigHashComplete(task.TaskExc, task.ErrCode, task.InData);
                 case TKClientPLC.TaskType.ReadWorkStore:
-                    return ReadWorkStoreComplete(task.TaskExc, (ErrorCode)task.ErrCode, task.InData);
+                    return ReadWorkStoreComplete(task.TaskExc, task.ErrCode, task.InData);
                 case TKClientPLC.TaskType.ReadTopology:
-                    return ReadTopologyComplete(task.TaskExc, (ErrorCode)task.ErrCode, task.InData);
+                    return ReadTopologyComplete(task.TaskExc, task.ErrCode, task.InData);
                 case TKClientPLC.TaskType.ReadProfileStore:
-                    return ReadProfileStoreComplete(task.TaskExc, (ErrorCode)task.ErrCode, task.InData);
+                    return ReadProfileStoreComplete(task.TaskExc, task.ErrCode, task.InData);
                 case TKClientPLC.TaskType.ReadConsumerEvent:
-                    return ReadConsumerEventComplete(task.TaskExc, (ErrorCode)task.ErrCode, task.InData);
+                    return ReadConsumerEventComplete(task.TaskExc, task.ErrCode, task.InData);
                 case TKClientPLC.TaskType.ReadCommandStore:
-                    return ReadCommandStoreComplete(task.TaskExc, (ErrorCode)task.ErrCode, task.InData);
+                    return ReadCommandStoreComplete(task.TaskExc, task.ErrCode, task.InData);
                 case TKClientPLC.TaskType.AddMeterCommands:
-                    return AddMeterCommandsComplete(task.TaskExc, (ErrorCode)task.ErrCode, task.InData);
+                    return AddMeterCommandsComplete(task.TaskExc, task.ErrCode, task.InData);
                 default:
                     break;
             }

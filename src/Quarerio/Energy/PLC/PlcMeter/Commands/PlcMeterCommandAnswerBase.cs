@@ -209,10 +209,10 @@ namespace Quarerio.Energy.PLC.PlcMeter.Commands
         public EEnergyLimitMode[] LimitsStatus = new EEnergyLimitMode[4];
         public override string ToString()
         {
-            return $"Т1: {(((int)LimitsStatus[0]) == 0 ? "Норма, остаток" : "Лимит превышен на")}: {TariffsValues[0]:### ### ### ### ##0.###} Втч; " +
-                $"Т2: {(((int)LimitsStatus[1]) == 0 ? "Норма, остаток" : "Лимит превышен на")}: {TariffsValues[1]:### ### ### ### ##0.###} Втч; " +
-                $"Т3: {(((int)LimitsStatus[2]) == 0 ? "Норма, остаток" : "Лимит превышен на")}: {TariffsValues[2]:### ### ### ### ##0.###} Втч; " +
-                $"Т4:{(((int)LimitsStatus[3]) == 0 ? "Норма, остаток" : "Лимит превышен на")}: {TariffsValues[3]:### ### ### ### ##0.###} Втч";
+            return $"Т1: {(LimitsStatus[0] == 0 ? "Норма, остаток" : "Лимит превышен на")}: {TariffsValues[0]:### ### ### ### ##0.###} Втч; " +
+                $"Т2: {(LimitsStatus[1] == 0 ? "Норма, остаток" : "Лимит превышен на")}: {TariffsValues[1]:### ### ### ### ##0.###} Втч; " +
+                $"Т3: {(LimitsStatus[2] == 0 ? "Норма, остаток" : "Лимит превышен на")}: {TariffsValues[2]:### ### ### ### ##0.###} Втч; " +
+                $"Т4:{(LimitsStatus[3] == 0 ? "Норма, остаток" : "Лимит превышен на")}: {TariffsValues[3]:### ### ### ### ##0.###} Втч";
         }
     }
 
