@@ -23,8 +23,7 @@ namespace Radiokanal.Protocol
                 return buffer;
 
             System.IO.MemoryStream ms = new System.IO.MemoryStream();
-            // Level 9 is the strongest zlib compression.
-            ZOutputStream zs = new ZOutputStream(ms, 9);
+            ZOutputStream zs = new ZOutputStream(ms, zlibConst.Z_BEST_COMPRESSION);
 
             try
             {

@@ -12,8 +12,7 @@ namespace Quarerio.Common.Zlib
         public static byte[] CompressData(byte[] data, int index, int length, bool useCrc)
         {
             var ms = new MemoryStream();
-            // Level 9 is the strongest compression.
-            var zout = new ZOutputStream(ms, 9);
+            var zout = new ZOutputStream(ms, zlibConst.Z_BEST_COMPRESSION);
             try
             {
                 zout.Write(data, index, length);

@@ -1250,7 +1250,7 @@ namespace Quarerio.Protocols.TK16L
         return result;
 
       MemoryStream memStream = new MemoryStream();
-      ZOutputStream compressor = new ZOutputStream(memStream, 9);
+      ZOutputStream compressor = new ZOutputStream(memStream, zlibConst.Z_BEST_COMPRESSION);
       try
       {
         int blockSize = 2000;

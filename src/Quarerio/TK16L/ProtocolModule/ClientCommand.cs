@@ -324,7 +324,7 @@ namespace Quarerio.TK16L.ProtocolModule
                 return buffer;
 
             MemoryStream stream = new MemoryStream();
-            ZOutputStream deflate = new ZOutputStream(stream, 9);
+            ZOutputStream deflate = new ZOutputStream(stream, zlibConst.Z_BEST_COMPRESSION);
             try
             {
                 int block = 2000;
