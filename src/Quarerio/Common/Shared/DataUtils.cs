@@ -15,7 +15,7 @@ namespace Quarerio.Common.Shared
     /// (offset при этом не меняется), иначе сдвигает offset за прочитанные байты.
     /// firstHigh: true - первым идёт старший байт, false - младший.
     /// Без флага firstHigh порядок байт - старший первым (DefaultFirstHigh): так же, как у обёртки
-    /// Quarerio.Protocols.TK16L.DataUtils1, и так читают ответную сторону модули, которые пишут без
+    /// Quarerio.Protocols.TK16L.TK16LDataUtils, и так читают ответную сторону модули, которые пишут без
     /// флага (RadioPort: ServerCommand читает с _firstHigh = true). Многие вызовы передают false
     /// явно, что тоже говорит о том, что по умолчанию порядок не младший первым (в TK16LEnergy
     /// ClientCommand, где ServerCommand читает всё с false, false дописан и там, где его не было).

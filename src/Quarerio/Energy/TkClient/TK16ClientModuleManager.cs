@@ -798,7 +798,7 @@ namespace Quarerio.Energy.TkClient
                     continue;
                 _idle.Restart();
                 RaiseReceived(task, data.Length);
-                if (command == answerCommand && (packetID == null || (data.Length >= 6 && DataUtils1.DataToUInt16(data, 4) == packetID.Value)))
+                if (command == answerCommand && (packetID == null || (data.Length >= 6 && TK16LDataUtils.DataToUInt16(data, 4) == packetID.Value)))
                     return data;
                 if (command == CommandReceive.ModuleDeviceCommand2)
                     ProcessModuleData(data);

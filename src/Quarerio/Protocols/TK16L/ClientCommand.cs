@@ -25,7 +25,7 @@ namespace Quarerio.Protocols.TK16L
 		/// <returns>сформированный массив байтов - команда для ядра</returns>
 		public byte[] CommandLogin(string password)
 		{
-			DataUtils1.StringToData(password, ref _buffer, 0);
+			TK16LDataUtils.StringToData(password, ref _buffer, 0);
 			return GetCommandData(CommandTransmit.Login, _buffer, password.Length);
 		}
 
@@ -87,7 +87,7 @@ namespace Quarerio.Protocols.TK16L
 				return false;
 			}
 			int offset = 4;
-			version = DataUtils1.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
+			version = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
 			return true;
 		}
 
@@ -101,8 +101,8 @@ namespace Quarerio.Protocols.TK16L
 		public byte[] CommandSetDateTimeStart(Int64 deltaDateTime, UInt16 delayChannel)
 		{
 			int offset = 0;
-			DataUtils1.Int64ToData(deltaDateTime, ref _buffer, offset); offset += sizeof(Int64);
-			DataUtils1.UInt16ToData(delayChannel, ref _buffer, offset); offset += sizeof(UInt16);
+			TK16LDataUtils.Int64ToData(deltaDateTime, ref _buffer, offset); offset += sizeof(Int64);
+			TK16LDataUtils.UInt16ToData(delayChannel, ref _buffer, offset); offset += sizeof(UInt16);
 			return GetCommandData(CommandTransmit.SetDateTimeStart, _buffer, offset);
 		}
 
@@ -136,9 +136,9 @@ namespace Quarerio.Protocols.TK16L
 		/// <returns>тело команды для ядра</returns>
 		public byte[] CommandSetDateTimeValue(DateTime dateTime)
 		{
-			Int64 timeStamp = DataUtils1.DateTimeToTimeStamp(dateTime);
+			Int64 timeStamp = TK16LDataUtils.DateTimeToTimeStamp(dateTime);
 			int offset = 0;
-			DataUtils1.Int64ToData(timeStamp, ref _buffer, offset); offset += sizeof(Int64);
+			TK16LDataUtils.Int64ToData(timeStamp, ref _buffer, offset); offset += sizeof(Int64);
 			return GetCommandData(CommandTransmit.SetDateTimeValue, _buffer, offset);
 		}
 
@@ -168,9 +168,9 @@ namespace Quarerio.Protocols.TK16L
 				return false;
 			}
 			int offset = 4;
-			deltaDateTime = DataUtils1.DataToInt64(cmnd, offset); offset += sizeof(Int64);
-			delayChannel = DataUtils1.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
-			errorCode = (ErrorCode)DataUtils1.DataToByte(cmnd, offset); offset++;
+			deltaDateTime = TK16LDataUtils.DataToInt64(cmnd, offset); offset += sizeof(Int64);
+			delayChannel = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
+			errorCode = (ErrorCode)TK16LDataUtils.DataToByte(cmnd, offset); offset++;
 			return true;
 		}
 
@@ -185,18 +185,18 @@ namespace Quarerio.Protocols.TK16L
 		public byte[] CommandSetDateTimeStart2(UInt32 maxSecDeltaDateTime, UInt32 minMSecDeltaDateTime, UInt16 delayChannel, string password)
 		{
 			int offset = 0;
-			DataUtils1.UInt32ToData(maxSecDeltaDateTime, ref _buffer, offset); offset += sizeof(UInt32);
-			DataUtils1.UInt32ToData(minMSecDeltaDateTime, ref _buffer, offset); offset += sizeof(UInt32);
-			DataUtils1.UInt16ToData(delayChannel, ref _buffer, offset); offset += sizeof(UInt16);
+			TK16LDataUtils.UInt32ToData(maxSecDeltaDateTime, ref _buffer, offset); offset += sizeof(UInt32);
+			TK16LDataUtils.UInt32ToData(minMSecDeltaDateTime, ref _buffer, offset); offset += sizeof(UInt32);
+			TK16LDataUtils.UInt16ToData(delayChannel, ref _buffer, offset); offset += sizeof(UInt16);
 			int len = 0;
 			if (password != null)
 			{
 				len = password.Length;
 			}
-			DataUtils1.ByteToData((byte)len, ref _buffer, offset); offset++;
+			TK16LDataUtils.ByteToData((byte)len, ref _buffer, offset); offset++;
 			if (len > 0)
 			{
-				DataUtils1.StringToData(password, ref _buffer, offset);
+				TK16LDataUtils.StringToData(password, ref _buffer, offset);
 			}
 			offset += len;
 			return GetCommandData(CommandTransmit.SetDateTimeStart2, _buffer, offset);
@@ -224,7 +224,7 @@ namespace Quarerio.Protocols.TK16L
 				return false;
 			}
 			int offset = 4;
-			resultCode = DataUtils1.DataToByte(cmnd, offset); offset++;
+			resultCode = TK16LDataUtils.DataToByte(cmnd, offset); offset++;
 			return true;
 		}
 
@@ -237,18 +237,18 @@ namespace Quarerio.Protocols.TK16L
 		public byte[] CommandSetDateTimeValue2(DateTime dateTime, string timeZone)
 		{
 			int offset = 0;
-			DataUtils1.DateTime1900ToData(dateTime, ref _buffer, offset); offset += sizeof(UInt64);
+			TK16LDataUtils.DateTime1900ToData(dateTime, ref _buffer, offset); offset += sizeof(UInt64);
 			// длина таймзоны
 			int tzLength = 0;
 			if (timeZone != null)
 			{
 				tzLength = timeZone.Length;
 			}
-			DataUtils1.ByteToData((byte)tzLength, ref _buffer, offset);
+			TK16LDataUtils.ByteToData((byte)tzLength, ref _buffer, offset);
 			offset++;
 			if (tzLength > 0)
 			{
-				DataUtils1.StringToData(timeZone, ref _buffer, offset);
+				TK16LDataUtils.StringToData(timeZone, ref _buffer, offset);
 			}
 			offset += tzLength;
 			return GetCommandData(CommandTransmit.SetDateTimeValue2, _buffer, offset);
@@ -280,9 +280,9 @@ namespace Quarerio.Protocols.TK16L
 				return false;
 			}
 			int offset = 4;
-			deltaDateTime = DataUtils1.DataToInt64(cmnd, offset); offset += sizeof(Int64);
-			delayChannel = DataUtils1.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
-			errorCode = (ErrorCode)DataUtils1.DataToByte(cmnd, offset); offset++;
+			deltaDateTime = TK16LDataUtils.DataToInt64(cmnd, offset); offset += sizeof(Int64);
+			delayChannel = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
+			errorCode = (ErrorCode)TK16LDataUtils.DataToByte(cmnd, offset); offset++;
 			return true;
 		}
 
@@ -305,17 +305,17 @@ namespace Quarerio.Protocols.TK16L
 		public byte[] CommandOutgoingModuleData(UInt16 moduleType, UInt16 packetID, byte[] data)
 		{
 			int offset = 0;
-			DataUtils1.UInt16ToData(packetID, ref _buffer, offset); offset += sizeof(UInt16);
+			TK16LDataUtils.UInt16ToData(packetID, ref _buffer, offset); offset += sizeof(UInt16);
 			int length = 0;
 			if (data != null)
 			{
 				length = data.Length;
 			}
-			DataUtils1.UInt16ToData((UInt16)(length + sizeof(UInt16)), ref _buffer, offset); offset += sizeof(UInt16);
-			DataUtils1.UInt16ToData(moduleType, ref _buffer, offset); offset += sizeof(UInt16);
+			TK16LDataUtils.UInt16ToData((UInt16)(length + sizeof(UInt16)), ref _buffer, offset); offset += sizeof(UInt16);
+			TK16LDataUtils.UInt16ToData(moduleType, ref _buffer, offset); offset += sizeof(UInt16);
 			if (length > 0)
 			{
-				DataUtils1.CopyArray(data, 0, ref _buffer, offset, length);
+				TK16LDataUtils.CopyArray(data, 0, ref _buffer, offset, length);
 			}
 			offset += length;
 			return GetCommandData(CommandTransmit.OutgoingModuleData, _buffer, offset);
@@ -357,8 +357,8 @@ namespace Quarerio.Protocols.TK16L
 				return false;
 			}
 			int offset = 4;
-			packetID = DataUtils1.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
-			errorCode = (ErrorCode)(DataUtils1.DataToByte(cmnd, offset)); offset++;
+			packetID = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
+			errorCode = (ErrorCode)(TK16LDataUtils.DataToByte(cmnd, offset)); offset++;
 			return true;
 		}
 
@@ -371,8 +371,8 @@ namespace Quarerio.Protocols.TK16L
 		public byte[] CommandIncomingModuleDataConfirm(UInt16 packetID, ErrorCode errorCode)
 		{
 			int offset = 0;
-			DataUtils1.UInt16ToData(packetID, ref _buffer, offset); offset += sizeof(UInt16);
-			DataUtils1.ByteToData((byte)errorCode, ref _buffer, offset); offset++;
+			TK16LDataUtils.UInt16ToData(packetID, ref _buffer, offset); offset += sizeof(UInt16);
+			TK16LDataUtils.ByteToData((byte)errorCode, ref _buffer, offset); offset++;
 			return GetCommandData(CommandTransmit.IncomingModuleDataConfirm, _buffer, offset);
 		}
 
@@ -395,8 +395,8 @@ namespace Quarerio.Protocols.TK16L
 		public byte[] CommandEventJournalConfirm(UInt16 packetID, ErrorCode errorCode)
 		{
 			int offset = 0;
-			DataUtils1.UInt16ToData(packetID, ref _buffer, offset); offset += sizeof(UInt16);
-			DataUtils1.ByteToData((byte)errorCode, ref _buffer, offset); offset++;
+			TK16LDataUtils.UInt16ToData(packetID, ref _buffer, offset); offset += sizeof(UInt16);
+			TK16LDataUtils.ByteToData((byte)errorCode, ref _buffer, offset); offset++;
 			return GetCommandData(CommandTransmit.EventJournalConfirm, _buffer, offset);
 		}
 
@@ -451,7 +451,7 @@ namespace Quarerio.Protocols.TK16L
 				return false;
 			}
 			int offset = 4;
-			sessionID = DataUtils1.DataToString(cmnd, offset, cmnd.Length - offset); offset += sessionID.Length;
+			sessionID = TK16LDataUtils.DataToString(cmnd, offset, cmnd.Length - offset); offset += sessionID.Length;
 			return true;
 		}
 
@@ -499,21 +499,21 @@ namespace Quarerio.Protocols.TK16L
 			int offset = 4;
 			try
 			{
-				dateTime = DataUtils1.DataToDateTime1900(cmnd, offset); offset += sizeof(UInt64);
-				byte len = DataUtils1.DataToByte(cmnd, offset); offset++;
+				dateTime = TK16LDataUtils.DataToDateTime1900(cmnd, offset); offset += sizeof(UInt64);
+				byte len = TK16LDataUtils.DataToByte(cmnd, offset); offset++;
 				if (offset + len > cmnd.Length)
 				{
 					return false;
 				}
-				timeZone = DataUtils1.DataToString(cmnd, offset, len); offset += len;
-				len = DataUtils1.DataToByte(cmnd, offset); offset++;
+				timeZone = TK16LDataUtils.DataToString(cmnd, offset, len); offset += len;
+				len = TK16LDataUtils.DataToByte(cmnd, offset); offset++;
 				if (offset + len + sizeof(UInt64) + sizeof(UInt64) > cmnd.Length)
 				{
 					return false;
 				}
-				serverName = DataUtils1.DataToString(cmnd, offset, len); offset += len;
-				oldDateTime = DataUtils1.DataToDateTime1900(cmnd, offset); offset += sizeof(UInt64);
-				newDateTime = DataUtils1.DataToDateTime1900(cmnd, offset); offset += sizeof(UInt64);
+				serverName = TK16LDataUtils.DataToString(cmnd, offset, len); offset += len;
+				oldDateTime = TK16LDataUtils.DataToDateTime1900(cmnd, offset); offset += sizeof(UInt64);
+				newDateTime = TK16LDataUtils.DataToDateTime1900(cmnd, offset); offset += sizeof(UInt64);
 			}
 			catch
 			{
@@ -567,7 +567,7 @@ namespace Quarerio.Protocols.TK16L
 			int offset = 0;
 			if (sessionID != null)
 			{
-				DataUtils1.StringToData(sessionID, ref _buffer, offset); offset += sessionID.Length;
+				TK16LDataUtils.StringToData(sessionID, ref _buffer, offset); offset += sessionID.Length;
 			}
 			return GetCommandData(CommandTransmit.UpdateSessionID, _buffer, offset);
 		}
@@ -594,7 +594,7 @@ namespace Quarerio.Protocols.TK16L
 				return false;
 			}
 			int offset = 4;
-			errorCode = (ErrorCode)DataUtils1.DataToByte(cmnd, offset); offset++;
+			errorCode = (ErrorCode)TK16LDataUtils.DataToByte(cmnd, offset); offset++;
 			return true;
 		}
 
@@ -607,17 +607,17 @@ namespace Quarerio.Protocols.TK16L
 		public byte[] CommandSetServerParams2(UInt16 serverDeactivateTimeDays, ServerParameter2[] serverParams)
 		{
 			int offset = 0;
-			DataUtils1.UInt16ToData(serverDeactivateTimeDays, ref _buffer, offset); offset += sizeof(UInt16);
+			TK16LDataUtils.UInt16ToData(serverDeactivateTimeDays, ref _buffer, offset); offset += sizeof(UInt16);
 			int len = 0;
 			if (serverParams != null)
 			{
 				len = serverParams.Length;
 			}
-			DataUtils1.ByteToData((byte)len, ref _buffer, offset); offset++;
+			TK16LDataUtils.ByteToData((byte)len, ref _buffer, offset); offset++;
 			for (int i = 0; i < len; i++)
 			{
-				DataUtils1.ByteToData((byte)serverParams[i].DataType, ref _buffer, offset); offset++;
-				DataUtils1.UInt16ToData(serverParams[i].LivePeriodMin, ref _buffer, offset); offset += sizeof(UInt16);
+				TK16LDataUtils.ByteToData((byte)serverParams[i].DataType, ref _buffer, offset); offset++;
+				TK16LDataUtils.UInt16ToData(serverParams[i].LivePeriodMin, ref _buffer, offset); offset += sizeof(UInt16);
 			}
 			return GetCommandData(CommandTransmit.SetServerParams2, _buffer, offset);
 		}
@@ -647,7 +647,7 @@ namespace Quarerio.Protocols.TK16L
 				return false;
 			}
 			int offset = 4;
-			errorCode = (ErrorCode)DataUtils1.DataToByte(cmnd, offset); offset++;
+			errorCode = (ErrorCode)TK16LDataUtils.DataToByte(cmnd, offset); offset++;
 			return true;
 		}
 
@@ -672,10 +672,10 @@ namespace Quarerio.Protocols.TK16L
 			{
 				len = serverName.Length;
 			}
-			DataUtils1.ByteToData((byte) len, ref _buffer, offset); offset++;
+			TK16LDataUtils.ByteToData((byte) len, ref _buffer, offset); offset++;
 			if (len > 0)
 			{
-				DataUtils1.StringToData(serverName, ref _buffer, offset);
+				TK16LDataUtils.StringToData(serverName, ref _buffer, offset);
 			}
 			offset += len;
 			len = 0;
@@ -683,20 +683,20 @@ namespace Quarerio.Protocols.TK16L
 			{
 				len = password.Length;
 			}
-			DataUtils1.ByteToData((byte) len, ref _buffer, offset); offset++;
+			TK16LDataUtils.ByteToData((byte) len, ref _buffer, offset); offset++;
 			if (len > 0)
 			{
-				DataUtils1.StringToData(password, ref _buffer, offset);
+				TK16LDataUtils.StringToData(password, ref _buffer, offset);
 			}
 			offset += len;
-			DataUtils1.UInt16ToData(keepAliveSec, ref _buffer, offset); offset += sizeof (UInt16);
-			DataUtils1.UInt16ToData(keepAliveMaximumTimeOut, ref _buffer, offset); offset += sizeof (UInt16);
-			DataUtils1.ByteToData((byte)sendDataMode, ref _buffer, offset); offset++;
-			DataUtils1.UInt16ToData(maximumPacketSize, ref _buffer, offset); offset += sizeof(UInt16);
-			DataUtils1.ByteToData(maximumPacketsCountWithOutQwitance, ref _buffer, offset); offset++;
+			TK16LDataUtils.UInt16ToData(keepAliveSec, ref _buffer, offset); offset += sizeof (UInt16);
+			TK16LDataUtils.UInt16ToData(keepAliveMaximumTimeOut, ref _buffer, offset); offset += sizeof (UInt16);
+			TK16LDataUtils.ByteToData((byte)sendDataMode, ref _buffer, offset); offset++;
+			TK16LDataUtils.UInt16ToData(maximumPacketSize, ref _buffer, offset); offset += sizeof(UInt16);
+			TK16LDataUtils.ByteToData(maximumPacketsCountWithOutQwitance, ref _buffer, offset); offset++;
 			if (powerCrc)
 			{
-				DataUtils1.ByteToData(1, ref _buffer, offset); offset++;
+				TK16LDataUtils.ByteToData(1, ref _buffer, offset); offset++;
 			}
 
 			return GetCommandData(CommandTransmit.ServerRegister2, _buffer, offset);
@@ -736,11 +736,11 @@ namespace Quarerio.Protocols.TK16L
 				return false;
 			}
 			int offset = 4;
-			errorCode = (ErrorCode)DataUtils1.DataToByte(cmnd, offset); offset++;
+			errorCode = (ErrorCode)TK16LDataUtils.DataToByte(cmnd, offset); offset++;
 			if (emptyMessage)
 			{
-				versionProtocol = DataUtils1.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
-				UInt16 i = DataUtils1.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
+				versionProtocol = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
+				UInt16 i = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
 				if (cmnd.Length < offset + i)
 				{
 					return false;
@@ -763,22 +763,22 @@ namespace Quarerio.Protocols.TK16L
 		public byte[] CommandModuleInitializeDevice2(UInt16 packetNumber, UInt16 moduleType, byte[] deviceID, byte[] initializationData)
 		{
 			int offset = 0;
-			DataUtils1.UInt16ToData(packetNumber, ref _buffer, offset); offset += sizeof(UInt16);
-			DataUtils1.UInt16ToData(moduleType, ref _buffer, offset); offset += sizeof(UInt16);
+			TK16LDataUtils.UInt16ToData(packetNumber, ref _buffer, offset); offset += sizeof(UInt16);
+			TK16LDataUtils.UInt16ToData(moduleType, ref _buffer, offset); offset += sizeof(UInt16);
 			int len = 0;
 			if (deviceID != null)
 			{
 				len = deviceID.Length;
 			}
-			DataUtils1.ByteToData((byte)len, ref _buffer, offset); offset++;
+			TK16LDataUtils.ByteToData((byte)len, ref _buffer, offset); offset++;
 			if (len > 0)
 			{
-				DataUtils1.CopyArray(deviceID, 0, ref _buffer, offset, deviceID.Length);
+				TK16LDataUtils.CopyArray(deviceID, 0, ref _buffer, offset, deviceID.Length);
 			}
 			offset += len;
 			if (initializationData != null)
 			{
-				DataUtils1.CopyArray(initializationData, 0, ref _buffer, offset, initializationData.Length);
+				TK16LDataUtils.CopyArray(initializationData, 0, ref _buffer, offset, initializationData.Length);
 				offset += initializationData.Length;
 			}
 			return GetCommandData(CommandTransmit.ModuleInitializeDevice2, _buffer, offset);
@@ -822,17 +822,17 @@ namespace Quarerio.Protocols.TK16L
 			int offset = 4;
 			try
 			{
-				packetNumber = DataUtils1.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
-				moduleType = DataUtils1.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
-				byte devIDLen = DataUtils1.DataToByte(cmnd, offset); offset += sizeof(byte);
+				packetNumber = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
+				moduleType = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
+				byte devIDLen = TK16LDataUtils.DataToByte(cmnd, offset); offset += sizeof(byte);
 				if (offset + devIDLen + 2 > cmnd.Length)
 				{
 					// ответ неверный
 					return false;
 				}
-				deviceID = DataUtils1.GetArray(cmnd, offset, devIDLen); offset += devIDLen;
-				kernelResult = (ErrorCode)DataUtils1.DataToByte(cmnd, offset); offset++;
-				moduleResult = (ErrorCode)DataUtils1.DataToByte(cmnd, offset); offset++;
+				deviceID = TK16LDataUtils.GetArray(cmnd, offset, devIDLen); offset += devIDLen;
+				kernelResult = (ErrorCode)TK16LDataUtils.DataToByte(cmnd, offset); offset++;
+				moduleResult = (ErrorCode)TK16LDataUtils.DataToByte(cmnd, offset); offset++;
 				if (kernelResult == ErrorCode.OK && moduleResult == ErrorCode.OK)
 				{
 					if (offset + 1 > cmnd.Length)
@@ -840,14 +840,14 @@ namespace Quarerio.Protocols.TK16L
 						// ответ неверный
 						return false;
 					}
-					devIDLen = DataUtils1.DataToByte(cmnd, offset); offset += sizeof(byte);
+					devIDLen = TK16LDataUtils.DataToByte(cmnd, offset); offset += sizeof(byte);
 					if (offset + devIDLen > cmnd.Length)
 					{
 						// ответ неверный
 						return false;
 					}
 					initializationAnswer = new byte[devIDLen];
-					DataUtils1.CopyArray(cmnd, offset, ref initializationAnswer, 0, devIDLen); offset += devIDLen;
+					TK16LDataUtils.CopyArray(cmnd, offset, ref initializationAnswer, 0, devIDLen); offset += devIDLen;
 				}
 			}
 			catch
@@ -867,17 +867,17 @@ namespace Quarerio.Protocols.TK16L
 		public byte[] CommandModuleDeInitializeDevice2(UInt16 packetNumber, UInt16 moduleType, byte[] deviceID)
 		{
 			int offset = 0;
-			DataUtils1.UInt16ToData(packetNumber, ref _buffer, offset); offset += sizeof(UInt16);
-			DataUtils1.UInt16ToData(moduleType, ref _buffer, offset); offset += sizeof(UInt16);
+			TK16LDataUtils.UInt16ToData(packetNumber, ref _buffer, offset); offset += sizeof(UInt16);
+			TK16LDataUtils.UInt16ToData(moduleType, ref _buffer, offset); offset += sizeof(UInt16);
 			int len = 0;
 			if (deviceID != null)
 			{
 				len = deviceID.Length;
 			}
-			DataUtils1.ByteToData((byte)len, ref _buffer, offset); offset++;
+			TK16LDataUtils.ByteToData((byte)len, ref _buffer, offset); offset++;
 			if (len > 0)
 			{
-				DataUtils1.CopyArray(deviceID, 0, ref _buffer, offset, deviceID.Length);
+				TK16LDataUtils.CopyArray(deviceID, 0, ref _buffer, offset, deviceID.Length);
 			}
 			offset += len;
 			return GetCommandData(CommandTransmit.ModuleDeInitializeDevice2, _buffer, offset);
@@ -919,17 +919,17 @@ namespace Quarerio.Protocols.TK16L
 			int offset = 4;
 			try
 			{
-				packetNumber = DataUtils1.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
-				moduleType = DataUtils1.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
-				byte devIDLen = DataUtils1.DataToByte(cmnd, offset); offset += sizeof(byte);
+				packetNumber = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
+				moduleType = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
+				byte devIDLen = TK16LDataUtils.DataToByte(cmnd, offset); offset += sizeof(byte);
 				if (offset + devIDLen + 1 > cmnd.Length)
 				{
 					// ответ неверный
 					return false;
 				}
-				deviceID = DataUtils1.GetArray(cmnd, offset, devIDLen); offset += devIDLen;
-				kernelResult = (ErrorCode)DataUtils1.DataToByte(cmnd, offset); offset++;
-				moduleResult = (ErrorCode)DataUtils1.DataToByte(cmnd, offset); offset++;
+				deviceID = TK16LDataUtils.GetArray(cmnd, offset, devIDLen); offset += devIDLen;
+				kernelResult = (ErrorCode)TK16LDataUtils.DataToByte(cmnd, offset); offset++;
+				moduleResult = (ErrorCode)TK16LDataUtils.DataToByte(cmnd, offset); offset++;
 			}
 			catch
 			{
@@ -951,8 +951,8 @@ namespace Quarerio.Protocols.TK16L
 			byte[] tmp = CommandModuleSynchronizeDescription2(packetNumber, moduleType, descriptionBlocks);
 			byte[] cmnd = new byte[sizeof(UInt16) + serverName.Length + tmp.Length];
 			int index = 0;
-			DataUtils1.UInt16ToData((UInt16)serverName.Length, ref cmnd, index); index += sizeof(UInt16);
-			DataUtils1.StringToData(serverName, ref cmnd, index); index += serverName.Length;
+			TK16LDataUtils.UInt16ToData((UInt16)serverName.Length, ref cmnd, index); index += sizeof(UInt16);
+			TK16LDataUtils.StringToData(serverName, ref cmnd, index); index += serverName.Length;
 			Buffer.BlockCopy(tmp, 0, cmnd, index, tmp.Length);
 			return cmnd;
 		}
@@ -967,8 +967,8 @@ namespace Quarerio.Protocols.TK16L
 		public byte[] CommandModuleSynchronizeDescription2(UInt16 packetNumber, UInt16 moduleType, SynchronizeDescriptionBlock2[] descriptionBlocks)
 		{
 			int offset = 0;
-			DataUtils1.UInt16ToData(packetNumber, ref _buffer, offset); offset += sizeof(UInt16);
-			DataUtils1.UInt16ToData(moduleType, ref _buffer, offset); offset += sizeof(UInt16);
+			TK16LDataUtils.UInt16ToData(packetNumber, ref _buffer, offset); offset += sizeof(UInt16);
+			TK16LDataUtils.UInt16ToData(moduleType, ref _buffer, offset); offset += sizeof(UInt16);
 
 			int totalByteSize = 0;
 			if (descriptionBlocks != null)
@@ -985,17 +985,17 @@ namespace Quarerio.Protocols.TK16L
 						totalByteSize += descriptionBlocks[i].InitializeData.Length;
 					}
 					totalByteSize = sizeof(UInt16) + sizeof(byte) + totalByteSize;
-					DataUtils1.UInt16ToData((UInt16)totalByteSize, ref _buffer, offset); offset += sizeof(UInt16);
-					DataUtils1.UInt16ToData(descriptionBlocks[i].ModuleType, ref _buffer, offset); offset += sizeof(UInt16);
+					TK16LDataUtils.UInt16ToData((UInt16)totalByteSize, ref _buffer, offset); offset += sizeof(UInt16);
+					TK16LDataUtils.UInt16ToData(descriptionBlocks[i].ModuleType, ref _buffer, offset); offset += sizeof(UInt16);
 					totalByteSize = 0;
 					if (descriptionBlocks[i].DeviceID != null)
 					{
 						totalByteSize = descriptionBlocks[i].DeviceID.Length;
 					}
-					DataUtils1.ByteToData((byte)totalByteSize, ref _buffer, offset); offset++;
+					TK16LDataUtils.ByteToData((byte)totalByteSize, ref _buffer, offset); offset++;
 					if (totalByteSize > 0)
 					{
-						DataUtils1.CopyArray(descriptionBlocks[i].DeviceID, 0, ref _buffer, offset, descriptionBlocks[i].DeviceID.Length);
+						TK16LDataUtils.CopyArray(descriptionBlocks[i].DeviceID, 0, ref _buffer, offset, descriptionBlocks[i].DeviceID.Length);
 					}
 					offset += totalByteSize;
 					totalByteSize = 0;
@@ -1005,7 +1005,7 @@ namespace Quarerio.Protocols.TK16L
 					}
 					if (totalByteSize > 0)
 					{
-						DataUtils1.CopyArray(descriptionBlocks[i].InitializeData, 0, ref _buffer, offset, descriptionBlocks[i].InitializeData.Length);
+						TK16LDataUtils.CopyArray(descriptionBlocks[i].InitializeData, 0, ref _buffer, offset, descriptionBlocks[i].InitializeData.Length);
 					}
 					offset += totalByteSize;
 				}
@@ -1044,8 +1044,8 @@ namespace Quarerio.Protocols.TK16L
 			int offset = 4;
 			try
 			{
-				packetNumber = DataUtils1.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
-				errorCode = (ErrorCode)DataUtils1.DataToByte(cmnd, offset); offset += sizeof(byte);
+				packetNumber = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
+				errorCode = (ErrorCode)TK16LDataUtils.DataToByte(cmnd, offset); offset += sizeof(byte);
 				System.Collections.Generic.List<SynchronizeDescriptionBlockResult2> blocks = null;
 				blocks = new System.Collections.Generic.List<SynchronizeDescriptionBlockResult2>();
 				SynchronizeDescriptionBlockResult2 block;
@@ -1053,24 +1053,24 @@ namespace Quarerio.Protocols.TK16L
 				UInt16 len = 0;
 				while (offset < cmnd.Length)
 				{
-					len = DataUtils1.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
+					len = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
 					if (offset + len > cmnd.Length)
 					{
 						break;
 					}
 					block = new SynchronizeDescriptionBlockResult2();
-					block.ModuleType = DataUtils1.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
+					block.ModuleType = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
 
-					len = DataUtils1.DataToByte(cmnd, offset); offset += sizeof(byte);
-					block.DeviceID = DataUtils1.GetArray(cmnd, offset, len); offset += len;
+					len = TK16LDataUtils.DataToByte(cmnd, offset); offset += sizeof(byte);
+					block.DeviceID = TK16LDataUtils.GetArray(cmnd, offset, len); offset += len;
 
-					block.Operation = (SychronizeDescriptionOperation2)DataUtils1.DataToByte(cmnd, offset); offset += sizeof(byte);
-					block.KernelResult = (ErrorCode)DataUtils1.DataToByte(cmnd, offset); offset += sizeof(byte);
-					block.ModuleResult = (ErrorCode)DataUtils1.DataToByte(cmnd, offset); offset += sizeof(byte);
+					block.Operation = (SychronizeDescriptionOperation2)TK16LDataUtils.DataToByte(cmnd, offset); offset += sizeof(byte);
+					block.KernelResult = (ErrorCode)TK16LDataUtils.DataToByte(cmnd, offset); offset += sizeof(byte);
+					block.ModuleResult = (ErrorCode)TK16LDataUtils.DataToByte(cmnd, offset); offset += sizeof(byte);
 
-					len = DataUtils1.DataToByte(cmnd, offset); offset += sizeof(byte);
+					len = TK16LDataUtils.DataToByte(cmnd, offset); offset += sizeof(byte);
 					block.AdditionalData = new byte[len];
-					DataUtils1.CopyArray(cmnd, offset, ref block.AdditionalData, 0, len); offset += len;
+					TK16LDataUtils.CopyArray(cmnd, offset, ref block.AdditionalData, 0, len); offset += len;
 
 					blocks.Add(block);
 				}
@@ -1118,7 +1118,7 @@ namespace Quarerio.Protocols.TK16L
 				return false;
 			}
 			int offset = 4;
-			byte count = DataUtils1.DataToByte(cmnd, offset); offset++;
+			byte count = TK16LDataUtils.DataToByte(cmnd, offset); offset++;
 			modulesState = new ModuleStateBlock2[count];
 			try
 			{
@@ -1130,16 +1130,16 @@ namespace Quarerio.Protocols.TK16L
 						// ответ неверный
 						return false;
 					}
-					modulesState[i].ModuleType = DataUtils1.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
-					verLen = DataUtils1.DataToByte(cmnd, offset); offset += sizeof(byte);
+					modulesState[i].ModuleType = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
+					verLen = TK16LDataUtils.DataToByte(cmnd, offset); offset += sizeof(byte);
 					if (offset + verLen + sizeof(UInt32) + sizeof(byte) > cmnd.Length)
 					{
 						// ответ неверный
 						return false;
 					}
-					modulesState[i].Version = DataUtils1.DataToString(cmnd, offset, verLen); offset += verLen;
-					modulesState[i].Size = DataUtils1.DataToUInt32(cmnd, offset); offset += sizeof(UInt32);
-					modulesState[i].State = (Module_State2)DataUtils1.DataToByte(cmnd, offset); offset += sizeof(byte);
+					modulesState[i].Version = TK16LDataUtils.DataToString(cmnd, offset, verLen); offset += verLen;
+					modulesState[i].Size = TK16LDataUtils.DataToUInt32(cmnd, offset); offset += sizeof(UInt32);
+					modulesState[i].State = (Module_State2)TK16LDataUtils.DataToByte(cmnd, offset); offset += sizeof(byte);
 				}
 			}
 			catch
@@ -1158,8 +1158,8 @@ namespace Quarerio.Protocols.TK16L
 		public byte[] CommandModuleInitialized2(UInt16 packetNumber, UInt16 moduleType)
 		{
 			int offset = 0;
-			DataUtils1.UInt16ToData(packetNumber, ref _buffer, offset); offset += sizeof(UInt16);
-			DataUtils1.UInt16ToData(moduleType, ref _buffer, offset); offset += sizeof(UInt16);
+			TK16LDataUtils.UInt16ToData(packetNumber, ref _buffer, offset); offset += sizeof(UInt16);
+			TK16LDataUtils.UInt16ToData(moduleType, ref _buffer, offset); offset += sizeof(UInt16);
 			return GetCommandData(CommandTransmit.ModuleRequestInitialized2, _buffer, offset);
 		}
 
@@ -1190,8 +1190,8 @@ namespace Quarerio.Protocols.TK16L
 				return false;
 			}
 			int offset = 4;
-			packetNumber = DataUtils1.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
-			byte count = DataUtils1.DataToByte(cmnd, offset); offset += sizeof(byte);
+			packetNumber = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
+			byte count = TK16LDataUtils.DataToByte(cmnd, offset); offset += sizeof(byte);
 			initializedBlocks = new ModuleInitializedBlock2[count];
 			try
 			{
@@ -1203,16 +1203,16 @@ namespace Quarerio.Protocols.TK16L
 						// ответ неверный
 						return false;
 					}
-					initializedBlocks[i].ModuleType = DataUtils1.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
-					devLen = DataUtils1.DataToByte(cmnd, offset); offset += sizeof(byte);
+					initializedBlocks[i].ModuleType = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
+					devLen = TK16LDataUtils.DataToByte(cmnd, offset); offset += sizeof(byte);
 					if (offset + devLen + sizeof(UInt32) > cmnd.Length)
 					{
 						// ответ неверный
 						return false;
 					}
 					initializedBlocks[i].DeviceID = new byte[devLen];
-					DataUtils1.CopyArray(cmnd, offset, ref initializedBlocks[i].DeviceID, 0, devLen); offset += devLen;
-					initializedBlocks[i].InitCRC = DataUtils1.DataToUInt32(cmnd, offset); offset += sizeof(UInt32);
+					TK16LDataUtils.CopyArray(cmnd, offset, ref initializedBlocks[i].DeviceID, 0, devLen); offset += devLen;
+					initializedBlocks[i].InitCRC = TK16LDataUtils.DataToUInt32(cmnd, offset); offset += sizeof(UInt32);
 				}
 			}
 			catch
@@ -1230,8 +1230,8 @@ namespace Quarerio.Protocols.TK16L
 		public byte[] CommandModuleStartDataTransfer2(UInt16 moduleType)
 		{
 			int offset = 0;
-			DataUtils1.UInt16ToData(moduleType, ref _buffer, offset); offset += sizeof(UInt16);
-			DataUtils1.ByteToData(0, ref _buffer, offset); offset++;
+			TK16LDataUtils.UInt16ToData(moduleType, ref _buffer, offset); offset += sizeof(UInt16);
+			TK16LDataUtils.ByteToData(0, ref _buffer, offset); offset++;
 			return GetCommandData(CommandTransmit.ModuleStartDataTransfer2, _buffer, offset);
 		}
 
@@ -1260,7 +1260,7 @@ namespace Quarerio.Protocols.TK16L
 				return false;
 			}
 			int offset = 4;
-			errorCode = (ErrorCode)DataUtils1.DataToByte(cmnd, offset); offset++;
+			errorCode = (ErrorCode)TK16LDataUtils.DataToByte(cmnd, offset); offset++;
 			return true;
 		}
 
@@ -1298,7 +1298,7 @@ namespace Quarerio.Protocols.TK16L
 				return false;
 			}
 			int offset = 4;
-			errorCode = (ErrorCode)DataUtils1.DataToByte(cmnd, offset); offset++;
+			errorCode = (ErrorCode)TK16LDataUtils.DataToByte(cmnd, offset); offset++;
 			return true;
 		}
 
@@ -1316,8 +1316,8 @@ namespace Quarerio.Protocols.TK16L
 			byte[] tmp = CommandModuleDeviceTransaction2(packetNumber, moduleType, deviceID, command);
 			byte[] cmnd = new byte[sizeof(UInt16) + serverName.Length + tmp.Length];
 			int index = 0;
-			DataUtils1.UInt16ToData((UInt16)serverName.Length, ref cmnd, index); index += sizeof(UInt16);
-			DataUtils1.StringToData(serverName, ref cmnd, index); index += serverName.Length;
+			TK16LDataUtils.UInt16ToData((UInt16)serverName.Length, ref cmnd, index); index += sizeof(UInt16);
+			TK16LDataUtils.StringToData(serverName, ref cmnd, index); index += serverName.Length;
 			Buffer.BlockCopy(tmp, 0, cmnd, index, tmp.Length);
 			return cmnd;
 		}
@@ -1333,17 +1333,17 @@ namespace Quarerio.Protocols.TK16L
 		public byte[] CommandModuleDeviceTransaction2(UInt16 packetNumber, UInt16 moduleType, byte[] deviceID, byte[] command)
 		{
 			int offset = 0;
-			DataUtils1.UInt16ToData(packetNumber, ref _buffer, offset); offset += sizeof(UInt16);
-			DataUtils1.UInt16ToData(moduleType, ref _buffer, offset); offset += sizeof(UInt16);
+			TK16LDataUtils.UInt16ToData(packetNumber, ref _buffer, offset); offset += sizeof(UInt16);
+			TK16LDataUtils.UInt16ToData(moduleType, ref _buffer, offset); offset += sizeof(UInt16);
 			int len = 0;
 			if (deviceID != null)
 			{
 				len = deviceID.Length;
 			}
-			DataUtils1.ByteToData((byte)len, ref _buffer, offset); offset++;
+			TK16LDataUtils.ByteToData((byte)len, ref _buffer, offset); offset++;
 			if (len > 0)
 			{
-				DataUtils1.CopyArray(deviceID, 0, ref _buffer, offset, deviceID.Length);
+				TK16LDataUtils.CopyArray(deviceID, 0, ref _buffer, offset, deviceID.Length);
 			}
 			offset += len;
 			len = 0;
@@ -1351,10 +1351,10 @@ namespace Quarerio.Protocols.TK16L
 			{
 				len = command.Length;
 			}
-			DataUtils1.UInt16ToData((UInt16)len, ref _buffer, offset); offset += sizeof(UInt16);
+			TK16LDataUtils.UInt16ToData((UInt16)len, ref _buffer, offset); offset += sizeof(UInt16);
 			if (len > 0)
 			{
-				DataUtils1.CopyArray(command, 0, ref _buffer, offset, command.Length);
+				TK16LDataUtils.CopyArray(command, 0, ref _buffer, offset, command.Length);
 			}
 			offset += len;
 			return GetCommandData(CommandTransmit.ModuleDeviceTransaction2, _buffer, offset);
@@ -1395,17 +1395,17 @@ namespace Quarerio.Protocols.TK16L
 			int offset = 4;
 			try
 			{
-				packetNumber = DataUtils1.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
-				moduleType = DataUtils1.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
-				errorCode = (ErrorCode)DataUtils1.DataToByte(cmnd, offset); offset++;
-				UInt16 length = DataUtils1.DataToByte(cmnd, offset); offset++;
+				packetNumber = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
+				moduleType = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
+				errorCode = (ErrorCode)TK16LDataUtils.DataToByte(cmnd, offset); offset++;
+				UInt16 length = TK16LDataUtils.DataToByte(cmnd, offset); offset++;
 				if (offset + length + sizeof(UInt16) > cmnd.Length)
 				{
 					return false;
 				}
-				deviceID = DataUtils1.GetArray(cmnd, offset, length); offset += length;
-				length = DataUtils1.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
-				command = DataUtils1.GetArray(cmnd, offset, length); offset += length;
+				deviceID = TK16LDataUtils.GetArray(cmnd, offset, length); offset += length;
+				length = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
+				command = TK16LDataUtils.GetArray(cmnd, offset, length); offset += length;
 			}
 			catch
 			{
@@ -1428,8 +1428,8 @@ namespace Quarerio.Protocols.TK16L
 			byte[] tmp = CommandModuleDeviceCommand2(packetNumber, moduleType, deviceId, command);
 			byte[] cmnd = new byte[sizeof(UInt16) + serverName.Length + tmp.Length];
 			int index = 0;
-			DataUtils1.UInt16ToData((UInt16) serverName.Length, ref cmnd, index); index += sizeof (UInt16);
-			DataUtils1.StringToData(serverName, ref cmnd, index); index += serverName.Length;
+			TK16LDataUtils.UInt16ToData((UInt16) serverName.Length, ref cmnd, index); index += sizeof (UInt16);
+			TK16LDataUtils.StringToData(serverName, ref cmnd, index); index += serverName.Length;
 			Buffer.BlockCopy(tmp, 0, cmnd, index, tmp.Length);
 			return cmnd;
 		}
@@ -1445,17 +1445,17 @@ namespace Quarerio.Protocols.TK16L
 		public byte[] CommandModuleDeviceCommand2(UInt16 packetNumber, UInt16 moduleType, byte[] deviceID, byte[] command)
 		{
 			int offset = 0;
-			DataUtils1.UInt16ToData(packetNumber, ref _buffer, offset); offset += sizeof(UInt16);
-			DataUtils1.UInt16ToData(moduleType, ref _buffer, offset); offset += sizeof(UInt16);
+			TK16LDataUtils.UInt16ToData(packetNumber, ref _buffer, offset); offset += sizeof(UInt16);
+			TK16LDataUtils.UInt16ToData(moduleType, ref _buffer, offset); offset += sizeof(UInt16);
 			int len = 0;
 			if (deviceID != null)
 			{
 				len = deviceID.Length;
 			}
-			DataUtils1.ByteToData((byte)len, ref _buffer, offset); offset++;
+			TK16LDataUtils.ByteToData((byte)len, ref _buffer, offset); offset++;
 			if (len > 0)
 			{
-				DataUtils1.CopyArray(deviceID, 0, ref _buffer, offset, deviceID.Length);
+				TK16LDataUtils.CopyArray(deviceID, 0, ref _buffer, offset, deviceID.Length);
 			}
 			offset += len;
 			len = 0;
@@ -1463,10 +1463,10 @@ namespace Quarerio.Protocols.TK16L
 			{
 				len = command.Length;
 			}
-			DataUtils1.UInt16ToData((UInt16)len, ref _buffer, offset); offset += sizeof(UInt16);
+			TK16LDataUtils.UInt16ToData((UInt16)len, ref _buffer, offset); offset += sizeof(UInt16);
 			if (len > 0)
 			{
-				DataUtils1.CopyArray(command, 0, ref _buffer, offset, command.Length);
+				TK16LDataUtils.CopyArray(command, 0, ref _buffer, offset, command.Length);
 			}
 			offset += len;
 			return GetCommandData(CommandTransmit.ModuleDeviceCommand2, _buffer, offset);
@@ -1499,8 +1499,8 @@ namespace Quarerio.Protocols.TK16L
 				return false;
 			}
 			int offset = 4;
-			packetNumber = DataUtils1.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
-			errorCode = (ErrorCode)DataUtils1.DataToByte(cmnd, offset); offset++;
+			packetNumber = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
+			errorCode = (ErrorCode)TK16LDataUtils.DataToByte(cmnd, offset); offset++;
 			return true;
 		}
 
@@ -1513,8 +1513,8 @@ namespace Quarerio.Protocols.TK16L
 		public byte[] CommandModuleDeviceCommandQwitance2(UInt16 packetNumber, ErrorCode errorCode)
 		{
 			int offset = 0;
-			DataUtils1.UInt16ToData(packetNumber, ref _buffer, offset); offset += sizeof(UInt16);
-			DataUtils1.ByteToData((byte)errorCode, ref _buffer, offset); offset++;
+			TK16LDataUtils.UInt16ToData(packetNumber, ref _buffer, offset); offset += sizeof(UInt16);
+			TK16LDataUtils.ByteToData((byte)errorCode, ref _buffer, offset); offset++;
 			return GetCommandData(CommandTransmit.ModuleDeviceCommandQwitance2, _buffer, offset);
 		}
 
@@ -1547,7 +1547,7 @@ namespace Quarerio.Protocols.TK16L
 			int offset = 4;
 			try
 			{
-				packetNumber = DataUtils1.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
+				packetNumber = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
 				System.Collections.Generic.List<ModuleOperationBlock2> blocks = null;
 				blocks = new System.Collections.Generic.List<ModuleOperationBlock2>();
 				ModuleOperationBlock2 block;
@@ -1561,22 +1561,22 @@ namespace Quarerio.Protocols.TK16L
 						return false;
 					}
 					block = new ModuleOperationBlock2();
-					block.ModuleType = DataUtils1.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
-					len = DataUtils1.DataToByte(cmnd, offset); offset += sizeof(byte);
+					block.ModuleType = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
+					len = TK16LDataUtils.DataToByte(cmnd, offset); offset += sizeof(byte);
 					if (offset + len + sizeof(UInt16) > cmnd.Length)
 					{
 						// ответ неверный
 						return false;
 					}
-					block.DeviceID = DataUtils1.GetArray(cmnd, offset, len); offset += len;
+					block.DeviceID = TK16LDataUtils.GetArray(cmnd, offset, len); offset += len;
 
-					len = DataUtils1.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
+					len = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
 					if (offset + len > cmnd.Length)
 					{
 						// ответ неверный
 						return false;
 					}
-					block.Command = DataUtils1.GetArray(cmnd, offset, len); offset += len;
+					block.Command = TK16LDataUtils.GetArray(cmnd, offset, len); offset += len;
 
 					blocks.Add(block);
 				}
@@ -1606,10 +1606,10 @@ namespace Quarerio.Protocols.TK16L
 				maxSizePortion = 60000;
 			}
 			int offset = 0;
-			DataUtils1.UInt16ToData(packetNumber, ref _buffer, offset); offset += sizeof(UInt16);
-			DataUtils1.UInt16ToData(moduleType, ref _buffer, offset); offset += sizeof(UInt16);
-			DataUtils1.UInt32ToData(beginPosition, ref _buffer, offset); offset += sizeof(UInt32);
-			DataUtils1.UInt16ToData(maxSizePortion, ref _buffer, offset); offset += sizeof(UInt16);
+			TK16LDataUtils.UInt16ToData(packetNumber, ref _buffer, offset); offset += sizeof(UInt16);
+			TK16LDataUtils.UInt16ToData(moduleType, ref _buffer, offset); offset += sizeof(UInt16);
+			TK16LDataUtils.UInt32ToData(beginPosition, ref _buffer, offset); offset += sizeof(UInt32);
+			TK16LDataUtils.UInt16ToData(maxSizePortion, ref _buffer, offset); offset += sizeof(UInt16);
 			return GetCommandData(CommandTransmit.ModuleRequestDescription, _buffer, offset);
 		}
 
@@ -1652,9 +1652,9 @@ namespace Quarerio.Protocols.TK16L
 			int offset = 4;
 			try
 			{
-				packetNumber = DataUtils1.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
-				moduleType = DataUtils1.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
-				errorCode = (ErrorCode)DataUtils1.DataToByte(cmnd, offset);
+				packetNumber = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
+				moduleType = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
+				errorCode = (ErrorCode)TK16LDataUtils.DataToByte(cmnd, offset);
 				if (errorCode != ErrorCode.OK)
 				{
 					// в случае ошибки другие данные передаваться не будут, соответственно мы прерываем читку
@@ -1665,9 +1665,9 @@ namespace Quarerio.Protocols.TK16L
 					return false;
 				}
 				offset += sizeof(byte);
-				sizeDescription = DataUtils1.DataToUInt32(cmnd, offset); offset += sizeof(UInt32);
-				beginPosition = DataUtils1.DataToUInt32(cmnd, offset); offset += sizeof(UInt32);
-				UInt16 length = DataUtils1.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
+				sizeDescription = TK16LDataUtils.DataToUInt32(cmnd, offset); offset += sizeof(UInt32);
+				beginPosition = TK16LDataUtils.DataToUInt32(cmnd, offset); offset += sizeof(UInt32);
+				UInt16 length = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += sizeof(UInt16);
 				if (offset + length > cmnd.Length)
 				{
 					// ответ неверный
@@ -1675,7 +1675,7 @@ namespace Quarerio.Protocols.TK16L
 				}
 				if (length > 0)
 				{
-					byte[] buf = DataUtils1.GetArray(cmnd, offset, length);
+					byte[] buf = TK16LDataUtils.GetArray(cmnd, offset, length);
 					description = DecompressData(buf);
 				}
 				offset += length;
@@ -1763,8 +1763,8 @@ namespace Quarerio.Protocols.TK16L
 			}
 			byte[] result = new byte[size + 4];
 			int resOffset = 0;
-			DataUtils1.UInt16ToData((UInt16)command, ref result, resOffset, false); // смотрим на сетевой проток - порядок для платформы не важен
-			DataUtils1.UInt16ToData((UInt16)size, ref result, resOffset + sizeof(UInt16), false);
+			TK16LDataUtils.UInt16ToData((UInt16)command, ref result, resOffset, false); // смотрим на сетевой проток - порядок для платформы не важен
+			TK16LDataUtils.UInt16ToData((UInt16)size, ref result, resOffset + sizeof(UInt16), false);
 			// ReSharper disable PossibleNullReferenceException
 			if (data != null && length >= 8 && command != CommandTransmit.Login && command != CommandTransmit.ServerRegister2 && PowerCryptoKey != null)
 			// ReSharper restore PossibleNullReferenceException
@@ -1782,12 +1782,12 @@ namespace Quarerio.Protocols.TK16L
 			}
 			if (data != null && length > 0)
 			{
-				DataUtils1.CopyArray(data, 0, ref result, resOffset + 4, length);
+				TK16LDataUtils.CopyArray(data, 0, ref result, resOffset + 4, length);
 				if (PowerCrc)
 				{
 					resOffset += 4 + length;
 					UInt16 crc = DataUtils.CRC16(result, result.Length - 2);
-					DataUtils1.UInt16ToData(crc, ref result, resOffset);
+					TK16LDataUtils.UInt16ToData(crc, ref result, resOffset);
 				}
 				if (data == _buffer && _buffer.Length > BufferSize)
 				{
@@ -1813,7 +1813,7 @@ namespace Quarerio.Protocols.TK16L
 			{
 				return false;
 			}
-			UInt16 length = DataUtils1.DataToUInt16(data, 2);
+			UInt16 length = TK16LDataUtils.DataToUInt16(data, 2);
 			if (data.Length != length + 4)
 			{
 				return false;
@@ -1822,7 +1822,7 @@ namespace Quarerio.Protocols.TK16L
 			{
 				// проверяем контрольную сумму
 				UInt16 crc = DataUtils.CRC16(data, length + 4 - 2);
-				UInt16 crcC = DataUtils1.DataToUInt16(data, length + 4 - 2);
+				UInt16 crcC = TK16LDataUtils.DataToUInt16(data, length + 4 - 2);
 				if (crc != crcC)
 				{
 					return false;
@@ -1834,7 +1834,7 @@ namespace Quarerio.Protocols.TK16L
 			}
 			if (length >= 8 && PowerCryptoKey != null)
 			{
-				var cmnd = (CommandReceive)DataUtils1.DataToUInt16(data, 0);
+				var cmnd = (CommandReceive)TK16LDataUtils.DataToUInt16(data, 0);
 				switch (cmnd)
 				{
 					case CommandReceive.Login:
@@ -1870,7 +1870,7 @@ namespace Quarerio.Protocols.TK16L
 			{
 				return false;
 			}
-			var cmnd = (CommandReceive)DataUtils1.DataToUInt16(data, 0);
+			var cmnd = (CommandReceive)TK16LDataUtils.DataToUInt16(data, 0);
 			if (cmnd != command)
 			{
 				return false;

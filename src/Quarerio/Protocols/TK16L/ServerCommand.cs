@@ -37,7 +37,7 @@ namespace Quarerio.Protocols.TK16L
         return false;
       if (!IsValidCommand(cmnd, CommandTransmit.Login))
         return false;
-      password = DataUtils1.DataToString(cmnd, 4, cmnd.Length - 4);
+      password = TK16LDataUtils.DataToString(cmnd, 4, cmnd.Length - 4);
       return true;
     }
 
@@ -60,7 +60,7 @@ namespace Quarerio.Protocols.TK16L
     public byte[] CommandProtocolVersion(ushort version)
     {
       int offset = 0;
-      DataUtils1.UInt16ToData(version, ref _buffer, offset); offset += 2;
+      TK16LDataUtils.UInt16ToData(version, ref _buffer, offset); offset += 2;
       return GetCommandData(CommandReceive.ProtocolVersion, _buffer, offset);
     }
 
@@ -74,9 +74,9 @@ namespace Quarerio.Protocols.TK16L
       if (cmnd.Length != 14) return false;
       int b = 4;
 
-      deltaDateTime = DataUtils1.DataToInt64(cmnd, b);
+      deltaDateTime = TK16LDataUtils.DataToInt64(cmnd, b);
       b += 8;
-      delayChannel = DataUtils1.DataToUInt16(cmnd, b);
+      delayChannel = TK16LDataUtils.DataToUInt16(cmnd, b);
       b += 2;
 
       return true;
@@ -98,8 +98,8 @@ namespace Quarerio.Protocols.TK16L
       if (cmnd.Length != 12) return false;
       int b = 4;
 
-      long longDateTime = DataUtils1.DataToInt64(cmnd, b);
-      dateTime = DataUtils1.TimeStampToDateTime(longDateTime);
+      long longDateTime = TK16LDataUtils.DataToInt64(cmnd, b);
+      dateTime = TK16LDataUtils.TimeStampToDateTime(longDateTime);
       b += 8;
 
       return true;
@@ -108,11 +108,11 @@ namespace Quarerio.Protocols.TK16L
     public byte[] CommandSetDateTimeValue(long deltaDateTime, ushort delayChannel, ErrorCode errorCode)
     {
       int offset = 0;
-      DataUtils1.Int64ToData(deltaDateTime, ref _buffer, offset);
+      TK16LDataUtils.Int64ToData(deltaDateTime, ref _buffer, offset);
       offset += 8;
-      DataUtils1.UInt16ToData(delayChannel, ref _buffer, offset);
+      TK16LDataUtils.UInt16ToData(delayChannel, ref _buffer, offset);
       offset += 2;
-      DataUtils1.ByteToData((byte)errorCode, ref _buffer, offset);
+      TK16LDataUtils.ByteToData((byte)errorCode, ref _buffer, offset);
       offset += 1;
       return GetCommandData(CommandReceive.SetDateTimeValue, _buffer, offset);
     }
@@ -133,15 +133,15 @@ namespace Quarerio.Protocols.TK16L
       if (cmnd.Length < 15) return false;
       int b = 4;
 
-      maxSecDeltaDateTime = DataUtils1.DataToUInt32(cmnd, b);
+      maxSecDeltaDateTime = TK16LDataUtils.DataToUInt32(cmnd, b);
       b += 4;
-      minMSecDeltaDateTime = DataUtils1.DataToUInt32(cmnd, b);
+      minMSecDeltaDateTime = TK16LDataUtils.DataToUInt32(cmnd, b);
       b += 4;
-      delayChannel = DataUtils1.DataToUInt16(cmnd, b);
+      delayChannel = TK16LDataUtils.DataToUInt16(cmnd, b);
       b += 2;
-      int size = DataUtils1.DataToByte(cmnd, b);
+      int size = TK16LDataUtils.DataToByte(cmnd, b);
       b += 1;
-      password = DataUtils1.DataToString(cmnd, b, size);
+      password = TK16LDataUtils.DataToString(cmnd, b, size);
       b += size;
 
       return true;
@@ -150,7 +150,7 @@ namespace Quarerio.Protocols.TK16L
     public byte[] CommandSetDateTimeStart2(ErrorCode resultCode)
     {
       int offset = 0;
-      DataUtils1.ByteToData((byte)resultCode, ref _buffer, offset);
+      TK16LDataUtils.ByteToData((byte)resultCode, ref _buffer, offset);
       offset += 1;
       return GetCommandData(CommandReceive.SetDateTimeStart2, _buffer, offset);
     }
@@ -174,11 +174,11 @@ namespace Quarerio.Protocols.TK16L
 
       int b = 4;
 
-      dateTime = DataUtils1.DataToDateTime1900(cmnd, b);
+      dateTime = TK16LDataUtils.DataToDateTime1900(cmnd, b);
       b += 8;
-      int size = DataUtils1.DataToByte(cmnd, b);
+      int size = TK16LDataUtils.DataToByte(cmnd, b);
       b += 1;
-      timeZone = DataUtils1.DataToString(cmnd, b, size);
+      timeZone = TK16LDataUtils.DataToString(cmnd, b, size);
       b += size;
 
       return true;
@@ -187,11 +187,11 @@ namespace Quarerio.Protocols.TK16L
     public byte[] CommandSetDateTimeValue2(long deltaDateTime, ushort delayChannel, ErrorCode errorCode)
     {
       int offset = 0;
-      DataUtils1.Int64ToData(deltaDateTime, ref _buffer, offset);
+      TK16LDataUtils.Int64ToData(deltaDateTime, ref _buffer, offset);
       offset += 8;
-      DataUtils1.UInt16ToData(delayChannel, ref _buffer, offset);
+      TK16LDataUtils.UInt16ToData(delayChannel, ref _buffer, offset);
       offset += 2;
-      DataUtils1.ByteToData((byte)errorCode, ref _buffer, offset);
+      TK16LDataUtils.ByteToData((byte)errorCode, ref _buffer, offset);
       offset += 1;
       return GetCommandData(CommandReceive.SetDateTimeValue2, _buffer, offset);
     }
@@ -226,17 +226,17 @@ namespace Quarerio.Protocols.TK16L
 
       int b = 4;
 
-      packetID = DataUtils1.DataToUInt16(cmnd, b);
+      packetID = TK16LDataUtils.DataToUInt16(cmnd, b);
       b += 2;
-      int packetSize = DataUtils1.DataToUInt16(cmnd, b);
+      int packetSize = TK16LDataUtils.DataToUInt16(cmnd, b);
       b += 2;
-      moduleType = DataUtils1.DataToUInt16(cmnd, b);
+      moduleType = TK16LDataUtils.DataToUInt16(cmnd, b);
       b += 2;
 
       if (packetSize > 2)
       {
         dataModule = new byte[packetSize - 2];
-        DataUtils1.CopyArray(cmnd, b, ref dataModule, 0, packetSize - 2);
+        TK16LDataUtils.CopyArray(cmnd, b, ref dataModule, 0, packetSize - 2);
         b = b + packetSize - 2;
       }
 
@@ -246,9 +246,9 @@ namespace Quarerio.Protocols.TK16L
     public byte[] CommandOutgoingModuleData(ushort packetID, ErrorCode errorCode)
     {
       int offset = 0;
-      DataUtils1.UInt16ToData(packetID, ref _buffer, offset);
+      TK16LDataUtils.UInt16ToData(packetID, ref _buffer, offset);
       offset += 2;
-      DataUtils1.ByteToData((byte)errorCode, ref _buffer, offset);
+      TK16LDataUtils.ByteToData((byte)errorCode, ref _buffer, offset);
       offset += 1;
       return GetCommandData(CommandReceive.OutgoingModuleData, _buffer, offset);
     }
@@ -272,9 +272,9 @@ namespace Quarerio.Protocols.TK16L
 
       int b = 4;
 
-      packetID = DataUtils1.DataToUInt16(cmnd, b);
+      packetID = TK16LDataUtils.DataToUInt16(cmnd, b);
       b += 2;
-      errorCode = (ErrorCode)DataUtils1.DataToByte(cmnd, b);
+      errorCode = (ErrorCode)TK16LDataUtils.DataToByte(cmnd, b);
       b += 1;
 
       return true;
@@ -296,9 +296,9 @@ namespace Quarerio.Protocols.TK16L
 
       int b = 4;
 
-      packetID = DataUtils1.DataToUInt16(cmnd, b);
+      packetID = TK16LDataUtils.DataToUInt16(cmnd, b);
       b += 2;
-      errorCode = (ErrorCode)DataUtils1.DataToByte(cmnd, b);
+      errorCode = (ErrorCode)TK16LDataUtils.DataToByte(cmnd, b);
       b += 1;
       return true;
     }
@@ -317,7 +317,7 @@ namespace Quarerio.Protocols.TK16L
     public byte[] CommandRequestSessionID(string sessionID)
     {
       int offset = 0;
-      DataUtils1.StringToData(sessionID, ref _buffer, offset); offset += sessionID.Length;
+      TK16LDataUtils.StringToData(sessionID, ref _buffer, offset); offset += sessionID.Length;
 
       return GetCommandData(CommandReceive.SessionID, _buffer, offset);
     }
@@ -337,7 +337,7 @@ namespace Quarerio.Protocols.TK16L
 
       int offset = 4;
 
-      sessionID = DataUtils1.DataToString(cmnd, offset, cmnd.Length - offset); offset += sessionID.Length;
+      sessionID = TK16LDataUtils.DataToString(cmnd, offset, cmnd.Length - offset); offset += sessionID.Length;
 
       return true;
     }
@@ -346,7 +346,7 @@ namespace Quarerio.Protocols.TK16L
     {
       int offset = 0;
 
-      DataUtils1.ByteToData((byte)errorCode, ref _buffer, offset); offset += 1;
+      TK16LDataUtils.ByteToData((byte)errorCode, ref _buffer, offset); offset += 1;
 
       return GetCommandData(CommandReceive.UpdateSessionID, _buffer, offset);
     }
@@ -384,15 +384,15 @@ namespace Quarerio.Protocols.TK16L
       int offset = 4;
       try
       {
-        serverDeactivateTimeDays = DataUtils1.DataToUInt16(cmnd, offset); offset += 2;
-        int subParams = DataUtils1.DataToByte(cmnd, offset); offset += 1;
+        serverDeactivateTimeDays = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += 2;
+        int subParams = TK16LDataUtils.DataToByte(cmnd, offset); offset += 1;
         serverParams = new ServerParameter2[subParams];
         for (int i = 0; i < subParams; i++)
         {
           if (offset + 1 + 2 > cmnd.Length)
             return false;
-          serverParams[i].DataType = (ServerParamterType2)DataUtils1.DataToByte(cmnd, offset); offset += 1;
-          serverParams[i].LivePeriodMin = DataUtils1.DataToUInt16(cmnd, offset); offset += 2;
+          serverParams[i].DataType = (ServerParamterType2)TK16LDataUtils.DataToByte(cmnd, offset); offset += 1;
+          serverParams[i].LivePeriodMin = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += 2;
         }
       }
       catch
@@ -406,7 +406,7 @@ namespace Quarerio.Protocols.TK16L
     public byte[] CommandSetServerParams2(ErrorCode errorCode)
     {
       int offset = 0;
-      DataUtils1.ByteToData((byte)errorCode, ref _buffer, offset); offset += 1;
+      TK16LDataUtils.ByteToData((byte)errorCode, ref _buffer, offset); offset += 1;
       return GetCommandData(CommandReceive.SetServerParamsComplete2, _buffer, offset);
     }
 
@@ -439,26 +439,26 @@ namespace Quarerio.Protocols.TK16L
       int offset = 4;
       try
       {
-        int size = DataUtils1.DataToByte(cmnd, offset); offset += 1;
+        int size = TK16LDataUtils.DataToByte(cmnd, offset); offset += 1;
         if (offset + size + 1 > cmnd.Length)
           return false;
-        serverName = DataUtils1.DataToString(cmnd, offset, size); offset += serverName.Length;
-        size = DataUtils1.DataToByte(cmnd, offset); offset += 1;
+        serverName = TK16LDataUtils.DataToString(cmnd, offset, size); offset += serverName.Length;
+        size = TK16LDataUtils.DataToByte(cmnd, offset); offset += 1;
 
         if (offset + size +
           6 +
           2 > cmnd.Length)
           return false;
 
-        password = DataUtils1.DataToString(cmnd, offset, size); offset += password.Length;
-        keepAliveSec = DataUtils1.DataToUInt16(cmnd, offset); offset += 2;
-        keepAliveMaximumTimeOut = DataUtils1.DataToUInt16(cmnd, offset); offset += 2;
-        sendDataMode = (SendDataMode)DataUtils1.DataToByte(cmnd, offset); offset += 1;
-        maximumPacketSize = DataUtils1.DataToUInt16(cmnd, offset); offset += 2;
-        maximumPacketsCountWithOutQwitance = DataUtils1.DataToByte(cmnd, offset); offset += 1;
+        password = TK16LDataUtils.DataToString(cmnd, offset, size); offset += password.Length;
+        keepAliveSec = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += 2;
+        keepAliveMaximumTimeOut = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += 2;
+        sendDataMode = (SendDataMode)TK16LDataUtils.DataToByte(cmnd, offset); offset += 1;
+        maximumPacketSize = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += 2;
+        maximumPacketsCountWithOutQwitance = TK16LDataUtils.DataToByte(cmnd, offset); offset += 1;
         if (offset < cmnd.Length)
         {
-          powerCrc = DataUtils1.DataToByte(cmnd, offset) > 0; offset += 1;
+          powerCrc = TK16LDataUtils.DataToByte(cmnd, offset) > 0; offset += 1;
         }
       }
       catch
@@ -472,8 +472,8 @@ namespace Quarerio.Protocols.TK16L
     public byte[] CommandServerRegister2(ErrorCode errorCode, UInt16 version, string Info)
     {
       int offset = 0;
-      DataUtils1.ByteToData((byte)errorCode, ref _buffer, offset); offset++;
-      DataUtils1.UInt16ToData(version, ref _buffer, offset); offset += 2;
+      TK16LDataUtils.ByteToData((byte)errorCode, ref _buffer, offset); offset++;
+      TK16LDataUtils.UInt16ToData(version, ref _buffer, offset); offset += 2;
 
       UInt16 lenInfo = 0;
       byte[] arrInfo = null;
@@ -482,9 +482,9 @@ namespace Quarerio.Protocols.TK16L
         arrInfo = Encoding.Unicode.GetBytes(Info);
         lenInfo = (UInt16)arrInfo.Length;
       }
-      DataUtils1.UInt16ToData(lenInfo, ref _buffer, offset); offset += 2;
+      TK16LDataUtils.UInt16ToData(lenInfo, ref _buffer, offset); offset += 2;
       if (lenInfo > 0)
-        DataUtils1.CopyArray(arrInfo, 0, ref _buffer, offset, lenInfo);
+        TK16LDataUtils.CopyArray(arrInfo, 0, ref _buffer, offset, lenInfo);
       offset += lenInfo;
 
       return GetCommandData(CommandReceive.ServerRegisterComplete2, _buffer, offset);
@@ -511,17 +511,17 @@ namespace Quarerio.Protocols.TK16L
       int offset = 4;
       try
       {
-        packetNumber = DataUtils1.DataToUInt16(cmnd, offset); offset += 2;
-        moduleType = DataUtils1.DataToUInt16(cmnd, offset); offset += 2;
-        int size = DataUtils1.DataToByte(cmnd, offset); offset += 1;
+        packetNumber = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += 2;
+        moduleType = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += 2;
+        int size = TK16LDataUtils.DataToByte(cmnd, offset); offset += 1;
 
         if (offset + size > cmnd.Length)
           return false;
 
         deviceID = new byte[size];
-        DataUtils1.CopyArray(cmnd, offset, ref deviceID, 0, size); offset += deviceID.Length;
+        TK16LDataUtils.CopyArray(cmnd, offset, ref deviceID, 0, size); offset += deviceID.Length;
         initializationData = new byte[cmnd.Length - offset];
-        DataUtils1.CopyArray(cmnd, offset, ref initializationData, 0, cmnd.Length - offset); offset += initializationData.Length;
+        TK16LDataUtils.CopyArray(cmnd, offset, ref initializationData, 0, cmnd.Length - offset); offset += initializationData.Length;
       }
       catch
       {
@@ -539,20 +539,20 @@ namespace Quarerio.Protocols.TK16L
       byte[] initializationAnswer)
     {
       int offset = 0;
-      DataUtils1.UInt16ToData(packetNumber, ref _buffer, offset); offset += 2;
-      DataUtils1.UInt16ToData(moduleType, ref _buffer, offset); offset += 2;
+      TK16LDataUtils.UInt16ToData(packetNumber, ref _buffer, offset); offset += 2;
+      TK16LDataUtils.UInt16ToData(moduleType, ref _buffer, offset); offset += 2;
 
       byte sizeData = 0;
       if (deviceID != null)
         sizeData = (byte)deviceID.Length;
 
-      DataUtils1.ByteToData(sizeData, ref _buffer, offset); offset += 1;
+      TK16LDataUtils.ByteToData(sizeData, ref _buffer, offset); offset += 1;
       if (sizeData > 0)
-        DataUtils1.CopyArray(deviceID, 0, ref _buffer, offset, sizeData);
+        TK16LDataUtils.CopyArray(deviceID, 0, ref _buffer, offset, sizeData);
       offset += sizeData;
 
-      DataUtils1.ByteToData((byte)kernelResult, ref _buffer, offset); offset += 1;
-      DataUtils1.ByteToData((byte)moduleResult, ref _buffer, offset); offset += 1;
+      TK16LDataUtils.ByteToData((byte)kernelResult, ref _buffer, offset); offset += 1;
+      TK16LDataUtils.ByteToData((byte)moduleResult, ref _buffer, offset); offset += 1;
 
       if (kernelResult == ErrorCode.OK && moduleResult == ErrorCode.OK)
       {
@@ -560,9 +560,9 @@ namespace Quarerio.Protocols.TK16L
         if (initializationAnswer != null)
           sizeData = (byte)initializationAnswer.Length;
 
-        DataUtils1.ByteToData(sizeData, ref _buffer, offset); offset += 1;
+        TK16LDataUtils.ByteToData(sizeData, ref _buffer, offset); offset += 1;
         if (sizeData > 0)
-          DataUtils1.CopyArray(initializationAnswer, 0, ref _buffer, offset, sizeData);
+          TK16LDataUtils.CopyArray(initializationAnswer, 0, ref _buffer, offset, sizeData);
         offset += sizeData;
       }
 
@@ -588,12 +588,12 @@ namespace Quarerio.Protocols.TK16L
       int offset = 4;
       try
       {
-        packetNumber = DataUtils1.DataToUInt16(cmnd, offset); offset += 2;
-        moduleType = DataUtils1.DataToUInt16(cmnd, offset); offset += 2;
+        packetNumber = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += 2;
+        moduleType = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += 2;
 
-        int size = DataUtils1.DataToByte(cmnd, offset); offset += 1;
+        int size = TK16LDataUtils.DataToByte(cmnd, offset); offset += 1;
         deviceID = new byte[size];
-        DataUtils1.CopyArray(cmnd, offset, ref deviceID, 0, size); offset += deviceID.Length;
+        TK16LDataUtils.CopyArray(cmnd, offset, ref deviceID, 0, size); offset += deviceID.Length;
       }
       catch
       {
@@ -610,17 +610,17 @@ namespace Quarerio.Protocols.TK16L
       ErrorCode moduleResult)
     {
       int offset = 0;
-      DataUtils1.UInt16ToData(packetNumber, ref _buffer, offset); offset += 2;
-      DataUtils1.UInt16ToData(moduleType, ref _buffer, offset); offset += 2;
+      TK16LDataUtils.UInt16ToData(packetNumber, ref _buffer, offset); offset += 2;
+      TK16LDataUtils.UInt16ToData(moduleType, ref _buffer, offset); offset += 2;
       int sizeData = 0;
       if (deviceID != null)
         sizeData = deviceID.Length;
-      DataUtils1.ByteToData((byte)sizeData, ref _buffer, offset); offset += 1;
+      TK16LDataUtils.ByteToData((byte)sizeData, ref _buffer, offset); offset += 1;
       if (sizeData > 0)
-        DataUtils1.CopyArray(deviceID, 0, ref _buffer, offset, deviceID.Length);
+        TK16LDataUtils.CopyArray(deviceID, 0, ref _buffer, offset, deviceID.Length);
       offset += sizeData;
-      DataUtils1.ByteToData((byte)kernelResult, ref _buffer, offset); offset += 1;
-      DataUtils1.ByteToData((byte)moduleResult, ref _buffer, offset); offset += 1;
+      TK16LDataUtils.ByteToData((byte)kernelResult, ref _buffer, offset); offset += 1;
+      TK16LDataUtils.ByteToData((byte)moduleResult, ref _buffer, offset); offset += 1;
 
       return GetCommandData(CommandReceive.ModuleDeInitializeDeviceResult2, _buffer, offset);
     }
@@ -641,12 +641,12 @@ namespace Quarerio.Protocols.TK16L
         return false;
 
       int offset = 0;
-      ushort serverNameSize = DataUtils1.DataToUInt16(cmnd, offset); offset += 2;
+      ushort serverNameSize = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += 2;
 
       if (cmnd.Length < offset + serverNameSize)
         return false;
 
-      serverName = DataUtils1.DataToString(cmnd, offset, serverNameSize); offset += serverNameSize;
+      serverName = TK16LDataUtils.DataToString(cmnd, offset, serverNameSize); offset += serverNameSize;
       byte[] trueCmnd = new byte[cmnd.Length - offset];
       Buffer.BlockCopy(cmnd, offset, trueCmnd, 0, trueCmnd.Length);
 
@@ -673,8 +673,8 @@ namespace Quarerio.Protocols.TK16L
 
       try
       {
-        packetNumber = DataUtils1.DataToUInt16(cmnd, offset); offset +=2;
-        moduleType = DataUtils1.DataToUInt16(cmnd, offset); offset += 2;
+        packetNumber = TK16LDataUtils.DataToUInt16(cmnd, offset); offset +=2;
+        moduleType = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += 2;
         List<SynchronizeDescriptionBlock2> descriptionList = new List<SynchronizeDescriptionBlock2>();
         SynchronizeDescriptionBlock2 desBlock;
 
@@ -682,25 +682,25 @@ namespace Quarerio.Protocols.TK16L
         int deviceIDSize = 0;
         while (offset + 2 < cmnd.Length)
         {
-          size = DataUtils1.DataToUInt16(cmnd, offset); offset += 2;
+          size = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += 2;
           if ((offset + size > cmnd.Length) || ((offset + 2 + 1) > cmnd.Length))
             return false;
 
           desBlock = new SynchronizeDescriptionBlock2();
-          desBlock.ModuleType = DataUtils1.DataToUInt16(cmnd, offset); offset += 2;
-          deviceIDSize = DataUtils1.DataToByte(cmnd, offset); offset += 1;
+          desBlock.ModuleType = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += 2;
+          deviceIDSize = TK16LDataUtils.DataToByte(cmnd, offset); offset += 1;
 
           if (offset + deviceIDSize > cmnd.Length)
             return false;
           
           desBlock.DeviceID = new byte[deviceIDSize];
-          DataUtils1.CopyArray(cmnd, offset, ref desBlock.DeviceID, 0, deviceIDSize); offset += deviceIDSize;
+          TK16LDataUtils.CopyArray(cmnd, offset, ref desBlock.DeviceID, 0, deviceIDSize); offset += deviceIDSize;
 
           deviceIDSize = size - 2 - 1 - deviceIDSize;
           if (deviceIDSize > 0)
           { 
             desBlock.InitializeData = new byte[deviceIDSize];
-            DataUtils1.CopyArray(cmnd, offset, ref desBlock.InitializeData, 0, deviceIDSize); offset += deviceIDSize;
+            TK16LDataUtils.CopyArray(cmnd, offset, ref desBlock.InitializeData, 0, deviceIDSize); offset += deviceIDSize;
           }
           descriptionList.Add(desBlock);
         }
@@ -719,8 +719,8 @@ namespace Quarerio.Protocols.TK16L
       ref SynchronizeDescriptionBlockResult2[] resultBlocks)
     {
       int offset = 0;
-      DataUtils1.UInt16ToData(packetNumber, ref _buffer, offset); offset += 2;
-      DataUtils1.ByteToData((byte)errorCode, ref _buffer, offset); offset += 1;
+      TK16LDataUtils.UInt16ToData(packetNumber, ref _buffer, offset); offset += 2;
+      TK16LDataUtils.ByteToData((byte)errorCode, ref _buffer, offset); offset += 1;
       int blockSize = 0;
       if (resultBlocks != null)
       {
@@ -733,28 +733,28 @@ namespace Quarerio.Protocols.TK16L
           if (resultBlocks[i].AdditionalData != null)
             blockSize += resultBlocks[i].AdditionalData.Length;
           blockSize = 7 + blockSize;
-          DataUtils1.UInt16ToData((ushort)blockSize, ref _buffer, offset); offset += 2;
+          TK16LDataUtils.UInt16ToData((ushort)blockSize, ref _buffer, offset); offset += 2;
 
-          DataUtils1.UInt16ToData(resultBlocks[i].ModuleType, ref _buffer, offset); offset += 2;
+          TK16LDataUtils.UInt16ToData(resultBlocks[i].ModuleType, ref _buffer, offset); offset += 2;
 
           blockSize = 0;
           if (resultBlocks[i].DeviceID != null)
             blockSize = resultBlocks[i].DeviceID.Length;
-          DataUtils1.ByteToData((byte)blockSize, ref _buffer, offset); offset += 1;
+          TK16LDataUtils.ByteToData((byte)blockSize, ref _buffer, offset); offset += 1;
           if (blockSize > 0)
-            DataUtils1.CopyArray(resultBlocks[i].DeviceID, 0, ref _buffer, offset, blockSize);
+            TK16LDataUtils.CopyArray(resultBlocks[i].DeviceID, 0, ref _buffer, offset, blockSize);
           offset += blockSize;
 
-          DataUtils1.ByteToData((byte)resultBlocks[i].Operation, ref _buffer, offset); offset += 1;
-          DataUtils1.ByteToData((byte)resultBlocks[i].KernelResult, ref _buffer, offset); offset += 1;
-          DataUtils1.ByteToData((byte)resultBlocks[i].ModuleResult, ref _buffer, offset); offset += 1;
+          TK16LDataUtils.ByteToData((byte)resultBlocks[i].Operation, ref _buffer, offset); offset += 1;
+          TK16LDataUtils.ByteToData((byte)resultBlocks[i].KernelResult, ref _buffer, offset); offset += 1;
+          TK16LDataUtils.ByteToData((byte)resultBlocks[i].ModuleResult, ref _buffer, offset); offset += 1;
 
           blockSize = 0;
           if (resultBlocks[i].AdditionalData != null)
             blockSize = resultBlocks[i].AdditionalData.Length;
-          DataUtils1.ByteToData((byte)blockSize, ref _buffer, offset); offset += 1;
+          TK16LDataUtils.ByteToData((byte)blockSize, ref _buffer, offset); offset += 1;
           if (blockSize > 0)
-            DataUtils1.CopyArray(resultBlocks[i].AdditionalData, 0, ref _buffer, offset, blockSize);
+            TK16LDataUtils.CopyArray(resultBlocks[i].AdditionalData, 0, ref _buffer, offset, blockSize);
           offset += blockSize;
         }
       }
@@ -780,23 +780,23 @@ namespace Quarerio.Protocols.TK16L
       if (modulesState != null)
         blockCount = modulesState.Length;
 
-      DataUtils1.ByteToData((byte)blockCount, ref _buffer, offset); offset += 1;
+      TK16LDataUtils.ByteToData((byte)blockCount, ref _buffer, offset); offset += 1;
 
       int blockSize = 0;
       for (int i = 0; i < blockCount; i++)
       {
-        DataUtils1.UInt16ToData(modulesState[i].ModuleType, ref _buffer, offset); offset += 2;
+        TK16LDataUtils.UInt16ToData(modulesState[i].ModuleType, ref _buffer, offset); offset += 2;
         blockSize = 0;
         if (modulesState[i].Version != null)
           blockSize = modulesState[i].Version.Length;
-        DataUtils1.ByteToData((byte)blockSize, ref _buffer, offset); offset += 1;
+        TK16LDataUtils.ByteToData((byte)blockSize, ref _buffer, offset); offset += 1;
         if (blockSize > 0)
         {
-          DataUtils1.StringToData(modulesState[i].Version, ref _buffer, offset);
+          TK16LDataUtils.StringToData(modulesState[i].Version, ref _buffer, offset);
           offset += blockSize;
         }
-        DataUtils1.UInt32ToData(modulesState[i].Size, ref _buffer, offset); offset += 4;
-        DataUtils1.ByteToData((byte)modulesState[i].State, ref _buffer, offset); offset += 1;
+        TK16LDataUtils.UInt32ToData(modulesState[i].Size, ref _buffer, offset); offset += 4;
+        TK16LDataUtils.ByteToData((byte)modulesState[i].State, ref _buffer, offset); offset += 1;
       }
       return GetCommandData(CommandReceive.ModulesStateResult2, _buffer, offset);
     }
@@ -816,8 +816,8 @@ namespace Quarerio.Protocols.TK16L
         return false;
       int offset = 4;
 
-      packetNumber = DataUtils1.DataToUInt16(cmnd, offset); offset += 2;
-      moduleType = DataUtils1.DataToUInt16(cmnd, offset); offset += 2;
+      packetNumber = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += 2;
+      moduleType = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += 2;
 
       return true;
     }
@@ -825,26 +825,26 @@ namespace Quarerio.Protocols.TK16L
     public byte[] CommandModuleInitialized2(ushort packetNumber, List<ModuleInitializedBlock2> initializedBlocks)
     {
       int offset = 0;
-      DataUtils1.UInt16ToData(packetNumber, ref _buffer, offset); offset += 2;
+      TK16LDataUtils.UInt16ToData(packetNumber, ref _buffer, offset); offset += 2;
       int blockCount = 0;
       if (initializedBlocks != null)
         blockCount = initializedBlocks.Count;
-      DataUtils1.ByteToData((byte)blockCount, ref _buffer, offset); offset += 1;
+      TK16LDataUtils.ByteToData((byte)blockCount, ref _buffer, offset); offset += 1;
 
       int blockSize = 0;
       for (int i = 0; i < blockCount; i++)
       {
-        DataUtils1.UInt16ToData(initializedBlocks[i].ModuleType, ref _buffer, offset); offset += 2;
+        TK16LDataUtils.UInt16ToData(initializedBlocks[i].ModuleType, ref _buffer, offset); offset += 2;
         blockSize = 0;
         if (initializedBlocks[i].DeviceID != null)
           blockSize = initializedBlocks[i].DeviceID.Length;
-        DataUtils1.ByteToData((byte)blockSize, ref _buffer, offset); offset += 1;
+        TK16LDataUtils.ByteToData((byte)blockSize, ref _buffer, offset); offset += 1;
         if (blockSize > 0)
         {
-          DataUtils1.CopyArray(initializedBlocks[i].DeviceID, 0, ref _buffer, offset, blockSize);
+          TK16LDataUtils.CopyArray(initializedBlocks[i].DeviceID, 0, ref _buffer, offset, blockSize);
           offset += blockSize;
         }
-        DataUtils1.UInt32ToData(initializedBlocks[i].InitCRC, ref _buffer, offset); offset += 4;
+        TK16LDataUtils.UInt32ToData(initializedBlocks[i].InitCRC, ref _buffer, offset); offset += 4;
       }
       return GetCommandData(CommandReceive.ModuleRequestInitializedResult2, _buffer, offset);
     }
@@ -865,8 +865,8 @@ namespace Quarerio.Protocols.TK16L
 
       int offset = 4;
 
-      moduleType = DataUtils1.DataToUInt16(cmnd, offset); offset += 2;
-      settings = DataUtils1.DataToByte(cmnd, offset); offset += 1;
+      moduleType = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += 2;
+      settings = TK16LDataUtils.DataToByte(cmnd, offset); offset += 1;
 
       return true;
     }
@@ -874,7 +874,7 @@ namespace Quarerio.Protocols.TK16L
     public byte[] CommandModuleStartDataTransfer2(ErrorCode errorCode)
     {
       int offset = 0;
-      DataUtils1.ByteToData((byte)errorCode, ref _buffer, offset); offset += 1;
+      TK16LDataUtils.ByteToData((byte)errorCode, ref _buffer, offset); offset += 1;
 
       return GetCommandData(CommandReceive.ModuleStartDataTransferResult2, _buffer, offset);
     }
@@ -893,7 +893,7 @@ namespace Quarerio.Protocols.TK16L
     public byte[] CommandModuleStopDataTransfer2(ErrorCode errorCode)
     {
       int offset = 0;
-      DataUtils1.ByteToData((byte)errorCode, ref _buffer, offset); offset += 1;
+      TK16LDataUtils.ByteToData((byte)errorCode, ref _buffer, offset); offset += 1;
 
       return GetCommandData(CommandReceive.ModuleStopDataTransferResult2, _buffer, offset);
     }
@@ -916,12 +916,12 @@ namespace Quarerio.Protocols.TK16L
         return false;
 
       int offset = 0;
-      ushort serverNameSize = DataUtils1.DataToUInt16(cmnd, offset); offset += 2;
+      ushort serverNameSize = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += 2;
 
       if (cmnd.Length < offset + serverNameSize)
         return false;
 
-      serverName = DataUtils1.DataToString(cmnd, offset, serverNameSize); offset += serverNameSize;
+      serverName = TK16LDataUtils.DataToString(cmnd, offset, serverNameSize); offset += serverNameSize;
       byte[] trueCmnd = new byte[cmnd.Length - offset];
       Buffer.BlockCopy(cmnd, offset, trueCmnd, 0, trueCmnd.Length);
 
@@ -951,23 +951,23 @@ namespace Quarerio.Protocols.TK16L
 
       try
       {
-        packetNumber = DataUtils1.DataToUInt16(cmnd, offset); offset += 2;
-        moduleType = DataUtils1.DataToUInt16(cmnd, offset); offset += 2;
+        packetNumber = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += 2;
+        moduleType = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += 2;
 
-        int size = DataUtils1.DataToByte(cmnd, offset); offset += 1;
+        int size = TK16LDataUtils.DataToByte(cmnd, offset); offset += 1;
 
         if (offset + size + 2 > cmnd.Length)
           return false;
 
         deviceID = new byte[size];
-        DataUtils1.CopyArray(cmnd, offset, ref deviceID, 0, size); offset += deviceID.Length;
-        size = DataUtils1.DataToUInt16(cmnd, offset); offset += 2;
+        TK16LDataUtils.CopyArray(cmnd, offset, ref deviceID, 0, size); offset += deviceID.Length;
+        size = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += 2;
 
         if (offset + size > cmnd.Length)
           return false;
 
         command = new byte[size];
-        DataUtils1.CopyArray(cmnd, offset, ref command, 0, size); offset += command.Length;
+        TK16LDataUtils.CopyArray(cmnd, offset, ref command, 0, size); offset += command.Length;
       }
       catch
       {
@@ -984,26 +984,26 @@ namespace Quarerio.Protocols.TK16L
       byte[] command)
     {
       int offset = 0;
-      DataUtils1.UInt16ToData(packetNumber, ref _buffer, offset); offset += 2;
-      DataUtils1.UInt16ToData(moduleType, ref _buffer, offset); offset += 2;
-      DataUtils1.ByteToData((byte)errorCode, ref _buffer, offset); offset += 1;
+      TK16LDataUtils.UInt16ToData(packetNumber, ref _buffer, offset); offset += 2;
+      TK16LDataUtils.UInt16ToData(moduleType, ref _buffer, offset); offset += 2;
+      TK16LDataUtils.ByteToData((byte)errorCode, ref _buffer, offset); offset += 1;
 
       int size = 0;
       if (deviceID != null)
       {
         size = deviceID.Length;
       }
-      DataUtils1.ByteToData((byte)size, ref _buffer, offset); offset += 1;
+      TK16LDataUtils.ByteToData((byte)size, ref _buffer, offset); offset += 1;
       if (size > 0)
-        DataUtils1.CopyArray(deviceID, 0, ref _buffer, offset, size);
+        TK16LDataUtils.CopyArray(deviceID, 0, ref _buffer, offset, size);
       offset += size;
 
       size = 0;
       if (command != null)
         size = command.Length;
-      DataUtils1.UInt16ToData((ushort)size, ref _buffer, offset); offset += 2;
+      TK16LDataUtils.UInt16ToData((ushort)size, ref _buffer, offset); offset += 2;
       if (size > 0)
-        DataUtils1.CopyArray(command, 0, ref _buffer, offset, size);
+        TK16LDataUtils.CopyArray(command, 0, ref _buffer, offset, size);
       offset += size;
 
       return GetCommandData(CommandReceive.ModuleDeviceTransactionResult2, _buffer, offset);      
@@ -1032,23 +1032,23 @@ namespace Quarerio.Protocols.TK16L
 
       try
       {
-        packetNumber = DataUtils1.DataToUInt16(cmnd, offset); offset += 2;
-        moduleType = DataUtils1.DataToUInt16(cmnd, offset); offset += 2;
+        packetNumber = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += 2;
+        moduleType = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += 2;
 
-        int size = DataUtils1.DataToByte(cmnd, offset); offset += 1;
+        int size = TK16LDataUtils.DataToByte(cmnd, offset); offset += 1;
 
         if (offset + size + 2 > cmnd.Length)
           return false;
 
         deviceID = new byte[size];
-        DataUtils1.CopyArray(cmnd, offset, ref deviceID, 0, size); offset += deviceID.Length;
-        size = DataUtils1.DataToUInt16(cmnd, offset); offset += 2;
+        TK16LDataUtils.CopyArray(cmnd, offset, ref deviceID, 0, size); offset += deviceID.Length;
+        size = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += 2;
 
         if (offset + size > cmnd.Length)
           return false;
 
         command = new byte[size];
-        DataUtils1.CopyArray(cmnd, offset, ref command, 0, size); offset += command.Length;
+        TK16LDataUtils.CopyArray(cmnd, offset, ref command, 0, size); offset += command.Length;
       }
       catch
       {
@@ -1076,12 +1076,12 @@ namespace Quarerio.Protocols.TK16L
         return false;
 
       int offset = 0;
-      ushort serverNameSize = DataUtils1.DataToUInt16(cmnd, offset); offset += 2;
+      ushort serverNameSize = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += 2;
 
       if (cmnd.Length < offset + serverNameSize)
         return false;
 
-      serverName = DataUtils1.DataToString(cmnd, offset, serverNameSize); offset += serverNameSize;
+      serverName = TK16LDataUtils.DataToString(cmnd, offset, serverNameSize); offset += serverNameSize;
       byte[] trueCmnd = new byte[cmnd.Length - offset];
       Buffer.BlockCopy(cmnd, offset, trueCmnd, 0, trueCmnd.Length);
 
@@ -1091,8 +1091,8 @@ namespace Quarerio.Protocols.TK16L
     public byte[] CommandModuleDeviceCommand2(ushort packetNumber, ErrorCode errorCode)
     {
       int offset = 0;
-      DataUtils1.UInt16ToData(packetNumber, ref _buffer, offset); offset += 2;
-      DataUtils1.ByteToData((byte)errorCode, ref _buffer, offset); offset += 1;
+      TK16LDataUtils.UInt16ToData(packetNumber, ref _buffer, offset); offset += 2;
+      TK16LDataUtils.ByteToData((byte)errorCode, ref _buffer, offset); offset += 1;
 
       return GetCommandData(CommandReceive.ModuleDeviceCommandQwitance2, _buffer, offset);      
     }
@@ -1111,15 +1111,15 @@ namespace Quarerio.Protocols.TK16L
 
       int offset = 4;
 
-      packetNumber = DataUtils1.DataToUInt16(cmnd, offset); offset += 2;
-      errorCode = (ErrorCode)DataUtils1.DataToByte(cmnd, offset); offset += 1;
+      packetNumber = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += 2;
+      errorCode = (ErrorCode)TK16LDataUtils.DataToByte(cmnd, offset); offset += 1;
       return true;
     }
 
     public byte[] CommandModuleDeviceCommandQwitance2(ushort packetNumber, ModuleOperationBlock2[] dataBlocks)
     {
       int offset = 0;
-      DataUtils1.UInt16ToData(packetNumber, ref _buffer, offset); offset += 2;
+      TK16LDataUtils.UInt16ToData(packetNumber, ref _buffer, offset); offset += 2;
 
       int blockSize = 0;
       if (dataBlocks != null)
@@ -1127,24 +1127,24 @@ namespace Quarerio.Protocols.TK16L
         for (int i = 0; i < dataBlocks.Length; i++)
         {
           DataUtils.CheckBufferSize(ref _buffer, offset + 1, true);
-          DataUtils1.UInt16ToData(dataBlocks[i].ModuleType, ref _buffer, offset); offset += 2;
+          TK16LDataUtils.UInt16ToData(dataBlocks[i].ModuleType, ref _buffer, offset); offset += 2;
           blockSize = 0;
           if (dataBlocks[i].DeviceID != null)
             blockSize = dataBlocks[i].DeviceID.Length;
-          DataUtils1.ByteToData((byte)blockSize, ref _buffer, offset); offset += 1;
+          TK16LDataUtils.ByteToData((byte)blockSize, ref _buffer, offset); offset += 1;
           if (blockSize > 0)
           {
-            DataUtils1.CopyArray(dataBlocks[i].DeviceID, 0, ref _buffer, offset, blockSize);
+            TK16LDataUtils.CopyArray(dataBlocks[i].DeviceID, 0, ref _buffer, offset, blockSize);
             offset += blockSize;
           }
 
           blockSize = 0;
           if (dataBlocks[i].Command != null)
             blockSize = dataBlocks[i].Command.Length;
-          DataUtils1.UInt16ToData((ushort)blockSize, ref _buffer, offset); offset += 2;
+          TK16LDataUtils.UInt16ToData((ushort)blockSize, ref _buffer, offset); offset += 2;
           if (blockSize > 0)
           {
-            DataUtils1.CopyArray(dataBlocks[i].Command, 0, ref _buffer, offset, blockSize);
+            TK16LDataUtils.CopyArray(dataBlocks[i].Command, 0, ref _buffer, offset, blockSize);
             offset += blockSize;
           }
         }
@@ -1167,29 +1167,29 @@ namespace Quarerio.Protocols.TK16L
     public byte[] CommandRequestTimeZoneInfo2(DateTime? dateTime, string timeZone, string serverName, DateTime? oldDateTime, DateTime? newDateTime)
     {
       int offset = 0;
-      DataUtils1.DateTime1900ToData(dateTime, ref _buffer, offset); offset += 8;
+      TK16LDataUtils.DateTime1900ToData(dateTime, ref _buffer, offset); offset += 8;
       int size = 0;
       if (timeZone != null)
         size = timeZone.Length;
-      DataUtils1.ByteToData((byte)size, ref _buffer, offset); offset += 1;
+      TK16LDataUtils.ByteToData((byte)size, ref _buffer, offset); offset += 1;
       if (size > 0)
       {
-        DataUtils1.StringToData(timeZone, ref _buffer, offset);
+        TK16LDataUtils.StringToData(timeZone, ref _buffer, offset);
         offset += size;
       }
 
       size = 0;
       if (serverName != null)
         size = serverName.Length;
-      DataUtils1.ByteToData((byte)size, ref _buffer, offset); offset += 1;
+      TK16LDataUtils.ByteToData((byte)size, ref _buffer, offset); offset += 1;
       if (size > 0)
       {
-        DataUtils1.StringToData(serverName, ref _buffer, offset);
+        TK16LDataUtils.StringToData(serverName, ref _buffer, offset);
         offset += size;
       }
 
-      DataUtils1.DateTime1900ToData(oldDateTime, ref _buffer, offset); offset += 8;
-      DataUtils1.DateTime1900ToData(newDateTime, ref _buffer, offset); offset += 8;
+      TK16LDataUtils.DateTime1900ToData(oldDateTime, ref _buffer, offset); offset += 8;
+      TK16LDataUtils.DateTime1900ToData(newDateTime, ref _buffer, offset); offset += 8;
 
       return GetCommandData(CommandReceive.RequestTimeZoneInfoResult2, _buffer, offset);
     }
@@ -1210,10 +1210,10 @@ namespace Quarerio.Protocols.TK16L
 
       int offset = 4;
 
-      packetNumber = DataUtils1.DataToUInt16(cmnd, offset); offset += 2;
-      moduleType = DataUtils1.DataToUInt16(cmnd, offset); offset += 2;
-      beginPosition = DataUtils1.DataToUInt32(cmnd, offset); offset += 4;
-      maxSizePortion = DataUtils1.DataToUInt16(cmnd, offset); offset += 2;
+      packetNumber = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += 2;
+      moduleType = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += 2;
+      beginPosition = TK16LDataUtils.DataToUInt32(cmnd, offset); offset += 4;
+      maxSizePortion = TK16LDataUtils.DataToUInt16(cmnd, offset); offset += 2;
 
       return true;
     }
@@ -1222,11 +1222,11 @@ namespace Quarerio.Protocols.TK16L
     {
       int offset = 0;
 
-      DataUtils1.UInt16ToData(packetNumber, ref _buffer, offset); offset += 2;
-      DataUtils1.UInt16ToData(moduleType, ref _buffer, offset); offset += 2;
-      DataUtils1.ByteToData((byte)errorCode, ref _buffer, offset); offset += 1;
-      DataUtils1.UInt32ToData(sizeDescription, ref _buffer, offset); offset += 4;
-      DataUtils1.UInt32ToData(beginPosition, ref _buffer, offset); offset += 4;
+      TK16LDataUtils.UInt16ToData(packetNumber, ref _buffer, offset); offset += 2;
+      TK16LDataUtils.UInt16ToData(moduleType, ref _buffer, offset); offset += 2;
+      TK16LDataUtils.ByteToData((byte)errorCode, ref _buffer, offset); offset += 1;
+      TK16LDataUtils.UInt32ToData(sizeDescription, ref _buffer, offset); offset += 4;
+      TK16LDataUtils.UInt32ToData(beginPosition, ref _buffer, offset); offset += 4;
 
       byte[] compressedDescription = CompressData(description);
 
@@ -1234,10 +1234,10 @@ namespace Quarerio.Protocols.TK16L
 
       if (compressedDescription != null)
         descriptionSize = compressedDescription.Length;
-      DataUtils1.UInt16ToData((ushort)descriptionSize, ref _buffer, offset); offset += 2;
+      TK16LDataUtils.UInt16ToData((ushort)descriptionSize, ref _buffer, offset); offset += 2;
 
       if (descriptionSize > 0)
-        DataUtils1.CopyArray(compressedDescription, 0, ref _buffer, offset, descriptionSize);
+        TK16LDataUtils.CopyArray(compressedDescription, 0, ref _buffer, offset, descriptionSize);
       offset += descriptionSize;
 
       return GetCommandData(CommandReceive.ModuleRequestDescription, _buffer, offset);
@@ -1284,8 +1284,8 @@ namespace Quarerio.Protocols.TK16L
 
       byte[] result = new byte[lengthData + 4];
       int offset = 0;
-      DataUtils1.UInt16ToData((ushort)command, ref result, offset);
-      DataUtils1.UInt16ToData((ushort)lengthData, ref result, offset + 2);
+      TK16LDataUtils.UInt16ToData((ushort)command, ref result, offset);
+      TK16LDataUtils.UInt16ToData((ushort)lengthData, ref result, offset + 2);
 
       if ((data != null) && (length >= 8) && (command != CommandReceive.Login) && (command != CommandReceive.ServerRegisterComplete2) && (PowerCryptoKey != null))
       {
@@ -1305,12 +1305,12 @@ namespace Quarerio.Protocols.TK16L
 
       if ((data != null) && (length > 0))
       {
-        DataUtils1.CopyArray(data, 0, ref result, offset + 4, length);
+        TK16LDataUtils.CopyArray(data, 0, ref result, offset + 4, length);
         if (PowerCrc)
         {
           offset += 4 + length;
           ushort crc = DataUtils.CRC16(result, result.Length - 2);
-          DataUtils1.UInt16ToData(crc, ref result, offset);
+          TK16LDataUtils.UInt16ToData(crc, ref result, offset);
         }
 
         if ((data == _buffer) && (_buffer.Length > 1024))
@@ -1327,7 +1327,7 @@ namespace Quarerio.Protocols.TK16L
         return false;
       if (data.Length < 4)
         return false;
-      int length = DataUtils1.DataToUInt16(data, 2, false);
+      int length = TK16LDataUtils.DataToUInt16(data, 2, false);
       if (data.Length != (length + 4))
         return false;
 
@@ -1335,11 +1335,11 @@ namespace Quarerio.Protocols.TK16L
       {
         ushort crc = DataUtils.CRC16(data, length + 4 - 2);
 
-        if (crc != DataUtils1.DataToUInt16(data, length + 4 - 2))
+        if (crc != TK16LDataUtils.DataToUInt16(data, length + 4 - 2))
           return false;
 
         byte[] data2 = new byte[(length - 2) + 4];
-        DataUtils1.CopyArray(data, 0, ref data2, 0, data2.Length);
+        TK16LDataUtils.CopyArray(data, 0, ref data2, 0, data2.Length);
 
         data = data2;
         length -= 2;
@@ -1347,7 +1347,7 @@ namespace Quarerio.Protocols.TK16L
 
       if (length >= 8 && PowerCryptoKey != null)
       {
-        CommandTransmit command = (CommandTransmit)DataUtils1.DataToUInt16(data, 0, false);
+        CommandTransmit command = (CommandTransmit)TK16LDataUtils.DataToUInt16(data, 0, false);
         switch (command)
         {
           case CommandTransmit.Login: 
@@ -1382,7 +1382,7 @@ namespace Quarerio.Protocols.TK16L
       if (data.Length < 4)
         return false;
 
-      CommandTransmit t = (CommandTransmit)DataUtils1.DataToUInt16(data, 0, false);
+      CommandTransmit t = (CommandTransmit)TK16LDataUtils.DataToUInt16(data, 0, false);
 
       return t == command;
     }

@@ -9,7 +9,7 @@ namespace Quarerio.Protocols.TK16L
 	/// Thin wrappers over the shared DataUtils. Multi-byte values use firstHigh true unless a flag
 	/// is passed.
 	/// </summary>
-	internal static class DataUtils1
+	internal static class TK16LDataUtils
 	{
 		public static UInt16 DataToUInt16(byte[] data, int offset)
 		{ return DataToUInt16(data, offset, true); }
