@@ -212,7 +212,7 @@ namespace ClientTK16L.Tests
             public void _OnSyncDesc(List<TI_SyncResult> TiSyncRes, ErrorCode ProcessErr, TMy_Exception exc) { }
             public void _OnSetTime(long TimeDelay, ushort ChannelDelay, ErrorCode ProcessErr, TMy_Exception exc) { }
             public void _OnUspdLogBook(List<EventJournal> Events, bool isNotFull, Quarerio.TK16L.ProtocolModule.ResultCode NullModuleResCode, ErrorCode ProcessErr, TMy_Exception exc) { }
-            public void _OnTimeSourceState(TimeSyncType ClockSrcType, DateTime? LastSetDtUtc, TimeSyncLinkState SrcLinkState, double LastClockOffset, DateTime? TkTimeDataUtc, string TktimeZine, Quarerio.TK16L.ProtocolModule.ResultCode NullModuleResCode, ErrorCode ProcessErr, TMy_Exception exc) { }
+            public void _OnTimeSourceState(TimeSyncType ClockSrcType, DateTime? LastSetDtUtc, TimeSyncLinkState SrcLinkState, double LastClockOffset, DateTime? TkTimeDataUtc, string TkTimeZone, Quarerio.TK16L.ProtocolModule.ResultCode NullModuleResCode, ErrorCode ProcessErr, TMy_Exception exc) { }
             public void _OnStartReadQuality(EnergyResultCode cmndCode, EnergyResultCode resultCode, ErrorCode ProcessErr, TMy_Exception exc) { }
             public void _OnStopReadQuality(EnergyResultCode cmndCode, EnergyResultCode resultCode, ErrorCode ProcessErr, TMy_Exception exc) { }
             public void _OnQualityDataReceived(QualityData[] QualityData) { }

@@ -396,7 +396,7 @@ namespace ClientTK16L.Tests
             public void _OnSyncDesc(List<TI_SyncResult> TiSyncRes, ErrorCode ProcessErr, TMy_Exception exc) { }
             public void _OnSetTime(long TimeDelay, ushort ChannelDelay, ErrorCode ProcessErr, TMy_Exception exc) { }
             public void _OnUspdLogBook(List<Quarerio.TK_16L.Kernel.EventJournal> Events, bool isNotFull, Quarerio.TK16L.ProtocolModule.ResultCode NullModuleResCode, ErrorCode ProcessErr, TMy_Exception exc) { }
-            public void _OnTimeSourceState(TimeSyncType ClockSrcType, DateTime? LastSetDtUtc, TimeSyncLinkState SrcLinkState, double LastClockOffset, DateTime? TkTimeDataUtc, string TktimeZine, Quarerio.TK16L.ProtocolModule.ResultCode NullModuleResCode, ErrorCode ProcessErr, TMy_Exception exc) { }
+            public void _OnTimeSourceState(TimeSyncType ClockSrcType, DateTime? LastSetDtUtc, TimeSyncLinkState SrcLinkState, double LastClockOffset, DateTime? TkTimeDataUtc, string TkTimeZone, Quarerio.TK16L.ProtocolModule.ResultCode NullModuleResCode, ErrorCode ProcessErr, TMy_Exception exc) { }
             public void _OnStartReadQuality(EResultCode cmndCode, EResultCode resultCode, ErrorCode ProcessErr, TMy_Exception exc) { }
             public void _OnStopReadQuality(EResultCode cmndCode, EResultCode resultCode, ErrorCode ProcessErr, TMy_Exception exc) { }
             public void _OnQualityDataReceived(QualityData[] QualityData) { }

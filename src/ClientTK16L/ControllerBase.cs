@@ -80,7 +80,7 @@ namespace ClientTK16L
 			TimeSyncLinkState srcLinkState,
 			double lastClockOffset,
 			DateTime? tkTimeDataUtc,
-			string tktimeZine,
+			string tkTimeZone,
 			Quarerio.TK16L.ProtocolModule.ResultCode nullModuleResCode,
 			ErrorCode processErr,
 			TMy_Exception exc);
@@ -694,7 +694,7 @@ namespace ClientTK16L
 			TimeSyncLinkState srcLinkState,
 			double lastClockOffset,
 			DateTime? tkTimeDataUtc,
-			string tktimeZine,
+			string tkTimeZone,
 			Quarerio.TK16L.ProtocolModule.ResultCode nullModuleResCode,
 			ErrorCode processErr,
 			TMy_Exception exc)
@@ -707,7 +707,7 @@ namespace ClientTK16L
 					srcLinkState,
 					lastClockOffset,
 					tkTimeDataUtc,
-					tktimeZine,
+					tkTimeZone,
 					nullModuleResCode,
 					processErr,
 					exc);

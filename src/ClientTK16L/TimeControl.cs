@@ -111,16 +111,16 @@ namespace ClientTK16L
         }
         #endregion // btnReadTime_Click(sender, e)
 
-        #region OnReadTime(clockSrcType, lastSetDtUtc, srcLinkState, lastClockOffset, tkTimeDataUtc, tktimeZine, nullModuleResCode, processErr, exc)
-        private delegate void OnReadTimeHandler(TimeSyncType clockSrcType, DateTime? lastSetDtUtc, TimeSyncLinkState srcLinkState, double lastClockOffset, DateTime? tkTimeDataUtc, string tktimeZine, ResultCode nullModuleResCode, ErrorCode processErr, TMy_Exception exc);
-        private void OnReadTime(TimeSyncType clockSrcType, DateTime? lastSetDtUtc, TimeSyncLinkState srcLinkState, double lastClockOffset, DateTime? tkTimeDataUtc, string tktimeZine, ResultCode nullModuleResCode, ErrorCode processErr, TMy_Exception exc)
+        #region OnReadTime(clockSrcType, lastSetDtUtc, srcLinkState, lastClockOffset, tkTimeDataUtc, tkTimeZone, nullModuleResCode, processErr, exc)
+        private delegate void OnReadTimeHandler(TimeSyncType clockSrcType, DateTime? lastSetDtUtc, TimeSyncLinkState srcLinkState, double lastClockOffset, DateTime? tkTimeDataUtc, string tkTimeZone, ResultCode nullModuleResCode, ErrorCode processErr, TMy_Exception exc);
+        private void OnReadTime(TimeSyncType clockSrcType, DateTime? lastSetDtUtc, TimeSyncLinkState srcLinkState, double lastClockOffset, DateTime? tkTimeDataUtc, string tkTimeZone, ResultCode nullModuleResCode, ErrorCode processErr, TMy_Exception exc)
         {
             // The callback may arrive on a non-UI thread. It is re-run synchronously on the UI
             // thread before any control is touched.
             if (InvokeRequired)
             {
                 var onComplete = new OnReadTimeHandler(OnReadTime);
-                Invoke(onComplete, new object[] { clockSrcType, lastSetDtUtc, srcLinkState, lastClockOffset, tkTimeDataUtc, tktimeZine, nullModuleResCode, processErr, exc });
+                Invoke(onComplete, new object[] { clockSrcType, lastSetDtUtc, srcLinkState, lastClockOffset, tkTimeDataUtc, tkTimeZone, nullModuleResCode, processErr, exc });
                 return;
             }
 
@@ -154,11 +154,11 @@ namespace ClientTK16L
                 // This must be stamped before ShowTime, because ShowTime computes the drift from
                 // it. The stamp includes the time the reply took to arrive.
                 _timeParams.SysDateTime = DateTime.UtcNow;
-                ShowTime(true, tkTimeDataUtc, tktimeZine, clockSrcType, srcLinkState, lastSetDtUtc, lastClockOffset);
+                ShowTime(true, tkTimeDataUtc, tkTimeZone, clockSrcType, srcLinkState, lastSetDtUtc, lastClockOffset);
                 Common.Log(string.Format("Чтение времени - ОК, {0}, DateTime={1}, TimeZone={2}, TimeSyncType={3}, TimeSyncLinkState={4}, SyncDateTime={5}, SyncTimeOffset={6}"
                     , paramsLog
                     , tkTimeDataUtc
-                    , tktimeZine
+                    , tkTimeZone
                     , (int)clockSrcType
                     , (int)srcLinkState
                     , lastSetDtUtc
@@ -176,7 +176,7 @@ namespace ClientTK16L
                 Complete();
             }
         }
-        #endregion OnReadTime(clockSrcType, lastSetDtUtc, srcLinkState, lastClockOffset, tkTimeDataUtc, tktimeZine, nullModuleResCode, processErr, exc)
+        #endregion OnReadTime(clockSrcType, lastSetDtUtc, srcLinkState, lastClockOffset, tkTimeDataUtc, tkTimeZone, nullModuleResCode, processErr, exc)
 
         #region btnSetTime_Click(sender, e)
         private void btnSetTime_Click(object sender, EventArgs e)

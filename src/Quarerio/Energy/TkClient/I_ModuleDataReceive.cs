@@ -45,7 +45,7 @@ namespace Quarerio.Energy.TkClient
         /// <summary>
         /// Both timestamps are nullable, so an implementation must handle either one being absent.
         /// </summary>
-        void _OnTimeSourceState(TimeSyncType ClockSrcType, DateTime? LastSetDtUtc, TimeSyncLinkState SrcLinkState, double LastClockOffset, DateTime? TkTimeDataUtc, string TktimeZine, Quarerio.TK16L.ProtocolModule.ResultCode NullModuleResCode, ErrorCode ProcessErr, TMy_Exception exc);
+        void _OnTimeSourceState(TimeSyncType ClockSrcType, DateTime? LastSetDtUtc, TimeSyncLinkState SrcLinkState, double LastClockOffset, DateTime? TkTimeDataUtc, string TkTimeZone, Quarerio.TK16L.ProtocolModule.ResultCode NullModuleResCode, ErrorCode ProcessErr, TMy_Exception exc);
 
         void _OnStartReadQuality(ResultCode cmndCode, ResultCode resultCode, ErrorCode ProcessErr, TMy_Exception exc);
         void _OnStopReadQuality(ResultCode cmndCode, ResultCode resultCode, ErrorCode ProcessErr, TMy_Exception exc);

@@ -1880,7 +1880,7 @@ namespace Quarerio.Energy.TkClient
             // An OK completion with no block results counts as a decode failure.
             if (task.DescSyncResult == null) return false;
             List<AccountPointMeterInitResult> AccountPointResult;
-            List<TI_SyncResult> lTISync_Peruzult = new List<TI_SyncResult>();
+            List<TI_SyncResult> lTISyncResult = new List<TI_SyncResult>();
             for (Int32 i = 0; i < task.DescSyncResult.Length; i++)
             {
                 AccountPointResult = null;
@@ -1919,9 +1919,9 @@ namespace Quarerio.Energy.TkClient
                         transorm.METERS_INITS.Add(mtr_stat);
                     }
                 }
-                lTISync_Peruzult.Add(transorm);
+                lTISyncResult.Add(transorm);
             }
-            unit.Data = lTISync_Peruzult;
+            unit.Data = lTISyncResult;
             return true;
         }
 

@@ -160,17 +160,17 @@ namespace Quarerio.Energy.PLC.M225
         /// </summary>
         private bool ReadBytesCount(int inindex, ref int intotalcount, int counttoreceive)
         {
-            int intoplenress = intotalcount - inindex;
+            int inreceivedcount = intotalcount - inindex;
             _timeOutTicker.Restart();
             // The loop also stops before a read could run past _inBuffer; the call then returns
             // false.
-            while (intoplenress < counttoreceive && (intotalcount + (counttoreceive - intoplenress)) < _inBuffer.Length && _timeOutTicker.ElapsedMilliseconds < ReceivePacketTimeOutMsec)
+            while (inreceivedcount < counttoreceive && (intotalcount + (counttoreceive - inreceivedcount)) < _inBuffer.Length && _timeOutTicker.ElapsedMilliseconds < ReceivePacketTimeOutMsec)
             {
-                int res = _port.Read(ref _inBuffer, inindex + intoplenress, _inBuffer.Length - (inindex + intoplenress));
-                intoplenress += res;
+                int res = _port.Read(ref _inBuffer, inindex + inreceivedcount, _inBuffer.Length - (inindex + inreceivedcount));
+                inreceivedcount += res;
                 intotalcount += res;
             }
-            return intoplenress >= counttoreceive;
+            return inreceivedcount >= counttoreceive;
         }
         private int SearchHeader(ref int inindex, int intotalcount)
         {
