@@ -235,8 +235,7 @@ namespace ClientTK16L
 				return false;
 			}
 
-			// The checked cast throws OverflowException for a timeout beyond int range instead of
-			// wrapping to a negative wait. The wait is in milliseconds.
+			// The wait is in milliseconds.
 			if (!_waitConnect.WaitOne(AnswerTimeout, false))
 			{
 				Common.ShowError(Main.This, string.Format("Таймаут ответа при подключении, {0}", point), showMessage);
