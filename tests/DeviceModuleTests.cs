@@ -280,6 +280,23 @@ namespace ClientTK16L.Tests
             Assert.Equal(new byte[] { 1, 3, 0, 16, 0, 1 }, read.DevicesParams[0].Commands[0].CmndModbus);
         }
 
+        /// <summary>Writes a command through the old XML settings (Old.XmlCommandParams) and reads it back.</summary>
+        private static Modbus.CommandParams OldXmlRoundTrip(Modbus.CommandParams command)
+        {
+            XPathXml xml = new XPathXml(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xml"));
+            System.Reflection.PropertyInfo property = typeof(Modbus.Old.XmlCommandParams).GetProperty("CommandParams", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            property.SetValue(new Modbus.Old.XmlCommandParams(xml, "MB-1", 5), command);
+            return (Modbus.CommandParams)property.GetValue(new Modbus.Old.XmlCommandParams(xml, "MB-1", 5));
+        }
+
+        [Fact]
+        public void Modbus_OldXmlCommand_KeepsCommandBytesAbove7F()
+        {
+            // An RTU read with its CRC (C5 CD).
+            Modbus.CommandParams read = OldXmlRoundTrip(new Modbus.CommandParams { CmndID = 5, CmndModbus = new byte[] { 1, 3, 0, 0, 0, 10, 0xC5, 0xCD } });
+            Assert.Equal(new byte[] { 1, 3, 0, 0, 0, 10, 0xC5, 0xCD }, read.CmndModbus);
+        }
+
         #endregion
 
         #region RadioPort

@@ -115,8 +115,8 @@ namespace Quarerio.DM.ModbusUniversal.Old
         }
 
         /// <summary>
-        /// The bytes are kept as a UTF-8 string. A missing entry reads as an empty array, and a
-        /// null array is written as an empty string, so both come back empty.
+        /// The bytes are kept as a Latin-1 string, one character per byte. A missing entry reads as
+        /// an empty array, and a null array is written as an empty string, so both come back empty.
         /// </summary>
         private byte[] CmndModbus
         {
@@ -128,14 +128,14 @@ namespace Quarerio.DM.ModbusUniversal.Old
                     return new byte[] { };
                 }
                 string str = Convert.ToString(value);
-                return System.Text.Encoding.UTF8.GetBytes(str);
+                return System.Text.Encoding.GetEncoding("iso-8859-1").GetBytes(str);
             }
             set
             {
                 string str = string.Empty;
                 if (value != null)
                 {
-                    str = System.Text.Encoding.UTF8.GetString(value, 0, value.Length);
+                    str = System.Text.Encoding.GetEncoding("iso-8859-1").GetString(value, 0, value.Length);
                 }
                 SetValue("CmndModbus", str);
             }
