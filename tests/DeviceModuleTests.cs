@@ -297,6 +297,13 @@ namespace ClientTK16L.Tests
             Assert.Equal(new byte[] { 1, 3, 0, 0, 0, 10, 0xC5, 0xCD }, read.CmndModbus);
         }
 
+        [Fact]
+        public void Modbus_OldXmlCommand_KeepsMaskBytesAbove7F()
+        {
+            Modbus.CommandParams read = OldXmlRoundTrip(new Modbus.CommandParams { CmndID = 5, CmndModbus = new byte[] { 1, 3, 0, 0, 0, 1 }, Mask = new byte[] { 0xF0, 0x0F } });
+            Assert.Equal(new byte[] { 0xF0, 0x0F }, read.Mask);
+        }
+
         #endregion
 
         #region RadioPort

@@ -247,7 +247,7 @@ namespace Quarerio.DM.ModbusUniversal.Old
             }
         }
         /// <summary>
-        /// Stored the same way as CmndModbus: UTF-8 text, and empty when absent or null.
+        /// Stored the same way as CmndModbus: Latin-1 text, and empty when absent or null.
         /// </summary>
         private byte[] Mask
         {
@@ -259,14 +259,14 @@ namespace Quarerio.DM.ModbusUniversal.Old
                     return new byte[] { };
                 }
                 string str = Convert.ToString(value);
-                return System.Text.Encoding.UTF8.GetBytes(str);
+                return System.Text.Encoding.GetEncoding("iso-8859-1").GetBytes(str);
             }
             set
             {
                 string str = string.Empty;
                 if (value != null)
                 {
-                    str = System.Text.Encoding.UTF8.GetString(value, 0, value.Length);
+                    str = System.Text.Encoding.GetEncoding("iso-8859-1").GetString(value, 0, value.Length);
                 }
                 SetValue("Mask", str);
             }
