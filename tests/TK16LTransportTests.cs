@@ -275,6 +275,36 @@ namespace ClientTK16L.Tests
             }
         }
 
+        // Quality data the manager pushes while the worker hands the previous batch over is
+        // delivered too, without waiting for some later event
+        [Fact]
+        public void Energy_client_delivers_quality_data_pushed_while_it_hands_over_the_previous_batch()
+        {
+            EnergyReceiver receiver = new EnergyReceiver();
+            BlockingCollection<string> delivered = new BlockingCollection<string>();
+            using (TK16ClientEnergy energy = new TK16ClientEnergy(_manager, receiver))
+            {
+                receiver.Quality = batch =>
+                {
+                    foreach (QualityData quality in batch)
+                        delivered.Add(quality.MeterSerial);
+                    if (batch[0].MeterSerial == "1111")
+                    {
+                        Thread push = new Thread(() => energy.OnModuleDataReceived(Quality("2222")));
+                        push.Start();
+                        push.Join();
+                    }
+                };
+                energy.OnModuleDataReceived(Quality("1111"));
+
+                string serial;
+                Assert.True(delivered.TryTake(out serial, 15000));
+                Assert.Equal("1111", serial);
+                Assert.True(delivered.TryTake(out serial, 5000), "the second batch was not delivered");
+                Assert.Equal("2222", serial);
+            }
+        }
+
         #region Helpers
 
         private TkClientTask Connect(string password)
@@ -283,6 +313,13 @@ namespace ClientTK16L.Tests
             Assert.True(_manager.Connect(task, password, "Config16L", TMDA));
             Assert.Same(task, _module.Wait());
             return task;
+        }
+
+        private static ModuleData[] Quality(string meterSerial)
+        {
+            byte[] data = new Quarerio.Protocols.TK16LEnergy.ServerCommand().ComandReadQualityCallback2(EResultCode.OK, EResultCode.OK,
+                meterSerial, DateTime.Now, DateTime.Now, new Quarerio.Energy.Common.InstantaneousParameter[0]);
+            return new[] { new ModuleData { DeviceID = Encoding.UTF8.GetBytes("TI1"), Data = data } };
         }
 
         private static byte[] Ascii(string text)
@@ -385,6 +422,7 @@ namespace ClientTK16L.Tests
             public ushort Version;
             public ErrorCode ErrorCode;
             public Quarerio.Energy.IO.ENERGY_STRUCTURE Description;
+            public Action<QualityData[]> Quality;
 
             public void _OnConnected(TMy_Exception exc, ushort protocolVersion, string Info) { Exception = exc; Version = protocolVersion; Done.Set(); }
             public void _OnModuleDesc(Quarerio.Energy.IO.ENERGY_STRUCTURE ModuleDesc, ErrorCode ProcessErr, TMy_Exception exc) { Description = ModuleDesc; ErrorCode = ProcessErr; Exception = exc; Done.Set(); }
@@ -399,7 +437,7 @@ namespace ClientTK16L.Tests
             public void _OnTimeSourceState(TimeSyncType ClockSrcType, DateTime? LastSetDtUtc, TimeSyncLinkState SrcLinkState, double LastClockOffset, DateTime? TkTimeDataUtc, string TkTimeZone, Quarerio.TK16L.ProtocolModule.ResultCode NullModuleResCode, ErrorCode ProcessErr, TMy_Exception exc) { }
             public void _OnStartReadQuality(EResultCode cmndCode, EResultCode resultCode, ErrorCode ProcessErr, TMy_Exception exc) { }
             public void _OnStopReadQuality(EResultCode cmndCode, EResultCode resultCode, ErrorCode ProcessErr, TMy_Exception exc) { }
-            public void _OnQualityDataReceived(QualityData[] QualityData) { }
+            public void _OnQualityDataReceived(QualityData[] QualityData) { if (Quality != null) Quality(QualityData); }
             public void _OnWriteFileComplete(ErrorCode ProcessErr, TMy_Exception exc) { }
             public void _OnTiProfiles(TiProfileLoadData ProfileData, EResultCode ResCode, EResultCode CmdCode, ErrorCode ProcessErr, TMy_Exception exc) { }
             public void _OnSessionIdUpdateComplete(ErrorCode ProcessErr, TMy_Exception exc) { }

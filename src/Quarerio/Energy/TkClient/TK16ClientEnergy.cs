@@ -1132,13 +1132,17 @@ namespace Quarerio.Energy.TkClient
                 //Получение обратной связи
                 lock (CompletedTasks)
                 {
-                    // The empty check and the Reset run under the same lock that
-                    // OnModuleTaskComplete holds while it adds a unit and sets GoWorkEvent. A
-                    // completion therefore cannot slip in between the check and the reset and be
-                    // left waiting.
+                    // The empty checks and the Reset run under the same locks that
+                    // OnModuleTaskComplete and OnModuleDataReceived hold while they add and set
+                    // GoWorkEvent. A completion or a quality batch therefore cannot slip in
+                    // between the check and the reset and be left waiting.
                     if (CompletedTasks.Count == 0)
                     {
-                        GoWorkEvent.Reset();
+                        lock (ReceivedData)
+                        {
+                            if (ReceivedData.Count == 0)
+                                GoWorkEvent.Reset();
+                        }
                         // In a do-while, continue jumps to the loop condition. An idle pass
                         // therefore still tests ThreadTerminateEvent before it waits again.
                         continue;
