@@ -126,6 +126,23 @@ namespace ClientTK16L.Tests
             Assert.Equal("TK16L", _standIn.Controller.Header);
         }
 
+        // P2: a controller without device.xml fails the read and keeps the stored name and comment
+        [Fact]
+        public void A_failed_device_file_read_keeps_the_header_and_comment()
+        {
+            File.Delete(Directory.GetFiles(_standIn.StateFolder, "device.xml", SearchOption.AllDirectories).Single());
+            _standIn.Controller.Header = "Подстанция 5";
+            _standIn.Controller.Comment = "Ввод 1";
+            ControllerControl panel = ControllerStandIn.Show<ControllerControl>(_standIn.Controller);
+            Config.SaveEnabled = false;
+            ControllerStandIn.Raise(panel, "btnReadDeviceInfo_Click");
+
+            Assert.Equal("Подстанция 5", _standIn.Controller.Header);
+            Assert.Equal("Ввод 1", _standIn.Controller.Comment);
+            Assert.Equal("Подстанция 5", Text(panel, "tbxHeader"));
+            Assert.False(Config.SaveEnabled);
+        }
+
         // P3: what the SetDeviceInfo dialog returns goes to the controller's device.xml
         [Fact]
         public void Writing_device_info_stores_it_in_the_device_file()

@@ -265,8 +265,8 @@ namespace ClientTK16L
             string[] xPathDatas;
             var isOk = _controller.ProcessProtocol.ReadXmlValue("Чтение параметров устройства", _pathDeviceXml, readXPath, true, out xPathDatas);
             string sn = string.Empty;
-            // A failed read or a missing or empty answer entry becomes an empty string, so a
-            // failed read clears the header and comment and can enable saving.
+            // A failed read or a missing or empty answer entry gives an empty serial number, and
+            // keeps the stored header and comment, so a failed read loses neither.
             if (isOk && DataUtils.Length(xPathDatas) >= 1 && DataUtils.Length(xPathDatas[0]) > 0)
             {
                 sn = xPathDatas[0];
@@ -275,7 +275,7 @@ namespace ClientTK16L
             // called after this method returns, refills tbxSerialNumber from the parameters.
             _controller.SetSerialNumber(sn);
 
-            string head = string.Empty;
+            string head = _controllerParams.Header;
             if (isOk && DataUtils.Length(xPathDatas) >= 2 && DataUtils.Length(xPathDatas[1]) > 0)
             {
                 head = xPathDatas[1];
@@ -286,7 +286,7 @@ namespace ClientTK16L
             // tree item.
             tbxHeader_Validated(null, null);
 
-            string comment = string.Empty;
+            string comment = _controllerParams.Comment;
             if (isOk && DataUtils.Length(xPathDatas) >= 3 && DataUtils.Length(xPathDatas[2]) > 0)
             {
                 comment = xPathDatas[2];
