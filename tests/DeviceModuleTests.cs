@@ -480,6 +480,50 @@ namespace ClientTK16L.Tests
             Assert.Null(receiver.DevicesParams);
         }
 
+        /// <summary>A RadioPort on one device whose link is the given stand-in RP-422; the module's settings file goes to a fresh InitDir.</summary>
+        private static RP.RadioPort RPOnDevice(RP.DeviceParams device, RP.ProcessProtocol module, FakeRP422 rp422)
+        {
+            RP.RadioPort port = new RP.RadioPort(device, module, null);
+            typeof(RP.RadioPort).GetField("_socket", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .SetValue(port, new RP.ProtocolRP.ClientSocket(rp422));
+            return port;
+        }
+
+        /// <summary>One pass of the device's poll thread (DebugProcess is compiled out of direct calls here).</summary>
+        private static void RPProcess(RP.RadioPort port)
+        {
+            typeof(RP.RadioPort).GetMethod("DebugProcess").Invoke(port, null);
+        }
+
+        [Theory]
+        [InlineData(RP.FlagSwitchTU.On | RP.FlagSwitchTU.RestoreTU, RP.ProtocolRP.FlagControlTU.On)]
+        [InlineData(RP.FlagSwitchTU.On | RP.FlagSwitchTU.UseHoldTime, RP.ProtocolRP.FlagControlTU.On | RP.ProtocolRP.FlagControlTU.UseHoldTime)]
+        [InlineData(RP.FlagSwitchTU.On, RP.ProtocolRP.FlagControlTU.On)]
+        public void RP_SwitchTU_SendsEachFlagToTheDevice(RP.FlagSwitchTU flags, RP.ProtocolRP.FlagControlTU sent)
+        {
+            RP.Common.InitDir = Path.Combine(Path.GetTempPath(), "DeviceModuleTests_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(RP.Common.InitDir);
+            RP.ProcessProtocol module = new RP.ProcessProtocol { Debug = true };
+            try
+            {
+                RP.DeviceParams device = RPDevice();
+                device.ParamsTS = null; device.ParamsTIR = null; device.ParamsTIT = null;
+                FakeRP422 rp422 = new FakeRP422();
+                RP.RadioPort port = RPOnDevice(device, module, rp422);
+
+                port.AddCommand(new RP.CommandSwitchTU { Number = 1, FlagSwitchTU = flags, HoldTimeOn = 500 }, null);
+                RPProcess(port);
+                KeyValuePair<byte, RP.ProtocolRP.FlagControlTU> switched = Assert.Single(rp422.SwitchedTU);
+                Assert.Equal(1, switched.Key);
+                Assert.Equal(sent, switched.Value);
+            }
+            finally
+            {
+                module.Dispose();
+                Directory.Delete(RP.Common.InitDir, true);
+            }
+        }
+
         #endregion
 
         #region Discovery
@@ -555,6 +599,50 @@ namespace ClientTK16L.Tests
             public bool Disconnect(TkClientTask task, ushort moduleType) { Task = task; return true; }
             public bool Connected { get { return true; } }
             public bool WriteFile(TkClientTask task, string filepath, byte[] data, ushort maxPortionSize, ushort moduleType) { Task = task; return true; }
+        }
+
+        /// <summary>
+        /// The RP-422 at the other end of a RadioPort's link: answers Init with OK, State with State
+        /// (no TS, TIT or TIR), and each TU switch with OK, keeping its number and control flags.
+        /// </summary>
+        private class FakeRP422 : ITransfer
+        {
+            private readonly RP.ProtocolRP.ServerCommand _codec = new RP.ProtocolRP.ServerCommand();
+            private byte[] _answer;
+            public RP.ProtocolRP.StateRP State = RP.ProtocolRP.StateRP.None;
+            public readonly List<KeyValuePair<byte, RP.ProtocolRP.FlagControlTU>> SwitchedTU = new List<KeyValuePair<byte, RP.ProtocolRP.FlagControlTU>>();
+
+            public void Connect() { }
+            public void Disconnect() { }
+            public bool Connected { get { return true; } }
+
+            public void Write(byte[] data, int offset, int length)
+            {
+                byte[] frame = new byte[length];
+                Buffer.BlockCopy(data, offset, frame, 0, length);
+                _answer = null;
+                switch ((RP.ProtocolRP.CommandClient)frame[0])
+                {
+                    case RP.ProtocolRP.CommandClient.Init:
+                        _answer = _codec.CommandInit(RP.ProtocolRP.InitResult.OK);
+                        break;
+                    case RP.ProtocolRP.CommandClient.State:
+                        _answer = _codec.CommandState(State, new bool[0], new ushort[0], new uint[0]);
+                        break;
+                    case RP.ProtocolRP.CommandClient.SwitchTU:
+                        byte number; RP.ProtocolRP.FlagControlTU flag; ushort holdOn, holdOff;
+                        Assert.True(_codec.DecodeSwitchTU(frame, out number, out flag, out holdOn, out holdOff));
+                        SwitchedTU.Add(new KeyValuePair<byte, RP.ProtocolRP.FlagControlTU>(number, flag));
+                        _answer = _codec.CommandSwitchTU(RP.ProtocolRP.ControlTUResult.OK);
+                        break;
+                }
+            }
+
+            public byte[] Read(int timeout) { return _answer; }
+            public void PurgeBuffer() { }
+            public CompleteReceiveHandler OnCompleteReceive { get; set; }
+            public DisconnectedHandler OnDisconnected { get; set; }
+            public string LineInfo { get { return "RP-422"; } }
         }
 
         private class RadioPortReceiver : RP.TkClientModule.IRadioPortReceive

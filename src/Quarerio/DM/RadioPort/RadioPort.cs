@@ -1417,11 +1417,11 @@ namespace Quarerio.DM.RadioPort
     {
       FlagControlTU flagControlTU = FlagControlTU.None;
 
-      if (flagSwitchTU == FlagSwitchTU.On)
+      if ((flagSwitchTU & FlagSwitchTU.On) != 0)
         flagControlTU |= FlagControlTU.On;
-      if (flagSwitchTU == FlagSwitchTU.UseHoldTime)
+      if ((flagSwitchTU & FlagSwitchTU.UseHoldTime) != 0)
         flagControlTU |= FlagControlTU.UseHoldTime;
-      if (flagSwitchTU == FlagSwitchTU.CyclicSwitch)
+      if ((flagSwitchTU & FlagSwitchTU.CyclicSwitch) != 0)
         flagControlTU |= FlagControlTU.CyclicSwitch;
 
       return flagControlTU;
