@@ -495,6 +495,38 @@ namespace ClientTK16L.Tests
             typeof(RP.RadioPort).GetMethod("DebugProcess").Invoke(port, null);
         }
 
+        [Fact]
+        public void RP_PowerOff_ReplaysEachPermanentTUOnce()
+        {
+            RP.Common.InitDir = Path.Combine(Path.GetTempPath(), "DeviceModuleTests_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(RP.Common.InitDir);
+            RP.ProcessProtocol module = new RP.ProcessProtocol { Debug = true };
+            try
+            {
+                RP.DeviceParams device = RPDevice();
+                device.ParamsTS = null; device.ParamsTIR = null; device.ParamsTIT = null;
+                device.ParamsTU = new[] { new RP.ParamsTU { Number = 1 }, new RP.ParamsTU { Number = 2 }, new RP.ParamsTU { Number = 3 } };
+                device.RestoreTU = new[]
+                {
+                    new RP.CommandSwitchTU { Number = 1, FlagSwitchTU = RP.FlagSwitchTU.On | RP.FlagSwitchTU.RestoreTU },
+                    new RP.CommandSwitchTU { Number = 2, FlagSwitchTU = RP.FlagSwitchTU.On | RP.FlagSwitchTU.RestoreTU },
+                    new RP.CommandSwitchTU { Number = 3, FlagSwitchTU = RP.FlagSwitchTU.On | RP.FlagSwitchTU.RestoreTU }
+                };
+                FakeRP422 rp422 = new FakeRP422 { State = RP.ProtocolRP.StateRP.PowerOff };
+                RP.RadioPort port = RPOnDevice(device, module, rp422);
+
+                // The device reports a power reset: it is configured again and each saved TU switch is replayed once.
+                RPProcess(port);
+                Assert.Equal(new byte[] { 1, 2, 3 }, rp422.SwitchedTU.ConvertAll(s => s.Key).ToArray());
+                Assert.Equal(3, device.RestoreTU.Length);
+            }
+            finally
+            {
+                module.Dispose();
+                Directory.Delete(RP.Common.InitDir, true);
+            }
+        }
+
         [Theory]
         [InlineData(RP.FlagSwitchTU.On | RP.FlagSwitchTU.RestoreTU, RP.ProtocolRP.FlagControlTU.On)]
         [InlineData(RP.FlagSwitchTU.On | RP.FlagSwitchTU.UseHoldTime, RP.ProtocolRP.FlagControlTU.On | RP.ProtocolRP.FlagControlTU.UseHoldTime)]

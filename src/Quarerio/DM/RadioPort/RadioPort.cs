@@ -1491,9 +1491,10 @@ namespace Quarerio.DM.RadioPort
       }
 
       // Each restored switch takes the same path as a remote command, so its result is also sent
-      // upstream.
-      for (int i = 0; i < _deviceParams.RestoreTU.Length; i++)
-        ProcessCommandSwitchTU(_deviceParams.RestoreTU[i], watchdog);
+      // upstream. SetRestoreTU stores a new array on each switch, so the saved one is walked.
+      CommandSwitchTU[] restoreTU = _deviceParams.RestoreTU;
+      for (int i = 0; i < restoreTU.Length; i++)
+        ProcessCommandSwitchTU(restoreTU[i], watchdog);
 
       Common.Log("RadioPort.RestoreTU - OK", watchdog);
     }
