@@ -265,5 +265,33 @@ namespace ClientTK16L.Tests
             using (var reader = new StreamReader(stream, Encoding.UTF8))
                 Assert.Contains("Проверка трассировки 42", reader.ReadToEnd());
         }
+
+        [Fact]
+        public void TcpTraceIsServedOnTheLoopbackOnly()
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            IPAddress[] external = System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces()
+                .SelectMany(n => n.GetIPProperties().UnicastAddresses).Select(a => a.Address)
+                .Where(a => a.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(a)).ToArray();
+            using (var listener = new BelrilixTcpTraceListener(port))
+            {
+                using (var client = new TcpClient())
+                {
+                    client.Connect(IPAddress.Loopback, port);
+                    System.Threading.Thread.Sleep(200);
+                    listener.WriteLine("трасса");
+                    client.ReceiveTimeout = 2000;
+                    byte[] buffer = new byte[100];
+                    int count = client.GetStream().Read(buffer, 0, buffer.Length);
+                    Assert.Equal("трасса\r\n", Encoding.UTF8.GetString(buffer, 0, count));
+                }
+                foreach (IPAddress address in external)
+                    using (var client = new TcpClient())
+                        Assert.ThrowsAny<SocketException>(() => client.Connect(address, port));
+            }
+        }
     }
 }

@@ -132,7 +132,7 @@ namespace Quarerio.Common.Shared
             if (_tcpListener != null)
                 return;
 
-            // The listener binds port 9999 on all interfaces. If its constructor throws,
+            // The listener binds port 9999 on the loopback interface. If its constructor throws,
             // _tcpListener stays null and a later call can try again.
             _tcpListener = new BelrilixTcpTraceListener(9999);
             System.Diagnostics.Debug.Listeners.Add(_tcpListener);

@@ -36,10 +36,10 @@ namespace Quarerio.Common.Shared
         {
             try
             {
-                IPAddress ipAddress = IPAddress.Any;
+                IPAddress ipAddress = IPAddress.Loopback;
                 IPEndPoint serverEndPoint = new IPEndPoint(ipAddress, _tcpPort);
 
-                // IPv4 only, on all local interfaces, with a backlog of 10 pending connections.
+                // IPv4 only, on the loopback interface, with a backlog of 10 pending connections.
                 _listnerSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 _listnerSocket.Bind(serverEndPoint);
                 _listnerSocket.Listen(10);
