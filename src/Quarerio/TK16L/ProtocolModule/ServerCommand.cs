@@ -240,8 +240,8 @@ namespace Quarerio.TK16L.ProtocolModule
             if (totalsize < 0 || offset < 0 || offset > totalsize || blocksize > totalsize - offset)
                 return false;
             if (offset == 0)
-                data = new byte[totalsize];
-            else if (data == null || data.Length != totalsize)
+                data = new byte[0];
+            else if (data == null || data.Length < offset)
                 return false;
             if (!DataUtils.DataToArray(cmnd, ref dataOffset, ref data, offset, blocksize))
             {
