@@ -222,19 +222,19 @@ namespace Quarerio.TK_16L.Common
         {
             if (Environment.OSVersion.Platform == PlatformID.WinCE)
             {
-                int bytesReturned = 0;
-                IntPtr pvoid = IntPtr.Zero;
-                bool bResult = KernelIoControl_4(IOCTL_HAL_WRITE_HARDWARE_RTC(), IntPtr.Zero, 0, out pvoid, 0, ref bytesReturned);
-                if (!bResult)
-                {
-                    return false;
-                }
-
-                // Обновим системное время до такого же, как RTC
+                // Сначала системное время: вызов HAL без входных данных переписывает его в RTC
                 SYSTEMTIME st = new SYSTEMTIME();
                 st.FromDateTime(dateTime);
                 bool ok = API.SetSystemTime(ref st);
                 if (!ok)
+                {
+                    return false;
+                }
+
+                int bytesReturned = 0;
+                IntPtr pvoid = IntPtr.Zero;
+                bool bResult = KernelIoControl_4(IOCTL_HAL_WRITE_HARDWARE_RTC(), IntPtr.Zero, 0, out pvoid, 0, ref bytesReturned);
+                if (!bResult)
                 {
                     return false;
                 }
