@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using System.Windows.Forms;
 using Quarerio.Common.Shared;
 using Quarerio.TK_16L.RK;
@@ -160,6 +161,21 @@ namespace ClientTK16L.Tests
             File.Delete(trace);
             Assert.Contains("Modem.ReceiveData - OK", text);
             Assert.DoesNotContain("Packet not quittanced", text);
+        }
+
+        // Closing the open modem stops its worker at once: the worker reads its flag while Close
+        // waits for it, and is not left to the join timeout and the abort
+        [Fact]
+        public void Closing_the_open_modem_stops_its_worker_at_once()
+        {
+            Radiokanal.Client.Modem modem = _modemParams.Modem;
+            Assert.True(modem.Open(false));
+            Thread.Sleep(200);
+
+            System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+            modem.Close();
+            Assert.True(watch.ElapsedMilliseconds < 1000, "Close took " + watch.ElapsedMilliseconds + " ms");
+            Assert.False(modem.IsOpen);
         }
     }
 }

@@ -22,6 +22,7 @@ namespace Radiokanal.Client
         private bool _isOpen                                    = false;
         private Thread _thread                                  = null;
         private bool _isAlive                                   = false;
+        private object _isAliveLock                             = new object();
         private RK_Frame_Center  _radioMessage                  = new RK_Frame_Center();
         /// <summary>
         /// Next packet number to hand out. It is a byte, so it wraps from 255 to 0.
@@ -99,8 +100,8 @@ namespace Radiokanal.Client
         /// </summary>
         public bool Open(bool thowExcept)
         {
-            // IsAlive takes the same lock, so the worker thread cannot get past its first IsAlive
-            // assignment until Open returns.
+            // Close takes the same lock, so it cannot run while Open starts the worker. IsAlive
+            // does not, so the worker runs without waiting for Open to return.
             lock (this)
             {
                 try
@@ -693,17 +694,17 @@ namespace Radiokanal.Client
         /// </summary>
         private bool IsAlive
         {
-            // Shares lock(this) with Open and Close.
+            // Not lock(this): Close holds that while it waits for the worker to read the flag.
             get
             {
-                lock (this)
+                lock (_isAliveLock)
                 {
                     return _isAlive;
                 }
             }
             set
             {
-                lock (this)
+                lock (_isAliveLock)
                 {
                     _isAlive = value;
                 }
