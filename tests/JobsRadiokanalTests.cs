@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Quarerio.Common.Shared;
@@ -176,6 +178,45 @@ namespace ClientTK16L.Tests
             modem.Close();
             Assert.True(watch.ElapsedMilliseconds < 1000, "Close took " + watch.ElapsedMilliseconds + " ms");
             Assert.False(modem.IsOpen);
+        }
+
+        // Closing the modem before its new worker has begun still stops the worker
+        [Fact]
+        public void Closing_the_modem_right_after_open_stops_its_worker()
+        {
+            Radiokanal.Client.Modem modem = _modemParams.Modem;
+            // the worker's first trace line is held up, as a busy machine may hold up a new thread
+            List<System.Diagnostics.TraceListener> listeners = (List<System.Diagnostics.TraceListener>)typeof(BelrilixTrace).GetField("_listners", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            SlowStartListener slowStart = new SlowStartListener();
+            listeners.Add(slowStart);
+            try
+            {
+                Assert.True(modem.Open(false));
+                Thread worker = ControllerStandIn.Field<Thread>(modem, "_thread");
+                modem.Close();
+
+                Assert.True(worker.Join(3000), "the worker runs on after Close");
+            }
+            finally
+            {
+                listeners.Remove(slowStart);
+            }
+        }
+
+        /// <summary>
+        /// Holds up the modem worker's first trace line for half a second
+        /// </summary>
+        private class SlowStartListener : System.Diagnostics.TraceListener
+        {
+            public override void Write(string message)
+            {
+            }
+
+            public override void WriteLine(string message)
+            {
+                if (message.EndsWith("] Modem.ThreadProcess"))
+                    Thread.Sleep(500);
+            }
         }
     }
 }

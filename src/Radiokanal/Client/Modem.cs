@@ -304,8 +304,6 @@ namespace Radiokanal.Client
         {
             BelrilixDiagnose.WriteLine(string.Format("Modem.ThreadProcess"));
 
-            IsAlive = true;
-
             try
             {
                 while (IsAlive)
@@ -662,6 +660,8 @@ namespace Radiokanal.Client
             // A background thread, so a worker that is still running does not keep the process
             // alive.
             _thread.IsBackground = true;
+            // Set before the worker starts, so a Close that comes first still finds it to stop.
+            IsAlive = true;
             _thread.Start();
         }
 
