@@ -203,6 +203,25 @@ namespace ClientTK16L.Tests
             }
         }
 
+        // A receive handler that throws drops only its own answer: the modem goes on sending
+        [Fact]
+        public void A_throwing_receive_handler_leaves_the_modem_sending()
+        {
+            Radiokanal.Client.Modem modem = _modemParams.Modem;
+            Radiokanal.Client.LineParams line = new Radiokanal.Client.LineParams { NumberTK = 5, PathToTK = new byte[0], ProtocolType = Radiokanal.Protocol.ProtocolType.TK16L };
+            byte[] keepAlive = new Quarerio.Protocols.TK16L.ClientCommand().CommandKeepAlive();
+            ManualResetEvent thrown = new ManualResetEvent(false);
+            ManualResetEvent received = new ManualResetEvent(false);
+            Assert.True(modem.Open(false));
+            modem.SetLink(line, data => { thrown.Set(); throw new InvalidOperationException("handler"); });
+            modem.Send(line, keepAlive, data => { thrown.Set(); throw new InvalidOperationException("handler"); });
+            Assert.True(thrown.WaitOne(10000));
+
+            modem.Send(line, keepAlive, data => received.Set());
+            Assert.True(received.WaitOne(10000), "the second keep alive got no answer");
+            Assert.True(modem.IsOpen);
+        }
+
         /// <summary>
         /// Holds up the modem worker's first trace line for half a second
         /// </summary>

@@ -314,46 +314,56 @@ namespace Radiokanal.Client
                     ModemProcessData processData = new ModemProcessData();
                     if (GetCommand(out processData))
                     {
-                        int tryCount = 0;
-                        bool sendOk = false;
-                        bool commandNotSupported = false;
-
-                        // Up to three attempts, each a send plus a wait for quittances. After the
-                        // third failure the packet is dropped, not requeued.
-                        while (tryCount < 3)
+                        try
                         {
-                            tryCount++;
+                            int tryCount = 0;
+                            bool sendOk = false;
+                            bool commandNotSupported = false;
 
-                            if (!SendData(processData))
+                            // Up to three attempts, each a send plus a wait for quittances. After
+                            // the third failure the packet is dropped, not requeued.
+                            while (tryCount < 3)
                             {
-                                Common.LogError(string.Format("[Modem:{0}], Send - Fail", ModemToStr()));
-                            }
-                            else
-                            {
-                                if (!ReceiveData(processData, out commandNotSupported))
+                                tryCount++;
+
+                                if (!SendData(processData))
                                 {
-                                    Common.LogError(string.Format("[Modem:{0}], Receive - Fail", ModemToStr()));
+                                    Common.LogError(string.Format("[Modem:{0}], Send - Fail", ModemToStr()));
                                 }
                                 else
                                 {
-                                    sendOk = true;
+                                    if (!ReceiveData(processData, out commandNotSupported))
+                                    {
+                                        Common.LogError(string.Format("[Modem:{0}], Receive - Fail", ModemToStr()));
+                                    }
+                                    else
+                                    {
+                                        sendOk = true;
+                                    }
+                                }
+
+                                // commandNotSupported is the complete flag from ReceiveData. It is
+                                // set when a reply failed to parse or had the wrong protocol or
+                                // version, and it also ends the retries.
+                                if (sendOk || commandNotSupported)
+                                {
+                                    break;
                                 }
                             }
 
-                            // commandNotSupported is the complete flag from ReceiveData. It is set
-                            // when a reply failed to parse or had the wrong protocol or version,
-                            // and it also ends the retries.
-                            if (sendOk || commandNotSupported)
+                            // A poll is queued only after a successful exchange. After a failure,
+                            // the line gets no further polls until a caller queues something for
+                            // it.
+                            if (sendOk && IsKeepAlive(processData.LineParams))
                             {
-                                break;
+                                SendKeepAlive(processData);
                             }
                         }
-
-                        // A poll is queued only after a successful exchange. After a failure, the
-                        // line gets no further polls until a caller queues something for it.
-                        if (sendOk && IsKeepAlive(processData.LineParams))
+                        catch (Exception ex)
                         {
-                            SendKeepAlive(processData);
+                            // Only the packet in hand is dropped, as after its third failed
+                            // attempt. The worker goes on with the queue, and the modem stays open.
+                            BelrilixDiagnose.WriteException("Modem.ThreadProcess", ex);
                         }
                     }
                 }
