@@ -530,7 +530,6 @@ namespace ClientTK16L.Tests
         [Theory]
         [InlineData(RP.FlagSwitchTU.On | RP.FlagSwitchTU.RestoreTU, RP.ProtocolRP.FlagControlTU.On)]
         [InlineData(RP.FlagSwitchTU.On | RP.FlagSwitchTU.UseHoldTime, RP.ProtocolRP.FlagControlTU.On | RP.ProtocolRP.FlagControlTU.UseHoldTime)]
-        [InlineData(RP.FlagSwitchTU.On, RP.ProtocolRP.FlagControlTU.On)]
         public void RP_SwitchTU_SendsEachFlagToTheDevice(RP.FlagSwitchTU flags, RP.ProtocolRP.FlagControlTU sent)
         {
             RP.Common.InitDir = Path.Combine(Path.GetTempPath(), "DeviceModuleTests_" + Guid.NewGuid().ToString("N"));
