@@ -480,7 +480,7 @@ namespace ClientTK16L.Tests
             Assert.Null(receiver.DevicesParams);
         }
 
-        /// <summary>A RadioPort on one device whose link is the given stand-in RP-422; the module's settings file goes to a fresh InitDir.</summary>
+        /// <summary>A RadioPort on one device whose link is the given stand-in RP-422.</summary>
         private static RP.RadioPort RPOnDevice(RP.DeviceParams device, RP.ProcessProtocol module, FakeRP422 rp422)
         {
             RP.RadioPort port = new RP.RadioPort(device, module, null);
@@ -495,13 +495,27 @@ namespace ClientTK16L.Tests
             typeof(RP.RadioPort).GetMethod("DebugProcess").Invoke(port, null);
         }
 
-        [Fact]
-        public void RP_PowerOff_ReplaysEachPermanentTUOnce()
+        /// <summary>Runs a test on a RadioPort module whose settings file goes to a fresh InitDir, and disposes it.</summary>
+        private static void WithRPModule(Action<RP.ProcessProtocol> test)
         {
             RP.Common.InitDir = Path.Combine(Path.GetTempPath(), "DeviceModuleTests_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(RP.Common.InitDir);
             RP.ProcessProtocol module = new RP.ProcessProtocol { Debug = true };
             try
+            {
+                test(module);
+            }
+            finally
+            {
+                module.Dispose();
+                Directory.Delete(RP.Common.InitDir, true);
+            }
+        }
+
+        [Fact]
+        public void RP_PowerOff_ReplaysEachPermanentTUOnce()
+        {
+            WithRPModule(module =>
             {
                 RP.DeviceParams device = RPDevice();
                 device.ParamsTS = null; device.ParamsTIR = null; device.ParamsTIT = null;
@@ -519,12 +533,7 @@ namespace ClientTK16L.Tests
                 RPProcess(port);
                 Assert.Equal(new byte[] { 1, 2, 3 }, rp422.SwitchedTU.ConvertAll(s => s.Key).ToArray());
                 Assert.Equal(3, device.RestoreTU.Length);
-            }
-            finally
-            {
-                module.Dispose();
-                Directory.Delete(RP.Common.InitDir, true);
-            }
+            });
         }
 
         [Theory]
@@ -532,10 +541,7 @@ namespace ClientTK16L.Tests
         [InlineData(RP.FlagSwitchTU.On | RP.FlagSwitchTU.UseHoldTime, RP.ProtocolRP.FlagControlTU.On | RP.ProtocolRP.FlagControlTU.UseHoldTime)]
         public void RP_SwitchTU_SendsEachFlagToTheDevice(RP.FlagSwitchTU flags, RP.ProtocolRP.FlagControlTU sent)
         {
-            RP.Common.InitDir = Path.Combine(Path.GetTempPath(), "DeviceModuleTests_" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(RP.Common.InitDir);
-            RP.ProcessProtocol module = new RP.ProcessProtocol { Debug = true };
-            try
+            WithRPModule(module =>
             {
                 RP.DeviceParams device = RPDevice();
                 device.ParamsTS = null; device.ParamsTIR = null; device.ParamsTIT = null;
@@ -547,12 +553,7 @@ namespace ClientTK16L.Tests
                 KeyValuePair<byte, RP.ProtocolRP.FlagControlTU> switched = Assert.Single(rp422.SwitchedTU);
                 Assert.Equal(1, switched.Key);
                 Assert.Equal(sent, switched.Value);
-            }
-            finally
-            {
-                module.Dispose();
-                Directory.Delete(RP.Common.InitDir, true);
-            }
+            });
         }
 
         #endregion
